@@ -1,0 +1,7 @@
+namespace Passwarden.App.AppServices
+{
+    public interface IThemeService
+    {
+        Theme Theme { get; set; }
+    }
+}

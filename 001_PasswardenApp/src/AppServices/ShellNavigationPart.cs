@@ -1,0 +1,8 @@
+namespace Passwarden.App.AppServices
+{
+    public enum ShellNavigationPart
+    {
+        Master,
+        External
+    }
+}

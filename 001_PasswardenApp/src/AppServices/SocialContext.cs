@@ -1,0 +1,10 @@
+namespace Passwarden.App.AppServices
+{
+    public enum SocialContext
+    {
+        None,
+        GoogleContext,
+        FacebookContext,
+        OneTimePassword
+    }
+}

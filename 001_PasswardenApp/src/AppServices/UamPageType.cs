@@ -1,0 +1,9 @@
+namespace Passwarden.App.AppServices
+{
+    public enum UamPageType
+    {
+        Welcome,
+        Login,
+        Registration
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace Passwarden.App.Controls
+{
+    public enum SortType
+    {
+        ContentTypeAndTitle,
+        UpdatedDate,
+        None
+    }
+}

@@ -1,0 +1,10 @@
+namespace Passwarden.App.Helpers
+{
+    public enum BeforeRequestValidationResult
+    {
+        None,
+        PasswordsNotEqual,
+        ContainsInvalidSymbol,
+        PasswordsEqual
+    }
+}

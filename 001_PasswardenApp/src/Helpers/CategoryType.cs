@@ -1,0 +1,11 @@
+namespace Passwarden.App.Helpers
+{
+    public enum CategoryType
+    {
+        PersonalInfo,
+        Payments,
+        Accounts,
+        SecureNotes,
+        AllItems = 10
+    }
+}

@@ -1,0 +1,4 @@
+namespace Passwarden.App.Helpers
+{
+    public delegate void CustomNavigatedEventHandler(CustomNavigationArgs e);
+}

@@ -1,0 +1,15 @@
+namespace Passwarden.App.Helpers.DashBoard
+{
+    public enum ProblemType
+    {
+        AllProblems,
+        WeakProblem,
+        ReusedProblem,
+        VulnerableProblem,
+        ExpiringProblem,
+        CompromisedProblem,
+        RevealAll,
+        DarkWebMonitor,
+        Excellent
+    }
+}

@@ -1,0 +1,4 @@
+namespace Passwarden.App.Helpers
+{
+    public delegate void ErrorInfoDialogDelegate(string message, int code = -1);
+}

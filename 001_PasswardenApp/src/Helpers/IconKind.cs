@@ -1,0 +1,10 @@
+namespace Passwarden.App.Helpers
+{
+    public enum IconKind
+    {
+        Big,
+        Small,
+        Side,
+        SideRight
+    }
+}

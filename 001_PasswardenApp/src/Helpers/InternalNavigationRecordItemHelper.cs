@@ -1,0 +1,32 @@
+using Passwarden.App.Models;
+using RpcClient.Rpc.DataObjects;
+using RpcClientExtended.DataObjects;
+using Passwarden.App.Helpers.DashBoard;
+
+namespace Passwarden.App.Helpers
+{
+	public static class InternalNavigationRecordItemHelper
+	{
+		static DashBoardService dashBoard;
+
+		static InternalNavigationRecordItemHelper()
+		{
+			dashBoard = DashBoardService.GetDashBoard();
+		}
+
+		public static InternalNavigationRecordItem Create(RecordType recordType, Vault vault = null)
+		{
+			return new InternalNavigationRecordItem
+			{
+				Title = recordType.RecordComponents[0].Value as string,
+				Subtitle = RecordTypeHelper.GetSubtitleIfExist(recordType),
+				CreatedDate = recordType.CreatedDateTime,
+				UpdatedDate = recordType.UpdatedDateTime,
+				RecordType = recordType,
+				ProblemIconSource = dashBoard.GetIconForProblem(recordType.RecordUUID),
+				Vault = vault,
+				SyncStatus = recordType.IsSynced ? SyncStatus.Synced : SyncStatus.NotSynced
+			};
+		}
+	}
+}

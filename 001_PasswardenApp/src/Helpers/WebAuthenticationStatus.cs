@@ -1,0 +1,9 @@
+namespace Passwarden.App.Helpers
+{
+    public enum WebAuthenticationStatus
+    {
+        Success,
+        Error,
+        Canceled
+    }
+}

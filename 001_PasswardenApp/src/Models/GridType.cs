@@ -1,0 +1,9 @@
+namespace Passwarden.App.Models
+{
+    public enum GridType
+    {
+        View,
+        Edit,
+        Trash
+    }
+}

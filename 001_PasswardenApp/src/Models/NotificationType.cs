@@ -1,0 +1,11 @@
+namespace Passwarden.App.Models
+{
+    public enum NotificationType
+    {
+        Info,
+        Invite,
+        Share,
+        SB,
+        Family
+    }
+}

@@ -1,0 +1,13 @@
+namespace Passwarden.App.Models
+{
+    public enum PlatformEnum
+    {
+        Chrome,
+        Firefox,
+        Edge,
+        iOS,
+        Android,
+        WebApp,
+        macOS
+    }
+}

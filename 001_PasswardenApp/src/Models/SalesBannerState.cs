@@ -1,0 +1,10 @@
+namespace Passwarden.App.Models
+{
+    public enum SalesBannerState
+    {
+        NoOffer,
+        NotLoaded,
+        Loading,
+        Loaded
+    }
+}

@@ -1,0 +1,9 @@
+namespace Passwarden.App.Models
+{
+    public enum SyncStatus
+    {
+        Good,
+        Bad,
+        Updating
+    }
+}

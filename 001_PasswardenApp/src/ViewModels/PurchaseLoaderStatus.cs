@@ -1,0 +1,10 @@
+namespace Passwarden.App.ViewModels
+{
+    public enum PurchaseLoaderStatus
+    {
+        NotLoaded,
+        Loaded,
+        Loading,
+        LoadingFailed
+    }
+}

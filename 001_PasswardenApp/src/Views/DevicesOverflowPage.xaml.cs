@@ -1,0 +1,33 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using Passwarden.App.Helpers;
+using Passwarden.App.ViewModels;
+
+namespace Passwarden.App.Views
+{
+    /// <summary>
+    /// Interaction logic for DevicesOverflowPage.xaml
+    /// </summary>
+    public partial class DevicesOverflowPage : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent must run first; it builds the XAML and attaches the Loaded handler.
+        /// </summary>
+        public DevicesOverflowPage()
+        {
+            InitializeComponent();
+        }
+
+        private void PurchasesItemsList_PreviewMouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
+        {
+        }
+        /// <summary>
+        /// Runs on every Loaded event, which WPF can raise again when the control re-enters the
+        /// visual tree, so the view model's data load repeats each time.
+        /// </summary>
+        private async void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {            await (DataContext as DevicesOverflowPageViewModel).Initialized();
+        }
+    }
+}

@@ -30,7 +30,7 @@ namespace RpcBase.Client
         /// <param name="path">Request path</param>
         /// <returns>Task with a result</returns>
         Task<T> PutRequest<T>(object baseUrlKey, object requestObject, System.Threading.CancellationToken token,
-            string path = null, (string, string)? customHeader = null);
+            string path = null, (string name, string value)? customHeader = null);
 
         /// <summary>
         /// POST Request with JSON object

@@ -125,7 +125,7 @@ namespace RpcBase.Client
         {
             str.AppendLine("  - Headers:");
             
-            var headers = type == CallType.Response ? call.Response?.Headers : type == CallType.Request ? call.Request.Headers : null;
+            System.Net.Http.Headers.HttpHeaders headers = type == CallType.Response ? call.Response?.Headers : type == CallType.Request ? call.Request.Headers : null;
             if (headers != null)
             {
                 foreach (var h in headers)

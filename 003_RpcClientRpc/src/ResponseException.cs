@@ -15,6 +15,10 @@ namespace RpcClient.Rpc
         {
         }
 
+        public ResponseException(string message) : base(message)
+        {
+        }
+
         /// <summary>
         /// Only this constructor keeps the server text separately, in CustomErrorDesc.
         /// </summary>

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using RpcClient.Rpc.DataObjects;
 using System.Runtime.CompilerServices;
 using RpcClient.DataObjects;
-using RpcClient.DataObjects.Error;
 using RpcClient.Rpc.RequestBuilding;
 
 namespace RpcClient.Rpc

@@ -135,7 +135,7 @@ namespace Passwarden.App.AppServices
                     if (SimpleIoc.Default.GetInstance<CryptoService>().GetCurrentKeychainUUID().CompareTo(CurrentKeyChainUUID) != 0)
                         CurrentKeyChainUUID = SimpleIoc.Default.GetInstance<CryptoService>().GetCurrentKeychainUUID();
 
-                    HttpWebRequest request = WebRequest.CreateHttp(SimpleIoc.Default.GetInstance<IRestClientBaseUrlProvider>().GetBaseUrl(BaseUrlKey.Notifications) + $"?kc_uuid={CurrentKeyChainUUID}");
+                    HttpWebRequest request = WebRequest.CreateHttp(SimpleIoc.Default.GetInstance<IRestClientBaseUrlProvider>().GetBaseUrl(BaseUrlKey.SSE) + $"?kc_uuid={CurrentKeyChainUUID}");
                     request.Headers.Add("X-KS-ACCESS-TOKEN", rpcService.CurrentAccessToken);
 
                     // Any earlier stream's token is cancelled and replaced, so only one stream's

@@ -15,7 +15,15 @@ namespace RpcClient.Rpc.DataObjects
         None,
         Month,
         Year,
-        Lifetime
+        Lifetime,
+        UNDEFINED = None,
+        NIL = None,
+        MONTH = Month,
+        YEAR = Year,
+        LIFETIME = Lifetime,
+        PtMonthly = Month,
+        PtYearly = Year,
+        PtDurable = Lifetime
     }
 
     /// <summary>

@@ -1,0 +1,138 @@
+using System;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using RpcBase.Client;
+using RpcClient.Rpc;
+using RpcClient.Rpc.DataObjects;
+using RpcClient.Rpc.RequestBuilding;
+using Xunit;
+
+namespace Passwarden.Tests
+{
+    public class RpcLibraryTests
+    {
+        private class InfoProvider : IRestClientInfoProvider
+        {
+            public string DeviceId => "device-1";
+            public string DeviceModel => "model";
+            public string Device => "pc";
+            public string Platform => "windows";
+            public Version PlatformVersion => new Version(10, 0);
+            public int ApplicationId => 7;
+            public string ApplicationVersion => "1.2.3";
+            public string UserFirstName => "Ann";
+            public string UserLastName => "Lee";
+            public string ServiceKey => "vault";
+        }
+
+        private class Localizer : IRpcServiceLocalizer
+        {
+            public string GetLocalized(string arg) => arg;
+            public string GetLocalizedWithArg(string arg, string value) => arg + value;
+        }
+
+        private class OneUrl : IRestClientBaseUrlProvider
+        {
+            private readonly string url;
+            public OneUrl(string url) { this.url = url; }
+            public string GetBaseUrl(object key) => url;
+            public void SetBaseUrls((string, string, string) tuple) { }
+        }
+
+        private class NoRotation : IRotatorImpl
+        {
+            public bool Next(int stopIndex) => false;
+            public int CurrentUrlsIndex => 0;
+            public IDisposable SuppressRotate() => null;
+        }
+
+        private static RpcService Service(LoopbackHttp http) =>
+            new RpcService(new RequestBuilder(new InfoProvider()),
+                new RestClientDecorator(new RestClient(new OneUrl(http.BaseUrl)), new NoRotation()),
+                new Localizer());
+
+        [Fact]
+        public void RequestBuilder_fills_unset_values_and_keeps_those_the_constructor_set()
+        {
+            var request = new RequestBuilder(new InfoProvider()).CreateRequest<RequestLogin>();
+
+            Assert.Equal("login_v2", request.Action);
+            Assert.Equal("device-1", request.DeviceId);
+            Assert.Equal("10.0", request.PlatformVersion);
+            Assert.Equal("vault", request.Service);
+            Assert.Matches(@"^[+-]\d{4}$", request.TimeZone);
+        }
+
+        [Fact]
+        public async Task Login_sends_the_action_and_returns_the_tokens_on_success()
+        {
+            using (var http = new LoopbackHttp(_ => (200, "{\"response\":200,\"access_token\":\"a1\",\"refresh_token\":\"r1\"}")))
+            {
+                var result = await Service(http).LoginPlainAsync("ann@example.org", "secret");
+
+                var sent = JObject.Parse(http.LastBody);
+                Assert.Equal("login_v2", (string)sent["action"]);
+                Assert.Equal("ann@example.org", (string)sent["login"]);
+                Assert.Equal("a1", result.AccessToken);
+                Assert.Equal("r1", result.RefreshToken);
+            }
+        }
+
+        [Fact]
+        public async Task A_known_error_code_throws_the_text_of_the_callers_table()
+        {
+            using (var http = new LoopbackHttp(_ => (200, "{\"response\":302,\"success\":false}")))
+            {
+                var ex = await Assert.ThrowsAsync<ResponseException>(() => Service(http).LoginPlainAsync("a@b.c", "x"));
+                Assert.Equal(302, ex.ResponseCode);
+                Assert.Equal("Invalid user name or password", ex.Message);
+            }
+        }
+
+        [Fact]
+        public async Task An_unknown_error_code_carries_the_servers_first_error_text()
+        {
+            using (var http = new LoopbackHttp(_ => (200, "{\"response\":777,\"errors\":[{\"code\":1,\"long_desc\":\"broken\"}]}")))
+            {
+                var ex = await Assert.ThrowsAsync<ResponseException>(() => Service(http).GetUserInfo());
+                Assert.Equal(777, ex.ResponseCode);
+                Assert.Equal("Unknown server error 'broken'", ex.Message);
+            }
+        }
+
+        [Fact]
+        public async Task Response_503_is_an_invalid_session_even_when_success_is_set()
+        {
+            using (var http = new LoopbackHttp(_ => (200, "{\"response\":503,\"success\":true}")))
+            {
+                var ex = await Assert.ThrowsAsync<InvalidSessionException>(() => Service(http).GetUserInfo());
+                Assert.Equal(503, ex.ResponseCode);
+            }
+        }
+
+        [Fact]
+        public async Task Http_401_becomes_a_session_exception_and_then_an_invalid_session()
+        {
+            using (var http = new LoopbackHttp(_ => (401, "{}")))
+            {
+                var client = new RestClientDecorator(new RestClient(new OneUrl(http.BaseUrl)), new NoRotation());
+                await Assert.ThrowsAsync<SessionException>(() => client.GetRequest<JObject>(BaseUrlKey.Services, default));
+
+                var ex = await Assert.ThrowsAsync<InvalidSessionException>(() => Service(http).GetUserInfo());
+                Assert.Equal(401, ex.ResponseCode);
+            }
+        }
+
+        [Fact]
+        public async Task A_second_factor_challenge_returns_the_active_method_instead_of_throwing()
+        {
+            var reply = "{\"response\":603,\"tfa_statuses\":{\"2\":{\"is_active\":true},\"3\":{\"is_active\":true}}}";
+            using (var http = new LoopbackHttp(_ => (200, reply)))
+            {
+                var result = await Service(http).LoginPlainAsync("a@b.c", "x");
+                Assert.True(result.TFARequired);
+                Assert.Equal(2, result.TFAType);
+            }
+        }
+    }
+}

@@ -24,5 +24,24 @@ namespace RpcClientExtended.DataObjects
         EMAIL = 9,
         BANK_CARD = 10,
         TAGS = 11,
+
+        /// <summary>
+        /// Names the app uses for the kinds above; each alias keeps the number of the member it
+        /// names.
+        /// </summary>
+        SELECT = DROP_DOWN,
+        Dropdown = DROP_DOWN,
+        TEXT_AREA = TEXT_EDIT,
+        DATE = DATE_PICK,
+        Datepicker = DATE_PICK,
+
+        /// <summary>
+        /// Kinds with no older member. NUMBERS differs from NUMBER: the edit grid draws a hidden
+        /// NUMBERS field as a password box.
+        /// </summary>
+        COLOR = 12,
+        NUMBERS = 13,
+        SETTINGS = 14,
+        PADLOCK = 15,
     }
 }

@@ -33,5 +33,47 @@ namespace RpcClientExtended.DataObjects
         SECURE_NOTES = 12,
         VAULT = 13,
         IMPORT = 14,
+
+        /// <summary>
+        /// Names the app uses for the kinds above. Each alias keeps the number of the member it
+        /// names, so a kind's number is also the id of its record template.
+        /// </summary>
+        All = ALL_TYPES,
+        InnerUnknown = UKNOWN,
+        Identity = ID_CARD,
+        IdentityCard = ID_CARD,
+        Passport = PASSPORT,
+        Driver_License = DRIVERS_LICENSE,
+        DriverLicence = DRIVERS_LICENSE,
+        Contact = CONTACTS,
+        Social_Security = SOCIAL_SECURITY_NUMBER,
+        SocialSecurityCard = SOCIAL_SECURITY_NUMBER,
+        Card = CREDIT_CARD,
+        Bank_Account = BANK_ACCOUNT,
+        BankAccount = BANK_ACCOUNT,
+        Login = RECORD_TYPE_LOGIN,
+        License = SOFTWARE_LICENSE,
+        SoftwareLicence = SOFTWARE_LICENSE,
+        Email = EMAIL_ACCOUNT,
+        Wifi = WIFI,
+        Note = SECURE_NOTES,
+        SecureNote = SECURE_NOTES,
+        Vault = VAULT,
+        Import = IMPORT,
+        ImportMaster = IMPORT,
+
+        /// <summary>
+        /// Kinds with no older member. Credit_Card gets its own number because the add-icon
+        /// converters switch on Card and Credit_Card side by side; Card is the credit card kind.
+        /// </summary>
+        Credit_Card = 15,
+        Aircraft = 16,
+        Database = 17,
+        SSHKey = 18,
+        CheckList = 19,
+        Document = 20,
+        Other = 21,
+        Organization = 22,
+        InvalidData = 23,
     }
 }

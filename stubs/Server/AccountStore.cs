@@ -1,0 +1,133 @@
+// Stand-in for the maker's backend: accounts, sessions, mailed codes and the plans on sale, in memory.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+namespace Passwarden.Stubs.Server
+{
+    /// <summary>
+    /// The kinds of code the server would mail. No mail is sent: each code is kept in
+    /// AccountStore.Mailed, where a test reads it.
+    /// </summary>
+    public enum Mail { Confirmation, OneTimePassword, Recovery, TfaCode }
+
+    public class Account
+    {
+        public string Login { get; set; }
+        /// <summary>Null for an account made by fast registration, which signs in by mailed code.</summary>
+        public string Password { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public bool Confirmed { get; set; }
+    }
+
+    public class Session
+    {
+        public Account Account { get; set; }
+        public string AccessToken { get; set; }
+        public string RefreshToken { get; set; }
+        public DateTime Expires { get; set; }
+    }
+
+    public class AccountStore
+    {
+        private readonly object sync = new object();
+        private readonly Random random = new Random();
+        private readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, Session> byAccessToken = new Dictionary<string, Session>();
+        private readonly Dictionary<string, Session> byRefreshToken = new Dictionary<string, Session>();
+
+        /// <summary>How long an access token is honoured; after that it gets HTTP 401.</summary>
+        public TimeSpan AccessTokenLifetime { get; set; } = TimeSpan.FromHours(1);
+
+        /// <summary>The last code mailed to each login, by kind.</summary>
+        public ConcurrentDictionary<(string login, Mail kind), string> Mailed { get; } =
+            new ConcurrentDictionary<(string, Mail), string>();
+
+        /// <summary>The plans purchases_by_services lists, by product; none unless a test adds one.</summary>
+        public ConcurrentDictionary<string, JArray> Purchases { get; } = new ConcurrentDictionary<string, JArray>();
+
+        /// <summary>Called with (login, kind, code) for each code the server would mail.</summary>
+        public Action<string, Mail, string> OnMail { get; set; }
+
+        public void AddPurchase(string product, JObject plan) => Purchases.GetOrAdd(product, _ => new JArray()).Add(plan);
+
+        public Account Find(string login)
+        {
+            lock (sync)
+                return login != null && accounts.TryGetValue(login, out var account) ? account : null;
+        }
+
+        /// <summary>Returns null when the login is taken.</summary>
+        public Account Add(Account account)
+        {
+            lock (sync)
+            {
+                if (accounts.ContainsKey(account.Login))
+                    return null;
+                accounts[account.Login] = account;
+                return account;
+            }
+        }
+
+        public void MailCode(Account account, Mail kind)
+        {
+            string code;
+            lock (sync)
+                code = random.Next(100000, 1000000).ToString();
+            Mailed[(account.Login, kind)] = code;
+            OnMail?.Invoke(account.Login, kind, code);
+        }
+
+        /// <summary>True when the code is the one mailed last; a matching code is used up.</summary>
+        public bool TakeCode(Account account, Mail kind, string code) =>
+            code != null && ((ICollection<KeyValuePair<(string, Mail), string>>)Mailed)
+                .Remove(new KeyValuePair<(string, Mail), string>((account.Login, kind), code));
+
+        public Session Open(Account account)
+        {
+            var session = new Session
+            {
+                Account = account,
+                AccessToken = Guid.NewGuid().ToString("N"),
+                RefreshToken = Guid.NewGuid().ToString("N"),
+                Expires = DateTime.UtcNow + AccessTokenLifetime
+            };
+            lock (sync)
+            {
+                byAccessToken[session.AccessToken] = session;
+                byRefreshToken[session.RefreshToken] = session;
+            }
+            return session;
+        }
+
+        /// <summary>Null for an unknown, closed or expired access token.</summary>
+        public Session ByAccessToken(string token)
+        {
+            lock (sync)
+                return token != null && byAccessToken.TryGetValue(token, out var session) && session.Expires > DateTime.UtcNow ? session : null;
+        }
+
+        /// <summary>Closes the session of the refresh token and opens a new one; null when the token is unknown.</summary>
+        public Session Refresh(string refreshToken)
+        {
+            lock (sync)
+            {
+                if (refreshToken == null || !byRefreshToken.TryGetValue(refreshToken, out var old))
+                    return null;
+                Close(old);
+                return Open(old.Account);
+            }
+        }
+
+        public void Close(Session session)
+        {
+            lock (sync)
+            {
+                byAccessToken.Remove(session.AccessToken);
+                byRefreshToken.Remove(session.RefreshToken);
+            }
+        }
+    }
+}

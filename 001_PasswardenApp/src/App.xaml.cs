@@ -170,7 +170,11 @@ namespace Passwarden.App
             SimpleIoc.Default.Register<IAesEncoder>(() => SimpleIoc.Default.GetInstance<AesEncoder>());
             SimpleIoc.Default.Register<IRotatorDecoder>(() => SimpleIoc.Default.GetInstance<AesEncoder>());
 
-            SimpleIoc.Default.Register<IRestClientBaseUrlProvider>(() => new RestClientBaseUrlProvider(), "imp");
+            // "ServerUrl" (unset by default) moves every server address, icons included, to one root.
+            var serverUrl = settings.Get<string>("ServerUrl");
+            if (!string.IsNullOrEmpty(serverUrl))
+                Favicon.FaviconService.SetServerUrl(serverUrl);
+            SimpleIoc.Default.Register<IRestClientBaseUrlProvider>(() => new RestClientBaseUrlProvider(serverUrl), "imp");
             SimpleIoc.Default.Register<IRestClient>(
                 () => new RestClient(SimpleIoc.Default.GetInstance<IRestClientBaseUrlProvider>()), "imp");
             // RotatorImpl wraps the raw "imp" base-URL provider and starts from the last saved
@@ -198,6 +202,8 @@ namespace Passwarden.App
                 SimpleIoc.Default.GetInstance<IRestClient>(),
                 SimpleIoc.Default.GetInstance<IRpcServiceLocalizer>(),
                 SimpleIoc.Default.GetInstance<IMessenger>()));
+            // AuthService asks for IRpcService: it gets the same decorator instance.
+            SimpleIoc.Default.Register<IRpcService>(() => SimpleIoc.Default.GetInstance<IRpcServiceExtended>());
 
             SimpleIoc.Default.Register<IShellNavigationService, ShellNavigationService>();
             SimpleIoc.Default.Register<IExternalNavigationService, ExternalNavigationService>();

@@ -23,6 +23,22 @@ namespace RpcClient.Rpc
         }
 
         /// <summary>
+        /// Moves every endpoint under one root, the app's ServerUrl setting (for example the
+        /// server stand-in in stubs/Server); a null or empty root keeps the endpoints above.
+        /// </summary>
+        public RestClientBaseUrlProvider(string serverUrl) : this()
+        {
+            if (string.IsNullOrEmpty(serverUrl))
+                return;
+            var root = serverUrl.TrimEnd('/');
+            this.authApi = root + "/auth/api/v1";
+            this.serviceApi = root + "/api/v1";
+            this.simplexApi = root + "/sales/api/v1";
+            this.sseApi = root + "/sse";
+            this.kcApi = root + "/kc/api/v1";
+        }
+
+        /// <summary>
         /// Matched with Equals, so a boxed BaseUrlKey value works; any other key, including null,
         /// throws NotSupportedException.
         /// </summary>

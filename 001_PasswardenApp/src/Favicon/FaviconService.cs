@@ -62,6 +62,15 @@ namespace Passwarden.App.Favicon
         private string iconsApi = "https://icons.zalsator.example/api/v1/icons";
 
         /// <summary>
+        /// Moves both icon endpoints under one root, the app's ServerUrl setting.
+        /// </summary>
+        public static void SetServerUrl(string serverUrl)
+        {
+            faviconService.iconApi = serverUrl.TrimEnd('/') + "/icons/api/v1/icon";
+            faviconService.iconsApi = serverUrl.TrimEnd('/') + "/icons/api/v1/icons";
+        }
+
+        /// <summary>
         /// Returns the cached icon at once. On a miss it registers the waiter for the lower-cased
         /// key and returns null; CacheIcon later calls FaviconIsReady on it. A blank key returns
         /// null and registers nothing.

@@ -23,14 +23,20 @@ namespace Passwarden.Tests
         public LoopbackHttp(Func<string, (int status, string body)> reply)
         {
             this.reply = reply;
+            BaseUrl = $"http://127.0.0.1:{FreePort()}/";
+            listener.Prefixes.Add(BaseUrl);
+            listener.Start();
+            Task.Run(Loop);
+        }
+
+        /// <summary>A loopback port that was free a moment ago.</summary>
+        public static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}/";
-            listener.Prefixes.Add(BaseUrl);
-            listener.Start();
-            Task.Run(Loop);
+            return port;
         }
 
         private async Task Loop()

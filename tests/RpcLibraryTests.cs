@@ -11,7 +11,7 @@ namespace Passwarden.Tests
 {
     public class RpcLibraryTests
     {
-        private class InfoProvider : IRestClientInfoProvider
+        internal class InfoProvider : IRestClientInfoProvider
         {
             public string DeviceId => "device-1";
             public string DeviceModel => "model";
@@ -25,7 +25,7 @@ namespace Passwarden.Tests
             public string ServiceKey => "vault";
         }
 
-        private class Localizer : IRpcServiceLocalizer
+        internal class Localizer : IRpcServiceLocalizer
         {
             public string GetLocalized(string arg) => arg;
             public string GetLocalizedWithArg(string arg, string value) => arg + value;

@@ -154,7 +154,7 @@ namespace Passwarden.App.AppServices
                     someVaultRevisionId = vaults.OrderByDescending(x => x.RevisionID).First().RevisionID;
                 }
 
-                var vaultsRes = await rpcService.GetVaults(extended: true, fromRevisionId: Convert.ToInt32(someVaultRevisionId));
+                var vaultsRes = await rpcService.GetVaults(null, withRecords: true, lastRevisionId: Convert.ToInt32(someVaultRevisionId));
 
                 if (!vaultsRes.Success)
                 {

@@ -7,7 +7,7 @@ using RpcBase.Client;
 using RpcClient.DataObjects;
 using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
-using RpcClient.Rpc.DataObjects.ResponseUserInfo;
+using static RpcClient.Rpc.DataObjects.ResponseUserInfo;
 using RpcClient.Rpc.Extended;
 using RpcClient.Rpc.RequestBuilding;
 using RpcClientExtended.DataObjects;

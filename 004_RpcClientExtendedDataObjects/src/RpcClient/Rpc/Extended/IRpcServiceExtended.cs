@@ -350,7 +350,7 @@ namespace RpcClient.Rpc.Extended
         /// <param name="withRecords">indication if records are needed</param>
         /// <param name="lastRevisionId">last revision id in the vault</param>
         /// <param name="token">cancellation token</param>
-        Task<RpcVault> GetSingleVault(string vaultUUId, bool withRecords, int lastRevisionId = 0, CancellationToken token = default(CancellationToken));
+        Task<RpcVault> GetSingleVault(string vaultUUId, bool withRecords = false, int lastRevisionId = 0, CancellationToken token = default(CancellationToken));
 
 
         /// <summary>

@@ -7,6 +7,7 @@
 //   query are 0/1. true = {"data": true}. Lists come back one item per sent item, in the order sent.
 // Request bodies may carry the reply fields response/error/success/errors of the data objects: ignore them.
 // removed: 0 live, 1 in the trash, 2 deleted for good; vaults and records change it only by PATCH (single or mass).
+// last_revision_id is a hint only: list every vault or record the caller may see whose removed is 0 or 1. Null query values are left out.
 // method                                  | verb  host path                                  | body                                 | data
 // GetAccountStatusAsync(showKeys)         | GET   S account/status?show_keys=0/1             | -                                    | AccountStatusData
 // GetDevices(service)                     | GET   S devices?service=                         | -                                    | [DeviceInfo]

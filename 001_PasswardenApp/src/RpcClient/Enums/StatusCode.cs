@@ -1,5 +1,3 @@
-namespace RpcClient.Enums
-{
     /// <summary>
     /// Values from metadata_error to vault_not_found are single bits, but already_exists, and the
     /// values from 0x204 upward, overlap those bits, so codes must be compared for equality, not
@@ -8,7 +6,7 @@ namespace RpcClient.Enums
     public enum StatusCode
     {
         unknown_error = -1,
-        success = 0,
+        ok = 0,
         bad_arguments = 1,
         bad_stream = 2,
         incorrect_password = 3,
@@ -28,4 +26,3 @@ namespace RpcClient.Enums
         promise =  0x208,
         not_implemented=0x209
     }
-}

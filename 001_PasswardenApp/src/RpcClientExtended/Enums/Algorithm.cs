@@ -1,5 +1,3 @@
-namespace RpcClientExtended.Enums
-{
     /// <summary>
     /// Values are sequential from 0, so inserting a member in the middle renumbers every member
     /// after it.
@@ -11,4 +9,3 @@ namespace RpcClientExtended.Enums
         AES_256_GCM,
         SHA_512,
     }
-}

@@ -9,8 +9,6 @@ using Flurl.Http;
 using GalaSoft.MvvmLight.Ioc;
 using RpcClient.Rpc;
 using Flurl;
-using static RpcClient.Rpc.DataObjects.NotifyDataObjects;
-using Passwarden.Account;
 using UAM_WPF;
 using UAM_WPF.Helpers;
 using Passwarden.App.Styles;
@@ -19,7 +17,6 @@ using MetroLog;
 using System.Windows;
 using RpcClient.Rpc.DataObjects;
 using System.Windows.Media;
-using RpcClient.Rpc.Dto.response;
 using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 

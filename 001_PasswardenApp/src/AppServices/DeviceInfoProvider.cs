@@ -4,13 +4,10 @@ using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.Models;
 using System;
-using Windows.Storage;
 using Windows.System.Profile;
 using System.Diagnostics;
 using System.IO;
 using System.Management;
-using Windows.Security.Cryptography;
-using Windows.Security.Cryptography.Core;
 using Windows.Storage.Streams;
 using System.Security.Cryptography;
 

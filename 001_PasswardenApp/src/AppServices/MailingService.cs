@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using MetroLog;
-using Passwarden.App.AppServices.AppSettings;
 using Passwarden.App.AppServices.DataServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.Models;
@@ -11,14 +10,10 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Passwarden.App.Helpers.TwoFactor;
 using Microsoft.Win32.SafeHandles;
 using GalaSoft.MvvmLight.Ioc;
 
 using Windows.ApplicationModel.Email;
-using Windows.Storage;
-using Windows.Storage.Streams;
-using Windows.UI.Popups;
 
 using System.Runtime.InteropServices;
 using System.Security.Principal;

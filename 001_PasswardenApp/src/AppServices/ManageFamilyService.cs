@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json.Linq;
 using Passwarden.App.Helpers;
-using Passwarden.App.Helpers.TwoFactor;
 using Passwarden.App.Models;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;

@@ -1,16 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using Windows.Networking;
-using Windows.Security.Credentials.UI;
-using Windows.Security.ExchangeActiveSyncProvisioning;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.Helpers;
-using MessagingToolkit.QRCode.Codec;
 using System.Security.Cryptography;
 using System.Windows.Media.Animation;
 

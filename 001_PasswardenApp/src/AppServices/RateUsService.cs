@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using MetroLog;
 using NLog;
 using Passwarden.App.AppServices.DataServices;
 using Passwarden.App.Helpers;

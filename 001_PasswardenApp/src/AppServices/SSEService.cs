@@ -12,7 +12,6 @@ using MetroLog;
 using Passwarden.App.Helpers;
 using Passwarden.App.ViewModels;
 using RpcBase.Client;
-using RpcClient.Exceptions;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
 

@@ -1,4 +1,3 @@
-using MetroLog;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Passwarden.App.Helpers;

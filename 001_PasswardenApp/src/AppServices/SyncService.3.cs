@@ -10,11 +10,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Passwarden.App.Helpers;
 using Passwarden.App.Helpers.DashBoard;
-using RpcBase.ModuleRpc;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
 using RpcClientExtended.DataObjects;
-using RpcClientExtended.DataObjects.AccountVaults;
 
 namespace Passwarden.App.AppServices
 {

@@ -1,6 +1,5 @@
 using Flurl.Http;
 using GalaSoft.MvvmLight.Messaging;
-using MetroLog;
 using Microsoft.Win32;
 using Passwarden.App.Helpers;
 using Polly;
@@ -12,7 +11,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Timers;
-using static RpcClientExtended.DataObjects.RpcConsts;
 
 namespace Passwarden.App.AppServices
 {

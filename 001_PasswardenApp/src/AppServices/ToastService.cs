@@ -1,5 +1,4 @@
 using System;
-using Windows.UI.Notifications;
 
 namespace Passwarden.App.AppServices
 {

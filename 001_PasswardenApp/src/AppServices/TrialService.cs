@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using MahApps.Metro.Controls.Dialogs;
 using Passwarden.App.Helpers;
 using Passwarden.App.Views;
 using RpcClient.Rpc.Extended;

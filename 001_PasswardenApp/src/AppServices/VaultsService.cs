@@ -5,7 +5,6 @@ using MetroLog;
 using Passwarden.App.Helpers;
 using Passwarden.App.Helpers.DashBoard;
 using Passwarden.App.Models;
-using Passwarden.App.Models.Messages;
 using Passwarden.App.ViewModels;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;

@@ -1,7 +1,5 @@
 using GalaSoft.MvvmLight;
 using Passwarden.App.Helpers;
-using Passwarden.Encryptions;
-using Passwarden.Settings.Model;
 using System.Windows;
 
 namespace Passwarden.App.AppServices

@@ -644,7 +644,7 @@ namespace Passwarden.App.Controls
             {
                 // Highlighting is applied only in the light theme; in other themes the method only
                 // records the current selection as the previous one.
-                if (themeService.Theme == ElementTheme.Light)
+                if (themeService.Theme == Theme.Light)
                 {
                     // Returns early when the selection is cleared or unchanged, so the same item
                     // is not repainted.

@@ -1,18 +1,13 @@
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using MahApps.Metro.Controls.Dialogs;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.Helpers.DashBoard;
 using Passwarden.App.Models;
-using Passwarden.App.Models.DataModels;
 using Passwarden.App.Models.Storage;
-using Passwarden.App.Resources;
-using Passwarden.App.Resources.Serialization;
 using Passwarden.App.ViewModels;
 using Passwarden.App.Views;
 using RpcClientExtended.DataObjects;
-using RpcClientExtended.Helpers;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,7 +24,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using UAM_WPF.Controls;
 
 namespace Passwarden.App.Controls
 {

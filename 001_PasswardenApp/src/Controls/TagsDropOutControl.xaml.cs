@@ -13,7 +13,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json.Linq;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
-using Passwarden.App.Localization;
 using Passwarden.App.ViewModels;
 using RpcClient.Rpc.Extended;
 using RpcClientExtended.DataObjects;

@@ -1,4 +1,3 @@
-using Passwarden.App.Src.ViewModels.Instances;
 using RpcClientExtended.DataObjects;
 using System;
 using System.Windows.Data;

@@ -1,5 +1,4 @@
 using Passwarden.App.Models;
-using Passwarden.App.Src.ViewModels.Instances;
 using System;
 using System.Windows;
 using System.Windows.Data;

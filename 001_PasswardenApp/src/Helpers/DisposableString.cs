@@ -1,4 +1,3 @@
-using RpcLibInterop;
 using System;
 using System.Runtime.InteropServices;
 using System.Security;

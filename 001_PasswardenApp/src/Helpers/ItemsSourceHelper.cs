@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
-using Passwarden.App.Enums;
 using Passwarden.App.ViewModels;
 using Passwarden.App.Views;
 using System.Windows;

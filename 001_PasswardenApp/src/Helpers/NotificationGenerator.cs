@@ -1,5 +1,4 @@
 using System;
-using Passwarden.App.Enums;
 
 namespace Passwarden.App.Helpers
 {

@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RpcClientExtended.DataObjects;
-using UAM_WPF;
 
 namespace Passwarden.App.Helpers
 {

@@ -1,4 +1,3 @@
-using UAM_WPF.Helpers;
 
 namespace Passwarden.App.Helpers
 {

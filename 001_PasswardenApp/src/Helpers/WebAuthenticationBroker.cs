@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using MetroLog;
 using Microsoft.Web.WebView2.Core;
 using Passwarden.App.AppServices;
 using Passwarden.App.Services;

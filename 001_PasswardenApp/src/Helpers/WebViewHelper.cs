@@ -2,10 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
-using MetroLog;
 using Microsoft.Web.WebView2.Core;
 using Passwarden.App.AppServices;
-using Passwarden.App.Services;
 using Passwarden.App.Views;
 
 namespace Passwarden.App.Helpers

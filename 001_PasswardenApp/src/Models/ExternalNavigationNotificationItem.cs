@@ -1,16 +1,10 @@
-using Windows.UI.Xaml.Controls;
-using Windows.UI.Xaml.Media.Animation;
-using Passwarden.App.Services;
 using System.Windows;
 using GalaSoft.MvvmLight.Views;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.ViewModels;
 using CommonServiceLocator;
-using MetroLog;
 using Passwarden.App.Views;
-using NavigateService = GalaSoft.MvvmLight.Views.NavigationService;
 using Passwarden.App.Helpers;
-using RpcClientExtended.Utils;
 
 namespace Passwarden.App.Models
 {

@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using GalaSoft.MvvmLight;
 using Passwarden.App.Helpers;
-using Passwarden.App.Services;
-using Windows.UI.Xaml.Media.Imaging;
-using Windows.UI.Xaml.Media;
-using static RpcClient.MessageTypes.ListVaultsMessage.Types;
-using static RpcClient.MessageTypes.ListTagsMessage;
 using RpcClientExtended.DataObjects;
 
 namespace Passwarden.App.Models

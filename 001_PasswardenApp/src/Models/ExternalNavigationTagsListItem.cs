@@ -1,6 +1,5 @@
 using System;
 using GalaSoft.MvvmLight;
-using Passwarden.App.Services.DataServices;
 using Passwarden.App.Views;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;

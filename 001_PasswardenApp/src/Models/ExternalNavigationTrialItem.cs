@@ -2,9 +2,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Helpers;
 using Passwarden.App.Helpers;
-using Passwarden.App.Messages;
-using Passwarden.App.Services;
-using Passwarden.App.Views.Main;
 using RpcClientExtended.DataObjects;
 using System.Windows.Input;
 

@@ -1,20 +1,12 @@
 using GalaSoft.MvvmLight;
-using Passwarden.App.Services;
-using static RpcClient.MessageTypes.ListVaultsMessage.Types;
-using Passwarden.App.ExternalNavigationModels.ExternalMenuCommandLine;
-using Windows.UI.Xaml.Media.Imaging;
 using Passwarden.App.Views;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.ViewModels;
 using GalaSoft.MvvmLight.Command;
-using Windows.UI.Xaml.Controls;
 using Passwarden.App.Helpers;
 using GalaSoft.MvvmLight.Messaging;
-using Windows.UI.Popups;
 using GalaSoft.MvvmLight.Views;
-using MetroLog;
-using Windows.Media.Capture;
 using System.Windows.Input;
 
 namespace Passwarden.App.Models

@@ -1,14 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
-using Passwarden.App.Services.DataServices;
 using Passwarden.App.Views;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.ViewModels;
 using System.Collections.ObjectModel;
 using Passwarden.App.Helpers;
-using Windows.UI.Xaml;
 using GalaSoft.MvvmLight.Command;
 
 namespace Passwarden.App.Models

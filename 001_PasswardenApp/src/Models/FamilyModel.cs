@@ -1,23 +1,15 @@
 using GalaSoft.MvvmLight;
-using Passwarden.App.Services;
 using System.IO.Packaging;
-using Windows.Media.Protection.PlayReady;
 using Passwarden.App.ViewModels;
-using Windows.Storage;
 using GalaSoft.MvvmLight.Ioc;
 using CommonServiceLocator;
-using Windows.Networking.Sockets;
 using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight.Command;
-using Windows.UI.Xaml.Input;
-using Windows.Storage.Streams;
 using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.Views;
 using Passwarden.App.Helpers;
-using MetroLog;
 using RpcClientExtended.DataObjects;
 using Newtonsoft.Json.Linq;
-using RpcClientExtended.Utils;
 using System.Collections.Specialized;
 
 namespace Passwarden.App.Models

@@ -2,14 +2,9 @@ using System;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using RpcClient.Rpc.DataObjects.Eventing;
-using Passwarden.App.Collections;
 using Passwarden.App.Models;
 using Passwarden.App.Helpers;
-using Passwarden.App.RpcNotifications;
-using Passwarden.App.Network;
 using System.Windows.Threading;
-using RpcClient.Rpc.Notification;
 
 using Passwarden.App.AppServices;
 using Flurl.Http;

@@ -10,7 +10,6 @@ using MetroLog;
 using GalaSoft.MvvmLight.Ioc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using AuthenticatorApp.DataObjects;
 using Passwarden.App.Models;
 using RpcBase;
 

@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 
-using MetroLog;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers.DashBoard;
 using RpcClient.Rpc.Extended;
@@ -24,7 +23,6 @@ namespace Passwarden.App.ViewModels
 
     using RpcClientExtended.DataObjects;
 
-    using Windows.System;
 
     using ModalDialog = Passwarden.App.Views.ModalDialog;
     using System.Threading.Tasks;

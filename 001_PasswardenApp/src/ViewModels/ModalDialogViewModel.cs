@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using MetroLog;
 using Passwarden.App.Helpers;
 using System;
 using System.Security.Cryptography;

@@ -2,7 +2,6 @@ using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
 using RpcClient.Rpc.Notification;
 
-using MetroLog;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;

@@ -9,7 +9,6 @@ using Passwarden.App.AppServices;
 using Passwarden.App.Views;
 using Flurl.Http;
 
-using MetroLog;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;

@@ -17,7 +17,6 @@ using Polly;
 using Passwarden.App.Models;
 using Passwarden.App.AppServices;
 
-using MetroLog;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;

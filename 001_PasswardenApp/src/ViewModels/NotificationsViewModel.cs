@@ -6,13 +6,11 @@ using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
 using RpcClient.Rpc.Notification;
 using RpcClient.Rpc.Extended;
-using Passwarden.App.Collections;
 using Passwarden.App.Helpers;
 using Passwarden.App.Models;
 using Passwarden.App.AppServices;
 using Passwarden.App.Views;
 
-using MetroLog;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;

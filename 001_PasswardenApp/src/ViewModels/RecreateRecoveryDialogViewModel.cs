@@ -1,4 +1,3 @@
-using Fido;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
@@ -6,18 +5,14 @@ using Newtonsoft.Json;
 using NLog;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
-using Passwarden.App.Models.Server;
 using Passwarden.App.Models.Storage;
-using Passwarden.App.RpcMessages;
 using Passwarden.App.Views;
 using Polly;
-using RpcPasswarden;
 using System;
 using System.Net.Http;
 using System.Security;
 using System.Threading.Tasks;
 using System.Windows.Controls;
-using Passwarden.App.RpcMessages.UAM.RPC.RpcServer;
 using LiteDB;
 using System.Windows.Threading;
 

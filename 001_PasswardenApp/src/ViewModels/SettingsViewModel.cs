@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
-using Windows.ApplicationModel.DataTransfer;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Passwarden.App.AppServices;
@@ -12,7 +11,6 @@ using Passwarden.App.Helpers.DashBoard;
 using Passwarden.App.Models;
 using Passwarden.App.Views;
 using GalaSoft.MvvmLight.Messaging;
-using Passwarden.App.Views.ManageFamilies;
 
 namespace Passwarden.App.ViewModels
 {

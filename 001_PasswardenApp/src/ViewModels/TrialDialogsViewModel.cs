@@ -3,11 +3,9 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using MetroLog;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.Models;
-using RpcClient.Rpc.DataObjects.Purchase;
 
 namespace Passwarden.App.ViewModels
 {

@@ -6,12 +6,10 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using MetroLog;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.Models;
 using Passwarden.App.Views;
-using RpcClient.Rpc.DataObjects.Purchase;
 
 namespace Passwarden.App.ViewModels
 {

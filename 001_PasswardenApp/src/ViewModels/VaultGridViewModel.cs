@@ -9,7 +9,6 @@ namespace Passwarden.App.ViewModels
     using Passwarden.App.AppServices;
     using Passwarden.App.Helpers;
     using Passwarden.App.Models;
-    using Passwarden.App.Resources.Languages;
     using Passwarden.App.Views;
     using GalaSoft.MvvmLight;
     using RpcClientExtended.DataObjects;

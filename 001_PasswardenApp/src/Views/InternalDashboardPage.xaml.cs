@@ -12,9 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using GalaSoft.MvvmLight.Ioc;
-using MahApps.Metro.Controls;
-using Passwarden.App.ValueConverters;
-using UAM_WPF;
 
 namespace Passwarden.App.Views
 {

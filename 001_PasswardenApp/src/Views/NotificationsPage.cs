@@ -1,7 +1,6 @@
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.Models;
-using Passwarden.App.Resources;
 using Passwarden.App.ViewModels;
 using System;
 using System.Windows;

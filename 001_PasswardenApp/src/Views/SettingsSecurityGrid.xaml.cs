@@ -9,11 +9,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using WinForm = System.Windows.Forms;
-using Passwarden.Model.Rpc.Base;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
-using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 
 namespace Passwarden.App.Views
 {

@@ -1,5 +1,4 @@
 using Passwarden.App.AppServices;
-using Passwarden.App.Database;
 using Passwarden.App.Models;
 using Passwarden.App.ViewModels;
 using System.Threading.Tasks;

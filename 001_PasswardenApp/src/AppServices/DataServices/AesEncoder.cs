@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Passwarden.Encryptions;
 using RpcBase.Client;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,138 @@
+// Stand-in for the Windows Runtime security services the app calls. Random bytes, base64 and the
+// password vault (kept for the life of the process) are computed here; Windows Hello needs a
+// device, so it answers that it is not supported.
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using Windows.Foundation;
+using Windows.Storage.Streams;
+
+namespace Windows.Security.Cryptography
+{
+    public static class CryptographicBuffer
+    {
+        public static IBuffer GenerateRandom(uint length)
+        {
+            var bytes = new byte[length];
+            using (var random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(bytes);
+            }
+            return new Storage.Streams.Buffer(bytes);
+        }
+
+        public static string EncodeToBase64String(IBuffer buffer) =>
+            Convert.ToBase64String(((Storage.Streams.Buffer)buffer).Bytes);
+    }
+}
+
+namespace Windows.Security.Credentials
+{
+    public enum KeyCredentialStatus
+    {
+        Success,
+        UnknownError,
+        NotFound,
+        UserCanceled
+    }
+
+    public enum KeyCredentialCreationOption
+    {
+        ReplaceExisting
+    }
+
+    public sealed class KeyCredential
+    {
+        private readonly byte[] publicKey;
+
+        internal KeyCredential(byte[] publicKey)
+        {
+            this.publicKey = publicKey;
+        }
+
+        public IBuffer RetrievePublicKey() => new Storage.Streams.Buffer(publicKey);
+    }
+
+    public sealed class KeyCredentialRetrievalResult
+    {
+        internal KeyCredentialRetrievalResult(KeyCredentialStatus status)
+        {
+            Status = status;
+        }
+
+        public KeyCredentialStatus Status { get; }
+
+        public KeyCredential Credential { get; }
+    }
+
+    /// <summary>
+    /// No key credential device is present: nothing is supported, stored or created.
+    /// </summary>
+    public static class KeyCredentialManager
+    {
+        public static IAsyncOperation<bool> IsSupportedAsync() => AsyncOperation<bool>.FromResult(false);
+
+        public static IAsyncOperation<KeyCredentialRetrievalResult> OpenAsync(string name) =>
+            AsyncOperation<KeyCredentialRetrievalResult>.FromResult(new KeyCredentialRetrievalResult(KeyCredentialStatus.NotFound));
+
+        public static IAsyncOperation<KeyCredentialRetrievalResult> RequestCreateAsync(string name, KeyCredentialCreationOption option) =>
+            AsyncOperation<KeyCredentialRetrievalResult>.FromResult(new KeyCredentialRetrievalResult(KeyCredentialStatus.UnknownError));
+    }
+
+    public sealed class PasswordCredential
+    {
+        public PasswordCredential(string resource, string userName, string password)
+        {
+            Resource = resource;
+            UserName = userName;
+            Password = password;
+        }
+
+        public string Resource { get; }
+        public string UserName { get; }
+        public string Password { get; }
+    }
+
+    /// <summary>
+    /// Credentials are shared by every vault instance and last as long as the process.
+    /// </summary>
+    public sealed class PasswordVault
+    {
+        private static readonly Dictionary<(string, string), PasswordCredential> credentials =
+            new Dictionary<(string, string), PasswordCredential>();
+
+        public void Add(PasswordCredential credential)
+        {
+            lock (credentials)
+                credentials[(credential.Resource, credential.UserName)] = credential;
+        }
+
+        /// <summary>
+        /// Throws when the vault holds no credential for that resource and user.
+        /// </summary>
+        public PasswordCredential Retrieve(string resource, string userName)
+        {
+            lock (credentials)
+            {
+                if (credentials.TryGetValue((resource, userName), out var credential))
+                    return credential;
+            }
+            throw new KeyNotFoundException("Element not found.");
+        }
+    }
+}
+
+namespace Windows.Security.Credentials.UI
+{
+    public enum UserConsentVerificationResult
+    {
+        Verified,
+        DeviceNotPresent
+    }
+
+    public static class UserConsentVerifier
+    {
+        public static IAsyncOperation<UserConsentVerificationResult> RequestVerificationAsync(string message) =>
+            AsyncOperation<UserConsentVerificationResult>.FromResult(UserConsentVerificationResult.DeviceNotPresent);
+    }
+}

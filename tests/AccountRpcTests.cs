@@ -25,7 +25,7 @@ namespace Passwarden.Tests
         }
 
         private const string Login = "ann@example.org";
-        private const string Password = "correct horse";
+        internal const string Password = "correct horse";
 
         private readonly BackendServer server = new BackendServer();
         private readonly RpcService rpc;
@@ -42,22 +42,29 @@ namespace Passwarden.Tests
         {
             server.Start(LoopbackHttp.FreePort());
             ClientRpcModule.ClearHeadersCache();
-
-            var rotator = new RotatorImpl(new RestClientBaseUrlProvider(server.Url), new NoDecoder(), ("", "", ""));
-            rpc = new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                new RestClientDecorator(new RestClient(rotator), rotator), new RpcLibraryTests.Localizer());
+            rpc = new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()), ServerClient(server), new RpcLibraryTests.Localizer());
         }
 
         public void Dispose() => server.Dispose();
 
+        /// <summary>The REST client as App() joins it (rotator over the ServerUrl root, decorator), on the server.</summary>
+        internal static IRestClient ServerClient(BackendServer server)
+        {
+            var rotator = new RotatorImpl(new RestClientBaseUrlProvider(server.Url), new NoDecoder(), ("", "", ""));
+            return new RestClientDecorator(new RestClient(rotator), rotator);
+        }
+
+        /// <summary>Registers the login with Password and, unless told not to, confirms it with the mailed code.</summary>
+        internal static async Task Register(RpcService rpc, BackendServer server, string login, bool confirm = true)
+        {
+            await rpc.RegisterAccountAsync(login, Password, "Ann", "Lee", null, null, true, false);
+            if (confirm)
+                await rpc.ConfirmAccountRequet(login, server.Accounts.Mailed[(login, Mail.Confirmation)]);
+        }
+
         private string Mailed(Mail kind) => server.Accounts.Mailed[(Login, kind)];
 
-        private async Task Register(bool confirm = true)
-        {
-            await rpc.RegisterAccountAsync(Login, Password, "Ann", "Lee", null, null, true, false);
-            if (confirm)
-                await rpc.ConfirmAccountRequet(Login, Mailed(Mail.Confirmation));
-        }
+        private Task Register(bool confirm = true) => Register(rpc, server, Login, confirm);
 
         /// <summary>
         /// Password sign-in. RpcService keeps the token but sends it only after a one-time-code

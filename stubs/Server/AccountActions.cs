@@ -33,7 +33,7 @@ namespace Passwarden.Stubs.Server
                 ["recoveryaccountpasswordmailsend"] = r => WithAccount(r, "login", a => MailCode(a, Mail.Recovery)),
                 ["login_v2"] = Login,
                 ["fast_login"] = r => WithAccount(r, "login", a =>
-                    store.TakeCode(a, Mail.OneTimePassword, (string)r["one_time_password"]) ? LoginReply(store.Open(a)) : Reply(307, "wrong code")),
+                    store.TakeCode(a, Mail.OneTimePassword, (string)r["one_time_password"]) ? LoginReply(store.Open(a, r)) : Reply(307, "wrong code")),
                 ["refresh_token_login"] = r =>
                     store.Refresh((string)r["refresh_token"]) is Session s ? LoginReply(s) : Reply(503, "unknown refresh token"),
             };
@@ -111,7 +111,7 @@ namespace Passwarden.Stubs.Server
         {
             var account = store.Find((string)request["login"]);
             return account?.Password != null && account.Password == (string)request["password"]
-                ? LoginReply(store.Open(account))
+                ? LoginReply(store.Open(account, request))
                 : Reply(302, "wrong login or password");
         }
 

@@ -14,17 +14,35 @@ namespace Passwarden.Stubs.Server
 
     public class Account
     {
+        /// <summary>The user id the services API names accounts by (partners, family members).</summary>
+        public int Id { get; set; }
         public string Login { get; set; }
         /// <summary>Null for an account made by fast registration, which signs in by mailed code.</summary>
         public string Password { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
         public bool Confirmed { get; set; }
+        /// <summary>"free" until a test's own call to BackendServer.SetPlan sets another plan.</summary>
+        public string Plan { get; set; } = "free";
+        public DateTime PaidUntil { get; set; }
+        /// <summary>The devices that logged in, in the order of their first login.</summary>
+        public List<Device> Devices { get; } = new List<Device>();
+        /// <summary>The plans of the trials asked for; asking changes no plan.</summary>
+        public List<string> TrialRequests { get; } = new List<string>();
+        public List<Notification> Notifications { get; } = new List<Notification>();
+    }
+
+    public class Device
+    {
+        public string Id { get; set; }
+        public string Platform { get; set; }
+        public string Service { get; set; }
     }
 
     public class Session
     {
         public Account Account { get; set; }
+        public Device Device { get; set; }
         public string AccessToken { get; set; }
         public string RefreshToken { get; set; }
         public DateTime Expires { get; set; }
@@ -66,6 +84,7 @@ namespace Passwarden.Stubs.Server
             {
                 if (accounts.ContainsKey(account.Login))
                     return null;
+                account.Id = accounts.Count + 1;
                 accounts[account.Login] = account;
                 return account;
             }
@@ -85,11 +104,30 @@ namespace Passwarden.Stubs.Server
             code != null && ((ICollection<KeyValuePair<(string, Mail), string>>)Mailed)
                 .Remove(new KeyValuePair<(string, Mail), string>((account.Login, kind), code));
 
-        public Session Open(Account account)
+        /// <summary>
+        /// A login request's deviceid, platform and service name the device; a device logs in once
+        /// per service in the account's device list.
+        /// </summary>
+        public Session Open(Account account, JObject request)
+        {
+            var id = (string)request["deviceid"];
+            var service = (string)request["service"];
+            Device device;
+            lock (sync)
+            {
+                device = account.Devices.Find(d => d.Id == id && d.Service == service);
+                if (device == null)
+                    account.Devices.Add(device = new Device { Id = id, Platform = (string)request["platform"], Service = service });
+            }
+            return Open(account, device);
+        }
+
+        private Session Open(Account account, Device device)
         {
             var session = new Session
             {
                 Account = account,
+                Device = device,
                 AccessToken = Guid.NewGuid().ToString("N"),
                 RefreshToken = Guid.NewGuid().ToString("N"),
                 Expires = DateTime.UtcNow + AccessTokenLifetime
@@ -117,7 +155,7 @@ namespace Passwarden.Stubs.Server
                 if (refreshToken == null || !byRefreshToken.TryGetValue(refreshToken, out var old))
                     return null;
                 Close(old);
-                return Open(old.Account);
+                return Open(old.Account, old.Device);
             }
         }
 

@@ -1,8 +1,12 @@
 // Stand-in for the maker's backend: the HTTP listener and its routes, on the loopback address only.
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -12,15 +16,21 @@ namespace Passwarden.Stubs.Server
     /// <summary>
     /// Serves, under Url (the value for the app's ServerUrl setting): PUT /auth/api/v1 and
     /// PUT /sales/api/v1 (the "action" requests), GET /icons/api/v1/icon and /icons (no icons are
-    /// kept, so both answer with an empty object). Services (/api/v1), keychains (/kc/api/v1) and
-    /// the event stream (/sse) are not served yet.
+    /// kept, so both answer with an empty object), the services API under /api/v1 and /kc/api/v1
+    /// (the route table at the top of the client's RpcServiceExtended.cs) and the event stream
+    /// GET /sse?kc_uuid=. A services reply is {"data": ...}; a refused call gets its HTTP status
+    /// and {"response": status, "error": text}, 401 when the X-KS-ACCESS-TOKEN is missing, unknown
+    /// or expired.
     /// </summary>
     public sealed class BackendServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly AccountActions actions;
+        private readonly Routes routes = new Routes();
 
         public AccountStore Accounts { get; } = new AccountStore();
+        public DataStore Data { get; } = new DataStore();
+        public EventStream Events { get; } = new EventStream();
 
         /// <summary>http://&lt;loopback&gt;:&lt;port&gt;, without a trailing slash.</summary>
         public string Url { get; private set; }
@@ -28,6 +38,10 @@ namespace Passwarden.Stubs.Server
         public BackendServer()
         {
             actions = new AccountActions(Accounts);
+            new AccountApi(Data, Events, routes);
+            new KeychainApi(Data, Events, routes);
+            new ServicesApi(Data, Events, routes, Accounts);
+            new FamilyApi(Data, Events, routes, Accounts);
         }
 
         public void Start(int port)
@@ -38,9 +52,29 @@ namespace Passwarden.Stubs.Server
             Task.Run(Loop);
         }
 
-        public void Stop() => listener.Close();
+        public void Stop()
+        {
+            Events.Stop();
+            listener.Close();
+        }
 
         public void Dispose() => Stop();
+
+        /// <summary>
+        /// Puts the account (and the family it leads) on a plan paid until the given time, and
+        /// tells its streams with subscription.updated. Only tests and the operator call this.
+        /// </summary>
+        public void SetPlan(string login, string plan, DateTime paidUntil)
+        {
+            lock (Data)
+            {
+                var account = Accounts.Find(login) ?? throw new ArgumentException("no account " + login);
+                account.Plan = plan;
+                account.PaidUntil = paidUntil.ToUniversalTime();
+                var team = Data.Teams.FirstOrDefault(t => t.Master == account);
+                Events.Send(team == null ? new[] { account } : team.Members.Append(account), "subscription.updated", null);
+            }
+        }
 
         private async Task Loop()
         {
@@ -49,7 +83,8 @@ namespace Passwarden.Stubs.Server
                 HttpListenerContext context;
                 try { context = await listener.GetContextAsync(); }
                 catch { return; }
-                _ = Task.Run(() => Serve(context));
+                _ = Task.Factory.StartNew(() => Serve(context),
+                    context.Request.Url.AbsolutePath == "/sse" ? TaskCreationOptions.LongRunning : TaskCreationOptions.None);
             }
         }
 
@@ -59,11 +94,17 @@ namespace Passwarden.Stubs.Server
             JToken reply;
             try
             {
-                (status, reply) = Route(context.Request);
+                (status, reply) = Route(context);
+                if (reply == null)
+                    return;
+            }
+            catch (ApiError e)
+            {
+                (status, reply) = (e.Status, new JObject { ["response"] = e.Status, ["error"] = e.Message });
             }
             catch (Exception e)
             {
-                (status, reply) = (500, new JObject { ["error"] = e.Message });
+                (status, reply) = (500, new JObject { ["response"] = 500, ["error"] = e.Message });
             }
             var bytes = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
             context.Response.StatusCode = status;
@@ -72,8 +113,10 @@ namespace Passwarden.Stubs.Server
             context.Response.Close();
         }
 
-        private (int status, JToken reply) Route(HttpListenerRequest request)
+        /// <summary>A null reply means the response was served already (the event stream).</summary>
+        private (int status, JToken reply) Route(HttpListenerContext context)
         {
+            var request = context.Request;
             var path = request.Url.AbsolutePath.TrimEnd('/');
             var method = request.HttpMethod;
             var token = request.Headers["X-KS-ACCESS-TOKEN"] ?? request.Headers["X-KS-SESSION"];
@@ -82,13 +125,101 @@ namespace Passwarden.Stubs.Server
                 return answer;
             if (method == "GET" && (path == "/icons/api/v1/icon" || path == "/icons/api/v1/icons"))
                 return (200, new JObject());
-            return (404, new JObject { ["error"] = $"{method} {path} is not served" });
+            if (method == "GET" && path == "/sse")
+            {
+                var session = SessionOf(token);
+                var keychain = request.QueryString["kc_uuid"] ?? throw new ApiError(400, "kc_uuid is missing");
+                lock (Data)
+                    if (!Data.KeyChains.Any(k => k.Owner == session.Account && k.Uuid == keychain))
+                        throw new ApiError(404, "no keychain " + keychain);
+                Events.Serve(context, session);
+                return (200, null);
+            }
+            var handler = routes.Find(method, path, out var args) ?? throw new ApiError(404, $"{method} {path} is not served");
+            var call = new Call { Session = SessionOf(token), Args = args, Query = request.QueryString, Headers = request.Headers };
+            var body = ReadBody(request);
+            call.Body = body.Trim().Length == 0 ? new JObject() : JToken.Parse(body);
+            lock (Data)
+            {
+                var data = handler(call);
+                return (200, new JObject { ["data"] = data == null ? JValue.CreateNull() : JToken.FromObject(data) });
+            }
         }
+
+        private Session SessionOf(string token) =>
+            Accounts.ByAccessToken(token) ?? throw new ApiError(401, "unknown or expired access token");
 
         private static string ReadBody(HttpListenerRequest request)
         {
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
                 return reader.ReadToEnd();
         }
+    }
+
+    /// <summary>A refused services call: its HTTP status and text.</summary>
+    public class ApiError : Exception
+    {
+        public int Status { get; }
+
+        public ApiError(int status, string message) : base(message) => Status = status;
+    }
+
+    /// <summary>One services request: the caller's session, the JSON body, the path's * parts and the query.</summary>
+    public class Call
+    {
+        public Session Session;
+        public JToken Body;
+        public string[] Args;
+        public NameValueCollection Query, Headers;
+        public Account Me => Session.Account;
+    }
+
+    /// <summary>Services routes by verb and path; a * in a path stands for one segment, handed over in Call.Args.</summary>
+    public class Routes
+    {
+        private readonly List<(string method, Regex path, Func<Call, object> handler)> routes = new List<(string, Regex, Func<Call, object>)>();
+
+        public void Add(string method, string path, Func<Call, object> handler) =>
+            routes.Add((method, new Regex("^" + path.Replace("*", "([^/]+)") + "$"), handler));
+
+        public Func<Call, object> Find(string method, string path, out string[] args)
+        {
+            foreach (var (verb, pattern, handler) in routes)
+                if (verb == method && pattern.Match(path) is { Success: true } match)
+                {
+                    args = match.Groups.Cast<Group>().Skip(1).Select(g => Uri.UnescapeDataString(g.Value)).ToArray();
+                    return handler;
+                }
+            args = null;
+            return null;
+        }
+    }
+
+    /// <summary>What the services APIs share: the data, the events and the ways to refuse a call.</summary>
+    public abstract class Api
+    {
+        protected const string S = "/api/v1/", K = "/kc/api/v1/";
+        protected readonly DataStore data;
+        protected readonly EventStream events;
+
+        protected Api(DataStore data, EventStream events)
+        {
+            this.data = data;
+            this.events = events;
+        }
+
+        protected static ApiError Fail(int status, string message) => new ApiError(status, message);
+
+        protected static string Need(JToken body, string field) =>
+            body?[field]?.Type == JTokenType.String && (string)body[field] != "" ? (string)body[field] : throw Fail(400, field + " is missing");
+
+        protected static JArray List(JToken body) => body as JArray ?? throw Fail(400, "a list is expected");
+
+        /// <summary>One reply item per item sent, in the order sent; an item refused carries "errors".</summary>
+        protected static JArray Each(JToken body, Func<JToken, object> handle) => new JArray(List(body).Select(item =>
+        {
+            try { return JToken.FromObject(handle(item)); }
+            catch (ApiError e) { return new JObject { ["errors"] = new JArray(new JObject { ["code"] = e.Status, ["title"] = e.Message, ["long_desc"] = e.Message }) }; }
+        }));
     }
 }

@@ -1,0 +1,194 @@
+// Stand-in for the maker's backend: the data of the services API (keychains, key pairs, vaults, records,
+// invites, families, notifications), in memory, and the record templates and crypto params it ships in Data/.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Passwarden.Stubs.Server
+{
+    public class KeyChain
+    {
+        public Account Owner;
+        public string Uuid;
+        public int UsageType;
+        /// <summary>Revisions in the wire form: revision_uuid, replaced_uuid, client_salt, encrypted_key, enc/sign_key_pair.</summary>
+        public JObject Current;
+        public List<JObject> Old = new List<JObject>();
+        public string UsedRevision;
+    }
+
+    public class KeyPair
+    {
+        public Account Owner;
+        /// <summary>The wire form: keypair_uuid, keychain_uuid, keychain_revision_uuid, client_salt, ... type_id.</summary>
+        public JObject Json;
+        public string Uuid => (string)Json["keypair_uuid"];
+    }
+
+    /// <summary>One account's way into a vault: the vault key encrypted for one of its key pairs.</summary>
+    public class Access
+    {
+        public Account Account;
+        public string KeyPair, Key, Metadata;
+        public ulong Mask;
+    }
+
+    public class Record
+    {
+        public string Uuid, Payload;
+        public int Removed;
+        public ulong Revision;
+        public long Created, Updated;
+    }
+
+    public class Invite
+    {
+        public Vault Vault;
+        public Account From;
+        public int Id, Status, Sent;
+        public string Email, Token, Key, KeyPair;
+        public ulong Mask;
+        public long Updated;
+    }
+
+    public class Vault
+    {
+        public string Uuid, Name;
+        public Account Owner;
+        public bool Personal;
+        public int Removed;
+        public ulong Revision;
+        public long Created, Updated;
+        public List<Access> Access = new List<Access>();
+        public List<Record> Records = new List<Record>();
+        public List<Invite> Invites = new List<Invite>();
+        public IEnumerable<Account> Members => Access.Select(a => a.Account).Distinct();
+    }
+
+    public class Team
+    {
+        public Account Master;
+        public List<Account> Members = new List<Account>();
+        public List<(string Uuid, string Email)> Invites = new List<(string, string)>();
+    }
+
+    public class Notification
+    {
+        public int Id;
+        public string Type;
+        public JObject Data;
+        public bool Processed;
+    }
+
+    /// <summary>The release the update check compares with; a test's call may set one.</summary>
+    public class Release
+    {
+        public string Version, Url, WhatsNew, FileHash;
+    }
+
+    /// <summary>
+    /// Every object the services API keeps. Callers hold the lock on this object. Permission bits
+    /// of a vault access (the app's PermissionVaultType): 1 record create, 2 record view, 4 record
+    /// trash/restore, 8 record delete, 16 record edit, 32 vault edit, 64 vault trash/restore,
+    /// 128 vault delete, 256 invite, 512 change permissions, 1024 remove partners; 2047 = owner.
+    /// </summary>
+    public class DataStore
+    {
+        public const ulong RecordCreate = 1, RecordView = 2, RecordTrash = 4, RecordDelete = 8, RecordEdit = 16, VaultEdit = 32,
+            VaultTrash = 64, VaultDelete = 128, VaultInvite = 256, ChangePermission = 512, RemovePartner = 1024, Owner = 2047;
+
+        private ulong revision;
+        private int ids;
+
+        public List<KeyChain> KeyChains { get; } = new List<KeyChain>();
+        public List<KeyPair> KeyPairs { get; } = new List<KeyPair>();
+        public Dictionary<string, Vault> Vaults { get; } = new Dictionary<string, Vault>();
+        public List<Team> Teams { get; } = new List<Team>();
+        public Release Release { get; set; }
+
+        /// <summary>Data/ui-types.json: {"version", "record_types": [templates]}, template id = RecordInnerType number.</summary>
+        public JObject UiTypes { get; } = Load("ui-types.json");
+        /// <summary>Data/crypto-params.json, handed to the app's crypto module as it is.</summary>
+        public JObject CryptoParams { get; } = Load("crypto-params.json");
+
+        public int FreeDevicesLimit { get; set; } = 2;
+        public int FreeImportLimit { get; set; } = 100;
+        public int PaidImportLimit { get; set; } = 100000;
+
+        private static JObject Load(string name) =>
+            JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name)));
+
+        /// <summary>Every change takes the next revision id, so revision ids only grow.</summary>
+        public ulong NextRevision() => ++revision;
+
+        public int NextId() => ++ids;
+
+        public static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+        public Team TeamOf(Account account) => Teams.FirstOrDefault(t => t.Master == account || t.Members.Contains(account));
+
+        /// <summary>A family member holds the plan of the family's admin.</summary>
+        public Account PlanHolder(Account account) => TeamOf(account)?.Master ?? account;
+
+        public bool IsPaid(Account account)
+        {
+            var holder = PlanHolder(account);
+            return holder.Plan != "free" && holder.PaidUntil > DateTime.UtcNow;
+        }
+
+        /// <summary>Free accounts hold one vault of their own (the personal one); paid ones any number.</summary>
+        public bool CanCreateVault(Account account) =>
+            IsPaid(account) || !Vaults.Values.Any(v => v.Owner == account);
+
+        /// <summary>The newest normal (type 1) key pair: the one vaults are shared to.</summary>
+        public KeyPair CurrentKeyPair(Account account) =>
+            KeyPairs.LastOrDefault(k => k.Owner == account && (int?)k.Json["type_id"] != 2);
+
+        public Vault VaultOrNull(string uuid) => uuid != null && Vaults.TryGetValue(uuid, out var vault) ? vault : null;
+
+        public JObject VaultJson(Vault vault, Account account, bool withRecords = false, string keyPair = null)
+        {
+            var access = vault.Access.FirstOrDefault(a => a.Account == account && (keyPair == null || a.KeyPair == keyPair));
+            return JObject.FromObject(new
+            {
+                vault_uuid = vault.Uuid,
+                name = vault.Name,
+                account_vault = access == null ? null : new
+                {
+                    encrypted_key = access.Key, keypair_uuid = access.KeyPair, permission_mask = access.Mask, client_metadata = access.Metadata
+                },
+                partners = vault.Members.Select(m => new { id = m.Id, username = m.Login, permission_mask = vault.Access.First(a => a.Account == m).Mask }),
+                permission_mask = access?.Mask ?? 0,
+                removed = vault.Removed,
+                revision_id = vault.Revision,
+                created_at = vault.Created,
+                updated_at = vault.Updated,
+                is_personal = vault.Personal && vault.Owner == account,
+                records = withRecords ? vault.Records.Select(r => RecordJson(vault, r)) : null
+            });
+        }
+
+        public static JObject RecordJson(Vault vault, Record record) => JObject.FromObject(new
+        {
+            record_uuid = record.Uuid,
+            vault_uuid = vault.Uuid,
+            payload = record.Payload,
+            revision_id = record.Revision,
+            created_at = record.Created,
+            updated_at = record.Updated,
+            removed = record.Removed
+        });
+
+        public static JObject InviteJson(Invite invite) => JObject.FromObject(new
+        {
+            id = invite.Id,
+            invitee_email = invite.Email,
+            permission_mask = invite.Mask,
+            invite_status_id = invite.Status,
+            send_counter = invite.Sent,
+            updated_at = invite.Updated
+        });
+    }
+}

@@ -74,7 +74,7 @@ namespace Passwarden.Stubs.Server
                 plan = holder.Plan,
                 trial = false,
                 trial_expiration = 0,
-                has_teams_invites = data.Teams.Any(t => t.Invites.Any(i => string.Equals(i.Email, me.Login, StringComparison.OrdinalIgnoreCase))),
+                has_teams_invites = data.Teams.Any(t => t.Invites.Any(i => SameEmail(i.Email, me.Login))),
                 show_trial_purchases = !paid && me.TrialRequests.Count == 0,
                 login_device_number = me.Devices.IndexOf(c.Session.Device) + 1,
                 free_devices_limit = data.FreeDevicesLimit,

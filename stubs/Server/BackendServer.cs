@@ -210,6 +210,9 @@ namespace Passwarden.Stubs.Server
 
         protected static ApiError Fail(int status, string message) => new ApiError(status, message);
 
+        /// <summary>Logins are emails, compared without case.</summary>
+        protected static bool SameEmail(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
         protected static string Need(JToken body, string field) =>
             body?[field]?.Type == JTokenType.String && (string)body[field] != "" ? (string)body[field] : throw Fail(400, field + " is missing");
 

@@ -82,7 +82,7 @@ namespace Passwarden.Stubs.Server
         /// <summary>The partners of the admin's vaults who are neither in the family nor invited.</summary>
         private object Recommended(Team team) => data.Vaults.Values.Where(v => v.Members.Contains(team.Master))
             .SelectMany(v => v.Members).Distinct()
-            .Where(a => a != team.Master && !team.Members.Contains(a) && !team.Invites.Any(i => KeychainApi.Is(a, i.Email)))
+            .Where(a => a != team.Master && !team.Members.Contains(a) && !team.Invites.Any(i => SameEmail(a.Login, i.Email)))
             .Select(a => new { username = a.Login });
 
         private object Invite(Call c)
@@ -97,8 +97,8 @@ namespace Passwarden.Stubs.Server
             foreach (var email in ((c.Body["emails"] as JArray) ?? throw Fail(400, "emails is missing")).Select(e => (string)e))
             {
                 var account = accounts.Find(email);
-                if (email == null || !email.Contains("@") || KeychainApi.Is(c.Me, email) || account != null && data.TeamOf(account) != null
-                    || team.Invites.Any(i => string.Equals(i.Email, email, StringComparison.OrdinalIgnoreCase)))
+                if (email == null || !email.Contains("@") || SameEmail(c.Me.Login, email) || account != null && data.TeamOf(account) != null
+                    || team.Invites.Any(i => SameEmail(i.Email, email)))
                 {
                     replies[email ?? ""] = new JObject { ["code"] = 1035 };
                     continue;
@@ -114,7 +114,7 @@ namespace Passwarden.Stubs.Server
         /// <summary>The invited account accepts (joins; not while in a family) or declines.</summary>
         private object Answer(Call c, bool accept)
         {
-            var team = data.Teams.FirstOrDefault(t => t.Invites.Any(i => i.Uuid == c.Args[0] && KeychainApi.Is(c.Me, i.Email)))
+            var team = data.Teams.FirstOrDefault(t => t.Invites.Any(i => i.Uuid == c.Args[0] && SameEmail(c.Me.Login, i.Email)))
                 ?? throw Fail(404, "no family invite " + c.Args[0]);
             if (accept && data.TeamOf(c.Me) != null)
                 throw Fail(409, "already in a family");

@@ -19,7 +19,7 @@ namespace Passwarden.Stubs.Server
             {
                 var keychain = Mine(c, c.Args[0]);
                 var revision = Need(c.Body, "revision_uuid");
-                keychain.UsedRevision = Revisions(keychain).Any(r => (string)r["revision_uuid"] == revision)
+                keychain.UsedRevision = keychain.Old.Append(keychain.Current).Any(r => (string)r["revision_uuid"] == revision)
                     ? revision : throw Fail(404, "no revision " + revision);
                 return true;
             });
@@ -85,7 +85,7 @@ namespace Passwarden.Stubs.Server
             keyPair.Json.Merge(KeyFields(c.Body));
             keyPair.Json["type_id"] = (int?)c.Body["type_id"] ?? 1;
             data.KeyPairs.Add(keyPair);
-            foreach (var invite in data.Vaults.Values.SelectMany(v => v.Invites).Where(i => i.Status == 1 && Is(c.Me, i.Email)).ToList())
+            foreach (var invite in data.Vaults.Values.SelectMany(v => v.Invites).Where(i => i.Status == 1 && SameEmail(c.Me.Login, i.Email)).ToList())
             {
                 invite.Status = 2;
                 events.Send(invite.From, "invite.updated", new { invite_id = invite.Id, vault_uuid = invite.Vault.Uuid });
@@ -104,8 +104,6 @@ namespace Passwarden.Stubs.Server
             events.Send(c.Me, "keypair.updated", new { keypair_uuid = keyPair.Uuid }, c.Session);
             return keyPair.Json;
         }
-
-        public static bool Is(Account account, string email) => string.Equals(account.Login, email, System.StringComparison.OrdinalIgnoreCase);
 
         private KeyChain Mine(Call c, string uuid) =>
             data.KeyChains.FirstOrDefault(k => k.Uuid == uuid && k.Owner == c.Me) ?? throw Fail(404, "no keychain " + uuid);
@@ -135,7 +133,5 @@ namespace Passwarden.Stubs.Server
             ["current_key_pair"] = keychain.Current,
             ["old_key_pairs"] = new JArray(keychain.Old)
         };
-
-        private static System.Collections.Generic.IEnumerable<JObject> Revisions(KeyChain keychain) => keychain.Old.Append(keychain.Current);
     }
 }

@@ -191,7 +191,7 @@ namespace Passwarden.Stubs.Server
             var vault = Vault(c, c.Args[0], DataStore.VaultInvite);
             var invite = vault.Invites.FirstOrDefault(i => i.Id == (int?)c.Body["invite_id"]) ?? throw Fail(404, "no invite " + c.Body["invite_id"]);
             var keyPair = (string)c.Body["keypair_id"];
-            if (invite.Status == 1 || !Invitee(invite).Any(a => data.KeyPairs.Any(k => k.Owner == a && k.Uuid == keyPair)))
+            if (!Invitee(invite).Any(a => data.KeyPairs.Any(k => k.Owner == a && k.Uuid == keyPair)))
                 throw Fail(409, "keypair_id is not a key pair of the invitee");
             invite.Key = Need(c.Body, "encrypted_key");
             invite.KeyPair = keyPair;
@@ -295,7 +295,7 @@ namespace Passwarden.Stubs.Server
             var email = Need(item, "invitee_email");
             if (!email.Contains("@"))
                 throw Fail(400, "invitee_email is not an email address");
-            if (vault.Members.Any(m => KeychainApi.Is(m, email)) || vault.Invites.Any(i => string.Equals(i.Email, email, System.StringComparison.OrdinalIgnoreCase)))
+            if (vault.Members.Any(m => SameEmail(m.Login, email)) || vault.Invites.Any(i => SameEmail(i.Email, email)))
                 throw Fail(1022, email + " is invited already");
             var invitee = accounts.Find(email);
             var invite = new Invite
@@ -337,7 +337,7 @@ namespace Passwarden.Stubs.Server
         private object Answer(Call c, bool confirm)
         {
             var token = Need(c.Body, "token");
-            var invite = data.Vaults.Values.SelectMany(v => v.Invites).FirstOrDefault(i => i.Token == token && KeychainApi.Is(c.Me, i.Email))
+            var invite = data.Vaults.Values.SelectMany(v => v.Invites).FirstOrDefault(i => i.Token == token && SameEmail(c.Me.Login, i.Email))
                 ?? throw Fail(404, "no invite with this token");
             var vault = invite.Vault;
             if (confirm && invite.Status != 3)

@@ -3,8 +3,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Passwarden.App.Helpers;
-using Passwarden.App.Models.Dialogs;
-using Passwarden.App.Models.Storage;
+using static Passwarden.App.Models.Storage;
 using Passwarden.App.ViewModels;
 using RpcBase.Client;
 using RpcClient.DataObjects;
@@ -29,7 +28,6 @@ using UAM_WPF.Models;
 using Windows.Security.Credentials;
 using Windows.Security.Cryptography;
 using Windows.Storage.Streams;
-using DialogType = Passwarden.App.Models.Dialogs.DialogType;
 
 namespace Passwarden.App.AppServices
 {
@@ -1026,7 +1024,7 @@ namespace Passwarden.App.AppServices
                     return null;
                 }, token);
                 AccountStatus = result ?? throw new InvalidOperationException("Account status isn't received");
-                IsTeamSubscription = AccountStatus.TeamMemberType != TeamMemberType.Invalid;
+                IsTeamSubscription = AccountStatus.TeamMemberType != 0;
                 switch (result.Plan)
                 {
                     case "free":

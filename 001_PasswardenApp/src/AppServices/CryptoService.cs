@@ -1306,14 +1306,14 @@ namespace Passwarden.App.AppServices
         public async Task<string> GetShareVaultKey(string vaultUUID, string pubkey)
         {
             var vaultKey = _cryptoModule.shareVault(new VaultUUID_t(vaultUUID), new PubKey_t(pubkey));
-            if (vaultKey.status != StatusCode.ok)
-            {
-                throw new CryptoException("Share exception", vaultKey.status);
-            }
             if (vaultKey.status == StatusCode.service_keychain_not_found)
             {
                 await UpdateServiceKeyChain();
                 return await GetShareVaultKey(vaultUUID, pubkey);
+            }
+            if (vaultKey.status != StatusCode.ok)
+            {
+                throw new CryptoException("Share exception", vaultKey.status);
             }
             return vaultKey.output.@get();
         }

@@ -36,9 +36,9 @@ namespace Passwarden.App.AppServices
         Task<bool> LeaveFamily();
 
         /// <summary>
-        /// Returns one tuple per email. MemberId is nullable, so an entry can carry no id; check
-        /// HasValue before use.
+        /// Returns one tuple per email with the server's code for it. The code is nullable, so an
+        /// entry can carry none; check HasValue before use.
         /// </summary>
-        Task<(string Email, int? MemberId)[]> InviteNewMembers(string[] emails);
+        Task<(string email, int? code)[]> InviteNewMembers(string[] emails);
     }
 }

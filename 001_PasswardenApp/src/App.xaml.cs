@@ -10,6 +10,7 @@ using RpcBase.Client;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
 using RpcClient.Rpc.RequestBuilding;
+using RpcClientExtended.Stores;
 using System;
 using System.Diagnostics;
 using System.Net;
@@ -121,6 +122,9 @@ namespace Passwarden.App
             }
             SimpleIoc.Default.Register<ICountersService, CountersService>();
             SimpleIoc.Default.Register<RateUsService>();
+            SimpleIoc.Default.Register<IGuestAccountHelper, GuestAccountHelperSA>();
+            SimpleIoc.Default.Register<RpcIdentityStore>();
+            SimpleIoc.Default.Register<MemoryService>(true);
 
             ClientRpcModule.AppSecret = "YOUR_APP_SECRET";
 

@@ -1,0 +1,44 @@
+using System;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using MetroLog;
+using RpcClient.Rpc.Extended;
+
+namespace Passwarden.App.AppServices
+{
+    /// <summary>
+    /// Asks the server whether a release newer than this executable's file version is out.
+    /// </summary>
+    public class UpdateService : IUpdateService
+    {
+        private static ILogger Logger => LogManagerFactory.DefaultLogManager.GetLogger<UpdateService>();
+        private readonly IRpcServiceExtended rpcService;
+
+        public FileVersionInfo AppVersion { get; } = FileVersionInfo.GetVersionInfo(typeof(UpdateService).Assembly.Location);
+
+        public UpdateService(IRpcServiceExtended rpcService)
+        {
+            this.rpcService = rpcService;
+        }
+
+        /// <summary>
+        /// False when no update is out or the server can't be asked: the shell calls this in a
+        /// finally block, where a failure must not replace the sign-in's own.
+        /// </summary>
+        public async Task<bool> CheckIsUpdateExist()
+        {
+            try
+            {
+                var info = await rpcService.CheckForUpdate(AppVersion.FileVersion);
+                if (info?.UpdateAvailable == true)
+                    Logger.Info($"Update {info.UpdateVersion} is out: {info.UpdateUrl}");
+                return info?.UpdateAvailable == true;
+            }
+            catch (Exception ex)
+            {
+                Logger.Warn("Update check failed", ex);
+                return false;
+            }
+        }
+    }
+}

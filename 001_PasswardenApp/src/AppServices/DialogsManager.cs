@@ -413,7 +413,7 @@ namespace Passwarden.App.AppServices
                 // The state is set even when the user is not on the free plan and no dialog is
                 // shown, which blocks later dialogs until something resets it.
                 CurrentOpenedDialog = DialogType.SubscriptionEnded;
-                if (accountService.CurrentUserSubscriptionType == SubscriptionProductType.Free)
+                if (accountService.CurrentUserSubscriptionType == SubscriptionType.FreeUser)
                 {
                     var dialog = new SubscriptionEndendDialog();
                     await dialog.ShowAsync();
@@ -493,7 +493,7 @@ namespace Passwarden.App.AppServices
         {
             if (accountService.IsWaitingForMaster == false)
             {
-                if (accountService.CurrentUserSubscriptionType == SubscriptionProductType.Free)
+                if (accountService.CurrentUserSubscriptionType == SubscriptionType.FreeUser)
                 {
                     if (accountService.DevicesOverflow)
                     {

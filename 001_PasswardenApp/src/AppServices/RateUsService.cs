@@ -123,7 +123,7 @@ namespace Passwarden.App.AppServices
                 string issueButtonText = "RATE_US_MODAL_ISSUE_BUTTON".GetLocalizedString();
 
 
-                var dialog = new ModalDialog(title, text, rateButtonText, true, issueButtonText, imageUrl: "pack://application:,,,/Passwarden.App;component/Resources/rate_us_title.png");
+                var dialog = new ModalDialog(title, text, rateButtonText, true, issueButtonText, pathToDialogImage: "pack://application:,,,/Passwarden.App;component/Resources/rate_us_title.png");
 
                 await dialog.ShowAsync();
 

@@ -1,0 +1,70 @@
+using System;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
+using Passwarden.App.AppServices;
+using Passwarden.Stubs.Server;
+using RpcClient.Rpc;
+using RpcClient.Rpc.Extended;
+using RpcClient.Rpc.RequestBuilding;
+using Xunit;
+
+namespace Passwarden.Tests
+{
+    /// <summary>
+    /// The app's account-side services, registered in SimpleIoc as App() registers them, against
+    /// the server stand-in reached through the ServerUrl root. IRpcServiceExtended is the plain
+    /// RpcServiceExtended here: App()'s RpcServiceDecorator stays out of the build while the
+    /// services it waits for (CryptoService and what it takes) do.
+    /// </summary>
+    public class AccountSideTests : IDisposable
+    {
+        private readonly BackendServer server = new BackendServer();
+
+        public AccountSideTests()
+        {
+            server.Start(LoopbackHttp.FreePort());
+            ClientRpcModule.ClearHeadersCache();
+            SimpleIoc.Default.Reset();
+            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceExtended(
+                new RequestBuilder(new RpcLibraryTests.InfoProvider()), AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()));
+            SimpleIoc.Default.Register<IUpdateService, UpdateService>();
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            SimpleIoc.Default.Reset();
+        }
+
+        private async Task SignIn(string login)
+        {
+            var rpc = (RpcServiceExtended)SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            await AccountRpcTests.Register(rpc, server, login);
+            await rpc.LoginPlainAsync(login, AccountRpcTests.Password);
+        }
+
+        [Fact]
+        public async Task The_update_check_finds_a_release_newer_than_the_running_file_version_and_not_the_same_one()
+        {
+            await SignIn("ann@example.org");
+            var updates = SimpleIoc.Default.GetInstance<IUpdateService>();
+            var running = Version.Parse(updates.AppVersion.FileVersion);
+
+            server.Data.Release = new Release { Version = new Version(running.Major, running.Minor + 1).ToString(), Url = "http://localhost/setup.exe" };
+            Assert.True(await updates.CheckIsUpdateExist());
+            server.Data.Release.Version = running.ToString();
+            Assert.False(await updates.CheckIsUpdateExist());
+        }
+
+        [Fact]
+        public async Task An_update_check_that_cannot_reach_the_server_answers_no_update()
+        {
+            // The shell runs the check in a finally block: a failure must not replace the sign-in's.
+            await SignIn("ann@example.org");
+            server.Data.Release = new Release { Version = "999.0", Url = "http://localhost/setup.exe" };
+            server.Stop();
+
+            Assert.False(await SimpleIoc.Default.GetInstance<IUpdateService>().CheckIsUpdateExist());
+        }
+    }
+}

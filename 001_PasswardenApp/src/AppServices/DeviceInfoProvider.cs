@@ -10,6 +10,7 @@ using System.IO;
 using System.Management;
 using Windows.Storage.Streams;
 using System.Security.Cryptography;
+using Crc32 = Force.Crc32.Crc32Algorithm;
 
 namespace Passwarden.App.AppServices
 {

@@ -13,9 +13,9 @@ namespace Passwarden.App.Converters
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Each row is visible for exactly one type: None shows info, Invite shows invite,
+            // Each row is visible for exactly one type: Info shows info, Invite shows invite,
             // Share shows share; the other pairs collapse.
-            if ((NotificationType)values[0] == NotificationType.None && values[1].ToString() == "InfoBtns")
+            if ((NotificationType)values[0] == NotificationType.Info && values[1].ToString() == "InfoBtns")
             {
                 return Visibility.Visible;
             }
@@ -27,7 +27,7 @@ namespace Passwarden.App.Converters
             {
                 return Visibility.Collapsed;
             }
-            else if ((NotificationType)values[0] == NotificationType.None && values[1].ToString() == "InviteBtns")
+            else if ((NotificationType)values[0] == NotificationType.Info && values[1].ToString() == "InviteBtns")
             {
                 return Visibility.Collapsed;
             }
@@ -43,7 +43,7 @@ namespace Passwarden.App.Converters
             {
                 return Visibility.Visible;
             }
-            else if ((NotificationType)values[0] == NotificationType.None && values[1].ToString() == "ShareBtns")
+            else if ((NotificationType)values[0] == NotificationType.Info && values[1].ToString() == "ShareBtns")
             {
                 return Visibility.Collapsed;
             }

@@ -10,7 +10,7 @@ namespace Passwarden.App.Converters
     internal class TrialConvertor : IValueConverter
     {
 
-        private AccountStatus accountStatus;
+        private AccountStatusData accountStatus;
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Microsoft.Web.WebView2.Core;
 using Passwarden.App.AppServices;
-using Passwarden.App.Views;
 
 namespace Passwarden.App.Helpers
 {

@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight.Views;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.ViewModels;
 using CommonServiceLocator;
-using Passwarden.App.Views;
 using Passwarden.App.Helpers;
 
 namespace Passwarden.App.Models

@@ -1,6 +1,5 @@
 using System;
 using GalaSoft.MvvmLight;
-using Passwarden.App.Views;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.ViewModels;

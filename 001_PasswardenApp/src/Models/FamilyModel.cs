@@ -6,7 +6,6 @@ using CommonServiceLocator;
 using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Passwarden.App.Views;
 using Passwarden.App.Helpers;
 using RpcClientExtended.DataObjects;
 using Newtonsoft.Json.Linq;

@@ -48,11 +48,11 @@ namespace Passwarden.App.Models
         {
             // With no callback the result is null, which counts as a failure.
             bool? result = validationCallback?.Invoke(input);
-            if (forseValidate || ValidationStatus != ValidationStatus.Waiting)
+            if (forseValidate || ValidationStatus != ValidationStatus.NotChanged)
             {
-                ValidationStatus = (result.HasValue && result.Value) ? ValidationStatus.Valid : ValidationStatus.NotValid;
+                ValidationStatus = (result.HasValue && result.Value) ? ValidationStatus.Valid : ValidationStatus.Invalid;
             }
-            else if (ValidationStatus == ValidationStatus.Waiting && result.HasValue && result.Value)
+            else if (ValidationStatus == ValidationStatus.NotChanged && result.HasValue && result.Value)
             {
                 ValidationStatus = ValidationStatus.Valid;
             }

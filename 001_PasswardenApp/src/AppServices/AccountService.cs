@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Passwarden.App.Helpers;
 using Passwarden.App.Models.Dialogs;
-using Passwarden.App.Models.Storage;
+using static Passwarden.App.Models.Storage;
 using Passwarden.App.ViewModels;
 using RpcBase.Client;
 using RpcClient.DataObjects;

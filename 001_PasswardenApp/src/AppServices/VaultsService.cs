@@ -255,7 +255,7 @@ namespace Passwarden.App.AppServices
                 Vault = newVault,
                 CreatedDate = rpcV.CreatedDateTime,
                 UpdatedDate = rpcV.UpdatedDateTime,
-                SyncStatus = rpcV.IsSynced ? SyncStatus.Synced : SyncStatus.NotSynced
+                SyncStatus = rpcV.IsSynced ? SyncStatus.Good : SyncStatus.Bad
             };
             newVault.SelfInternalItem.ViewModel = new VaultGridViewModel(newVault.SelfInternalItem, new User { AccessType = newVault.AccessType, Email = accountService.Login });
             // Removed 0 opens the vault in the edit grid. Any other value that reaches this point
@@ -1069,7 +1069,7 @@ namespace Passwarden.App.AppServices
         /// </summary>
         public async Task ConnectSharedVault(int userInviteID, AccessType accessType, Vault vault) //Share completion
         {
-            if(accessType != AccessType.Owner)
+            if(accessType != AccessType.OWNER)
             {
               var result = await rpcServiceExtended.ChangePermissionForInvite(userInviteID.ToString(), PermissionMaskHelper.GetPermissionMaskFromAccessType(accessType), vault.VaultUUID);
               if (!result.Success)
@@ -1130,7 +1130,7 @@ namespace Passwarden.App.AppServices
             await rpcServiceExtended.ChangePermissionToUserFromVault(vault.RpcVault, user.UserInviteID, PermissionMaskHelper.GetPermissionMaskFromAccessType(user.AccessType));
             // When the current user is changed to Owner of a vault that has a record option, that
             // option is removed.
-            if(user.Email == accountService.Login && RecordTypeHelper.VaultRecordOptions.Any(i => i.Value.CompareTo(vault.VaultUUID) == 0) && user.AccessType == AccessType.Owner)
+            if(user.Email == accountService.Login && RecordTypeHelper.VaultRecordOptions.Any(i => i.Value.CompareTo(vault.VaultUUID) == 0) && user.AccessType == AccessType.OWNER)
             {
                 RecordTypeHelper.RemoveInternalVaultRecordOption(vault.VaultUUID);
             }

@@ -4,7 +4,7 @@ using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.Helpers.DashBoard;
 using Passwarden.App.Models;
-using Passwarden.App.Models.Storage;
+using static Passwarden.App.Models.Storage;
 using Passwarden.App.ViewModels;
 using Passwarden.App.Views;
 using RpcClientExtended.DataObjects;
@@ -588,7 +588,7 @@ namespace Passwarden.App.Controls
             try
             {
                 var accountService = SimpleIoc.Default.GetInstance<AccountService>();
-                HasUserSubscription = accountService.CurrentUserSubscriptionType != SubscriptionType.BASIC;
+                HasUserSubscription = accountService.CurrentUserSubscriptionType != SubscriptionType.FreeUser;
                 IsAllItemsSelected = false;
                 // Runs once per load cycle; Unloaded clears isLoaded. It is skipped while the app
                 // is locked, and the next Loaded after unlocking does the setup.
@@ -830,7 +830,7 @@ namespace Passwarden.App.Controls
         private void AccountStatusChanged()
         {
             var accountService = SimpleIoc.Default.GetInstance<AccountService>();
-            HasUserSubscription = accountService.CurrentUserSubscriptionType != SubscriptionType.BASIC;
+            HasUserSubscription = accountService.CurrentUserSubscriptionType != SubscriptionType.FreeUser;
         }
 
         /// <summary>
@@ -844,7 +844,7 @@ namespace Passwarden.App.Controls
                 var collectionViewSource = (CollectionViewSource)this.Resources["InternalNavigationListsData"];
                 ((ListCollectionView)collectionViewSource.View).SortDescriptions.Clear();
 
-                if (this.SortType == SortType.Alphabetical)
+                if (this.SortType == SortType.ContentTypeAndTitle)
                 {
                     ((ListCollectionView)collectionViewSource.View).SortDescriptions.Add(new SortDescription("Title", ListSortDirection.Ascending));
                 }
@@ -980,7 +980,7 @@ namespace Passwarden.App.Controls
                                     var accountService = SimpleIoc.Default.GetInstance<AccountService>();
                                     if (!Account.IsGuestAccount)
                                     {
-                                        var canShow = (accountService.CurrentUserSubscriptionType == SubscriptionType.BASIC);
+                                        var canShow = (accountService.CurrentUserSubscriptionType == SubscriptionType.FreeUser);
                                         if (canShow)
                                         {
                                             var dialogsManager = SimpleIoc.Default.GetInstance<DialogsManager>();

@@ -25,7 +25,7 @@ namespace Passwarden.App.Helpers
 				RecordType = recordType,
 				ProblemIconSource = dashBoard.GetIconForProblem(recordType.RecordUUID),
 				Vault = vault,
-				SyncStatus = recordType.IsSynced ? SyncStatus.Synced : SyncStatus.NotSynced
+				SyncStatus = recordType.IsSynced ? SyncStatus.Good : SyncStatus.Bad
 			};
 		}
 	}

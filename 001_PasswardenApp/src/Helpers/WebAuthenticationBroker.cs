@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.Web.WebView2.Core;
 using Passwarden.App.AppServices;
-using Passwarden.App.Services;
 using Passwarden.App.Views;
 
 namespace Passwarden.App.Helpers
@@ -49,7 +48,7 @@ namespace Passwarden.App.Helpers
 
             if (webViewWindow?.DialogResult != null)
             {
-                responseStatus = webViewWindow.ResultObject.Result.Value ? WebAuthenticationStatus.Success : WebAuthenticationStatus.UserCancel;
+                responseStatus = webViewWindow.ResultObject.Result.Value ? WebAuthenticationStatus.Success : WebAuthenticationStatus.Canceled;
             }
             else
             {

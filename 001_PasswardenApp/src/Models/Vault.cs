@@ -189,7 +189,7 @@ namespace Passwarden.App.Models
 				//Vault Shared icon on the right side on External Panel
 				string themeSuffix = "";
 				// The Light icon variant is used only for the selected item under the light theme.
-				if (SelfExternalItem != null && externalNavigationViewModel.VaultsItem.SelectedVault.Equals(SelfExternalItem) && themeService.Theme == AppTheme.Light)
+				if (SelfExternalItem != null && externalNavigationViewModel.VaultsItem.SelectedVault.Equals(SelfExternalItem) && themeService.Theme == Theme.Light)
 				{
 					themeSuffix = "Light";
 				}

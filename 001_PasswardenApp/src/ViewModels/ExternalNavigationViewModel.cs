@@ -771,7 +771,7 @@ namespace Passwarden.App.ViewModels
                     IsLimitEdge = false;
                 }
 
-                if (accountService.CurrentUserSubscriptionType == AppServices.SubscriptionType.Free)
+                if (accountService.CurrentUserSubscriptionType == AppServices.SubscriptionType.FreeUser)
                 {
                     trialInformation.IsPremium = false;
                     trialInformation.DevicesLimit = trialService.DevicesLimit;
@@ -792,7 +792,7 @@ namespace Passwarden.App.ViewModels
                     PlanString = GetSubscriptionStatus().Result;
                 }
 
-                if (accountService.CurrentUserSubscriptionType == AppServices.SubscriptionType.Free)
+                if (accountService.CurrentUserSubscriptionType == AppServices.SubscriptionType.FreeUser)
                 {
                     if (trialService.TotalDevicesAmount < trialService.DevicesLimit)
                     {

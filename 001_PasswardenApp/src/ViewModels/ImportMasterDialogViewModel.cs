@@ -101,7 +101,7 @@ namespace Passwarden.App.ViewModels
             this.dialog = dialog;
             // Only vaults the user can access and that are not removed are offered, and the
             // aggregate entry with the "All Vaults" UUID is excluded.
-            this.VaultsItemsSource = new ObservableCollection<Vault>(vaultsService.Vaults.Where(cur => cur.AccessType > VaultAccessType.NotAccessible && cur.RpcVault.Removed == 0 && cur.RpcVault.VaultUUID != "All Vaults"));
+            this.VaultsItemsSource = new ObservableCollection<Vault>(vaultsService.Vaults.Where(cur => cur.AccessType >= AccessType.VIEWER && cur.RpcVault.Removed == 0 && cur.RpcVault.VaultUUID != "All Vaults"));
             // If there is no current vault the first listed vault is used; ElementAt(0) throws
             // when the filtered list is empty.
             this.VaultSelectedToImport = vaultsService.CurrentVault ?? VaultsItemsSource?.ElementAt(0);

@@ -285,7 +285,7 @@ namespace Passwarden.App.ViewModels
                 RecordType record = syncService.CreateNewLocalRecord(vaultsService.CurrentVault.RpcVault, (int)recordInnerType);
                 // Records created in an owned vault get the default vault's UUID in component 1.
                 // If there is no default vault, the value is null.
-                if (vaultsService.CurrentVault.AccessType == VaultAccessType.Owner)
+                if (vaultsService.CurrentVault.AccessType == AccessType.OWNER)
                     record.RecordComponents[1].Value = vaultsService.Vaults.FirstOrDefault(cur => cur.IsDefault)?.VaultUUID;
 
 

@@ -336,7 +336,7 @@ namespace Passwarden.App.ViewModels
                 // The admin name has to be loaded first. The member loops compare usernames with
                 // it to pick the single ADMIN/IsMaster entry.
                 FamilyOwner = await manageFamilyService.GetTeamAdmin();
-                CurrentUser.AccessType = manageFamilyService.IsTeamOwner ? AccessType.ADMIN : AccessType.NULL;
+                CurrentUser.AccessType = manageFamilyService.IsTeamOwner ? AccessType.ADMIN : AccessType.VIEWER;
                 IsLeaveEnabled = !manageFamilyService.IsTeamOwner;
                 if (!manageFamilyService.IsTeamOwner)
                 {

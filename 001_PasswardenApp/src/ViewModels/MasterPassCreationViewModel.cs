@@ -91,7 +91,7 @@ namespace Passwarden.App.ViewModels
 
         private void ShellNavigationService_PartChanged(ShellNavigationPart prevPart, ShellNavigationPart curPart)
         {
-            if (prevPart == ShellNavigationPart.MasterPassword)
+            if (prevPart == ShellNavigationPart.Master)
             {
                 if (passwordBox != null)
                 {

@@ -42,7 +42,7 @@ namespace Passwarden.App.ViewModels
             // vault, not the record's current vault, and not removed.
             var allVaults = SimpleIoc.Default.GetInstance<IVaultsService>().Vaults;
             ItemsSource = new ObservableCollection<Vault>(allVaults.Where(cur =>
-                cur.AccessType != VaultAccessType.ReadOnly &&
+                cur.AccessType != AccessType.VIEWER &&
                 cur.IsAllVault == false &&
                 cur != recordItem.Vault && 
                 cur.RpcVault.Removed == 0));

@@ -6,7 +6,7 @@ using MahApps.Metro.Controls;
 using Passwarden.App.Helpers;
 using Passwarden.App.AppServices;
 using Passwarden.App.Models;
-using Passwarden.App.Models.Storage;
+using static Passwarden.App.Models.Storage;
 using System;
 using System.Threading.Tasks;
 

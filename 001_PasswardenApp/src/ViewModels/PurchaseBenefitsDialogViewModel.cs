@@ -5,7 +5,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.Models;
-using Passwarden.App.Models.Storage;
+using static Passwarden.App.Models.Storage;
 using System;
 
 

@@ -17,7 +17,7 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using Windows.ApplicationModel.DataTransfer;
 
-using Passwarden.App.Models.Storage;
+using static Passwarden.App.Models.Storage;
 
 namespace Passwarden.App.ViewModels
 {

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using NLog;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
-using Passwarden.App.Models.Storage;
+using static Passwarden.App.Models.Storage;
 using Passwarden.App.Views;
 using Polly;
 using System;

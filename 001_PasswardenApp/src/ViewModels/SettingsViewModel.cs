@@ -508,7 +508,7 @@ namespace Passwarden.App.ViewModels
             TotalDevicesAmount = accountService.TotalDevicesAmount;
             LoginDeviceNumber = accountService.LoginDeviceNumber;
 
-            if (accountService.CurrentUserSubscriptionType == SubscriptionType.NoSubscription)
+            if (accountService.CurrentUserSubscriptionType == SubscriptionType.FreeUser)
             {
 
                 if (TotalDevicesAmount <= UserDevicesLimit)
@@ -520,7 +520,7 @@ namespace Passwarden.App.ViewModels
                     UserDevicesString = "DEVICES_ALERT_EXCEEDED_TITLE".GetLocalizedString();
                 }
             }
-            else if (accountService.CurrentUserSubscriptionType != SubscriptionType.NoSubscription)
+            else if (accountService.CurrentUserSubscriptionType != SubscriptionType.FreeUser)
             {
                 UserDevicesString = "UNLIMITED".GetLocalizedString();
             }

@@ -379,7 +379,7 @@ namespace Passwarden.App.ViewModels
                 IsUsersListVisible = true;
             }
 
-            HasUserSubscription = accountService.CurrentUserSubscriptionType != SubscriptionType.Free;
+            HasUserSubscription = accountService.CurrentUserSubscriptionType != SubscriptionType.FreeUser;
         }
 
         internal void ClearInvites()
@@ -1164,7 +1164,7 @@ namespace Passwarden.App.ViewModels
         private void AccountStatusChanged()
         {
             var accountService = SimpleIoc.Default.GetInstance<AccountService>();
-            HasUserSubscription = accountService.CurrentUserSubscriptionType != SubscriptionType.Free;
+            HasUserSubscription = accountService.CurrentUserSubscriptionType != SubscriptionType.FreeUser;
         }
 
         // Logic

@@ -136,7 +136,7 @@ namespace Passwarden.App.Views
             // type throws, and the catch skips the restyle.
             try
             {
-                if (themeService.Theme == ColorMode.Dark)
+                if (themeService.Theme == Theme.Dark)
                 {
                     var vm = SimpleIoc.Default.GetInstance<ExternalNavigationViewModel>();
                     (vm.OptionsItemsSource[3] as ExternalNavigationItem).SideIconKey = "SettingsSideIcon";
@@ -156,7 +156,7 @@ namespace Passwarden.App.Views
         {
             try
             {
-                if (themeService.Theme == ColorMode.Dark)
+                if (themeService.Theme == Theme.Dark)
                 {
                     var vm = SimpleIoc.Default.GetInstance<ExternalNavigationViewModel>();
                     (vm.OptionsItemsSource[3] as ExternalNavigationItem).SideIconKey = "SettingsSideIconLight";

@@ -1,0 +1,83 @@
+using Passwarden.App.Helpers;
+using Passwarden.App.ViewModels;
+using Passwarden.App.Views;
+
+namespace Passwarden.App.Models
+{
+    /// <summary>
+    /// The record entry's frame: the view, edit or trash grid of its RecordGridViewModel. A lazy
+    /// set only marks the grid to build; it is built when the frame is next read.
+    /// </summary>
+    public partial class InternalNavigationRecordItem
+    {
+        private bool frameOutdated;
+
+        private RecordGridViewModel viewModel;
+        public RecordGridViewModel ViewModel
+        {
+            get => viewModel;
+            set => Set(ref viewModel, value);
+        }
+
+        public override object FrameContent
+        {
+            get
+            {
+                if (frameOutdated)
+                    UpdateForceFrameContent();
+                return frameContent;
+            }
+            set => base.FrameContent = value;
+        }
+
+        public void SetLazyFrameContent(GridType gridType)
+        {
+            GridType = gridType;
+            frameOutdated = true;
+            RaisePropertyChanged(nameof(FrameContent));
+        }
+
+        public void SetForceFrameContent(GridType gridType)
+        {
+            GridType = gridType;
+            UpdateForceFrameContent();
+        }
+
+        /// <summary>
+        /// Builds the grid of the current GridType again from the record as it is now.
+        /// </summary>
+        public void UpdateForceFrameContent()
+        {
+            frameOutdated = false;
+            switch (GridType)
+            {
+                case GridType.Edit:
+                    FrameContent = RecordGridGenerator.GenerateEditGridForComponent(ViewModel, RecordType);
+                    break;
+                case GridType.Trash:
+                    FrameContent = RecordGridGenerator.GenerateTrashGridForComponent(ViewModel);
+                    break;
+                default:
+                    FrameContent = RecordGridGenerator.GenerateViewGridForComponent(ViewModel);
+                    break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The family entry's frame is the family settings grid of its view model.
+    /// </summary>
+    public partial class InternalNavigationFamilyItem
+    {
+        private ManageFamilyViewModel viewModel;
+        public ManageFamilyViewModel ViewModel
+        {
+            get => viewModel;
+            set
+            {
+                Set(ref viewModel, value);
+                FrameContent = value == null ? null : new SettingsFamilyGrid(value);
+            }
+        }
+    }
+}

@@ -1,8 +1,8 @@
 namespace Passwarden.App.Helpers
 {
     /// <summary>
-    /// What the sign-in window gave back: the address it ended on (ResponseData), the HTTP error it
-    /// met, if any, and how it ended.
+    /// What a web sign-in ended with: the callback address reached (with its query), an error
+    /// code and the status.
     /// </summary>
     public class WebAuthenticationResult
     {

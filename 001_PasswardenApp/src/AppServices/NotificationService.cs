@@ -101,7 +101,7 @@ namespace Passwarden.App.AppServices
         public async Task AcceptVaultInvite(InternalNavigationNotificationSSEItem rpcNotification)
         {
             var vault = await rpcService.ConfirmVaultInvite(rpcNotification.GetNotificationData<InviteConfirmationEvent>().ConfirmationToken);
-            await SimpleIoc.Default.GetInstance<SyncService>().UpdateVaultFromEvent(vault.VaultUUID);
+            await SimpleIoc.Default.GetInstance<SyncService>().OnUpdateVaultEvent(vault.VaultUUID);
             await Remove(rpcNotification);
         }
 

@@ -5,7 +5,6 @@ using MahApps.Metro.Controls;
 using Newtonsoft.Json.Linq;
 using Passwarden.App.AppServices;
 using Passwarden.App.Controls;
-using Passwarden.App.Dal;
 using Passwarden.App.Helpers;
 using Passwarden.App.Helpers.DashBoard;
 using Passwarden.App.Models;

@@ -1,6 +1,5 @@
 using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
-using RpcClient.Rpc.Notification;
 
 
 using GalaSoft.MvvmLight;

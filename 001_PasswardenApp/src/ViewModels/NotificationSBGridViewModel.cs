@@ -1,9 +1,7 @@
 using System.Linq;
 using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
-using RpcClient.Rpc.Notification;
 using Passwarden.App.Helpers;
-using Passwarden.App.Collections;
 using Passwarden.App.Models;
 using Passwarden.App.AppServices;
 using Passwarden.App.Views;

@@ -4,13 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using RpcClient.Rpc;
-using RpcClient.Rpc.Notification;
 using System.Security.Cryptography;
 using RpcClient.Rpc.DataObjects;
-using RpcClient.Flurl;
 using System.Net.WebSockets;
 using System.Threading;
-using Passwarden.App.Network;
 using Passwarden.App.Helpers;
 using Passwarden.App.Properties;
 using Polly;
@@ -21,7 +18,6 @@ using Passwarden.App.AppServices;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using Passwarden.App.Providers;
 using Flurl.Http;
 
 namespace Passwarden.App.ViewModels

@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
-using RpcClient.Rpc.Notification;
 using RpcClient.Rpc.Extended;
 using Passwarden.App.Helpers;
 using Passwarden.App.Models;

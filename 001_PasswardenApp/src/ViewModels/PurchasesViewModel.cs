@@ -18,7 +18,6 @@ using Passwarden.App.Views;
 using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
 using RpcClient.Rpc.Extended;
-using RpcClient.Rpc.Extended.DataObjects;
 
 namespace Passwarden.App.ViewModels
 {

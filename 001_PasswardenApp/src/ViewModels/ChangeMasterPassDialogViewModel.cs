@@ -111,7 +111,7 @@ namespace Passwarden.App.ViewModels
             try
             {
                 using (var password = newPasswordBox.SecurePassword)
-                using (var disposableString = new DisposableString(password, encoded: false))
+                using (var disposableString = new DisposableString(password, false))
                 {
                     chars = Encoding.UTF8.GetChars(disposableString.EncodedBytes);
                     passHandle = GCHandle.Alloc(chars, GCHandleType.Pinned);
@@ -184,13 +184,13 @@ namespace Passwarden.App.ViewModels
                 await cryptoService.UpdateServiceKeyChain();
 
                 using (var oldSecurePassword = oldPasswordBox.SecurePassword)
-                using (var oldPassDisposableString = new DisposableString(oldSecurePassword))
+                using (var oldPassDisposableString = new DisposableString(oldSecurePassword, true))
                 {
                     oldPasswordUTF8Array = Encoding.UTF8.GetChars(oldPassDisposableString.EncodedBytes);
                     encodedOldPasswordUTF8Pin = GCHandle.Alloc(oldPasswordUTF8Array, GCHandleType.Pinned);
 
                     using (var newSecurePassword = newPasswordBox.SecurePassword)
-                    using (var newPassDisposableString = new DisposableString(newSecurePassword))
+                    using (var newPassDisposableString = new DisposableString(newSecurePassword, true))
                     {
                         newPasswordUTF8Array = Encoding.UTF8.GetChars(newPassDisposableString.EncodedBytes);
                         encodedNewPasswordUTF8Pin = GCHandle.Alloc(newPasswordUTF8Array, GCHandleType.Pinned);

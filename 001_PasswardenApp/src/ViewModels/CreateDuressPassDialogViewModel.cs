@@ -173,7 +173,7 @@ namespace Passwarden.App.ViewModels
             try
             {
                 using (var password = passwordBox.SecurePassword)
-                using (var disposableString = new DisposableString(password, encoded: false))
+                using (var disposableString = new DisposableString(password, false))
                 {
                     chars = Encoding.UTF8.GetChars(disposableString.EncodedBytes);
                     passHandle = GCHandle.Alloc(chars, GCHandleType.Pinned);
@@ -274,7 +274,7 @@ namespace Passwarden.App.ViewModels
             try
             {
                 using (var securePassword = passwordBox.SecurePassword)
-                using (var disposableString = new DisposableString(securePassword))
+                using (var disposableString = new DisposableString(securePassword, true))
                 {
                     passwordUTF8Array = Encoding.UTF8.GetChars(disposableString.EncodedBytes);
                     encodedPasswordUTF8Pin = GCHandle.Alloc(passwordUTF8Array, GCHandleType.Pinned);
@@ -359,7 +359,7 @@ namespace Passwarden.App.ViewModels
                 if (vaultPermArray == null || vaultPermArray.Any(i => string.IsNullOrEmpty(i.Item1)))
                     throw new Exception("catched");
 
-                if (!await cryptoService.ShareVaultsToParanoid(vaultPermArray, showCustomContent: false))
+                if (!await cryptoService.ShareVaultsToParanoid(vaultPermArray))
                     throw new Exception("3211");
 
                 await requestUIService.EndRequestUIUpdate();

@@ -314,25 +314,25 @@ namespace Passwarden.App.ViewModels
             this.rateUsService = rateUsService;
             this.messenger = messenger;
             syncService = SimpleIoc.Default.GetInstance<SyncService>();
-            // Every handler is subscribed to run on the UI thread, because they change bound
+            // Every handler runs on the UI thread, where SendEx delivers, because they change bound
             // collections and brushes.
-            messenger.Subscribe(AppMessages.VaultsInitialized, obj: this, action: OnVaultsInitialized, generateInUIThread: true);
+            messenger.Subscribe(AppMessages.VaultsInitialized, this, OnVaultsInitialized, true);
 
-            messenger.Subscribe(AppMessages.VaultsReinitialized, obj: this, action: OnVaultsReinitialized, generateInUIThread: true);
+            messenger.Subscribe(AppMessages.VaultsReinitialized, this, OnVaultsReinitialized, true);
 
-            messenger.Subscribe<AppMessages, string>(AppMessages.VaultAdded, obj: this, action: OnVaultAdded, generateInUIThread: true);
+            messenger.Subscribe<AppMessages, string>(AppMessages.VaultAdded, this, OnVaultAdded, true);
 
-            messenger.Subscribe<AppMessages, string>(AppMessages.CloudVaultAdded, obj: this, action: OnCloudVaultAdded, generateInUIThread: true);
+            messenger.Subscribe<AppMessages, string>(AppMessages.CloudVaultAdded, this, OnCloudVaultAdded, true);
 
-            messenger.Subscribe<AppMessages, string>(AppMessages.VaultSoftDeleted, obj: this, action: OnVaultSoftDeleted, generateInUIThread: true);
+            messenger.Subscribe<AppMessages, string>(AppMessages.VaultSoftDeleted, this, OnVaultSoftDeleted, true);
 
-            messenger.Subscribe<AppMessages, string>(AppMessages.VaultRestored, obj: this, action: OnVaultRestored, generateInUIThread: true);
+            messenger.Subscribe<AppMessages, string>(AppMessages.VaultRestored, this, OnVaultRestored, true);
 
-            messenger.Subscribe<AppMessages, string>(AppMessages.VaultEdited, obj: this, action: OnVaultEdited, generateInUIThread: true);
+            messenger.Subscribe<AppMessages, string>(AppMessages.VaultEdited, this, OnVaultEdited, true);
 
             // Leaving a vault is handled the same way as soft-deleting it: the entry drops out of
             // the visible list.
-            messenger.Subscribe<AppMessages, string>(AppMessages.VaultLeaved, obj: this, action: OnVaultSoftDeleted, generateInUIThread: true);
+            messenger.Subscribe<AppMessages, string>(AppMessages.VaultLeaved, this, OnVaultSoftDeleted, true);
 
             messenger.Subscribe(AppMessages.ThemeChanged, this, OnThemeChanged, true);
             messenger.Subscribe(AppMessages.AccountUpgraded, this, UpdateTrialBar, true);

@@ -734,7 +734,7 @@ namespace Passwarden.App.ViewModels
             {
                 // Waits 340 ms after the dialog closes before the request.
                 await Task.Delay(340);
-                if (await manageFamilyService.RemoveTeamMemberByMember())
+                if (await manageFamilyService.LeaveFamily())
                 {
                     RpcIdentityStore familyStore = SimpleIoc.Default.GetInstance<RpcIdentityStore>();
                     // The local identity is set up before the lists are cleared and FamilyLeaved
@@ -742,7 +742,7 @@ namespace Passwarden.App.ViewModels
                     // time.
                     await familyStore.CreateUserIfNotExist();
                     Clear();
-                    ModalDialog.Hide();
+                    dialog.Hide();
                     messenger.SendEx(AppMessages.FamilyLeaved);
                 }
             }

@@ -118,8 +118,7 @@ namespace Passwarden.App.ViewModels
                         // is not registered the null-conditional yields a null task, which await
                         // would fail on and land in the general error branch.
                         await Task.Delay(750);
-                        await SimpleIoc.Default.GetInstance<AccountService>()?.UpdateAccountStatusAsync(CancellationToken.None, 
-                            AccountStatusHookApi.AccountStatus);
+                        await SimpleIoc.Default.GetInstance<AccountService>()?.UpdateAccountStatusAsync(CancellationToken.None);
                     }
                     catch(ResponseException rpcExc)
                     {

@@ -406,7 +406,7 @@ namespace Passwarden.App.ViewModels
                 await this.requestUIService.EndRequestUIUpdate();
                 // The sync runs on both success and failure, so the account status is refreshed
                 // even when the browser could not be started.
-                await accountService.UpdateAccountStatusAsync(CancellationToken.None, DataSyncType.sync_full);
+                await accountService.UpdateAccountStatusAsync(CancellationToken.None);
                 if (currentInstance != DialogType.None)
                 {
                     await accountService.MasterFinished();

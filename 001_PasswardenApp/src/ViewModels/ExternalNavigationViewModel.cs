@@ -314,6 +314,8 @@ namespace Passwarden.App.ViewModels
             this.rateUsService = rateUsService;
             this.messenger = messenger;
             syncService = SimpleIoc.Default.GetInstance<SyncService>();
+            // The trial bar opens the trial page; its Skip comes back here through NavigateFromTrial.
+            TrialCommand = new RelayCommand(() => SimpleIoc.Default.GetInstance<IShellNavigationService>().Navigate<TrialPageViewModel>());
             // Every handler runs on the UI thread, where SendEx delivers, because they change bound
             // collections and brushes.
             messenger.Subscribe(AppMessages.VaultsInitialized, this, OnVaultsInitialized, true);

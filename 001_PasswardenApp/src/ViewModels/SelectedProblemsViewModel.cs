@@ -200,6 +200,13 @@ namespace Passwarden.App.ViewModels
             }
         }
 
+        private InternalNavigationItem selectedItem;
+        public InternalNavigationItem SelectedItem
+        {
+            get => selectedItem;
+            set => Set(ref selectedItem, value);
+        }
+
         private DashBoardService dashBoard;
         private int autoLockDebounce = 0;
 

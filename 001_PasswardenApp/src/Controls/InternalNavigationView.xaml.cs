@@ -1668,7 +1668,7 @@ namespace Passwarden.App.Controls
         private void TagGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             var grid = (sender as Button).Content as Grid;
-            var tagsTextBlock = Helpers.VisualHelpers.FindVisualChild<TextBlock>(grid, "TagTextBlock");
+            var tagsTextBlock = Helpers.VisualHelpers.FindVisualChild<TextBlock>(grid);
             if (tagsTextBlock.Text == Helpers.StringExtensions.GetLocalizedString("ANY_TAGS"))
             {
                 isTagsChosen = false;

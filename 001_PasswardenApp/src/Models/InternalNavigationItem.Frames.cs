@@ -80,4 +80,54 @@ namespace Passwarden.App.Models
             }
         }
     }
+
+    /// <summary>
+    /// The vault entry's frame: the vault grid of its VaultGridViewModel, in edit or trash form.
+    /// A lazy set only marks the grid to build; it is built when the frame is next read.
+    /// </summary>
+    public partial class InternalNavigationVaultItem
+    {
+        private bool frameOutdated;
+
+        private VaultGridViewModel viewModel;
+        public VaultGridViewModel ViewModel
+        {
+            get => viewModel;
+            set => Set(ref viewModel, value);
+        }
+
+        public override object FrameContent
+        {
+            get
+            {
+                if (frameOutdated)
+                    UpdateForceFrameContent();
+                return frameContent;
+            }
+            set => base.FrameContent = value;
+        }
+
+        public void SetLazyFrameContent(GridType gridType)
+        {
+            GridType = gridType;
+            frameOutdated = true;
+            RaisePropertyChanged(nameof(FrameContent));
+        }
+
+        public void SetForceFrameContent(GridType gridType)
+        {
+            GridType = gridType;
+            UpdateForceFrameContent();
+        }
+
+        /// <summary>
+        /// Builds the grid again from the vault as it is now; the grid shows the trash actions when
+        /// GridType is Trash.
+        /// </summary>
+        public void UpdateForceFrameContent()
+        {
+            frameOutdated = false;
+            FrameContent = new VaultEditGrid { DataContext = ViewModel };
+        }
+    }
 }

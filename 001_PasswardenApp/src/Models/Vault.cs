@@ -85,7 +85,7 @@ namespace Passwarden.App.Models
 				{
 					// Built lazily on first access, so a vault that is never opened creates no
 					// page or view model.
-					VaultPage = new VaultPage() { DataContext = new VaultViewModel(this) };
+					VaultPage = IsAllVault ? new AllVaultsPage { DataContext = new AllVaultsViewModel() } : new VaultPage() { DataContext = new VaultViewModel(this) };
 				}
 
 				return vaultPage;

@@ -12,7 +12,7 @@ namespace Passwarden.App.Views
 	{
 		int curStep;
 
-		public OnBoardingDialog(int curStep) : base(showCloseBtn : false) {
+		public OnBoardingDialog(int curStep) : base(showClose : false) {
 			this.curStep = curStep;
 			InitializeComponent();
 		}

@@ -15,7 +15,7 @@ namespace Passwarden.App.Views
 	/// </summary>
 	public partial class PurchaseBenefitsDialog : DialogBaseT<bool>
 	{
-		public PurchaseBenefitsDialog() : base(showCloseBtn : false) {
+		public PurchaseBenefitsDialog() : base(showClose : false) {
 			DataContext = new PurchaseBenefitsDialogViewModel(this);
 			InitializeComponent();
 		}

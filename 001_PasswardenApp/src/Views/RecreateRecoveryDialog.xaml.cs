@@ -26,7 +26,7 @@ namespace Passwarden.App.Views
 			requestUIService = SimpleIoc.Default.GetInstance<IRequestUIService>();
 		}
 
-		public RecreateRecoveryDialog(int tryEnterMasterPassForShowRecoveryCount) : base(showCloseBtn : false) {
+		public RecreateRecoveryDialog(int tryEnterMasterPassForShowRecoveryCount) : base(showClose : false) {
 			InitializeComponent();
 			// The handler is removed after the close animation, so the static service does not
 			// keep closed dialogs alive.

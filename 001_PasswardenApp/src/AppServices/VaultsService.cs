@@ -141,7 +141,7 @@ namespace Passwarden.App.AppServices
 
         private async void OnLoadCompleted()
         {
-            blurRequestUIService.UpdateRequestUIUpdate();
+            blurRequestUIService.UpdateRequestUIUpdate("");
 
             await InitVaultsAndRecords();
         }
@@ -205,13 +205,13 @@ namespace Passwarden.App.AppServices
         #region Init
         private async void OnLoginMessage()
         {
-            blurRequestUIService.UpdateRequestUIUpdate();
+            blurRequestUIService.UpdateRequestUIUpdate("");
 
             // This clears the initialized state before loading, so the load that follows is
             // announced as a first initialization.
             isRpcVaultsInitialized = false;
 
-            blurRequestUIService.UpdateRequestUIUpdate();
+            blurRequestUIService.UpdateRequestUIUpdate("");
 
             await LoadAllVaults();
 

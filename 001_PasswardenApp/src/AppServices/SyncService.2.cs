@@ -115,7 +115,7 @@ namespace Passwarden.App.AppServices
                     // instead of being deleted. The task is started and not awaited, so this
                     // method returns before the upload finishes, and an upload failure is not seen
                     // here.
-                    if (!found && (local_vault.PermissiomMask & (ulong)ShareMask.VAULT_PERM_IS_OWNER) == (ulong)ShareMask.VAULT_PERM_IS_OWNER)
+                    if (!found && (local_vault.PermissiomMask & (ulong)PermissionVaultType.VAULT_DELETE) == (ulong)PermissionVaultType.VAULT_DELETE)
                     {
                         Task.Run(async () =>
                         {
@@ -168,7 +168,7 @@ namespace Passwarden.App.AppServices
                 GenerateRecordTypes(new RpcVault[] { newVault }, false);
 
                 // Set record type for vaults
-                if (newVault.PermissiomMask > (ulong)ShareMask.VAULT_PERM_READ_ONLY)
+                if (newVault.PermissiomMask > (ulong)PermissionVaultType.RECORD_VIEW)
                     RecordTypeHelper.AddInternalVaultRecordOption(newVault.Name, newVault.VaultUUID);
 
                 storageService.SaveSingleVaultForUser(null, newVault);

@@ -33,7 +33,7 @@ namespace Passwarden.App.AppServices
             {
                 // The semaphore serialises event handling against other mutations of syncedTypes;
                 // the finally block always releases it, even when a fetch throws.
-                await a.WaitAsync();
+                await syncSemaphore.WaitAsync();
 
                 if (obj.UpdatedUUID != null && obj.UpdatedUUID.Count()>0 )
                 {
@@ -74,7 +74,7 @@ namespace Passwarden.App.AppServices
                 // ReGenerate runs before Release so that the rebuild happens while no other
                 // handler can change syncedTypes.
                 ReGenerate();
-                a.Release();
+                syncSemaphore.Release();
             }
         }	  
         private async Task OnUpdateRecordsEvent(RecordsListChangedEvent obj)
@@ -86,7 +86,7 @@ namespace Passwarden.App.AppServices
             try
             {
                 
-                await a.WaitAsync();
+                await syncSemaphore.WaitAsync();
 
                 if (obj.UpdatedIds!=null && obj.UpdatedIds.Count()> 0)
                 {
@@ -154,7 +154,7 @@ namespace Passwarden.App.AppServices
             finally
             {
                 ReGenerate();
-                a.Release();
+                syncSemaphore.Release();
             }
         }
 

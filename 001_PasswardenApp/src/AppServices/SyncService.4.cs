@@ -145,7 +145,7 @@ namespace Passwarden.App.AppServices
             {
                 // Partition takes a number of parts, not a part size: 250 records give 250/100 + 1
                 // = 3 parts, each kept under 100 records like the unbatched branch.
-                var chunks = records.ToList().Partition(records.Length/100 + 1);
+                var chunks = ChunkRequest.Partition(records.ToList(), records.Length/100 + 1);
                 foreach(List<RecordType> chunk in chunks)
                 {
                     // A failed chunk shows a general error and the loop goes on, so earlier chunks
@@ -351,7 +351,7 @@ namespace Passwarden.App.AppServices
                 }
                 else
                 {
-                    var chunks = records.ToList().Partition(records.Length / 100 + 1);
+                    var chunks = ChunkRequest.Partition(records.ToList(), records.Length / 100 + 1);
                     foreach (List<RecordType> chunk in chunks)
                     {
                         try

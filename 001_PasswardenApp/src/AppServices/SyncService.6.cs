@@ -287,8 +287,7 @@ public partial class SyncService : IDisposable
 
                 // Only live vaults that grant some access are offered as internal vault options.
                 if (vault.Removed == 0
-                    &&  vault.AccountVault.PermissonMask.GetAccessTypeFromMask() !=
-                    RpcClientExtended.AccessType.NoAccess)
+                    &&  vault.AccountVault.PermissonMask != 0)
                 {
                     RecordTypeHelper.AddInternalVaultRecordOption(vault.Name, vault.VaultUUID);
                 }

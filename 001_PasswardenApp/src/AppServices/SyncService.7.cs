@@ -110,7 +110,7 @@ namespace Passwarden.App.AppServices
 
     public partial class SyncService
     {
-        public async Task UpdateVaultFromEvent(string uuid)
+        public async Task OnUpdateVaultEvent(string uuid)
         {
             try
             {
@@ -127,7 +127,7 @@ namespace Passwarden.App.AppServices
                 if (updated is null)
                 {
                     // An unknown UUID is handled as a newly created vault rather than an edit.
-                    await OnCreatedVaultSSE(obj: new VaultCreatedEvent() { VaultUUID = uuid });
+                    await OnCreatedVaultSSE(ev: new VaultCreatedEvent() { VaultUUID = uuid });
                 }
                 else
                 {
@@ -183,7 +183,7 @@ namespace Passwarden.App.AppServices
             }
             catch (Exception ex)
             {
-                Logger.Info("Vault update error", ex);
+                Logger.Info(ex, "Vault update error");
             }
         }
     }

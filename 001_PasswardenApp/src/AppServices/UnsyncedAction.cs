@@ -21,6 +21,19 @@ namespace Passwarden.App.AppServices
             Action = action;
         }
 
-        public override CustomDeepClonable ActionItem => Dest;
+        public CustomDeepClonable ActionItem => Dest;
+
+        /// <summary>
+        /// Runs the action once and takes its result into Dest; an action that gives nothing
+        /// returns false. Exceptions reach the caller.
+        /// </summary>
+        public async Task<bool> Job()
+        {
+            TryCount++;
+            var result = await Action();
+            if (result == null) return false;
+            Dest.MemberClone(result);
+            return true;
+        }
     }
 }

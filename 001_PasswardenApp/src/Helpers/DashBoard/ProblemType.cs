@@ -10,6 +10,7 @@ namespace Passwarden.App.Helpers.DashBoard
         CompromisedProblem,
         RevealAll,
         DarkWebMonitor,
-        Excellent
+        Excellent,
+        None
     }
 }

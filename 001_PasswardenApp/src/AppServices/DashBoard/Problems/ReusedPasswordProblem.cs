@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Passwarden.App.AppServices.Autofill;
 using Passwarden.App.Controls;
 using Passwarden.App.Helpers;
 using Passwarden.App.Helpers.DashBoard;

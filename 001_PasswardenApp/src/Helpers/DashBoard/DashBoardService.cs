@@ -294,7 +294,7 @@ namespace Passwarden.App.Helpers.DashBoard
                     {
                         try
                         {
-                            found = new HaveIBeenPwnedInfoCollection { Date = DateTime.Now, Breaches = await rpcService.CompromizedAccount(login.data) ?? new HaveIBeenPwnedInfo[0] };
+                            found = new HaveIBeenPwnedInfoCollection { Date = DateTime.Now, Items = await rpcService.CompromizedAccount(login.data) ?? new HaveIBeenPwnedInfo[0] };
                         }
                         catch (Exception)
                         {
@@ -302,7 +302,7 @@ namespace Passwarden.App.Helpers.DashBoard
                         }
                         cache.cache[login.data] = found;
                     }
-                    var breaches = found.Breaches.Where(i => !(login.irrelevant?.Contains(i.Name) ?? false)).ToList();
+                    var breaches = found.Items.Where(i => !(login.irrelevant?.Contains(i.Name) ?? false)).ToList();
                     if (breaches.Any(i => !string.IsNullOrEmpty(login.url) && login.url.IndexOf(i.Name, StringComparison.OrdinalIgnoreCase) >= 0))
                     {
                         vulnerable[uuid] = login;

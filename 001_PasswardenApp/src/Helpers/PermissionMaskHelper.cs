@@ -71,7 +71,7 @@ namespace Passwarden.App.Helpers
         /// <returns></returns>
         public static AccessType GetAccessTypeFromMask(ulong mask)
         {
-            // Access is decided by thresholds: EDITOR needs all five record permissions, MANAGER
+            // Access is decided by thresholds: EDITOR needs all five record permissions, ADMIN
             // additionally needs the five vault management permissions, and OWNER also needs
             // VAULT_DELETE.
             var listOfPermmisions = GetListOfPermissionFromMask((long)mask);
@@ -94,14 +94,14 @@ namespace Passwarden.App.Helpers
                 return accessType;
             }
 
-            // CHECK PERMISSIONS FOR MANAGER
+            // CHECK PERMISSIONS FOR ADMIN
             if (listOfPermmisions.Contains(PermissionVaultType.VAULT_CHANGE_PERMISSION) &&
                 listOfPermmisions.Contains(PermissionVaultType.VAULT_EDIT) &&
                 listOfPermmisions.Contains(PermissionVaultType.VAULT_INVITE) &&
                 listOfPermmisions.Contains(PermissionVaultType.VAULT_PARTNER_REMOVE) &&
                 listOfPermmisions.Contains(PermissionVaultType.VAULT_SOFT_DELETE))
             {
-                accessType = listOfPermmisions.Contains(PermissionVaultType.VAULT_DELETE) ? AccessType.OWNER : AccessType.MANAGER;
+                accessType = listOfPermmisions.Contains(PermissionVaultType.VAULT_DELETE) ? AccessType.OWNER : AccessType.ADMIN;
             }
             else
             {
@@ -127,7 +127,7 @@ namespace Passwarden.App.Helpers
 
         /// <summary>
         /// Builds the cumulative permission set; relies on AccessType ordering VIEWER &lt; EDITOR
-        /// &lt; MANAGER &lt; OWNER so each level includes the ones below it.
+        /// &lt; ADMIN &lt; OWNER so each level includes the ones below it.
         /// </summary>
         public static List<PermissionVaultType> GetListOfPermissionFromAccessType(AccessType accessType)
         {
@@ -145,7 +145,7 @@ namespace Passwarden.App.Helpers
             }
 
             // For manager add those
-            if (accessType >= AccessType.MANAGER)
+            if (accessType >= AccessType.ADMIN)
             {
                 permissions.Add(PermissionVaultType.VAULT_CHANGE_PERMISSION);
                 permissions.Add(PermissionVaultType.VAULT_EDIT);

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using Passwarden.App.DataObjects;
 using Passwarden.App.Models;
 using RpcClientExtended.DataObjects;
 using System;

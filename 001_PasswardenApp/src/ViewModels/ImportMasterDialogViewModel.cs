@@ -18,7 +18,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
-using Passwarden.App.Helpers.CSVReader;
 using Passwarden.App.Models;
 using Passwarden.App.Models.Import;
 using Passwarden.App.Models.Import.Browser;
@@ -28,8 +27,6 @@ using Passwarden.App.Models.Import.OnePassword;
 using Passwarden.App.Models.Import.OnePasswordPUX;
 using Passwarden.App.Models.Import.Safari;
 using Passwarden.App.Views;
-using Passwarden.RpcRequestInterface;
-using Passwarden.Shared;
 using RpcClientExtended.DataObjects;
 
 namespace Passwarden.App.ViewModels
@@ -101,7 +98,7 @@ namespace Passwarden.App.ViewModels
             this.dialog = dialog;
             // Only vaults the user can access and that are not removed are offered, and the
             // aggregate entry with the "All Vaults" UUID is excluded.
-            this.VaultsItemsSource = new ObservableCollection<Vault>(vaultsService.Vaults.Where(cur => cur.AccessType > VaultAccessType.NotAccessible && cur.RpcVault.Removed == 0 && cur.RpcVault.VaultUUID != "All Vaults"));
+            this.VaultsItemsSource = new ObservableCollection<Vault>(vaultsService.Vaults.Where(cur => cur.AccessType >= AccessType.VIEWER && cur.RpcVault.Removed == 0 && cur.RpcVault.VaultUUID != "All Vaults"));
             // If there is no current vault the first listed vault is used; ElementAt(0) throws
             // when the filtered list is empty.
             this.VaultSelectedToImport = vaultsService.CurrentVault ?? VaultsItemsSource?.ElementAt(0);
@@ -314,7 +311,7 @@ namespace Passwarden.App.ViewModels
         /// </summary>
         public RelayCommand OpenVaultCommand { get => new RelayCommand(()=>
         {
-            externalNavigationViewModel.ChangeSelectedVaultByCode(vaultSelectedToImport.VaultUUID);
+            externalNavigationViewModel.ChangeSelectedVaultByCode(vaultSelectedToImport.VaultUUID, null);
             externalNavigationViewModel.SelectedOptionsItem = null;
             externalNavigationViewModel.prevSelectedOptionItem = null;
             this.dialog.Close();

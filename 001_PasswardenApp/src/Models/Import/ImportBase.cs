@@ -3,7 +3,6 @@ using RpcClientExtended.DataObjects;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.Converters;
 using RecordType = RpcClientExtended.DataObjects.RecordType;
-using static Passwarden.App.LogicHelper;
 using Passwarden.App.Helpers;
 using System.Text;
 using System;
@@ -59,7 +58,7 @@ namespace Passwarden.App.Models.Import
 			return "";
 		}
 
-		protected void SetTitle(string title)
+		protected void SetTitle(string title = null)
 		{
 			// A blank title is replaced by the default text for the record's inner type.
 			if (!string.IsNullOrWhiteSpace(title))

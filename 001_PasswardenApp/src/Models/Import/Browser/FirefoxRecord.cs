@@ -23,7 +23,7 @@ namespace Passwarden.App.Models.Import.Browser
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.LOGIN);
+			RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
 
 			SetTitle(HostName ?? Url);
 			PutValue("username", Username);

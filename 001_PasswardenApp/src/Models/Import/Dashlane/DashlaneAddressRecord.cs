@@ -32,7 +32,7 @@ namespace Passwarden.App.Models.Import.Dashlane
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.SECURE_NOTES);
+			RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
 
 			SetTitle(AddressName);
 			PutNotes(("Address", AddressFull),

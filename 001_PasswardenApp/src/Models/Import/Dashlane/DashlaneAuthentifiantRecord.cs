@@ -32,7 +32,7 @@ namespace Passwarden.App.Models.Import.Dashlane
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.LOGIN);
+			RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
 
 			SetTitle(Title);
 			PutValue("username", Login);

@@ -29,7 +29,7 @@ namespace Passwarden.App.Models.Import.Dashlane
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.BANK_ACCOUNT);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.BANK_ACCOUNT);
 
 			SetTitle(BankAccountName);
 			PutValue("bank_name", BankAccountBank);

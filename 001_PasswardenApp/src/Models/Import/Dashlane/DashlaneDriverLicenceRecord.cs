@@ -38,7 +38,7 @@ namespace Passwarden.App.Models.Import.Dashlane
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.DRIVERS_LICENSE);
+			RecordType = syncService.CreateNewLocalRecord(vault, RecordType.driver);
 
 			SetTitle(null);
 			PutValue("drivers_license_number", Number);

@@ -13,7 +13,7 @@ namespace Passwarden.App.Models.Import.Dashlane
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.EMAIL_ACCOUNT);
+			RecordType = syncService.CreateNewLocalRecord(vault, RecordType.emailAccount);
 			SetTitle(null);
 			PutValue("username", Email);
 			return RecordType;

@@ -35,7 +35,7 @@ namespace Passwarden.App.Models.Import.Dashlane
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.ID);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.ID_CARD);
 
 			SetTitle(null);
 			PutValue("id_card_number", Number);

@@ -26,7 +26,7 @@ namespace Passwarden.App.Models.Import.Dashlane
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.ID);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.ID_CARD);
 
 			SetTitle(null);
 			PutValue("full_name", FullName);

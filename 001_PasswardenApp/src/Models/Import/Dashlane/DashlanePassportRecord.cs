@@ -38,7 +38,7 @@ namespace Passwarden.App.Models.Import.Dashlane
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.PASSPORT);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.PASSPORT);
 
 			SetTitle(null);
 			PutValue("passport_number", Number);

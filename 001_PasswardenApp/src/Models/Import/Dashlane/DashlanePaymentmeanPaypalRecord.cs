@@ -39,7 +39,7 @@ namespace Passwarden.App.Models.Import.Dashlane
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.CREDIT_CARD);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.CREDIT_CARD);
 
 			SetTitle(null);
 			PutValue("cardholder_name", Name);

@@ -35,7 +35,7 @@ namespace Passwarden.App.Models.Import.Dashlane
         public override RecordType Convert(RpcVault vault)
         {
             //Creating the new credit card record
-            RecordType = syncService.CreateNewLocalRecord(vault,RpcClientExtended.Constants.RecordType.CREDIT_CARD);
+            RecordType = syncService.CreateNewLocalRecord(vault,(int)RecordInnerType.CREDIT_CARD);
 
             //Setting title 
             SetTitle();

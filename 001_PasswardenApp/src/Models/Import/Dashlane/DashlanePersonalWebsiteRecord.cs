@@ -35,7 +35,7 @@ namespace Passwarden.App.Models.Import.Dashlane
         public override RecordType Convert(RpcVault vault)
         {
             //Creating the new secure note record
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.SECURE_NOTE);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
 
             //Setting title
             SetTitle(Name);

@@ -48,7 +48,7 @@ namespace Passwarden.App.Models.Import.Dashlane
         {
             // A phone entry has no record type of its own, so it is stored as personal info with
             // the number and its type kept in the notes.
-            RecordType = syncService.CreateNewLocalRecord(vault,RpcClientExtended.Constants.RecordType.PERSONAL_INFO);
+            RecordType = syncService.CreateNewLocalRecord(vault,RecordType.identity);
             // Title falls back from name, to both name parts joined by a space, to one part, to
             // the default title. For example "Ann" and "Lee" give "Ann Lee".
             if (Name != null)

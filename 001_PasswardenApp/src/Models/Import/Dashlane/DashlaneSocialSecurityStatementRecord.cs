@@ -53,7 +53,7 @@ namespace Passwarden.App.Models.Import.Dashlane
         public override RecordType Convert(RpcVault vault)
         {
             //Creating the new social security record
-            RecordType = syncService.CreateNewLocalRecord(vault,RpcClientExtended.Constants.RecordType.SOCIAL_SECURITY);
+            RecordType = syncService.CreateNewLocalRecord(vault,(int)RecordInnerType.SOCIAL_SECURITY_NUMBER);
 
             //Setting the title
             SetTitle();

@@ -133,12 +133,12 @@ namespace Passwarden.App.Models.Import.LastPass
 
 			if (Url == "http://sn") // SECURE NOTE
 			{
-				this.RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeId.SECURE_NOTES);
+				this.RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
 				this.PutValue("notes", Extra);
 			}
 			else // LOGIN
 			{
-				this.RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeId.LOGIN);
+				this.RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
 				this.PutValue("username", Username);
 				this.PutValue("password", Password);
 				this.PutValue("url", Url == "http://" ? "" : Url);

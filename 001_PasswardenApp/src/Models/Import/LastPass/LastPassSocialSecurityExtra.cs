@@ -16,7 +16,7 @@ namespace Passwarden.App.Models.Import.LastPass
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.SOCIAL_SECURITY_NUMBER);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.SOCIAL_SECURITY_NUMBER);
 			PutValue("social_security_number", GetImportedValue("Number"));
 			PutValue("full_name", GetImportedValue("Name"));
 			PutValue("notes", GetImportedValue("Notes"));

@@ -15,7 +15,7 @@ namespace Passwarden.App.Models.Import.LastPass
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.SOFTWARE_LICENSE);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.SOFTWARE_LICENSE);
 			PutValue("product_name", GetImportedValue("Publisher"));
 			PutValue("licensed_to", GetImportedValue("Licensee"));
 			PutValue("version", GetImportedValue("Version"));

@@ -16,7 +16,7 @@ namespace Passwarden.App.Models.Import.LastPass
 		/// </summary>
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, RecordTypeId.WIRELESS_ROUTER);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.WIFI);
 			PutValue("ssid", GetImportedValue("SSID"));
 			PutValue("wireless_security_type", GetImportedValue("Authentication"));
 			PutValue("wireless_network_password", GetImportedValue("Password"));

@@ -43,7 +43,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         {
             // The record must exist before any PutValue or PutNotes call, because those calls
             // write into RecordType.
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Wifi);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RpcClientExtended.DataObjects.RecordInnerType.Wifi);
 
             PutValue("ssid", NetworkName);
 
@@ -103,7 +103,7 @@ namespace Passwarden.App.Models.Import.OnePassword
 
         public override RpcClientExtended.DataObjects.RecordType Convert(RpcClientExtended.DataObjects.RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.SecureNote);
+            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordType.secureNote);
 
             PutValue("notes", NotesPlain);
             return RecordType;
@@ -122,7 +122,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         public string Number { get; set; }
         public override RpcClientExtended.DataObjects.RecordType Convert(RpcClientExtended.DataObjects.RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Ssn);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RpcClientExtended.DataObjects.RecordInnerType.SocialSecurityCard);
 
             PutValue("social_security_number", Number);
             PutValue("full_name", Name);
@@ -172,7 +172,7 @@ namespace Passwarden.App.Models.Import.OnePassword
 
         public override RpcClientExtended.DataObjects.RecordType Convert(RpcClientExtended.DataObjects.RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.SecureNote);
+            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordType.secureNote);
             
             PutNotes(
                 ("Username", Username),
@@ -207,7 +207,7 @@ namespace Passwarden.App.Models.Import.OnePassword
 
         public override RpcClientExtended.DataObjects.RecordType Convert(RpcClientExtended.DataObjects.RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Password);
+            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordType.Login);
 
             StringBuilder urls = new StringBuilder();
             if (Urls != null && Urls.Length > 0)

@@ -41,7 +41,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         {
             // ISP items have no dedicated record type, so everything, including the password, is
             // written into the notes of a Notes record.
-            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordTypeEnum.Notes);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
 
             PutNotes(("User Id", UserId), ("Password", Password), ("Pin", Pin), ("Dialup number", DialupNumber),
                 ("Website", Website), ("Phone local", PhoneLocal), ("Phone toll free", PhoneTollfree), ("Notes", NotesPlain));
@@ -74,7 +74,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         {
             // iTunes items are imported as a Notes record, with credentials and the security
             // question kept as note entries.
-            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordTypeEnum.Notes);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
             PutNotes(("Username", Username), ("Password", Password), ("Question", Question), ("Answer", Answer),
                 ("Notes", NotesPlain));
 
@@ -142,7 +142,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         {
             // Software licences map to a dedicated record type; the publisher name fills the
             // product name field.
-            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordTypeEnum.Software_License);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.SoftwareLicence);
 
             PutValue("product_name", PublisherName);
             PutValue("licensed_to", RegName);
@@ -209,7 +209,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         public override RecordType Convert(RpcVault vault)
         {
             // Membership items are imported as a Notes record with all details in the notes.
-            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordTypeEnum.Notes);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
             // Membership dates only have month and year parts, so the two-part form of ComposeDate
             // is used for both dates.
             PutNotes(("Group", OrgName), ("Website", Website), ("Phone", Phone), ("Member name", MemberName),
@@ -301,7 +301,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         {
             // Passport items map to a dedicated Passport record; only the fields without a
             // matching record field are gathered into the notes below.
-            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordTypeEnum.Passport);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.Passport);
 
             PutValue("passport_type", Type);
             PutValue("passport_number", Number);
@@ -346,7 +346,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         public override RecordType Convert(RpcVault vault)
         {
             // Password items become Logins records that hold only a password, URLs and notes.
-            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordTypeEnum.Logins);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
 
             // Collects every URL after the first, which go into the notes rather than into the
             // record's url field.
@@ -654,7 +654,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         {
             // Generic accounts become Logins records, and the exported notes go into the record's
             // own notes field rather than through PutNotes.
-            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordTypeEnum.Logins);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
 
             PutValue("username", Username);
             PutValue("password", Password);
@@ -706,7 +706,7 @@ namespace Passwarden.App.Models.Import.OnePassword
         {
             // Reward programs are imported as a Notes record; the member since date is composed
             // from month and year only.
-            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordTypeEnum.Notes);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
 
             PutNotes(("Company name", CompanyName), ("Pin", Pin), ("Member name", MemberName),
                 ("Member ID", MembershipNo), ("Additional No", AdditionalNo),

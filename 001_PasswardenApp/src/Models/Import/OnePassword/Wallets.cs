@@ -31,7 +31,7 @@ namespace Passwarden.App.Models.Import.OnePassword
 
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, (ulong)CategoryType.CryptocurrencyWallet);
+			RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
 
 			// Pair order sets the order of the note lines; blank values are left out.
 			PutNotes(("Email", Email), ("Password", Password), ("Path", Path), ("Access Key Id", AccessKeyId), ("AccessKey", AccessKey), ("Notes", NotesPlain));
@@ -84,7 +84,7 @@ namespace Passwarden.App.Models.Import.OnePassword
 
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, (ulong)CategoryType.BankAccount);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.BankAccount);
 
 			PutValue("bank_name", BankName);
 			PutValue("name_on_account", Owner);
@@ -176,7 +176,7 @@ namespace Passwarden.App.Models.Import.OnePassword
 
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, (ulong)CategoryType.CreditCard);
+			RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.Card);
 
 			PutValue("bank_name", Bank);
 			PutValue("cardholder_name", Cardholder);

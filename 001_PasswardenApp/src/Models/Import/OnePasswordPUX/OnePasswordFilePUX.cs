@@ -1,7 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Passwarden.App.Models.Import.OnePasswordPUX;
+using RpcClientExtended.DataObjects;
 using System;
+using System.Linq;
 
 namespace Passwarden.App.Models.Import.OnePasswordPUX
 {
@@ -166,6 +168,38 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
                     break;
             }
             return RecordType;
+        }
+
+        /// <summary>
+        /// The section fields as the flat secureContents of a .1pif item, whose converters read the
+        /// same field ids: each value as it is, an email as its address, a date (Unix seconds) also
+        /// as id_dd, id_mm and id_yy, and the item's notes as notesPlain.
+        /// </summary>
+        public JObject GetSecureContents()
+        {
+            var contents = new JObject { ["notesPlain"] = Details?.NotesPlain };
+
+            foreach (var field in (Details?.Sections ?? new SectionsClass[0]).SelectMany(cur => cur.Fields ?? new JObject[0]).Select(cur => cur.ToObject<SectionsBaseFields>()))
+            {
+                var value = field.Value?.Properties().FirstOrDefault();
+
+                if (field.Id == null || value == null)
+                {
+                    continue;
+                }
+
+                contents[field.Id] = value.Value is JObject inner ? inner["email_address"] : value.Value;
+
+                if (value.Name == "date")
+                {
+                    var date = UITypesSerializer.UnixTimeStampToDateTime((double)value.Value);
+                    contents[field.Id + "_dd"] = date.Day.ToString();
+                    contents[field.Id + "_mm"] = date.Month.ToString();
+                    contents[field.Id + "_yy"] = date.Year.ToString();
+                }
+            }
+
+            return contents;
         }
     }
 

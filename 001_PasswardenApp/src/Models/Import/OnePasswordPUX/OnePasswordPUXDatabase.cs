@@ -34,7 +34,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
                 // This runs before the record is created, so missing sections make the call fail
                 // before any local record exists.
                 GetFields();
-                RecordType = syncService.CreateNewLocalRecord(vault, CipherType.Database);
+                RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.Database);
                 SetTitle(VaultItem?.Overview?.Title);
                 // Each empty value adds nothing to the notes, because concatenating a null string
                 // yields "". For example, only hostname "db1" and port "5432" give "server :

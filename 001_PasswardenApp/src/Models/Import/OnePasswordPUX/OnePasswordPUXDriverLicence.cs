@@ -34,7 +34,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
             try
             {
                 GetFields();
-                RecordType = syncService.CreateNewLocalRecord(vault, CipherType.DriverLicense);
+                RecordType = syncService.CreateNewLocalRecord(vault, RecordType.driver);
                 SetTitle(VaultItem?.Overview?.Title);
                 PutValue("full_name", (fullname));
                 PutValue("address", address);

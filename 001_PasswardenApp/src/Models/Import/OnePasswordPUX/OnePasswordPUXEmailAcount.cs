@@ -40,7 +40,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
             try
             {
                 GetFields();
-                RecordType = syncService.CreateNewLocalRecord(vault, CipherType.EmailAccount);
+                RecordType = syncService.CreateNewLocalRecord(vault, RecordType.emailAccount);
                 SetTitle(VaultItem?.Overview?.Title);
                 // Only the POP credentials are mapped to fields; the SMTP username and password
                 // appear only in the notes.

@@ -25,7 +25,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         public override RecordType Convert(RpcVault vault)
         {
             GetFields();
-            RecordType = syncService.CreateNewLocalRecord(vault, CipherType.Login);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
             SetTitle(VaultItem.Overview.Title);
             PutValue("username", Username);
             PutValue("password", Password);

@@ -54,7 +54,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
             try
             {
                 GetFields();
-                RecordType = syncService.CreateNewLocalRecord(vault, CipherType.Identity);
+                RecordType = syncService.CreateNewLocalRecord(vault, RecordType.identity);
                 SetTitle(VaultItem?.Overview?.Title);
                 PutValue("first_name", firstname);
                 PutValue("last_name", lastname);

@@ -24,7 +24,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         public override RecordType Convert(RpcVault vault)
         {          
             GetFields();
-            RecordType = syncService.CreateNewLocalRecord(vault, CipherType.Login);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
             SetTitle(VaultItem.Overview.Title);
             PutValue("username", Username);
             PutValue("password", Password);
@@ -43,9 +43,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
             {
                 var json = JsonConvert.DeserializeObject<DetailsBaseLoginFields>(item.ToString());
 
-                // The password is taken only from a field named "master-password". A field of any
-                // other name, including "password", is ignored, so a login without it is saved
-                // with no password.
+                // Fields of other names are ignored.
                 switch (json.Name)
                 {
                     case "username":
@@ -53,7 +51,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
                             Username = json.Value;
                         }
                         break;
-                    case "master-password":
+                    case "password":
                         {
                             Password = json.Value;
                         }

@@ -12,7 +12,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.BankAcct);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.BankAccount);
             SetTitle("title");
             PutValue("bank_name", "bank name");
             PutValue("swift", "SWIFT");
@@ -29,7 +29,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.CreditCard);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.Card);
             SetTitle("title");
             PutValue("cardholder_name", "cardholder name");
             PutValue("card_number", "number");
@@ -48,7 +48,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.DriversLicence);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.driver);
             SetTitle("title");
             PutValue("drivers_license_number", "number");
             PutValue("license_class", "license class");
@@ -69,7 +69,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Email);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.emailAccount);
             SetTitle("title");
             PutValue("username", "username");
             PutValue("password", "password");
@@ -88,7 +88,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Identity);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.identity);
             SetTitle("title");
             PutValue("first_name", "first name");
             PutValue("last_name", "last name");
@@ -108,7 +108,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Password);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
             SetTitle("title");
             PutValue("username", "username");
             PutValue("password", "password");
@@ -249,7 +249,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Passport);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.Passport);
             SetTitle("title");
             PutValue("passport_type", "type");
             PutValue("passport_number", "number");
@@ -270,7 +270,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Password);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
             SetTitle("title");
             PutValue("password", "password");
             PutValue("url", "website");
@@ -484,7 +484,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Ssn);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.SocialSecurityCard);
             SetTitle("title");
             PutValue("social_security_number", "number");
             PutValue("full_name", "name");
@@ -499,7 +499,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.Wifi);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.Wifi);
             SetTitle("title");
             PutValue("ssid", "network name");
             PutValue("wireless_security_type", "wireless security");
@@ -516,7 +516,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
 
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.DataObjects.RecordTypeEnum.SecureNote);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
             SetTitle("title");
             PutLastTokensToNotesValue();
             return RecordType;

@@ -40,7 +40,7 @@ namespace Passwarden.App.Models.Import.Safari
 
 		public override RecordType Convert(RpcVault vault)
 		{
-			RecordType = syncService.CreateNewLocalRecord(vault, (ulong)CategoryType.Logins);
+			RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
 
 			SetTitle(Title);
 			PutValue("url", URL);
@@ -48,7 +48,7 @@ namespace Passwarden.App.Models.Import.Safari
 			PutValue("password", Password);
 			// A present OTPAuth value is kept by appending it to the notes, since the record has
 			// no field for it.
-			if (OTPAuth == null)
+			if (string.IsNullOrEmpty(OTPAuth))
 			{
 				PutValue("notes", Notes);
 			}

@@ -73,7 +73,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
         {
             try
             {
-                RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.LOGIN);
+                RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
                 SetTitle(Title);
                 // The 'username' column goes to the email slot and 'username2' to the username
                 // slot; a third username has no slot and goes to the notes.

@@ -63,7 +63,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                 switch (Type)
                 {
                     case "card":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.IDENTITY);
+                        RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.ID_CARD);
                         SetTitle(Name);
                         PutValue("id_card_number", Number);
                         PutValue("full_name", Name);
@@ -74,7 +74,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                         if (!string.IsNullOrEmpty(State)) { PutNotes(("Country", State)); }
                         break;
                     case "passport":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.PASSPORT);
+                        RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.PASSPORT);
                         SetTitle(Name);
                         PutValue("passport_number", Number);
                         PutValue("full_name", Name);
@@ -84,7 +84,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                         if (!string.IsNullOrEmpty(State)) { PutNotes(("Country", State)); }
                         break;
                     case "license":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.DRIVERS_LICENCE);
+                        RecordType = syncService.CreateNewLocalRecord(vault, RecordType.driver);
                         SetTitle(Name);
                         PutValue("drivers_license_number", Number);
                         PutValue("full_name", Name);
@@ -94,7 +94,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                         if (!string.IsNullOrEmpty(State)) { PutNotes(("Country", State)); }
                         break;
                     case "social_security":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.SOCIAL_SECURITY);
+                        RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.SOCIAL_SECURITY_NUMBER);
                         SetTitle(Name);
                         PutValue("social_security_number", Number);
                         PutValue("full_name", Name);
@@ -104,7 +104,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                         PutNotes(("expiration_date",Expiration_Date), ("place_of_issue", Place_Of_Issue), ("Country", State));
                         break;
                     case "tax_number":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.SECURE_NOTE);
+                        RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
                         // Tax numbers have no dedicated record type, so they become a secure note
                         // with a fixed title.
                         SetTitle("Tax Number");

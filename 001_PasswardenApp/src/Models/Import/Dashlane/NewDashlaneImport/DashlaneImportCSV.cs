@@ -61,7 +61,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
         {
             // Each CSV row becomes one login record; the 'name' column is read but not placed
             // anywhere.
-            RecordType = syncService.CreateNewLocalRecord(vault,RpcClientExtended.Constants.RecordType.LOGIN);
+            RecordType = syncService.CreateNewLocalRecord(vault,RecordType.Login);
             
             SetTitle(Title);
             PutValue("url",URL);
@@ -134,7 +134,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
         /// <returns>A Passwarden.App.Record object</returns>
         public override RecordType Convert(RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.LOGIN);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.Login);
 
             SetTitle(Title);
             PutValue("url", URL);

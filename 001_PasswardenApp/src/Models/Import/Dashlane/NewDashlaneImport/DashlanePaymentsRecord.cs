@@ -84,7 +84,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                 switch (Type)
                 {
                     case "bank":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.BANK_ACCOUNT);
+                        RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.BANK_ACCOUNT);
                         SetTitle(AccountName);
                         PutValue("name_on_account", AccountHolder);
                         PutValue("routing_number", RoutingNumber);
@@ -96,7 +96,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                             ("country", Country));
                         break;
                     case "credit_card":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.CREDIT_CARD);
+                        RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.CREDIT_CARD);
                         SetTitle(AccountName);
                         PutValue("cardholder_name", AccountHolder);
                         PutValue("card_number", CCNumber);

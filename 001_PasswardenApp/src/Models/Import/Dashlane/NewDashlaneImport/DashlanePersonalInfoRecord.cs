@@ -158,7 +158,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                 switch (Type)
                 {
                     case "name":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.PERSONAL_INFO);
+                        RecordType = syncService.CreateNewLocalRecord(vault, RecordType.identity);
                         // The first name alone becomes the title of a name entry.
                         SetTitle(FirstName);
                         // The 'title' column, such as a salutation, is turned into a gender only
@@ -177,7 +177,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                                 , ("Job title", JobTitle), ("Url", Url));
                         break;
                     case "email":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.EMAIL_ACCOUNT);
+                        RecordType = syncService.CreateNewLocalRecord(vault, RecordType.emailAccount);
                         // An email entry keeps the address as the username and moves all personal
                         // columns to the notes.
                         SetTitle(ItemName);
@@ -191,7 +191,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                     // Phone numbers become personal info, with names, birth date and the number in
                     // slots and the rest in the notes.
                     case "number":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.PERSONAL_INFO);
+                        RecordType = syncService.CreateNewLocalRecord(vault, RecordType.identity);
                         SetTitle(ItemName);
                         PutValue("first_name", FirstName);
                         PutValue("last_name", LastName);
@@ -205,7 +205,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                     case "address":
                         // Addresses have no dedicated record type here, so the whole row is stored
                         // as a secure note titled by the item name.
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.SECURE_NOTE);
+                        RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
                         SetTitle(ItemName);
                         PutNotes(("Type", Type), ("First name", FirstName), ("Middle name", MiddleName), ("Last name", LastName), ("Login", Login), ("Date of birth", DateOfBirth), ("Place of birth", PlaceOfBirth),
                             ("Email", Email), ("Email type", EmailType), ("Phone number", PhoneNumber), ("Address", Address),
@@ -214,7 +214,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                                 , ("Job title", JobTitle), ("Url", Url));
                         break;
                     case "company":
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.SECURE_NOTE);
+                        RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
                         SetTitle(ItemName);
                         // Job title is written twice for a company, once on its own and again in
                         // the full list that follows.
@@ -227,7 +227,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
                         break;
                     case "website":
                         // Websites become secure notes; the URL is kept only in the notes.
-                        RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.SECURE_NOTE);
+                        RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
                         SetTitle(ItemName);
                         PutNotes(("Type", Type), ("Title", Title),("url",Url),("First name", FirstName), ("Middle name", MiddleName), ("Last name", LastName), ("Login", Login), ("Date of birth", DateOfBirth), ("Place of birth", PlaceOfBirth),
                             ("Email", Email), ("Email type", EmailType), ("Phone number", PhoneNumber), ("Address", Address),

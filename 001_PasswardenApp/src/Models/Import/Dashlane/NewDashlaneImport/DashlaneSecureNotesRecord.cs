@@ -28,7 +28,7 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
         {
             // The note body goes through PutNotes under a "notes" label rather than straight into
             // the notes field.
-            RecordType = syncService.CreateNewLocalRecord(vault, RpcClientExtended.Constants.RecordType.SECURE_NOTE);
+            RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
             SetTitle(Title);
             PutNotes(("notes", Note));
             return RecordType;

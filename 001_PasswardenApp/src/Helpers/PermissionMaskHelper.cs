@@ -71,7 +71,7 @@ namespace Passwarden.App.Helpers
         /// <returns></returns>
         public static AccessType GetAccessTypeFromMask(ulong mask)
         {
-            // Access is decided by thresholds: EDITOR needs all five record permissions, MANAGER
+            // Access is decided by thresholds: EDITOR needs all five record permissions, ADMIN
             // additionally needs the five vault management permissions, and OWNER also needs
             // VAULT_DELETE.
             var listOfPermmisions = GetListOfPermissionFromMask((long)mask);
@@ -94,7 +94,7 @@ namespace Passwarden.App.Helpers
                 return accessType;
             }
 
-            // CHECK PERMISSIONS FOR MANAGER
+            // CHECK PERMISSIONS FOR ADMIN
             if (listOfPermmisions.Contains(PermissionVaultType.VAULT_CHANGE_PERMISSION) &&
                 listOfPermmisions.Contains(PermissionVaultType.VAULT_EDIT) &&
                 listOfPermmisions.Contains(PermissionVaultType.VAULT_INVITE) &&

@@ -62,7 +62,7 @@ namespace Passwarden.App.AppServices
 			this.messenger.Subscribe(AppMessages.Registered, this, ClearAuth);
 			// The back button can load before or after the models are built; it is stored here and
 			// handed to UAMPageModel so that either order works.
-			WindowStyle.BackButtonLoaded += WindowStyle_BackButtonLoaded;
+			Styles.WindowStyle.BackButtonLoaded += WindowStyle_BackButtonLoaded;
 		}
 
 		private void WindowStyle_BackButtonLoaded(object sender, RoutedEventArgs e)
@@ -353,7 +353,7 @@ namespace Passwarden.App.AppServices
 						{
 							// Fire-and-forget, so startup does not wait for the account to be
 							// confirmed.
-							_ = Task.Run(() => this.accountService.StartWaitForconfirmAccount());
+							_ = Task.Run(() => this.accountService.StartWaitForconfirmAccount(accountService.GetLastLoggedUser(), null, false));
 						}
 					}
 
@@ -782,7 +782,7 @@ namespace Passwarden.App.AppServices
 				{
 					if (accountService.SocialContext == SocialContext.FacebookContext)
 					{
-						await accountService.ProcessLoginResponse(accountService.ResponseWaitForConfirm);
+						await accountService.ProcessLoginResponse(accountService.ResponseWaitForConfirm, true);
 						SharedModel.IsRequesting = false;
 						return;
 					}
@@ -977,9 +977,9 @@ namespace Passwarden.App.AppServices
 			catch (Exception ex)
 			{
 				Logger.Error("SendResponseExceptionToUI fucked up", ex);
-				Logger.Info("ResponseException\n" + e.GetLogFor());
-				Logger.Info("SharedModel\n" + SharedModel.GetLogFor());
-				Logger.Info("UAMPageModel\n" + UAMPageModel.GetLogFor());
+				Logger.Info("ResponseException\n" + LoggingSettings.GetLogFor(e));
+				Logger.Info("SharedModel\n" + LoggingSettings.GetLogFor(SharedModel));
+				Logger.Info("UAMPageModel\n" + LoggingSettings.GetLogFor(UAMPageModel));
 			}
 		}
 
@@ -1009,8 +1009,8 @@ namespace Passwarden.App.AppServices
 			catch (Exception ex)
 			{
 				Logger.Error("SendMultipleStringExceptionToUI fucked up", ex);
-				Logger.Info("SharedModel\n" + SharedModel.GetLogFor());
-				Logger.Info("UAMPageModel\n" + UAMPageModel.GetLogFor());
+				Logger.Info("SharedModel\n" + LoggingSettings.GetLogFor(SharedModel));
+				Logger.Info("UAMPageModel\n" + LoggingSettings.GetLogFor(UAMPageModel));
 			}
 		}
 
@@ -1436,7 +1436,7 @@ namespace Passwarden.App.AppServices
 			// the UI thread.
 			var loginResponse = await rpcService.SocialRegisterAsync(soclogargs, doReceiveEmails, token).ConfigureAwait(false);
 			messenger.SendEx(AppMessages.Registered, login);
-			await accountService.ProcessLoginResponse(loginResponse);
+			await accountService.ProcessLoginResponse(loginResponse, true);
 		}
 
 		public async Task RegisterFacebookAccountAsync(string login, bool doReceiveEmails, CancellationToken token = default)
@@ -1472,7 +1472,7 @@ namespace Passwarden.App.AppServices
 				this.ResponseWaitForConfirm = loginResponse;
 			}
 			messenger.SendEx(AppMessages.Registered);
-			await accountService.ProcessLoginResponse(loginResponse);
+			await accountService.ProcessLoginResponse(loginResponse, true);
 		}
 
 		private async Task VerificateOneTimePasswordCallback(string code)

@@ -199,7 +199,7 @@ namespace Passwarden.Tests
             var ex = await Assert.ThrowsAsync<ResponseException>(() => rpc.ConfirmOneTimePasswordRequet(Login, "000"));
             Assert.Equal(307, ex.ResponseCode);
             Assert.True((await rpc.ConfirmOneTimePasswordRequet(Login, Mailed(Mail.OneTimePassword))).Success);
-            Assert.False((await rpc.GetUserInfo()).IsConfirmed);
+            Assert.True((await rpc.GetUserInfo()).IsConfirmed);
         }
 
         [Fact]

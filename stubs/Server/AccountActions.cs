@@ -32,8 +32,7 @@ namespace Passwarden.Stubs.Server
                 ["send_one_time_password"] = r => WithAccount(r, "login", a => MailCode(a, Mail.OneTimePassword)),
                 ["recoveryaccountpasswordmailsend"] = r => WithAccount(r, "login", a => MailCode(a, Mail.Recovery)),
                 ["login_v2"] = Login,
-                ["fast_login"] = r => WithAccount(r, "login", a =>
-                    store.TakeCode(a, Mail.OneTimePassword, (string)r["one_time_password"]) ? LoginReply(store.Open(a, r)) : Reply(307, "wrong code")),
+                ["fast_login"] = r => WithAccount(r, "login", a => FastLogin(a, r)),
                 ["refresh_token_login"] = r =>
                     store.Refresh((string)r["refresh_token"]) is Session s ? LoginReply(s) : Reply(503, "unknown refresh token"),
             };
@@ -113,6 +112,20 @@ namespace Passwarden.Stubs.Server
             return account?.Password != null && account.Password == (string)request["password"]
                 ? LoginReply(store.Open(account, request))
                 : Reply(302, "wrong login or password");
+        }
+
+        /// <summary>
+        /// The one-time code, or the code mailed on registration, signs in (the app's sign-up
+        /// ends on its one-time code page); a mailed code proves the address, so the account is
+        /// confirmed.
+        /// </summary>
+        private JObject FastLogin(Account account, JObject request)
+        {
+            var code = (string)request["one_time_password"];
+            if (!store.TakeCode(account, Mail.OneTimePassword, code) && !store.TakeCode(account, Mail.Confirmation, code))
+                return Reply(307, "wrong code");
+            account.Confirmed = true;
+            return LoginReply(store.Open(account, request));
         }
 
         private JObject WithAccount(JObject request, string field, Func<Account, JObject> then) =>

@@ -13,12 +13,12 @@ namespace RpcClient
         public static string GetLocalizedString(this string resourceKey, params object[] args)
         {
             string toReturn = string.Empty;
-            string resourceFileName = "Solvovex.App.Strings.Translation";
+            string resourceFileName = "Passwarden.App.Strings.Translation";
             try
             {
-                // Type.GetType with a bare name searches only the calling assembly and core
-                // library; if it returns null, type.Assembly throws and the catch returns the key.
-                Type type = Type.GetType(resourceFileName);
+                // The table is the app's: its type is named with the app's assembly. Without the
+                // app, type.Assembly throws and the catch returns the key.
+                Type type = Type.GetType(resourceFileName + ", Passwarden.App");
 
                 // Create new ResourceManager
                 ResourceManager resourceManager = new ResourceManager(resourceFileName, type.Assembly);
@@ -44,10 +44,10 @@ namespace RpcClient
         public static string GetLocalizedStringWithArg(this string resourceKey, string argss, params object[] args)
         {
             string toReturn = string.Empty;
-            string resourceFileName = "Solvovex.App.Strings.Translation";
+            string resourceFileName = "Passwarden.App.Strings.Translation";
             try
             {
-                Type type = Type.GetType(resourceFileName);
+                Type type = Type.GetType(resourceFileName + ", Passwarden.App");
 
                 // Create new ResourceManager
                 ResourceManager resourceManager = new ResourceManager(resourceFileName, type.Assembly);

@@ -1,0 +1,48 @@
+using MahApps.Metro.Controls;
+using Passwarden.App.Helpers;
+using Passwarden.App.Models;
+using Passwarden.App.ViewModels;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Passwarden.App.Views
+{
+    /// <summary>
+    /// The side menu and the inner frame. A lock or logout empties the menu's lists and releases
+    /// the menu (ExternalNavigationViewModel.OnDeactivationTimer); the page keeps its entries and
+    /// hands them over again when it is shown next.
+    /// </summary>
+    public partial class ExternalNavigationPage : UserControl
+    {
+        private readonly HamburgerMenuItemBase[] items;
+        private readonly HamburgerMenuItemBase[] options;
+
+        public ExternalNavigationPage()
+        {
+            InitializeComponent();
+            items = ((HamburgerMenuItemCollection)HamburgerMenu.ItemsSource).ToArray();
+            options = ((HamburgerMenuItemCollection)HamburgerMenu.OptionsItemsSource).ToArray();
+            foreach (var item in items.Concat(options).OfType<ExternalNavigationItem>())
+                item.Title = item.Title.GetLocalizedString();
+        }
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            var viewModel = (ExternalNavigationViewModel)DataContext;
+            if (viewModel.hamburgerMenu != null)
+                return;
+
+            Refill((HamburgerMenuItemCollection)HamburgerMenu.ItemsSource, items);
+            Refill((HamburgerMenuItemCollection)HamburgerMenu.OptionsItemsSource, options);
+            viewModel.Initialize(HamburgerMenu, ExternalNavigationContentControl);
+        }
+
+        private static void Refill(HamburgerMenuItemCollection collection, HamburgerMenuItemBase[] entries)
+        {
+            if (collection.Count == 0)
+                foreach (var entry in entries)
+                    collection.Add(entry);
+        }
+    }
+}

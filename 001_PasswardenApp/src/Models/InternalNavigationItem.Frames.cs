@@ -130,4 +130,17 @@ namespace Passwarden.App.Models
             FrameContent = new VaultEditGrid { DataContext = ViewModel };
         }
     }
+
+    /// <summary>
+    /// The sales-banner entry's frame: the banner page of its NotificationSBGridViewModel, built
+    /// when the frame is first read.
+    /// </summary>
+    public partial class InternalNavigationNotificationSBItem
+    {
+        public override object FrameContent
+        {
+            get => frameContent ?? (frameContent = new NotificationSBGrid { DataContext = new NotificationSBGridViewModel(this) });
+            set => base.FrameContent = value;
+        }
+    }
 }

@@ -131,7 +131,7 @@ namespace Passwarden.App.Models
     /// <summary>
     /// The sales-banner entry; Update fills it from the banner the server offers.
     /// </summary>
-    public class InternalNavigationNotificationSBItem : InternalNavigationNotificationItem
+    public partial class InternalNavigationNotificationSBItem : InternalNavigationNotificationItem
     {
         private int bannerId;
 

@@ -250,7 +250,7 @@ namespace Passwarden.App.Helpers.DashBoard
             WeakProgress = false;
         }
 
-        private DateTime? PasswordEnd(SettingsExpires expires)
+        public DateTime? PasswordEnd(SettingsExpires expires)
         {
             var period = expires.Frequency != null ? new[] { expires.Every ?? 0, expires.Frequency.Value }
                 : settings.Get("period", "").Split('%').Select(i => int.TryParse(i, out var n) ? n : 0).ToArray();

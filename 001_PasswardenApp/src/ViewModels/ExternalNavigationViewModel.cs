@@ -2244,7 +2244,7 @@ namespace Passwarden.App.ViewModels
             {
                 var DecodedString = cryptoService.DecryptEncodedString(vaultRecord?.PayLoad, vaultRecord?.VaultUUID);
 
-                string valueTag = RecordGridComponents.TagInput;
+                string valueTag = RecordGridComponents.TagInput?.InputText;
 
                 JObject Components;
                 try

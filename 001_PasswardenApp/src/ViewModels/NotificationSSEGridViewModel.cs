@@ -4,13 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using RpcClient.Rpc;
-using RpcClient.Rpc.Notification;
 using System.Security.Cryptography;
 using RpcClient.Rpc.DataObjects;
-using RpcClient.Flurl;
 using System.Net.WebSockets;
 using System.Threading;
-using Passwarden.App.Network;
 using Passwarden.App.Helpers;
 using Passwarden.App.Properties;
 using Polly;
@@ -21,7 +18,6 @@ using Passwarden.App.AppServices;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using Passwarden.App.Providers;
 using Flurl.Http;
 
 namespace Passwarden.App.ViewModels
@@ -122,8 +118,7 @@ namespace Passwarden.App.ViewModels
                         // is not registered the null-conditional yields a null task, which await
                         // would fail on and land in the general error branch.
                         await Task.Delay(750);
-                        await SimpleIoc.Default.GetInstance<AccountService>()?.UpdateAccountStatusAsync(CancellationToken.None, 
-                            AccountStatusHookApi.AccountStatus);
+                        await SimpleIoc.Default.GetInstance<AccountService>()?.UpdateAccountStatusAsync(CancellationToken.None);
                     }
                     catch(ResponseException rpcExc)
                     {

@@ -18,7 +18,6 @@ using Passwarden.App.Views;
 using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
 using RpcClient.Rpc.Extended;
-using RpcClient.Rpc.Extended.DataObjects;
 
 namespace Passwarden.App.ViewModels
 {
@@ -407,7 +406,7 @@ namespace Passwarden.App.ViewModels
                 await this.requestUIService.EndRequestUIUpdate();
                 // The sync runs on both success and failure, so the account status is refreshed
                 // even when the browser could not be started.
-                await accountService.UpdateAccountStatusAsync(CancellationToken.None, DataSyncType.sync_full);
+                await accountService.UpdateAccountStatusAsync(CancellationToken.None);
                 if (currentInstance != DialogType.None)
                 {
                     await accountService.MasterFinished();

@@ -1,14 +1,16 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using Passwarden.App.Models;
 
 namespace Passwarden.App.Controls
 {
     /// <summary>
     /// A wizard: the titles of its steps in a row and the content of the current step below.
+    /// Built in code, not XAML, so that the steps' content can hold elements named in the page using it.
     /// </summary>
-    public partial class HorizontalStepper : UserControl
+    public class HorizontalStepper : UserControl
     {
         public static readonly DependencyProperty CurrentStepProperty = DependencyProperty.Register(nameof(CurrentStep), typeof(StepItem), typeof(HorizontalStepper), new PropertyMetadata(null));
 
@@ -23,7 +25,13 @@ namespace Passwarden.App.Controls
         public HorizontalStepper()
         {
             Steps.CollectionChanged += (sender, e) => CurrentStep ??= Steps.Count > 0 ? Steps[0] : null;
-            InitializeComponent();
+            var panel = new FrameworkElementFactory(typeof(StackPanel));
+            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            var titles = new ItemsControl { ItemsSource = Steps, DisplayMemberPath = nameof(StepItem.Title), ItemsPanel = new ItemsPanelTemplate(panel) };
+            DockPanel.SetDock(titles, Dock.Top);
+            var content = new ContentControl();
+            content.SetBinding(ContentProperty, new Binding("CurrentStep.Content") { Source = this });
+            Content = new DockPanel { Children = { titles, content } };
         }
 
         /// <summary>

@@ -1842,7 +1842,7 @@ namespace Passwarden.App.Controls
 
             try
             {
-                blurRequestUIService.StartRequestUIUpdate();
+                blurRequestUIService.StartRequestUIUpdate("");
                 foreach (var item in MultiselectedList)
                 {
                     if (item is InternalNavigationRecordItem)

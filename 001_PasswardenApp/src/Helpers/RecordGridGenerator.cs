@@ -162,11 +162,11 @@ namespace Passwarden.App.Helpers
                                 .Equals(StringExtensions.GetLocalizedString("VULNERABLE_PASSWORD_TITLE")))
                             {
                                 // Vulnerable Problems
-                                var vulnerableProblem = dashBoard.GetVulnerableProblemsByUUID(recordType.RecordUUID);
+                                var vulnerableProblems = dashBoard.GetVulnerableProblemsByUUID(recordType.RecordUUID);
 
-                                if (vulnerableProblem != null)
+                                if (vulnerableProblems != null)
                                 {
-                                    foreach (var problem in vulnerableProblem)
+                                    foreach (var problem in vulnerableProblems)
                                     {
                                         componentBuilder.CreateProblemView(p.ContentGrid, problem.GenerateXamlCode());
                                     }
@@ -175,11 +175,11 @@ namespace Passwarden.App.Helpers
                             else
                             {
                                 // Expiring Problems
-                                var expiringProblem = dashBoard.GetExpiringProblemsByUUID(recordType.RecordUUID);
+                                var expiringProblems = dashBoard.GetExpiringProblemsByUUID(recordType.RecordUUID);
 
-                                if (expiringProblem != null)
+                                if (expiringProblems != null)
                                 {
-                                    foreach (var problem in expiringProblem)
+                                    foreach (var problem in expiringProblems)
                                     {
                                         componentBuilder.CreateProblemView(p.ContentGrid, problem.GenerateXamlCode());
                                     }

@@ -42,7 +42,7 @@ namespace Passwarden.App.Views
             this.viewModel = this.DataContext as InternalDashboardViewModel;
             // The extended protection flag is read from local settings with false as default, so a
             // fresh install starts with the dashboard disabled.
-            this.viewModel.IsDashBoardEnable = settings.Get<bool>("dashboardenable", false, local: true, autoLocalCreate: false);
+            this.viewModel.IsDashBoardEnable = settings.Get<bool>("dashboardenable", false);
         }
 
         private Binding binding;
@@ -239,7 +239,7 @@ namespace Passwarden.App.Views
             // nothing here.
             if (this.viewModel.IsDashBoardEnable == true)
             {
-                this.viewModel.externalNavigationService.Navigate<SelectedProblemsViewModel>(DashBoard.ProblemType.DarkWebMonitor);
+                this.viewModel.externalNavigationService.Navigate<SelectedProblemsViewModel>(Helpers.DashBoard.ProblemType.DarkWebMonitor);
 
                 this.viewModel.messenger.SendEx(AppMessages.ExpandAnimation);
             }

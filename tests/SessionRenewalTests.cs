@@ -1,0 +1,57 @@
+using System;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Passwarden.App.Helpers;
+using Passwarden.Stubs.Server;
+using RpcClient.Rpc;
+using RpcClient.Rpc.Extended;
+using RpcClient.Rpc.RequestBuilding;
+using Xunit;
+
+namespace Passwarden.Tests
+{
+    /// <summary>
+    /// Session renewal through RpcServiceDecorator as App() registers it, against the server stand-in.
+    /// </summary>
+    public class SessionRenewalTests : IDisposable
+    {
+        private readonly BackendServer server = new BackendServer();
+
+        public SessionRenewalTests()
+        {
+            server.Start(LoopbackHttp.FreePort());
+            ClientRpcModule.ClearHeadersCache();
+            SimpleIoc.Default.Reset();
+            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceDecorator(
+                new RequestBuilder(new RpcLibraryTests.InfoProvider()), AccountRpcTests.ServerClient(server),
+                new RpcLibraryTests.Localizer(), SimpleIoc.Default.GetInstance<IMessenger>()));
+            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            SimpleIoc.Default.Reset();
+        }
+
+        [Fact]
+        public async Task An_expired_access_token_with_a_refused_refresh_token_ends_the_session_with_an_empty_result()
+        {
+            // The renewal that succeeds re-signs the headers through CryptoService, which does not
+            // load under Mono (it names the WPF App): only the refused renewal runs here.
+            const string login = "ann@example.org";
+            await AccountRpcTests.Register(new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
+                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()), server, login);
+            var rpc = (RpcServiceDecorator)SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            var expired = 0;
+            rpc.SessionExpiredEvent += () => { expired++; return Task.CompletedTask; };
+            server.Accounts.AccessTokenLifetime = TimeSpan.Zero;
+            await rpc.LoginPlainAsync(login, AccountRpcTests.Password);
+            rpc.SetRefreshToken("stale");
+
+            Assert.Null(await rpc.GetUserInfo());
+            Assert.NotEqual(0, expired);
+        }
+    }
+}

@@ -1,7 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.AppServices;
+using Passwarden.App.Helpers;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
@@ -12,9 +14,7 @@ namespace Passwarden.Tests
 {
     /// <summary>
     /// The app's account-side services, registered in SimpleIoc as App() registers them, against
-    /// the server stand-in reached through the ServerUrl root. IRpcServiceExtended is the plain
-    /// RpcServiceExtended here: App()'s RpcServiceDecorator stays out of the build while the
-    /// services it waits for (CryptoService and what it takes) do.
+    /// the server stand-in reached through the ServerUrl root.
     /// </summary>
     public class AccountSideTests : IDisposable
     {
@@ -25,8 +25,9 @@ namespace Passwarden.Tests
             server.Start(LoopbackHttp.FreePort());
             ClientRpcModule.ClearHeadersCache();
             SimpleIoc.Default.Reset();
-            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceExtended(
-                new RequestBuilder(new RpcLibraryTests.InfoProvider()), AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()));
+            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceDecorator(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
+                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer(), SimpleIoc.Default.GetInstance<IMessenger>()));
+            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
             SimpleIoc.Default.Register<IUpdateService, UpdateService>();
         }
 
@@ -38,9 +39,9 @@ namespace Passwarden.Tests
 
         private async Task SignIn(string login)
         {
-            var rpc = (RpcServiceExtended)SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
-            await AccountRpcTests.Register(rpc, server, login);
-            await rpc.LoginPlainAsync(login, AccountRpcTests.Password);
+            await AccountRpcTests.Register(new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
+                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()), server, login);
+            await SimpleIoc.Default.GetInstance<IRpcServiceExtended>().LoginPlainAsync(login, AccountRpcTests.Password);
         }
 
         [Fact]

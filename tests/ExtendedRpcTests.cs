@@ -18,8 +18,8 @@ namespace Passwarden.Tests
 {
     /// <summary>
     /// The vault, keychain, family and account jobs through RpcServiceExtended, built as
-    /// RpcServiceDecorator builds it (the decorator stays out of the app's build while CryptoService
-    /// does not compile), against the server stand-in; the event stream read as SSEService reads it.
+    /// RpcServiceDecorator builds it (the decorator's renewal re-signs the headers through CryptoService,
+    /// which does not load under Mono), against the server stand-in; the event stream read as SSEService reads it.
     /// </summary>
     public class ExtendedRpcTests : IDisposable
     {

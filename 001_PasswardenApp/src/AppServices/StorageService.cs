@@ -119,7 +119,8 @@ namespace Passwarden.App.AppServices
             {
                 Close();
                 if (!Directory.Exists(Folder)) return;
-                foreach (var file in user == null ? Directory.GetFiles(Folder, "*.db") : new[] { FileFor(user) })
+                // LiteDB keeps the writes not yet merged into the file in its "-log" file.
+                foreach (var file in user == null ? Directory.GetFiles(Folder, "*.db") : new[] { FileFor(user), FileFor(user + "-log") })
                     File.Delete(file);
             }
         }

@@ -30,7 +30,6 @@ namespace Passwarden.App.Helpers.DashBoard
         private static readonly object sync = new object();
         private static DashBoardService dashBoard;
 
-        private readonly ISettings settings;
         private int[] published = new int[6];
 
         public event Action AllProblemsCountChanged;
@@ -80,9 +79,10 @@ namespace Passwarden.App.Helpers.DashBoard
 
         private DashBoardService()
         {
-            settings = SimpleIoc.Default.GetInstance<ISettings>();
-            isEnabled = settings.Get("dashboardenable", false);
+            isEnabled = Settings.Get("dashboardenable", false);
         }
+
+        private static ISettings Settings => SimpleIoc.Default.GetInstance<ISettings>();
 
         public static DashBoardService GetDashBoard()
         {
@@ -253,7 +253,7 @@ namespace Passwarden.App.Helpers.DashBoard
         public DateTime? PasswordEnd(SettingsExpires expires)
         {
             var period = expires.Frequency != null ? new[] { expires.Every ?? 0, expires.Frequency.Value }
-                : settings.Get("period", "").Split('%').Select(i => int.TryParse(i, out var n) ? n : 0).ToArray();
+                : Settings.Get("period", "").Split('%').Select(i => int.TryParse(i, out var n) ? n : 0).ToArray();
             if (period.Length != 2 || expires.Password_expiration_date == null) return null;
             var start = expires.Password_expiration_date.Value;
             var count = period[0] + 1;

@@ -65,8 +65,8 @@ namespace Passwarden.App.AppServices
         public void RemoveVault(RpcVault vault) => Use(null, d => d.GetCollection(Vaults).DeleteMany(Query.EQ(nameof(RpcVault.VaultUUID), vault.VaultUUID)));
 
         /// <summary>
-        /// Stores an item's current state: a vault as a whole, a record inside its vault. A vault
-        /// not stored yet, or one with no UUID yet, takes nothing.
+        /// Stores an item's current state: a vault as a whole, a record inside its vault. A record
+        /// whose vault isn't stored, or a vault with no UUID yet, is left out.
         /// </summary>
         public void PerformDataUpdate(CustomDeepClonable item) => Use(null, d =>
         {

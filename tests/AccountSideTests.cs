@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.AppServices;
+using Passwarden.App.AppServices.DataServices;
 using Passwarden.App.Helpers;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc;
@@ -29,6 +30,11 @@ namespace Passwarden.Tests
                 AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer(), SimpleIoc.Default.GetInstance<IMessenger>()));
             SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
             SimpleIoc.Default.Register<IUpdateService, UpdateService>();
+            SimpleIoc.Default.Register<ISettings, Settings>();
+            SimpleIoc.Default.GetInstance<ISettings>().LoadCommon();
+            SimpleIoc.Default.Register<AesEncoder>();
+            SimpleIoc.Default.Register<StorageService>();
+            SimpleIoc.Default.Register<AccountService>();
         }
 
         public void Dispose()
@@ -66,6 +72,27 @@ namespace Passwarden.Tests
             server.Stop();
 
             Assert.False(await SimpleIoc.Default.GetInstance<IUpdateService>().CheckIsUpdateExist());
+        }
+
+        [Fact]
+        public async Task A_wrong_password_on_the_sign_in_page_gives_302_with_the_text_its_dialog_shows_and_signs_nobody_in()
+        {
+            // AuthService.LoginCallback calls this and hands the exception to SendResponseExceptionToUI,
+            // which shows the message when the server sent no title or description. (AuthService does
+            // not load under Mono, and a sign-in that succeeds ends in MessengerExtensions.SendEx,
+            // whose await of DispatcherHelper.RunAsync has no DispatcherOperation.GetAwaiter there.)
+            const string login = "ann@example.org";
+            await AccountRpcTests.Register(new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
+                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()), server, login);
+            var accounts = SimpleIoc.Default.GetInstance<AccountService>();
+
+            var ex = await Assert.ThrowsAsync<ResponseException>(() => accounts.LoginAsync(login, "wrong", true));
+
+            Assert.Equal(302, ex.ResponseCode);
+            Assert.Equal("Invalid user name or password", ex.Message);
+            Assert.Null(ex.CustomErrorTitle);
+            Assert.Null(ex.CustomErrorDesc);
+            Assert.False(accounts.IsLogged);
         }
     }
 }

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace Passwarden.Tests
 {
     /// <summary>
-    /// A one-route HTTP listener on 127.0.0.1 for the library tests: each request's body is handed
+    /// A one-route HTTP listener on the loopback address for the library tests: each request's body is handed
     /// to the test's reply function, which gives the status code and JSON body to send back.
     /// </summary>
     public sealed class LoopbackHttp : IDisposable
@@ -23,7 +23,7 @@ namespace Passwarden.Tests
         public LoopbackHttp(Func<string, (int status, string body)> reply)
         {
             this.reply = reply;
-            BaseUrl = $"http://127.0.0.1:{FreePort()}/";
+            BaseUrl = $"http://{IPAddress.Loopback}:{FreePort()}/";
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             Task.Run(Loop);

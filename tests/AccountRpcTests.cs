@@ -1,10 +1,14 @@
 using System;
 using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json.Linq;
+using Passwarden.App.Helpers;
 using Passwarden.Stubs.Server;
 using RpcBase.Client;
 using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
+using RpcClient.Rpc.Extended;
 using RpcClient.Rpc.RequestBuilding;
 using Xunit;
 
@@ -54,8 +58,17 @@ namespace Passwarden.Tests
             return new RestClientDecorator(new RestClient(rotator), rotator);
         }
 
+        /// <summary>IRpcServiceExtended and IMessenger in a fresh SimpleIoc as App() registers them, on the server.</summary>
+        internal static void RegisterRpc(BackendServer server)
+        {
+            SimpleIoc.Default.Reset();
+            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceDecorator(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
+                ServerClient(server), new RpcLibraryTests.Localizer(), SimpleIoc.Default.GetInstance<IMessenger>()));
+            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
+        }
+
         /// <summary>Registers the login with Password and, unless told not to, confirms it with the mailed code.</summary>
-        internal static async Task Register(RpcService rpc, BackendServer server, string login, bool confirm = true)
+        internal static async Task Register(IRpcService rpc, BackendServer server, string login, bool confirm = true)
         {
             await rpc.RegisterAccountAsync(login, Password, "Ann", "Lee", null, null, true, false);
             if (confirm)

@@ -1,11 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
-using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.AppServices;
-using Passwarden.App.Helpers;
 using Passwarden.Stubs.Server;
-using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
 using RpcClient.Rpc.RequestBuilding;
 using Xunit;
@@ -24,10 +21,7 @@ namespace Passwarden.Tests
         {
             server.Start(LoopbackHttp.FreePort());
             ClientRpcModule.ClearHeadersCache();
-            SimpleIoc.Default.Reset();
-            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceDecorator(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer(), SimpleIoc.Default.GetInstance<IMessenger>()));
-            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
+            AccountRpcTests.RegisterRpc(server);
             SimpleIoc.Default.Register<IUpdateService, UpdateService>();
         }
 
@@ -39,9 +33,9 @@ namespace Passwarden.Tests
 
         private async Task SignIn(string login)
         {
-            await AccountRpcTests.Register(new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()), server, login);
-            await SimpleIoc.Default.GetInstance<IRpcServiceExtended>().LoginPlainAsync(login, AccountRpcTests.Password);
+            var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            await AccountRpcTests.Register(rpc, server, login);
+            await rpc.LoginPlainAsync(login, AccountRpcTests.Password);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Flurl.Http;
+using GalaSoft.MvvmLight.Ioc;
 using Newtonsoft.Json;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc;
@@ -17,9 +18,8 @@ using Xunit;
 namespace Passwarden.Tests
 {
     /// <summary>
-    /// The vault, keychain, family and account jobs through RpcServiceExtended, built as
-    /// RpcServiceDecorator builds it (the decorator's renewal re-signs the headers through CryptoService,
-    /// which does not load under Mono), against the server stand-in; the event stream read as SSEService reads it.
+    /// The vault, keychain, family and account jobs through RpcServiceDecorator as App() registers it
+    /// (one instance per account), against the server stand-in; the event stream read as SSEService reads it.
     /// </summary>
     public class ExtendedRpcTests : IDisposable
     {
@@ -29,7 +29,7 @@ namespace Passwarden.Tests
         /// <summary>One signed-up account: its client and the keychain and key pair it made.</summary>
         private class User
         {
-            public RpcServiceExtended Rpc;
+            public IRpcServiceExtended Rpc;
             public string Login, KeyChain, Revision, KeyPair;
         }
 
@@ -39,9 +39,14 @@ namespace Passwarden.Tests
         {
             server.Start(LoopbackHttp.FreePort());
             ClientRpcModule.ClearHeadersCache();
+            AccountRpcTests.RegisterRpc(server);
         }
 
-        public void Dispose() => server.Dispose();
+        public void Dispose()
+        {
+            server.Dispose();
+            SimpleIoc.Default.Reset();
+        }
 
         private static string NewUuid() => Guid.NewGuid().ToString();
 
@@ -49,10 +54,9 @@ namespace Passwarden.Tests
         /// Registers and logs in, then makes a keychain and its service key pair as CryptoService
         /// does (the key blobs are opaque to the server).
         /// </summary>
-        private async Task<User> SignUp(string login)
+        private async Task<User> SignUp(string login, IRpcServiceExtended rpc = null)
         {
-            var rpc = new RpcServiceExtended(new RequestBuilder(new RpcLibraryTests.InfoProvider()), AccountRpcTests.ServerClient(server),
-                new RpcLibraryTests.Localizer());
+            rpc = rpc ?? SimpleIoc.Default.GetInstance<IRpcServiceExtended>(login);
             await AccountRpcTests.Register(rpc, server, login);
             await rpc.LoginPlainAsync(login, AccountRpcTests.Password);
             var user = new User { Rpc = rpc, Login = login, KeyChain = NewUuid(), Revision = NewUuid(), KeyPair = NewUuid() };
@@ -73,7 +77,7 @@ namespace Passwarden.Tests
         }
 
         /// <summary>The access-token header is process-wide: each call goes with its user's token.</summary>
-        private static RpcServiceExtended As(User user)
+        private static IRpcServiceExtended As(User user)
         {
             ClientRpcModule.AddHeaderItem("X-KS-ACCESS-TOKEN", user.Rpc.CurrentAccessToken);
             return user.Rpc;
@@ -252,7 +256,9 @@ namespace Passwarden.Tests
         [Fact]
         public async Task An_expired_access_token_gives_401_and_is_renewed_once_through_the_refresh_token_as_the_decorator_does()
         {
-            var ann = await SignUp("ann@example.org");
+            // Plain RpcServiceExtended: the decorator's renewal re-signs through CryptoService, which does not load under Mono.
+            var ann = await SignUp("ann@example.org", new RpcServiceExtended(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
+                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()));
             await NewVault(ann);
             server.Accounts.AccessTokenLifetime = TimeSpan.Zero;
             await ann.Rpc.LoginWithRefreshToken(ann.Rpc.RefreshToken);

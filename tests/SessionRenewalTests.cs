@@ -1,10 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
-using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.Helpers;
 using Passwarden.Stubs.Server;
-using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
 using RpcClient.Rpc.RequestBuilding;
 using Xunit;
@@ -22,11 +20,7 @@ namespace Passwarden.Tests
         {
             server.Start(LoopbackHttp.FreePort());
             ClientRpcModule.ClearHeadersCache();
-            SimpleIoc.Default.Reset();
-            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceDecorator(
-                new RequestBuilder(new RpcLibraryTests.InfoProvider()), AccountRpcTests.ServerClient(server),
-                new RpcLibraryTests.Localizer(), SimpleIoc.Default.GetInstance<IMessenger>()));
-            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
+            AccountRpcTests.RegisterRpc(server);
         }
 
         public void Dispose()
@@ -41,9 +35,8 @@ namespace Passwarden.Tests
             // The renewal that succeeds re-signs the headers through CryptoService, which does not
             // load under Mono (it names the WPF App): only the refused renewal runs here.
             const string login = "ann@example.org";
-            await AccountRpcTests.Register(new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()), server, login);
             var rpc = (RpcServiceDecorator)SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            await AccountRpcTests.Register(rpc, server, login);
             var expired = 0;
             rpc.SessionExpiredEvent += () => { expired++; return Task.CompletedTask; };
             server.Accounts.AccessTokenLifetime = TimeSpan.Zero;

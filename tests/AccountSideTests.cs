@@ -1,10 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
-using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.AppServices;
 using Passwarden.App.AppServices.DataServices;
-using Passwarden.App.Helpers;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
@@ -25,10 +23,7 @@ namespace Passwarden.Tests
         {
             server.Start(LoopbackHttp.FreePort());
             ClientRpcModule.ClearHeadersCache();
-            SimpleIoc.Default.Reset();
-            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceDecorator(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer(), SimpleIoc.Default.GetInstance<IMessenger>()));
-            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
+            AccountRpcTests.RegisterRpc(server);
             SimpleIoc.Default.Register<IUpdateService, UpdateService>();
             SimpleIoc.Default.Register<ISettings, Settings>();
             SimpleIoc.Default.GetInstance<ISettings>().LoadCommon();
@@ -45,9 +40,9 @@ namespace Passwarden.Tests
 
         private async Task SignIn(string login)
         {
-            await AccountRpcTests.Register(new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()), server, login);
-            await SimpleIoc.Default.GetInstance<IRpcServiceExtended>().LoginPlainAsync(login, AccountRpcTests.Password);
+            var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            await AccountRpcTests.Register(rpc, server, login);
+            await rpc.LoginPlainAsync(login, AccountRpcTests.Password);
         }
 
         [Fact]
@@ -82,8 +77,7 @@ namespace Passwarden.Tests
             // not load under Mono, and a sign-in that succeeds ends in MessengerExtensions.SendEx,
             // whose await of DispatcherHelper.RunAsync has no DispatcherOperation.GetAwaiter there.)
             const string login = "ann@example.org";
-            await AccountRpcTests.Register(new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()), server, login);
+            await AccountRpcTests.Register(SimpleIoc.Default.GetInstance<IRpcServiceExtended>(), server, login);
             var accounts = SimpleIoc.Default.GetInstance<AccountService>();
 
             var ex = await Assert.ThrowsAsync<ResponseException>(() => accounts.LoginAsync(login, "wrong", true));

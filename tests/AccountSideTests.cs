@@ -1,9 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
-using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.AppServices;
-using Passwarden.App.Helpers;
+using Passwarden.App.AppServices.DataServices;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
@@ -24,11 +23,13 @@ namespace Passwarden.Tests
         {
             server.Start(LoopbackHttp.FreePort());
             ClientRpcModule.ClearHeadersCache();
-            SimpleIoc.Default.Reset();
-            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceDecorator(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer(), SimpleIoc.Default.GetInstance<IMessenger>()));
-            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
+            AccountRpcTests.RegisterRpc(server);
             SimpleIoc.Default.Register<IUpdateService, UpdateService>();
+            SimpleIoc.Default.Register<ISettings, Settings>();
+            SimpleIoc.Default.GetInstance<ISettings>().LoadCommon();
+            SimpleIoc.Default.Register<AesEncoder>();
+            SimpleIoc.Default.Register<StorageService>();
+            SimpleIoc.Default.Register<AccountService>();
         }
 
         public void Dispose()
@@ -39,9 +40,9 @@ namespace Passwarden.Tests
 
         private async Task SignIn(string login)
         {
-            await AccountRpcTests.Register(new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()), server, login);
-            await SimpleIoc.Default.GetInstance<IRpcServiceExtended>().LoginPlainAsync(login, AccountRpcTests.Password);
+            var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            await AccountRpcTests.Register(rpc, server, login);
+            await rpc.LoginPlainAsync(login, AccountRpcTests.Password);
         }
 
         [Fact]
@@ -66,6 +67,26 @@ namespace Passwarden.Tests
             server.Stop();
 
             Assert.False(await SimpleIoc.Default.GetInstance<IUpdateService>().CheckIsUpdateExist());
+        }
+
+        [Fact]
+        public async Task A_wrong_password_on_the_sign_in_page_gives_302_with_the_text_its_dialog_shows_and_signs_nobody_in()
+        {
+            // AuthService.LoginCallback calls this and hands the exception to SendResponseExceptionToUI,
+            // which shows the message when the server sent no title or description. (AuthService does
+            // not load under Mono, and a sign-in that succeeds ends in MessengerExtensions.SendEx,
+            // whose await of DispatcherHelper.RunAsync has no DispatcherOperation.GetAwaiter there.)
+            const string login = "ann@example.org";
+            await AccountRpcTests.Register(SimpleIoc.Default.GetInstance<IRpcServiceExtended>(), server, login);
+            var accounts = SimpleIoc.Default.GetInstance<AccountService>();
+
+            var ex = await Assert.ThrowsAsync<ResponseException>(() => accounts.LoginAsync(login, "wrong", true));
+
+            Assert.Equal(302, ex.ResponseCode);
+            Assert.Equal("Invalid user name or password", ex.Message);
+            Assert.Null(ex.CustomErrorTitle);
+            Assert.Null(ex.CustomErrorDesc);
+            Assert.False(accounts.IsLogged);
         }
     }
 }

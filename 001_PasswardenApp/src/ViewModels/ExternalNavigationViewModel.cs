@@ -2144,6 +2144,10 @@ namespace Passwarden.App.ViewModels
                         TagItemsSource = null;
                     }
                     TagItemsSource = new ObservableCollection<TagsModelRpc>(TagsFromVaults);
+                    // The side menu's tag list, each tag with the vaults whose records carry it.
+                    if (TagsItem != null)
+                        TagsItem.Tags = new ObservableCollection<ExternalNavigationTag>(TagsFromVaults.Select(t => new ExternalNavigationTag(t,
+                            local_list.Where(v => v.VaultRecords?.Any(r => r.RecordTagsList?.Any(rt => rt.Tag == t.Tag) == true) == true).Select(v => v.VaultUUID).ToList())));
 
                     if (TagItemsSource.Count == 0)
                     {

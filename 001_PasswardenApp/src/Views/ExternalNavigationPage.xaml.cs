@@ -5,6 +5,7 @@ using Passwarden.App.ViewModels;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Passwarden.App.Views
 {
@@ -36,6 +37,19 @@ namespace Passwarden.App.Views
             Refill((HamburgerMenuItemCollection)HamburgerMenu.ItemsSource, items);
             Refill((HamburgerMenuItemCollection)HamburgerMenu.OptionsItemsSource, options);
             viewModel.Initialize(HamburgerMenu, ExternalNavigationContentControl);
+        }
+
+        /// <summary>
+        /// An entry pressed while a record is being edited asks first (BeforeSelectionChanged); the
+        /// press reaches the menu only when that answers yes at once.
+        /// </summary>
+        private async void HamburgerMenu_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (!((e.OriginalSource as FrameworkElement)?.DataContext is ExternalNavigationItem item))
+                return;
+            var allowed = ((ExternalNavigationViewModel)DataContext).BeforeSelectionChanged(item);
+            e.Handled = !allowed.IsCompleted || !allowed.Result;
+            await allowed;
         }
 
         private static void Refill(HamburgerMenuItemCollection collection, HamburgerMenuItemBase[] entries)

@@ -187,6 +187,21 @@ namespace Passwarden.Tests
         }
 
         [Fact]
+        public async Task Every_field_label_and_option_of_the_served_templates_has_text_in_the_apps_strings()
+        {
+            var ann = await SignUp("ann@example.org");
+
+            var types = await As(ann).GetUITypes("0");
+            var keys = types.RecordTypes.SelectMany(t => t.RecordComponents.Select(c => c.LocalizationKey)
+                .Concat(t.RecordComponents.SelectMany(c => c.RecordOptions ?? new RecordOption[0]).Select(o => o.LocalizationKey))).Distinct();
+
+            // The table GetLocalizedString reads, read as a plain resource set: under Mono its class and the
+            // app assembly's attributes name WPF types, which don't load.
+            var strings = new System.Resources.ResourceSet(System.Reflection.Assembly.Load("Passwarden.App").GetManifestResourceStream("Passwarden.App.Strings.Translation.resources"));
+            Assert.Equal(new string[0], keys.Where(k => string.IsNullOrEmpty(strings.GetString(k))));
+        }
+
+        [Fact]
         public async Task A_shared_vault_reaches_the_invitee_through_its_stream_and_the_owners_record_change_follows()
         {
             var ann = await SignUp("ann@example.org");

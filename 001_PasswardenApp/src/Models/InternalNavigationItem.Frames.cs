@@ -5,13 +5,10 @@ using Passwarden.App.Views;
 namespace Passwarden.App.Models
 {
     /// <summary>
-    /// The record entry's frame: the view, edit or trash grid of its RecordGridViewModel. A lazy
-    /// set only marks the grid to build; it is built when the frame is next read.
+    /// The record entry's frame: the view, edit or trash grid of its RecordGridViewModel.
     /// </summary>
     public partial class InternalNavigationRecordItem
     {
-        private bool frameOutdated;
-
         private RecordGridViewModel viewModel;
         public RecordGridViewModel ViewModel
         {
@@ -19,47 +16,16 @@ namespace Passwarden.App.Models
             set => Set(ref viewModel, value);
         }
 
-        public override object FrameContent
+        protected override object BuildFrame()
         {
-            get
-            {
-                if (frameOutdated)
-                    UpdateForceFrameContent();
-                return frameContent;
-            }
-            set => base.FrameContent = value;
-        }
-
-        public void SetLazyFrameContent(GridType gridType)
-        {
-            GridType = gridType;
-            frameOutdated = true;
-            RaisePropertyChanged(nameof(FrameContent));
-        }
-
-        public void SetForceFrameContent(GridType gridType)
-        {
-            GridType = gridType;
-            UpdateForceFrameContent();
-        }
-
-        /// <summary>
-        /// Builds the grid of the current GridType again from the record as it is now.
-        /// </summary>
-        public void UpdateForceFrameContent()
-        {
-            frameOutdated = false;
             switch (GridType)
             {
                 case GridType.Edit:
-                    FrameContent = RecordGridGenerator.GenerateEditGridForComponent(ViewModel, RecordType);
-                    break;
+                    return RecordGridGenerator.GenerateEditGridForComponent(ViewModel, RecordType);
                 case GridType.Trash:
-                    FrameContent = RecordGridGenerator.GenerateTrashGridForComponent(ViewModel);
-                    break;
+                    return RecordGridGenerator.GenerateTrashGridForComponent(ViewModel);
                 default:
-                    FrameContent = RecordGridGenerator.GenerateViewGridForComponent(ViewModel);
-                    break;
+                    return RecordGridGenerator.GenerateViewGridForComponent(ViewModel);
             }
         }
     }
@@ -83,12 +49,9 @@ namespace Passwarden.App.Models
 
     /// <summary>
     /// The vault entry's frame: the vault grid of its VaultGridViewModel, in edit or trash form.
-    /// A lazy set only marks the grid to build; it is built when the frame is next read.
     /// </summary>
     public partial class InternalNavigationVaultItem
     {
-        private bool frameOutdated;
-
         private VaultGridViewModel viewModel;
         public VaultGridViewModel ViewModel
         {
@@ -96,39 +59,10 @@ namespace Passwarden.App.Models
             set => Set(ref viewModel, value);
         }
 
-        public override object FrameContent
-        {
-            get
-            {
-                if (frameOutdated)
-                    UpdateForceFrameContent();
-                return frameContent;
-            }
-            set => base.FrameContent = value;
-        }
-
-        public void SetLazyFrameContent(GridType gridType)
-        {
-            GridType = gridType;
-            frameOutdated = true;
-            RaisePropertyChanged(nameof(FrameContent));
-        }
-
-        public void SetForceFrameContent(GridType gridType)
-        {
-            GridType = gridType;
-            UpdateForceFrameContent();
-        }
-
         /// <summary>
-        /// Builds the grid again from the vault as it is now; the grid shows the trash actions when
-        /// GridType is Trash.
+        /// The grid shows the trash actions when GridType is Trash.
         /// </summary>
-        public void UpdateForceFrameContent()
-        {
-            frameOutdated = false;
-            FrameContent = new VaultEditGrid { DataContext = ViewModel };
-        }
+        protected override object BuildFrame() => new VaultEditGrid { DataContext = ViewModel };
     }
 
     /// <summary>

@@ -93,6 +93,46 @@ namespace Passwarden.App.Models
         {
             FrameContent = null;
         }
+
+        private bool frameOutdated;
+
+        /// <summary>
+        /// A lazy set only marks the grid to build; it is built when the frame is next read.
+        /// </summary>
+        public override object FrameContent
+        {
+            get
+            {
+                if (frameOutdated)
+                    UpdateForceFrameContent();
+                return frameContent;
+            }
+            set => base.FrameContent = value;
+        }
+
+        public void SetLazyFrameContent(GridType gridType)
+        {
+            GridType = gridType;
+            frameOutdated = true;
+            RaisePropertyChanged(nameof(FrameContent));
+        }
+
+        public void SetForceFrameContent(GridType gridType)
+        {
+            GridType = gridType;
+            UpdateForceFrameContent();
+        }
+
+        /// <summary>
+        /// Builds the grid of the current GridType again from the entry as it is now.
+        /// </summary>
+        public void UpdateForceFrameContent()
+        {
+            frameOutdated = false;
+            FrameContent = BuildFrame();
+        }
+
+        protected abstract object BuildFrame();
     }
 
     /// <summary>

@@ -1,47 +1,13 @@
-using System.Threading.Tasks;
-using System.Windows;
-using System.Windows.Controls;
-using Passwarden.App.AppServices;
-using Passwarden.App.Models;
-using Passwarden.App.ViewModels;
-
 namespace Passwarden.App.Views
 {
     /// <summary>
     /// Interaction logic for AllVaultsPage.xaml: the records of every vault (AllVaultsViewModel), or of one tag (AllTagsViewModel).
     /// </summary>
-    public partial class AllVaultsPage : UserControl
+    public partial class AllVaultsPage : CollectionPage
     {
-        private static readonly OSActionInterceptor oSActionInterceptor = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<OSActionInterceptor>();
-
-        private bool isLoaded;
-
         public AllVaultsPage()
         {
             InitializeComponent();
-        }
-
-        private void Page_Loaded(object sender, RoutedEventArgs e)
-        {
-            if (!isLoaded && !oSActionInterceptor.Locked)
-            {
-                isLoaded = true;
-                (DataContext as InternalCollectionContainer)?.RetrieveCollection();
-            }
-        }
-
-        private void Page_Unloaded(object sender, RoutedEventArgs e)
-        {
-            if (isLoaded)
-            {
-                isLoaded = false;
-                (DataContext as InternalCollectionContainer)?.ClearCollection();
-            }
-        }
-
-        private async Task<bool> InternalNavigationView_BeforeSelectionChanged(InternalNavigationItem newSelected)
-        {
-            return await (DataContext as InternalCollectionContainer).BeforeSelectedChanged();
         }
     }
 }

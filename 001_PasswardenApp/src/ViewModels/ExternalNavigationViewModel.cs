@@ -976,12 +976,35 @@ namespace Passwarden.App.ViewModels
                     {
                         TagsItem.Tags = new ObservableCollection<ExternalNavigationTag>();
                     }
+                    TagsItem.SelectedVaultChanged -= TagsItem_SelectedTagChanged;
+                    TagsItem.SelectedVaultChanged += TagsItem_SelectedTagChanged;
                 }
             }
             catch
             {
 
             }
+        }
+
+        /// <summary>
+        /// A tag chosen in the menu's tag list shows the records that carry it on the all-items
+        /// page (AllTagsViewModel); a cleared tag gives that page back its all-items list.
+        /// </summary>
+        private void TagsItem_SelectedTagChanged()
+        {
+            var allItems = VaultsItem?.Vaults?.FirstOrDefault(cur => cur.Vault?.IsAllVault ?? false);
+            if (!(allItems?.Tag is AllVaultsPage page) || (TagsItem.SelectedTag == null && !(page.DataContext is AllTagsViewModel)))
+                return;
+            (page.DataContext as InternalCollectionContainer)?.ClearCollection();
+            page.DataContext = TagsItem.SelectedTag == null ? new AllVaultsViewModel() : (InternalCollectionContainer)new AllTagsViewModel(TagsItem.SelectedTag.Tag);
+            if (page.IsLoaded)
+                (page.DataContext as InternalCollectionContainer).RetrieveCollection();
+            if (TagsItem.SelectedTag == null)
+                return;
+            if (VaultsItem.SelectedVault == allItems)
+                VaultsItem_SelectedVaultChanged();
+            else
+                VaultsItem.SelectedVault = allItems;
         }
 
         private void OnCloudVaultAdded(string vaultUUID)
@@ -1915,6 +1938,10 @@ namespace Passwarden.App.ViewModels
                         if (!externalNavigationItem.Vault.IsAllVault)
                         {
                             ((externalNavigationItem.Tag as VaultPage).DataContext as VaultViewModel).SetVaultViewFrameAsContent();
+                        }
+                        else
+                        {
+                            TagsItem.SelectedTag = null;
                         }
                         VaultsItem.SelectedVault = externalNavigationItem;
                     }

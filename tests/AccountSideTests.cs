@@ -24,6 +24,12 @@ namespace Passwarden.Tests
             server.Start(LoopbackHttp.FreePort());
             ClientRpcModule.ClearHeadersCache();
             AccountRpcTests.RegisterRpc(server);
+            RegisterAccountServices();
+        }
+
+        /// <summary>The account services and what they resolve, as App() registers them, over the registered RPC.</summary>
+        internal static void RegisterAccountServices()
+        {
             SimpleIoc.Default.Register<IUpdateService, UpdateService>();
             SimpleIoc.Default.Register<ISettings, Settings>();
             SimpleIoc.Default.GetInstance<ISettings>().LoadCommon();

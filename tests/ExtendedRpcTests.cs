@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Flurl.Http;
 using GalaSoft.MvvmLight.Ioc;
 using Newtonsoft.Json;
+using Passwarden.App.AppServices;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
@@ -374,20 +375,25 @@ namespace Passwarden.Tests
         [Fact]
         public async Task Family_invites_need_the_paid_family_plan_and_the_invitee_joins_through_its_notification()
         {
-            var ann = await SignUp("ann@example.org");
+            // The owner invites through ManageFamilyService as App() registers it (ManageFamilyViewModel's
+            // invite command calls InviteNewMembers); the invitee accepts as NotificationToFamilyViewModel does.
+            // The owner signs up last, so the process-wide access token is hers when the service calls.
             var bob = await SignUp("bob@example.org");
-            var free = await Assert.ThrowsAsync<ResponseException>(() => As(ann).InviteNewMembersFamily(new[] { bob.Login }));
+            var ann = await SignUp("ann@example.org", SimpleIoc.Default.GetInstance<IRpcServiceExtended>());
+            AccountSideTests.RegisterAccountServices();
+            SimpleIoc.Default.Register<IManageFamilyService, ManageFamilyService>();
+            var family = SimpleIoc.Default.GetInstance<IManageFamilyService>();
+            var free = await Assert.ThrowsAsync<ResponseException>(() => family.InviteNewMembers(new[] { bob.Login }));
             server.SetPlan(ann.Login, "family", DateTime.UtcNow.AddDays(30));
 
-            var sent = await As(ann).InviteNewMembersFamily(new[] { bob.Login, ann.Login });
+            var sent = await family.InviteNewMembers(new[] { bob.Login, ann.Login });
             var notice = (await As(bob).GetAllNotification()).Single(n => n.RpcType == "teams.slave.new_invite");
             Assert.True((await As(bob).GetAccountStatusAsync(false)).HasTeamsInvites);
             Assert.True(await As(bob).AcceptInviteBySlave((string)notice.Data["invite_uuid"]));
             await As(bob).AcknowledgeMassNotification(new[] { notice.Id });
 
             Assert.Equal(403, free.ResponseCode);
-            Assert.Null(sent["data"]["invites_success"][bob.Login]["code"]);
-            Assert.Equal(1035, (int)sent["data"]["invites_success"][ann.Login]["code"]);
+            Assert.Equal(new (string, int?)[] { (bob.Login, null), (ann.Login, 1035) }, sent);
             var status = await As(bob).GetAccountStatusAsync(false);
             Assert.Equal(("family", true, 2), (status.Plan, status.IsPaidUser, status.TeamMemberType));
             Assert.Equal(ann.Login, (await As(bob).GetTeamsStatus()).AdminUsername);

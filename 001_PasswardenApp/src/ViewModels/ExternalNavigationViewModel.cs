@@ -992,14 +992,16 @@ namespace Passwarden.App.ViewModels
         /// </summary>
         private void TagsItem_SelectedTagChanged()
         {
+            var tag = TagsItem.SelectedTag;
             var allItems = VaultsItem?.Vaults?.FirstOrDefault(cur => cur.Vault?.IsAllVault ?? false);
-            if (!(allItems?.Tag is AllVaultsPage page) || (TagsItem.SelectedTag == null && !(page.DataContext is AllTagsViewModel)))
+            if (!(allItems?.Tag is AllVaultsPage page) || (tag == null && !(page.DataContext is AllTagsViewModel)))
                 return;
             (page.DataContext as InternalCollectionContainer)?.ClearCollection();
-            page.DataContext = TagsItem.SelectedTag == null ? new AllVaultsViewModel() : (InternalCollectionContainer)new AllTagsViewModel(TagsItem.SelectedTag.Tag);
+            var list = tag == null ? new AllVaultsViewModel() : (InternalCollectionContainer)new AllTagsViewModel(tag.Tag);
+            page.DataContext = list;
             if (page.IsLoaded)
-                (page.DataContext as InternalCollectionContainer).RetrieveCollection();
-            if (TagsItem.SelectedTag == null)
+                list.RetrieveCollection();
+            if (tag == null)
                 return;
             if (VaultsItem.SelectedVault == allItems)
                 VaultsItem_SelectedVaultChanged();

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Newtonsoft.Json.Linq;
 using Passwarden.App.Helpers;
 using Passwarden.Stubs.Server;
 using RpcBase.Client;
@@ -227,15 +226,10 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task Purchases_list_only_the_plans_a_test_put_on_sale_and_no_banner_shows()
+        public async Task No_sales_banner_shows()
         {
             await Register();
             await LogIn();
-            Assert.Empty((await rpc.GetPurchasesByServiceListAsync("passwarden", "passwarden")).Purchases);
-
-            server.Accounts.AddPurchase("passwarden", new JObject { ["identifier"] = "personal.year", ["cost"] = 10 });
-            var plan = Assert.Single((await rpc.GetPurchasesByServiceListAsync("passwarden", "passwarden")).Purchases);
-            Assert.Equal("personal.year", plan.Identifier);
             Assert.False((await rpc.GetSalesBanner()).BannerShown);
         }
     }

@@ -28,13 +28,13 @@ namespace Passwarden.Tests
         private const ulong Viewer = 2, Editor = 31;
 
         /// <summary>One signed-up account: its client and the keychain and key pair it made.</summary>
-        private class User
+        internal class User
         {
             public IRpcServiceExtended Rpc;
             public string Login, KeyChain, Revision, KeyPair;
         }
 
-        private readonly BackendServer server = new BackendServer();
+        internal readonly BackendServer server = new BackendServer();
 
         public ExtendedRpcTests()
         {
@@ -49,13 +49,13 @@ namespace Passwarden.Tests
             SimpleIoc.Default.Reset();
         }
 
-        private static string NewUuid() => Guid.NewGuid().ToString();
+        internal static string NewUuid() => Guid.NewGuid().ToString();
 
         /// <summary>
         /// Registers and logs in, then makes a keychain and its service key pair as CryptoService
         /// does (the key blobs are opaque to the server).
         /// </summary>
-        private async Task<User> SignUp(string login, IRpcServiceExtended rpc = null)
+        internal async Task<User> SignUp(string login, IRpcServiceExtended rpc = null)
         {
             rpc = rpc ?? SimpleIoc.Default.GetInstance<IRpcServiceExtended>(login);
             await AccountRpcTests.Register(rpc, server, login);
@@ -78,20 +78,20 @@ namespace Passwarden.Tests
         }
 
         /// <summary>The access-token header is process-wide: each call goes with its user's token.</summary>
-        private static IRpcServiceExtended As(User user)
+        internal static IRpcServiceExtended As(User user)
         {
             ClientRpcModule.AddHeaderItem("X-KS-ACCESS-TOKEN", user.Rpc.CurrentAccessToken);
             return user.Rpc;
         }
 
         /// <summary>A vault as SyncService makes one: client-made uuid, encrypted name and key.</summary>
-        private static async Task<RpcVault> NewVault(User owner) => await As(owner).EditVault(new RpcVault
+        internal static async Task<RpcVault> NewVault(User owner) => await As(owner).EditVault(new RpcVault
         {
             VaultUUID = NewUuid(), RpcName = "encrypted name", IsPersonal = true,
             AccountVault = new AccountVault { EcryptedKey = "vault key", KeyPairUUID = owner.KeyPair },
         });
 
-        private static RecordType NewRecord(string vault, string payload = "encrypted payload") =>
+        internal static RecordType NewRecord(string vault, string payload = "encrypted payload") =>
             new RecordType { RpcRecord = new VaultRecord { RecordUUID = NewUuid(), VaultUUID = vault, PayLoad = payload } };
 
         /// <summary>
@@ -445,6 +445,7 @@ namespace Passwarden.Tests
 
             var status = await As(ann).GetAccountStatusAsync(false);
             Assert.Equal(("free", false, false), (status.Plan, status.IsPaidUser, status.ShowTrialPurchases));
+            Assert.NotEmpty(await As(ann).CompromizedAccount("breached@example.com"));
             Assert.Empty(await As(ann).CompromizedAccount(ann.Login));
         }
 

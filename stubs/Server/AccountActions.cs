@@ -9,7 +9,8 @@ namespace Passwarden.Stubs.Server
     /// Answers a JSON body with an "action" field with {response, error, success, errors}, using
     /// the codes the client's tables know: 301 already confirmed, 302 wrong login or password,
     /// 307 wrong code or token, 310 login taken, 312 password refused, 502 unknown login,
-    /// 503 invalid session, 504 login is not an email address.
+    /// 503 invalid session, 504 login is not an email address, 603 second factor needed,
+    /// 604 wrong second-factor code.
     /// </summary>
     public class AccountActions
     {
@@ -45,7 +46,7 @@ namespace Passwarden.Stubs.Server
                 ["logout"] = (r, s) => { store.Close(s); return Ok(); },
                 ["purchases_by_services"] = (r, s) => Ok(new JObject
                 {
-                    ["purchases"] = store.Purchases.TryGetValue((string)r["product"] ?? "", out var plans) ? new JArray(plans) : new JArray()
+                    ["purchases"] = store.Plans[(string)r["product"] ?? ""] ?? new JArray()
                 }),
                 ["getbanner"] = (r, s) => Ok(new JObject { ["id"] = 0, ["display"] = false }),
                 ["clickbanner"] = (r, s) => Ok(),
@@ -69,13 +70,17 @@ namespace Passwarden.Stubs.Server
             return session == null ? (401, Reply(401, "unknown or expired access token")) : (200, sessionAction(request, session));
         }
 
-        /// <summary>Status 1: no such account (register), 2: signs in by password, 3: by mailed code.</summary>
+        /// <summary>Status 1: no such account (register), 2: signs in by password, 3: by the one-time code this call mails.</summary>
         private JObject UserStatus(JObject request)
         {
             var login = (string)request["login"];
             if (string.IsNullOrEmpty(login))
                 return Reply(502, "no login");
             var account = store.Find(login);
+            if (account != null && account.Password == null)
+            {
+                store.MailCode(account, Mail.OneTimePassword);
+            }
             return Ok(new JObject { ["status"] = account == null ? 1 : account.Password != null ? 2 : 3 });
         }
 
@@ -105,13 +110,32 @@ namespace Passwarden.Stubs.Server
             return Ok();
         });
 
-        /// <summary>An unconfirmed account signs in too: its user info then asks for confirmation.</summary>
+        /// <summary>
+        /// An unconfirmed account signs in too: its user info then asks for confirmation. With the
+        /// second factor on, a sign-in without tfa_token gets the challenge (603, the mailed code,
+        /// type 3) and mails the code; a wrong code gets 604 (tries are not counted).
+        /// </summary>
         private JObject Login(JObject request)
         {
             var account = store.Find((string)request["login"]);
-            return account?.Password != null && account.Password == (string)request["password"]
-                ? LoginReply(store.Open(account, request))
-                : Reply(302, "wrong login or password");
+            if (account?.Password == null || account.Password != (string)request["password"])
+            {
+                return Reply(302, "wrong login or password");
+            }
+            if (account.SecondFactor && !store.TakeCode(account, Mail.TfaCode, (string)request["tfa_token"]))
+            {
+                if ((string)request["tfa_token"] != null)
+                {
+                    var refused = Reply(604, "wrong code");
+                    refused["attempts"] = 0;
+                    return refused;
+                }
+                store.MailCode(account, Mail.TfaCode);
+                var challenge = Reply(603, "second factor needed");
+                challenge["tfa_statuses"] = new JObject { ["3"] = new JObject { ["is_enabled"] = true, ["is_active"] = true } };
+                return challenge;
+            }
+            return LoginReply(store.Open(account, request));
         }
 
         /// <summary>

@@ -25,6 +25,8 @@ namespace Passwarden.Stubs.Server
         /// <summary>"free" until a test's own call to BackendServer.SetPlan sets another plan.</summary>
         public string Plan { get; set; } = "free";
         public DateTime PaidUntil { get; set; }
+        /// <summary>Set by a test's call to BackendServer.SetSecondFactor: sign-in then asks for a mailed code.</summary>
+        public bool SecondFactor { get; set; }
         /// <summary>The devices that logged in, in the order of their first login.</summary>
         public List<Device> Devices { get; } = new List<Device>();
         /// <summary>The plans of the trials asked for; asking changes no plan.</summary>
@@ -63,13 +65,11 @@ namespace Passwarden.Stubs.Server
         public ConcurrentDictionary<(string login, Mail kind), string> Mailed { get; } =
             new ConcurrentDictionary<(string, Mail), string>();
 
-        /// <summary>The plans purchases_by_services lists, by product; none unless a test adds one.</summary>
-        public ConcurrentDictionary<string, JArray> Purchases { get; } = new ConcurrentDictionary<string, JArray>();
+        /// <summary>Data/plans.json: the plans purchases_by_services lists, by product; nothing is sold.</summary>
+        public JObject Plans { get; } = (JObject)DataStore.Load("plans.json")["products"];
 
         /// <summary>Called with (login, kind, code) for each code the server would mail.</summary>
         public Action<string, Mail, string> OnMail { get; set; }
-
-        public void AddPurchase(string product, JObject plan) => Purchases.GetOrAdd(product, _ => new JArray()).Add(plan);
 
         public Account Find(string login)
         {
@@ -122,14 +122,14 @@ namespace Passwarden.Stubs.Server
             return Open(account, device);
         }
 
-        private Session Open(Account account, Device device)
+        private Session Open(Account account, Device device, string refreshToken = null)
         {
             var session = new Session
             {
                 Account = account,
                 Device = device,
                 AccessToken = Guid.NewGuid().ToString("N"),
-                RefreshToken = Guid.NewGuid().ToString("N"),
+                RefreshToken = refreshToken ?? Guid.NewGuid().ToString("N"),
                 Expires = DateTime.UtcNow + AccessTokenLifetime
             };
             lock (sync)
@@ -147,7 +147,7 @@ namespace Passwarden.Stubs.Server
                 return token != null && byAccessToken.TryGetValue(token, out var session) && session.Expires > DateTime.UtcNow ? session : null;
         }
 
-        /// <summary>Closes the session of the refresh token and opens a new one; null when the token is unknown.</summary>
+        /// <summary>Closes the session of the refresh token and opens a new one that keeps it; null when the token is unknown.</summary>
         public Session Refresh(string refreshToken)
         {
             lock (sync)
@@ -155,7 +155,7 @@ namespace Passwarden.Stubs.Server
                 if (refreshToken == null || !byRefreshToken.TryGetValue(refreshToken, out var old))
                     return null;
                 Close(old);
-                return Open(old.Account, old.Device);
+                return Open(old.Account, old.Device, old.RefreshToken);
             }
         }
 

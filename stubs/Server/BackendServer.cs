@@ -16,7 +16,8 @@ namespace Passwarden.Stubs.Server
     /// <summary>
     /// Serves, under Url (the value for the app's ServerUrl setting): PUT /auth/api/v1 and
     /// PUT /sales/api/v1 (the "action" requests), GET /icons/api/v1/icon and /icons (no icons are
-    /// kept, so both answer with an empty object), the services API under /api/v1 and /kc/api/v1
+    /// kept, so both answer with an empty object), GET /buy/... (a plan's buy URL: a page saying
+    /// nothing is sold here), the services API under /api/v1 and /kc/api/v1
     /// (the route table at the top of the client's RpcServiceExtended.cs) and the event stream
     /// GET /sse?kc_uuid=. A services reply is {"data": ...}; a refused call gets its HTTP status
     /// and {"response": status, "error": text}, 401 when the X-KS-ACCESS-TOKEN is missing, unknown
@@ -48,6 +49,10 @@ namespace Passwarden.Stubs.Server
         {
             Url = $"http://{IPAddress.Loopback}:{port}";
             listener.Prefixes.Add(Url + "/");
+            foreach (var plan in Accounts.Plans.PropertyValues().SelectMany(p => p.Children()))
+            {
+                plan["url"] = Url + (string)plan["url"];
+            }
             listener.Start();
             Task.Run(Loop);
         }
@@ -62,7 +67,8 @@ namespace Passwarden.Stubs.Server
 
         /// <summary>
         /// Puts the account (and the family it leads) on a plan paid until the given time, and
-        /// tells its streams with subscription.updated. Only tests and the operator call this.
+        /// tells its streams with subscription.updated; the holder of a family plan owns a family
+        /// from the start. Only tests and the operator call this.
         /// </summary>
         public void SetPlan(string login, string plan, DateTime paidUntil)
         {
@@ -71,9 +77,20 @@ namespace Passwarden.Stubs.Server
                 var account = Accounts.Find(login) ?? throw new ArgumentException("no account " + login);
                 account.Plan = plan;
                 account.PaidUntil = paidUntil.ToUniversalTime();
+                if (plan == "family" && Data.TeamOf(account) == null)
+                {
+                    Data.Teams.Add(new Team { Master = account });
+                }
                 var team = Data.Teams.FirstOrDefault(t => t.Master == account);
                 Events.Send(team == null ? new[] { account } : team.Members.Append(account), "subscription.updated", null);
             }
+        }
+
+        /// <summary>Turns the mailed second factor on for the account. Only tests and the operator call this.</summary>
+        public void SetSecondFactor(string login)
+        {
+            var account = Accounts.Find(login) ?? throw new ArgumentException("no account " + login);
+            account.SecondFactor = true;
         }
 
         private async Task Loop()
@@ -125,6 +142,14 @@ namespace Passwarden.Stubs.Server
                 return answer;
             if (method == "GET" && (path == "/icons/api/v1/icon" || path == "/icons/api/v1/icons"))
                 return (200, new JObject());
+            if (method == "GET" && path.StartsWith("/buy/"))
+            {
+                var page = Encoding.UTF8.GetBytes("<html><body>Nothing is sold here: this is a stand-in server.</body></html>");
+                context.Response.ContentType = "text/html";
+                context.Response.OutputStream.Write(page, 0, page.Length);
+                context.Response.Close();
+                return (200, null);
+            }
             if (method == "GET" && path == "/sse")
             {
                 var session = SessionOf(token);

@@ -1,5 +1,5 @@
 // Stand-in for the maker's backend: the data of the services API (keychains, key pairs, vaults, records,
-// invites, families, notifications), in memory, and the record templates and crypto params it ships in Data/.
+// invites, families, notifications), in memory, and the record templates, crypto params and breaches it ships in Data/.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -117,7 +117,10 @@ namespace Passwarden.Stubs.Server
         public int FreeImportLimit { get; set; } = 100;
         public int PaidImportLimit { get; set; } = 100000;
 
-        private static JObject Load(string name) =>
+        /// <summary>Data/breaches.json: the breaches CompromizedAccount lists, by email.</summary>
+        public JObject Breaches { get; } = (JObject)Load("breaches.json")["accounts"];
+
+        internal static JObject Load(string name) =>
             JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name)));
 
         /// <summary>Every change takes the next revision id, so revision ids only grow.</summary>
@@ -150,7 +153,7 @@ namespace Passwarden.Stubs.Server
 
         public JObject VaultJson(Vault vault, Account account, bool withRecords = false, string keyPair = null)
         {
-            var access = vault.Access.FirstOrDefault(a => a.Account == account && (keyPair == null || a.KeyPair == keyPair));
+            var access = vault.Access.FirstOrDefault(a => a.Account == account && (string.IsNullOrEmpty(keyPair) || a.KeyPair == keyPair));
             return JObject.FromObject(new
             {
                 vault_uuid = vault.Uuid,

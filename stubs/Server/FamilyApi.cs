@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 namespace Passwarden.Stubs.Server
 {
     /// <summary>
-    /// Only an account on the paid family plan invites; the family forms with its first invite.
+    /// Only an account on the paid family plan invites; the family forms when it gets that plan.
     /// An account is in one family at most; its members hold the admin's plan. Code 1035 in an
     /// invite reply: that email cannot be invited (not an email, the admin, in a family, invited).
     /// </summary>
@@ -91,8 +91,6 @@ namespace Passwarden.Stubs.Server
             if (holder != c.Me || holder.Plan != "family" || !data.IsPaid(c.Me))
                 throw Fail(403, "inviting to a family needs the paid family plan");
             var team = data.TeamOf(c.Me);
-            if (team == null)
-                data.Teams.Add(team = new Team { Master = c.Me });
             var replies = new JObject();
             foreach (var email in ((c.Body["emails"] as JArray) ?? throw Fail(400, "emails is missing")).Select(e => (string)e))
             {

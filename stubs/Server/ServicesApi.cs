@@ -21,7 +21,7 @@ namespace Passwarden.Stubs.Server
         {
             this.accounts = accounts;
             routes.Add("GET", S + "vaults", c => data.Vaults.Values
-                .Where(v => v.Access.Any(a => a.Account == c.Me && (c.Query["keypair_uuid"] == null || a.KeyPair == c.Query["keypair_uuid"])))
+                .Where(v => v.Access.Any(a => a.Account == c.Me && (string.IsNullOrEmpty(c.Query["keypair_uuid"]) || a.KeyPair == c.Query["keypair_uuid"])))
                 .Select(v => data.VaultJson(v, c.Me, c.Query["with_records"] == "1", c.Query["keypair_uuid"])));
             routes.Add("GET", S + "vaults/*", c => data.VaultJson(Vault(c, c.Args[0], 0), c.Me, c.Query["with_records"] == "1"));
             routes.Add("POST", S + "vaults", c => data.VaultOrNull(Need(c.Body, "vault_uuid")) == null
@@ -30,7 +30,7 @@ namespace Passwarden.Stubs.Server
             routes.Add("PATCH", S + "vaults/*", c => SetRemoved(c, c.Args[0], c.Body));
             routes.Add("PATCH", S + "vaults", c => Each(c.Body, i => SetRemoved(c, Need(i, "vault_uuid"), i)));
             routes.Add("POST", S + "vaults/*/leave", Leave);
-            routes.Add("POST", S + "vaults/own-keypairs", c => Each(c.Body, i => ConnectOwnKeyPair(c, i)).All(i => i["errors"] == null));
+            routes.Add("POST", S + "vaults/own-keypairs", c => Each(c.Body, i => ConnectOwnKeyPair(c, i)).All(i => i.Type == JTokenType.Boolean));
             routes.Add("POST", S + "vaults/*/partners", Connect);
             routes.Add("PATCH", S + "vaults/*/partners/*", c => Partner(c, true));
             routes.Add("DELETE", S + "vaults/*/partners/*", c => Partner(c, false));
@@ -99,6 +99,7 @@ namespace Passwarden.Stubs.Server
             return (mask & ~MaskOf(vault, c.Me)) == 0 && mask != 0 ? mask : throw Fail(403, "permission_mask is empty or holds rights the caller lacks");
         }
 
+        /// <summary>A vault's revision moves with every change to it or to its records: the client's merge takes a vault whose revision grew.</summary>
         private void Touch(Vault vault)
         {
             vault.Revision = data.NextRevision();
@@ -245,6 +246,7 @@ namespace Passwarden.Stubs.Server
             record.Payload = payload;
             record.Revision = data.NextRevision();
             record.Updated = DataStore.Now;
+            Touch(vault);
             changes.Add(vault, "records.batch.updated", created ? "created" : "updated", record);
             return DataStore.RecordJson(vault, record);
         }
@@ -257,6 +259,7 @@ namespace Passwarden.Stubs.Server
             record.Removed = removed;
             record.Revision = data.NextRevision();
             record.Updated = DataStore.Now;
+            Touch(vault);
             if (removed == 2)
                 vault.Records.Remove(record);
             changes.Add(vault, removed == 0 ? "records.restored" : removed == 1 ? "records.deleted.soft" : "records.deleted.hard", null, record);
@@ -312,7 +315,7 @@ namespace Passwarden.Stubs.Server
         {
             var invite = Invite(c, DataStore.VaultInvite);
             if (invite.Sent >= 5)
-                throw Fail(409, "an invite is sent at most 5 times");
+                throw Fail(403, "an invite is sent at most 5 times");
             invite.Sent++;
             invite.Updated = DataStore.Now;
             Notify(invite);

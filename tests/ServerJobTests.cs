@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
+using Passwarden.App.AppServices;
+using Passwarden.Stubs.Server;
+using RpcClient.Rpc.Extended;
+using RpcClientExtended.DataObjects;
+using Xunit;
+using static Passwarden.Tests.ExtendedRpcTests;
+
+namespace Passwarden.Tests
+{
+    /// <summary>
+    /// The server stand-in's answers that the app's jobs stop on (duress sharing, the merge after a
+    /// move, the family owner, the purchases page, the second factor), through the client as the
+    /// ExtendedRpcTests host it.
+    /// </summary>
+    public class ServerJobTests : IDisposable
+    {
+        private readonly ExtendedRpcTests host = new ExtendedRpcTests();
+
+        public void Dispose()
+        {
+            host.Dispose();
+        }
+
+        [Fact]
+        public async Task Vaults_shared_to_the_callers_duress_key_pair_answer_true_and_are_read_through_it()
+        {
+            var ann = await host.SignUp("ann@example.org");
+            var vault = await NewVault(ann);
+            var duress = NewUuid();
+            await As(ann).GenerateKeyPair(new RpcPasswardenKeyPair
+            {
+                KeychainUUID = ann.KeyChain, KeypairUUID = duress, KeychainRevisionUUID = ann.Revision, EncryptedKey = "duress key", TypeId = 2,
+            });
+
+            Assert.True(await As(ann).ShareVaultToKeypair(new[]
+            {
+                new ConnectVaultToOwnKeypairsRequest
+                {
+                    VaultUUID = vault.VaultUUID, AccountVault = new AccountVault(),
+                    NewAccountVault = new AccountVault { KeyPairUUID = duress, EcryptedKey = "vault key for duress", PermissonMask = 2047 },
+                },
+            }));
+            Assert.Equal("vault key for duress", Assert.Single((await As(ann).GetVaults(duress, false)).Vaults).AccountVault.EcryptedKey);
+        }
+
+        [Fact]
+        public async Task After_a_move_every_vault_reread_without_a_key_pair_holds_its_records_under_a_higher_revision()
+        {
+            var ann = await host.SignUp("ann@example.org");
+            host.server.SetPlan(ann.Login, "personal", DateTime.UtcNow.AddDays(30));
+            var from = await NewVault(ann);
+            var to = await NewVault(ann);
+            var record = await As(ann).EditVaultSingleRecord(from.VaultUUID, NewRecord(from.VaultUUID));
+            var before = (await As(ann).GetVaults("", true)).Vaults.ToDictionary(v => v.VaultUUID, v => v.RevisionID);
+
+            await As(ann).MoveVaultRecord(new RecordTyteMoveRequest
+            {
+                RecordUUID = record.RecordUUID, VaultUUID = from.VaultUUID, NewRecordUUID = NewUuid(), NewVaultUUID = to.VaultUUID, Payload = "re-encrypted"
+            });
+            var after = (await As(ann).GetVaults("", true)).Vaults;
+
+            Assert.Empty(after.Single(v => v.VaultUUID == from.VaultUUID).VaultRecords);
+            Assert.Equal("re-encrypted", Assert.Single(after.Single(v => v.VaultUUID == to.VaultUUID).VaultRecords).PayLoad);
+            Assert.All(after, v => Assert.True(v.RevisionID > before[v.VaultUUID]));
+        }
+
+        [Fact]
+        public async Task The_holder_of_a_new_family_plan_is_its_owner_before_any_invite()
+        {
+            var ann = await host.SignUp("ann@example.org");
+            host.server.SetPlan(ann.Login, "family", DateTime.UtcNow.AddDays(30));
+
+            Assert.Equal(1, (await As(ann).GetAccountStatusAsync(false)).TeamMemberType);
+            Assert.Equal(ann.Login, (await As(ann).GetTeamsStatus()).AdminUsername);
+            Assert.Empty((await As(ann).GetTeamsSummary()).Invites);
+        }
+
+        [Fact]
+        public async Task The_purchases_page_loads_plans_and_a_family_plan_whose_buy_address_sells_nothing()
+        {
+            // As PurchasesViewModel.GetPurchases loads them, through PurchasesService as App() registers it.
+            var ann = await host.SignUp("ann@example.org");
+            AccountSideTests.RegisterAccountServices();
+            SimpleIoc.Default.Register<PurchasesService>();
+            var purchases = SimpleIoc.Default.GetInstance<PurchasesService>();
+            As(ann);
+
+            await purchases.LoadAsync("com.zalsator.passwarden", "passwarden");
+            var page = await new WebClient().DownloadStringTaskAsync(purchases.Subscriptions.First().Url);
+
+            Assert.True(purchases.isPurchasesAvailable);
+            Assert.Contains(purchases.Subscriptions, s => s.IsFamilySubscription);
+            Assert.Contains(purchases.Subscriptions, s => !s.IsFamilySubscription);
+            Assert.StartsWith(host.server.Url + "/", purchases.Subscriptions.First().Url);
+            Assert.Contains("Nothing is sold", page);
+            Assert.False((await As(ann).GetAccountStatusAsync(false)).IsPaidUser);
+        }
+
+        [Fact]
+        public async Task With_the_second_factor_on_sign_in_asks_for_the_mailed_code_refuses_a_wrong_one_and_takes_the_right_one()
+        {
+            var ann = await host.SignUp("ann@example.org");
+            host.server.SetSecondFactor(ann.Login);
+
+            var challenge = await ann.Rpc.LoginPlainAsync(ann.Login, AccountRpcTests.Password);
+            var wrong = await ann.Rpc.LoginPlainAsync(ann.Login, AccountRpcTests.Password, 3, "000000");
+            var right = await ann.Rpc.LoginPlainAsync(ann.Login, AccountRpcTests.Password, 3, host.server.Accounts.Mailed[(ann.Login, Mail.TfaCode)]);
+
+            Assert.Equal((true, 3), (challenge.TFARequired, challenge.TFAType));
+            Assert.True(wrong.TFARequired);
+            Assert.False(right.TFARequired);
+            Assert.NotEmpty(right.AccessToken);
+        }
+    }
+}

@@ -28,13 +28,13 @@ namespace Passwarden.Tests
         private const ulong Viewer = 2, Editor = 31;
 
         /// <summary>One signed-up account: its client and the keychain and key pair it made.</summary>
-        private class User
+        internal class User
         {
             public IRpcServiceExtended Rpc;
             public string Login, KeyChain, Revision, KeyPair;
         }
 
-        private readonly BackendServer server = new BackendServer();
+        internal readonly BackendServer server = new BackendServer();
 
         public ExtendedRpcTests()
         {
@@ -55,7 +55,7 @@ namespace Passwarden.Tests
         /// Registers and logs in, then makes a keychain and its service key pair as CryptoService
         /// does (the key blobs are opaque to the server).
         /// </summary>
-        private async Task<User> SignUp(string login, IRpcServiceExtended rpc = null)
+        internal async Task<User> SignUp(string login, IRpcServiceExtended rpc = null)
         {
             rpc = rpc ?? SimpleIoc.Default.GetInstance<IRpcServiceExtended>(login);
             await AccountRpcTests.Register(rpc, server, login);
@@ -78,14 +78,14 @@ namespace Passwarden.Tests
         }
 
         /// <summary>The access-token header is process-wide: each call goes with its user's token.</summary>
-        private static IRpcServiceExtended As(User user)
+        internal static IRpcServiceExtended As(User user)
         {
             ClientRpcModule.AddHeaderItem("X-KS-ACCESS-TOKEN", user.Rpc.CurrentAccessToken);
             return user.Rpc;
         }
 
         /// <summary>A vault as SyncService makes one: client-made uuid, encrypted name and key.</summary>
-        private static async Task<RpcVault> NewVault(User owner) => await As(owner).EditVault(new RpcVault
+        internal static async Task<RpcVault> NewVault(User owner) => await As(owner).EditVault(new RpcVault
         {
             VaultUUID = NewUuid(), RpcName = "encrypted name", IsPersonal = true,
             AccountVault = new AccountVault { EcryptedKey = "vault key", KeyPairUUID = owner.KeyPair },

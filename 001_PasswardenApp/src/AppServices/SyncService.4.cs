@@ -407,6 +407,8 @@ namespace Passwarden.App.AppServices
                 {
                     RpcVault result = await Perform(vault, rpcService.HardRemoveVault(vault));
                 }
+                // Perform stored the vault again; a hard-deleted vault leaves the offline cache.
+                storageService.RemoveVault(vault);
                 return vault;
             }
             catch (ResponseException e)

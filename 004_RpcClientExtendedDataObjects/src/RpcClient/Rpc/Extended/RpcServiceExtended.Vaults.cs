@@ -9,7 +9,8 @@ namespace RpcClient.Rpc.Extended
 {
     /// <summary>
     /// Vaults, records and vault invites. The server never sees RecordType: its RpcRecord goes out,
-    /// and the reply is copied back into the same RpcRecord, so callers keep their own objects.
+    /// and the reply is copied back into the same RpcRecord (a vault's into the same RpcVault), so
+    /// callers keep their own objects.
     /// </summary>
     public partial class RpcServiceExtended
     {
@@ -22,13 +23,13 @@ namespace RpcClient.Rpc.Extended
 
         public Task<VaultSingleResponse> CreateVault(RpcVault vault, CancellationToken token = default) => Post<VaultSingleResponse>(S, "vaults", vault, token);
 
-        public Task<RpcVault> EditVault(RpcVault vault, CancellationToken token = default) => Put<RpcVault>(S, $"vaults/{vault.VaultUUID}", vault, token);
+        public async Task<RpcVault> EditVault(RpcVault vault, CancellationToken token = default) => Wrap(vault, await Put<RpcVault>(S, $"vaults/{vault.VaultUUID}", vault, token));
 
-        public Task<RpcVault> SoftRemoveVault(RpcVault vault, CancellationToken token = default) => Patch<RpcVault>($"vaults/{vault.VaultUUID}", new { removed = 1 }, token);
+        public async Task<RpcVault> SoftRemoveVault(RpcVault vault, CancellationToken token = default) => Wrap(vault, await Patch<RpcVault>($"vaults/{vault.VaultUUID}", new { removed = 1 }, token));
 
-        public Task<RpcVault> HardRemoveVault(RpcVault vault, CancellationToken token = default) => Patch<RpcVault>($"vaults/{vault.VaultUUID}", new { removed = 2 }, token);
+        public async Task<RpcVault> HardRemoveVault(RpcVault vault, CancellationToken token = default) => Wrap(vault, await Patch<RpcVault>($"vaults/{vault.VaultUUID}", new { removed = 2 }, token));
 
-        public Task<RpcVault> RestoreSingleVault(RpcVault vault, CancellationToken token = default) => Patch<RpcVault>($"vaults/{vault.VaultUUID}", new { removed = 0 }, token);
+        public async Task<RpcVault> RestoreSingleVault(RpcVault vault, CancellationToken token = default) => Wrap(vault, await Patch<RpcVault>($"vaults/{vault.VaultUUID}", new { removed = 0 }, token));
 
         public Task<VaultSingleResponse[]> HardRemoveMassVaults(RpcVault[] rpcVaults, CancellationToken token = default)
             => Patch<VaultSingleResponse[]>("vaults", rpcVaults.Select(i => new { vault_uuid = i.VaultUUID, removed = 2 }).ToArray(), token);
@@ -160,6 +161,20 @@ namespace RpcClient.Rpc.Extended
                 record.RpcRecord.InnerStatus = reply.Success;
             }
             return record;
+        }
+
+        /// <summary>
+        /// Copies the server's vault into the caller's vault, which is then synced.
+        /// </summary>
+        static RpcVault Wrap(RpcVault vault, RpcVault reply)
+        {
+            if (reply != null)
+            {
+                vault.MemberClone(reply);
+                vault.InnerStatus = reply.Success;
+                vault.IsSynced = reply.Success;
+            }
+            return vault;
         }
 
         /// <summary>

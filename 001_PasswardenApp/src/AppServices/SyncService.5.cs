@@ -642,16 +642,17 @@ namespace Passwarden.App.AppServices
             {
                 if (actionQ.Count > 0)
                 {
-                    // Any exception stops the draining and the action is lost, because it was
-                    // already dequeued; a job that returns false is also dropped without being
-                    // queued again.
+                    // Any exception stops the draining and the failed action stays first in the
+                    // queue; an action leaves it once its job has run, a job that returns false
+                    // included.
                     while (actionQ.Count > 0)
                     {
-                        var action = actionQ.Dequeue();
+                        var action = actionQ.Peek();
                         if (await action.Job())
                         {
                             storageService.PerformDataUpdate(action.ActionItem);
                         }
+                        actionQ.Dequeue();
                     }
 
                     needSyncCounters = true;

@@ -948,8 +948,8 @@ namespace Passwarden.App.ViewModels
                             var dashboard = DashBoardService.GetDashBoard();
                             dashboard.RemoveVault(Vault.RpcVault);
 
-                            // actual delete
-                            var userRemovedFromVault = await vaultsService.SoftDeleteVault(Vault);
+                            // actual leave
+                            var userRemovedFromVault = await vaultsService.LeaveVault(Vault);
                             if (userRemovedFromVault == false)
                             {
                                 await requestUIService.EndRequestUIUpdate(RequestUIHelper.GeneralRpcError);
@@ -957,9 +957,7 @@ namespace Passwarden.App.ViewModels
                                 return;
                             }
 
-                            VaultItem.UpdatedDate = Vault.RpcVault.UpdatedDateTime;
-                            VaultItem.SetLazyFrameContent(GridType.Trash);
-
+                            messenger.SendEx(AppMessages.VaultLeaved, Vault.VaultUUID);
                             messenger.SendEx(AppMessages.UpdateCounters);
                             await requestUIService.EndRequestUIUpdate();
 

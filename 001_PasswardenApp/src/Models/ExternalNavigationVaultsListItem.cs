@@ -51,6 +51,14 @@ namespace Passwarden.App.Models
 
         public event Action SelectedVaultChanged;
 
+        public RelayCommand AddVaultCommand
+        {
+            get
+            {
+                return new RelayCommand(async () => await ShowAddVaultDialog());
+            }
+        }
+
         /// <summary>
         /// Shows the add-vault dialog and finishes when it closes. The dialog's result is not used
         /// here.

@@ -415,7 +415,17 @@ namespace Passwarden.App.AppServices
                 else if (neededEvent is PartnerRemovedEvent)
                 {
                     var remEvent = neededEvent as PartnerRemovedEvent;
-                    await OnUpdateVaultEvent(remEvent.VaultUUID);
+                    // The removed partner itself can no longer read the vault: it leaves as on
+                    // vault.left.
+                    var vault = syncedTypes.Keys.FirstOrDefault(i => i.VaultUUID == remEvent.VaultUUID);
+                    if (vault?.Partners?.Any(i => i.Id == remEvent.PartnerId && i.Username == accountService.Login) == true)
+                    {
+                        await OnUpdateVaultEvent(new VaultLeftEvent { VaultUUID = remEvent.VaultUUID });
+                    }
+                    else
+                    {
+                        await OnUpdateVaultEvent(remEvent.VaultUUID);
+                    }
                     SimpleIoc.Default.GetInstance<INotificationService>().ReinitList();
                 }
                 else if (neededEvent is PartnerUpdatedEvent)

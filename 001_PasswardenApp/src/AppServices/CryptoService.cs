@@ -1303,13 +1303,13 @@ namespace Passwarden.App.AppServices
             }});
         }
 
-        public async Task<string> GetShareVaultKey(string vaultUUID, string pubkey)
+        public async Task<string> GetShareVaultKey(string vaultUUID, string pubkey, bool recursive = false)
         {
             var vaultKey = _cryptoModule.shareVault(new VaultUUID_t(vaultUUID), new PubKey_t(pubkey));
-            if (vaultKey.status == StatusCode.service_keychain_not_found)
+            if (vaultKey.status == StatusCode.service_keychain_not_found && !recursive)
             {
                 await UpdateServiceKeyChain();
-                return await GetShareVaultKey(vaultUUID, pubkey);
+                return await GetShareVaultKey(vaultUUID, pubkey, true);
             }
             if (vaultKey.status != StatusCode.ok)
             {

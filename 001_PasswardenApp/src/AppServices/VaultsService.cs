@@ -1079,10 +1079,10 @@ namespace Passwarden.App.AppServices
             }
             var inviteKeyPair = await rpcServiceExtended.GetKeyPairForInvite(userInviteID.ToString());
             var cryptoService = SimpleIoc.Default.GetInstance<CryptoService>();
-            // The vault key is re-encrypted for the invite's public key and stored on the local
-            // vault before the server connects the invitee.
-            vault.RpcVault.AccountVault.EcryptedKey = await cryptoService.GetShareVaultKey(vault.VaultUUID, inviteKeyPair.InvitePublicKey.PublicKey);
-            await rpcServiceExtended.ConnectVault(new ConnectVaultData { EncryptedKey = vault.RpcVault.AccountVault.EcryptedKey, InviteId = userInviteID, KeyPairID = inviteKeyPair.InvitePublicKey.UUID }, vault.VaultUUID);
+            // The vault key is re-encrypted for the invite's public key; the owner's own key stays
+            // on the local vault.
+            var encryptedKey = await cryptoService.GetShareVaultKey(vault.VaultUUID, inviteKeyPair.InvitePublicKey.PublicKey);
+            await rpcServiceExtended.ConnectVault(new ConnectVaultData { EncryptedKey = encryptedKey, InviteId = userInviteID, KeyPairID = inviteKeyPair.InvitePublicKey.UUID }, vault.VaultUUID);
         }
 
         public async Task ConnectSharedVault(int userInviteID, string vaultUUID) 

@@ -105,12 +105,13 @@ namespace RpcClientExtended.DataObjects
         public DateTime UpdatedDateTime => UITypesSerializer.UnixTimeStampToDateTime(RpcRecord?.UpdatedAtUnix ?? 0);
 
         /// <summary>
-        /// Deep copy of the template: components and options are new objects; RpcRecord, tags and
-        /// the DataUpdated handler are not copied.
+        /// Deep copy of the template: components and options are new objects, and RpcRecord a copy
+        /// of its server fields, so an edit copy reads the record's payload without writing to
+        /// it; tags and the DataUpdated handler are not copied.
         /// </summary>
         public RecordType Copy()
         {
-            return new RecordType
+            var copy = new RecordType
             {
                 iconKey = iconKey,
                 ID = ID,
@@ -118,6 +119,12 @@ namespace RpcClientExtended.DataObjects
                 InnerType = InnerType,
                 RecordComponents = RecordComponents?.Select(c => c?.Copy()).ToArray(),
             };
+            if (RpcRecord != null)
+            {
+                copy.RpcRecord = new VaultRecord();
+                copy.RpcRecord.MemberClone(RpcRecord);
+            }
+            return copy;
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Passwarden.App.Models
             switch (GridType)
             {
                 case GridType.Edit:
-                    return RecordGridGenerator.GenerateEditGridForComponent(ViewModel, RecordType);
+                    return RecordGridGenerator.GenerateEditGridForComponent(ViewModel, ViewModel.EditingRecordType);
                 case GridType.Trash:
                     return RecordGridGenerator.GenerateTrashGridForComponent(ViewModel);
                 default:

@@ -352,8 +352,9 @@ namespace Passwarden.App.AppServices
             try
             {
                 // Removed is set before the call, so the record stays marked as removed locally
-                // even when the server call fails.
+                // even when the server call fails; its lists drop it at once.
                 record.RpcRecord.Removed = 1;
+                record.DataUpdated?.Invoke();
                 return await Perform(record, rpcService.SoftRemoveRecord(vaultUUId, record));
             }
             catch (System.Exception ex)

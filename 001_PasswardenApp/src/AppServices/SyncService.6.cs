@@ -748,6 +748,8 @@ public partial class SyncService : IDisposable
             for (int i = 0; i < dest.Length; i++)
             {
                 dest[i].MemberClone(response[i]);
+                // The reply may change the removed state, which the record's lists follow.
+                dest[i].DataUpdated?.Invoke();
             }
 
             return dest;

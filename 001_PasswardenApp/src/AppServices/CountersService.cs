@@ -25,6 +25,7 @@ namespace Passwarden.App.AppServices
 
             // Counters are also refreshed by message, not only when the selected vault changes.
             messenger.Subscribe(AppMessages.UpdateCategoryCounters, this, () => UpdateCategoryCounters(), true);
+            messenger.Subscribe(AppMessages.RefreshVaultsCounters, this, () => UpdateCategoryCounters(), true);
         }
 
         public void InitializeService(HamburgerMenuItemCollection externalNavigationItems)

@@ -350,6 +350,9 @@ namespace Passwarden.App.ViewModels
 
             messenger.Subscribe(AppMessages.RefreshVisibleVaults, this, RefreshVisibleVauls, true);
 
+            // Sent after a move, delete or restore: the menu's tag list is rebuilt from every vault.
+            messenger.Subscribe(AppMessages.OnRefreshTagsFromPayload, this, () => OnRefreshTagsFromPayload(null), true);
+
             // Only the first constructed instance is published through the static field.
             if (ExternalNavigationViewModel.viewModel == null)
                 ExternalNavigationViewModel.viewModel = this;
@@ -2296,7 +2299,8 @@ namespace Passwarden.App.ViewModels
 
                 if (Components.ContainsKey("tags"))
                 {
-                    foreach (var item in Components.Property("tags").Value)
+                    // PayloadGenerator keeps the tags as a JSON string inside components.
+                    foreach (var item in JArray.Parse(Components.Property("tags").Value.ToString()))
                     {
                         // The first tag is added without the empty-name check that later tags go
                         // through.

@@ -94,6 +94,12 @@ namespace Passwarden.App.Helpers
                 try
                 {
                     var tagInput = RecordGridComponents.TagInput;
+                    // The tag box holds the tags of the record whose grid built it; any other
+                    // record keeps the tags stored in its own payload.
+                    if (tagInput != null && tagInput.recordType?.RecordUUID != datamodel.RecordUUID)
+                    {
+                        tagInput = null;
+                    }
                     var tags = new List<TagsModelRpc>();
 
                     JObject container;
@@ -161,7 +167,7 @@ namespace Passwarden.App.Helpers
                         // are kept: a stored tag the user removed disappears here.
                         for (int i = tags.Count() - 1; i >= 0; i--)
                         {
-                            if (tagInput.TagsItemSourse.Any(ie => ie.Tag == tags[i].Tag) == false)
+                            if (tagInput != null && tagInput.TagsItemSourse.Any(ie => ie.Tag == tags[i].Tag) == false)
                                 tags.RemoveAt(i);
                         }
                         payload2.Remove("tags");

@@ -39,6 +39,7 @@ namespace RpcClientExtended.DataObjects
         /// names, so a kind's number is also the id of its record template.
         /// </summary>
         All = ALL_TYPES,
+        Other = ALL_TYPES,
         InnerUnknown = UKNOWN,
         Identity = ID_CARD,
         IdentityCard = ID_CARD,
@@ -72,7 +73,6 @@ namespace RpcClientExtended.DataObjects
         SSHKey = 18,
         CheckList = 19,
         Document = 20,
-        Other = 21,
         Organization = 22,
         InvalidData = 23,
     }

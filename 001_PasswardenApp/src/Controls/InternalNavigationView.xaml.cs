@@ -113,6 +113,8 @@ namespace Passwarden.App.Controls
             // becomes StaticSelectedItem.
             void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e1)
             {
+                // Follows the count: the trash page empties and refills its list after Loaded.
+                current.DeleteAllButton = (sender as ObservableCollection<InternalNavigationVRItem>).Count != 0;
                 if (e1.NewItems != null)
                 {
                     var newItem = (e1.NewItems[0] as InternalNavigationVRItem);

@@ -89,6 +89,17 @@ namespace Passwarden.App.Models
             set => Set(ref problemGroup, value);
         }
 
+        /// <summary>
+        /// The first character of the title, in upper case: the list groups its entries by it.
+        /// </summary>
+        public string CharGroup
+        {
+            get
+            {
+                return string.IsNullOrEmpty(Title) ? "" : Title.Substring(0, 1).ToUpper();
+            }
+        }
+
         public override void Clear()
         {
             FrameContent = null;

@@ -54,17 +54,6 @@ namespace Passwarden.App.Models
             set => Set(ref problemIconSource, value);
         }
 
-        /// <summary>
-        /// The first character of the title, in upper case: the list groups its records by it.
-        /// </summary>
-        public string CharGroup
-        {
-            get
-            {
-                return string.IsNullOrEmpty(Title) ? "" : Title.Substring(0, 1).ToUpper();
-            }
-        }
-
         private void OnRecordDataUpdated()
         {
             RaisePropertyChanged(nameof(UUID));

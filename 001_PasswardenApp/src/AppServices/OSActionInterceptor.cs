@@ -77,7 +77,7 @@ namespace Passwarden.App.AppServices
 
         private void OnLockStateChanged()
         {
-            this.handle = settings.Get("lockState", false, false, false);
+            this.handle = settings.Get("lockState", false);
             if (handle)
             {
                 StartIntercept();
@@ -90,7 +90,7 @@ namespace Passwarden.App.AppServices
 
         private void OnLocktimeChanged()
         {
-            var locktime = settings.Get("lockTime", 0, false, false);
+            var locktime = settings.Get("lockTime", 0);
             // Values under 15 seconds leave the current interval untouched; the timer restarts
             // only while interception is on.
             if (locktime >= 15)
@@ -134,7 +134,7 @@ namespace Passwarden.App.AppServices
             // Removing first keeps repeated logins from attaching the handler twice.
             Application.Current.MainWindow.StateChanged -= OnMainWindowStateChanged;
             Application.Current.MainWindow.StateChanged += OnMainWindowStateChanged;
-            handle = settings.Get<bool>("lockState", false, false, false);
+            handle = settings.Get<bool>("lockState", false);
             if (handle)
             {
                 StartIntercept();
@@ -205,7 +205,7 @@ namespace Passwarden.App.AppServices
         private void StartIntercept()
         {
 
-            var locktime = settings.Get("lockTime", 0, false, false);
+            var locktime = settings.Get("lockTime", 0);
             // A stored 0 or short value disables the idle timer, so it is never started.
             if (locktime < 14)
             {

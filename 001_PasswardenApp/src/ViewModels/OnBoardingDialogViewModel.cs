@@ -207,7 +207,7 @@ namespace Passwarden.App.ViewModels
                 return;
             }
 
-            settings.Set("lockTime", newValue, false, false);
+            settings.Set("lockTime", newValue);
             messenger.SendEx(AppMessages.LockTimeChanged);
         }
 

@@ -164,7 +164,7 @@ namespace Passwarden.App.AppServices
         }
 
         /// <summary>
-        /// Rebuilds the module from the last cached init params, keychains and service keypairs.
+        /// Loads the last cached init params, keychains and service keypairs into the module.
         /// Returns false if any of the three is missing or empty, or if any step throws. All
         /// exceptions are swallowed.
         /// </summary>
@@ -181,12 +181,10 @@ namespace Passwarden.App.AppServices
                 {
                     throw new Exception("No valid data to start offline");
                 }
-                if (_cryptoModule != null)
+                if (_cryptoModule == null)
                 {
-                    _cryptoModule.Dispose();
-                    _cryptoModule = null;
+                    _cryptoModule = new CryptoModule();
                 }
-                _cryptoModule = new CryptoModule();
                 // Params must be set before keychains are added, matching the order used in the
                 // online path.
                 _cryptoModule.setPreferredParams(initParams);
@@ -207,30 +205,25 @@ namespace Passwarden.App.AppServices
         }
 
         /// <summary>
-        /// Refreshes crypto params and all keychains from the server and rebuilds the module from
-        /// them. On network failure it falls back to the offline cache. A 503 response is treated
-        /// as an expired session.
+        /// Refreshes crypto params and all keychains from the server into the module, made anew
+        /// when none is open. On network failure it falls back to the offline cache. A 503
+        /// response is treated as an expired session.
         /// </summary>
         public async Task UpdateKeyChainTask()
         {
             try
             {
                 var cpr = await rpcService.GetCryptoParams();
-                // Keychains are fetched and cached before the old module is torn down. A failed
-                // fetch throws here and leaves the existing module in place.
+                // Keychains are fetched and cached before the module is touched. A failed fetch
+                // throws here and leaves the existing module as it was.
                 KeyChainVector_t kcv = await GetNewKeychainTask();
                 if (cpr.Success && cpr.Data != null)
                 {
-                    if (_cryptoModule != null)
+                    // An open module takes the refreshed keychains and keeps the keys opened in it.
+                    if (_cryptoModule == null)
                     {
-                        // The old module is cleared and disposed before being replaced so its key
-                        // material is not left behind.
-                        _cryptoModule.clearData();
-                        _cryptoModule.Dispose();
-                        _cryptoModule = null;
+                        _cryptoModule = new CryptoModule();
                     }
-
-                    _cryptoModule = new CryptoModule();
                     var str = cpr.Data.ToString(Formatting.None);
                     _cryptoModule.setPreferredParams(str);
                     storageService.SaveCryptoParams(str, CryptoType.InitParams);

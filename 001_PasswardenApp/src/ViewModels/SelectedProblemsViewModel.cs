@@ -200,13 +200,6 @@ namespace Passwarden.App.ViewModels
             }
         }
 
-        private InternalNavigationItem selectedItem;
-        public InternalNavigationItem SelectedItem
-        {
-            get => selectedItem;
-            set => Set(ref selectedItem, value);
-        }
-
         private DashBoardService dashBoard;
         private int autoLockDebounce = 0;
 

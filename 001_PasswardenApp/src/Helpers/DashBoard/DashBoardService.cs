@@ -275,6 +275,11 @@ namespace Passwarden.App.Helpers.DashBoard
         /// </summary>
         private async Task CheckBreaches(List<LoginEmailRecord> logins, bool all)
         {
+            // Extended protection needs a paid account, as when it is switched on.
+            if (!(SimpleIoc.Default.GetInstance<AccountService>().AccountStatus?.IsPaidUser ?? false))
+            {
+                return;
+            }
             VulnerableProgress = CompromisedProgress = true;
             try
             {

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Windows.Threading;
+using GalaSoft.MvvmLight.Ioc;
+using Passwarden.App.AppServices;
+using Passwarden.App.Helpers.DashBoard;
+using Passwarden.Stubs.Server;
+using RpcClient.Rpc.RequestBuilding;
+using RpcClientExtended.DataObjects;
+using Xunit;
+
+namespace Passwarden.Tests
+{
+    /// <summary>
+    /// Auto-lock, the recovery key and the security dashboard, with the services registered in
+    /// SimpleIoc as App() registers them, on the server stand-in.
+    /// </summary>
+    public class LockAndDashboardTests : IDisposable
+    {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        private readonly BackendServer server = new BackendServer();
+
+        public LockAndDashboardTests()
+        {
+            server.Start(LoopbackHttp.FreePort());
+            ClientRpcModule.ClearHeadersCache();
+            AccountRpcTests.RegisterRpc(server);
+            AccountSideTests.RegisterAccountServices();
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            SimpleIoc.Default.Reset();
+        }
+
+        [Fact]
+        public void The_lock_settings_a_sign_in_writes_start_the_idle_timer()
+        {
+            // A user this machine has not seen signs in: ProcessLoginResponse fills in the lock
+            // settings it lacks, then the Login message reaches the interceptor.
+            var settings = SimpleIoc.Default.GetInstance<ISettings>();
+            settings.CurrentUser = Guid.NewGuid().ToString();
+            typeof(AccountService).GetMethod("SetDefaultLockSettings", Private).Invoke(SimpleIoc.Default.GetInstance<AccountService>(), new object[] { false });
+
+            // OSActionInterceptor's constructor hooks WPF window input, which Mono lacks: its
+            // lock-state step runs on an instance made without it.
+            var interceptor = FormatterServices.GetUninitializedObject(typeof(OSActionInterceptor));
+            var timer = new DispatcherTimer();
+            typeof(OSActionInterceptor).GetField("settings", Private).SetValue(interceptor, settings);
+            typeof(OSActionInterceptor).GetField("_timer", Private).SetValue(interceptor, timer);
+            typeof(OSActionInterceptor).GetMethod("OnLockStateChanged", Private).Invoke(interceptor, null);
+
+            Assert.True(timer.IsEnabled);
+            Assert.Equal(TimeSpan.FromSeconds(settings.Get<int>("lockTime")), timer.Interval);
+            timer.Stop();
+        }
+
+        private static MasterPassword_t Password(string text)
+        {
+            return new MasterPassword_t(new SensitiveChars_t(new UnsignedCharVector_t(Encoding.UTF8.GetBytes(text))));
+        }
+
+        [Fact]
+        public void A_refreshed_keychain_joins_the_open_module_which_still_signs_and_opens_and_seals_records_after_showing_the_recovery_key()
+        {
+            var module = new CryptoModule();
+            module.setPreferredParams("{\"kdf_memory_kib\":64,\"kdf_iterations\":1}");
+            var kc = module.createKeyChain(Password("master pass"), true).output;
+            var skc = module.createServiceKeyChain(kc.uuid, true).output;
+            var vault = new VaultUUID_t(module.createVault(new ServiceKeyChainUUID_t(skc.uuid.get())).output.uuid.get());
+            var record = module.encryptRecord(vault, new PlaintextData_t("note")).output.get();
+
+            // UpdateKeyChainTask hands the open module the keychains the server keeps, then
+            // GetRecoveryKeyFromMaster checks the password and asks for the key.
+            var refreshed = new KeyChainVector_t();
+            refreshed.Add(kc);
+            Assert.Equal(StatusCode.ok, module.addKeyChains(refreshed));
+            Assert.Equal(StatusCode.ok, module.tryOpenKeyChain(Password("master pass"), false).status);
+            Assert.Equal(StatusCode.ok, module.getRecoveryKey(kc.uuid, Password("master pass")).status);
+
+            Assert.Equal(StatusCode.ok, module.signData(kc.uuid, new PlaintextData_t("token")).status);
+            Assert.Equal("note", Encoding.UTF8.GetString(module.decryptRecord(vault, new EncryptedData_t(record)).output.toUCharVector().ToArray()));
+            Assert.Equal(StatusCode.ok, module.encryptRecord(vault, new PlaintextData_t("changed")).status);
+        }
+
+        [Fact]
+        public void An_account_without_a_paid_plan_gets_no_breach_check_while_extended_protection_is_on()
+        {
+            // A paid account switched extended protection on for this machine; the account now in
+            // the app has no paid plan (the server stand-in's accounts are free).
+            var dashBoard = DashBoardService.GetDashBoard();
+            dashBoard.Refresh();
+            dashBoard.LoginEmailRecords.Add(new LoginEmailRecord(new VaultRecord { RecordUUID = "mail" }, "ann@example.org", "example.org", new List<string>()));
+            try
+            {
+                dashBoard.DashBoardServiceEnabledChanged(true);
+                dashBoard.UpdateAll();
+
+                Assert.False(dashBoard.CompromisedProgress);
+            }
+            finally
+            {
+                dashBoard.DashBoardServiceEnabledChanged(false);
+            }
+        }
+    }
+}

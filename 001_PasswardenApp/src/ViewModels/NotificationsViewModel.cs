@@ -82,6 +82,7 @@ namespace Passwarden.App.ViewModels
         public void RetrieveCollection()
         {
             InitializeNotificationService();
+            notificationService.ReinitList();
         }
 
         private void InitializeNotificationService()

@@ -77,4 +77,49 @@ namespace Passwarden.App.Models
             set => base.FrameContent = value;
         }
     }
+
+    /// <summary>
+    /// A stored notification's frame: its text and actions (accept, decline, open, remove) through
+    /// its NotificationSSEGridViewModel, built when the frame is first read.
+    /// </summary>
+    public partial class InternalNavigationNotificationSSEItem
+    {
+        public override object FrameContent
+        {
+            get
+            {
+                if (frameContent == null)
+                {
+                    frameContent = new NotificationSSEGrid { DataContext = new NotificationSSEGridViewModel(this) };
+                }
+                return frameContent;
+            }
+            set
+            {
+                base.FrameContent = value;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The family-invitation entry's frame, built when the frame is first read.
+    /// </summary>
+    public partial class InternalNavigationNotificationFamilyItem
+    {
+        public override object FrameContent
+        {
+            get
+            {
+                if (frameContent == null)
+                {
+                    frameContent = new NotificationFamilyGrid { DataContext = new NotificationFamilyGridViewModel(this) };
+                }
+                return frameContent;
+            }
+            set
+            {
+                base.FrameContent = value;
+            }
+        }
+    }
 }

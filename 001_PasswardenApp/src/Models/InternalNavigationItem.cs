@@ -206,7 +206,7 @@ namespace Passwarden.App.Models
     /// <summary>
     /// The family-invitation entry of the notification list.
     /// </summary>
-    public class InternalNavigationNotificationFamilyItem : InternalNavigationNotificationItem
+    public partial class InternalNavigationNotificationFamilyItem : InternalNavigationNotificationItem
     {
     }
 }

@@ -6,7 +6,7 @@ namespace Passwarden.App.Models
     /// <summary>
     /// A notification the server stored for the user; its text comes from the event it carries.
     /// </summary>
-    public class InternalNavigationNotificationSSEItem : InternalNavigationNotificationItem
+    public partial class InternalNavigationNotificationSSEItem : InternalNavigationNotificationItem
     {
         public InternalNavigationNotificationSSEItem(RpcNotification rpcNotification)
         {

@@ -472,12 +472,17 @@ namespace Passwarden.App.AppServices
                     var dialogManager = SimpleIoc.Default.GetInstance<DialogsManager>();
                     await service.UpdateAccountStatusAsync();
                     // While the devices-overflow dialog is open, the account status is still
-                    // updated but no toast, family message or regenerate is issued.
+                    // updated and the dialog manager leaves that page for the invite; no toast,
+                    // family message or regenerate is issued.
                     if (dialogManager.CurrentOpenedDialog != DialogType.DevicesOverflow)
                     {
                         SimpleIoc.Default.GetInstance<INotificationService>().ShowToastNotification("NOTIFICATION".GetLocalizedString(), "NOTIFICATION_SLAVE_NEW_INVITE_TITLE".GetLocalizedString());
                         messanger.SendEx(AppMessages.FamilyAdded);
                         ReGenerate();
+                    }
+                    else
+                    {
+                        messanger.SendEx(AppMessages.UserInvitedToFamilySSE);
                     }
                 }
                 else if (neededEvent is TeamMasterInviteAcceptedEvent)
@@ -494,9 +499,9 @@ namespace Passwarden.App.AppServices
                 }
                 else if (neededEvent is TeamSlaveRemovedEvent)
                 {
-                    // FamilyLeaved is sent only when the removed member's master is the current
-                    // login; the status and trial refresh run for every removal.
-                    if ((neededEvent as TeamSlaveRemovedEvent).MasterUsername == accountService.Login)
+                    // FamilyLeaved is sent when the family of another login (its master) dropped
+                    // this account; the status and trial refresh run for every removal.
+                    if ((neededEvent as TeamSlaveRemovedEvent).MasterUsername != accountService.Login)
                     {
                         messanger.SendEx(AppMessages.FamilyLeaved);
                     }

@@ -240,6 +240,7 @@ namespace Passwarden.App.ViewModels
             this.messenger.Subscribe(AppMessages.AccountStatusChanged, this, OnAccountStatusChanged);
             this.messenger.Subscribe(AppMessages.OnBoardingFinished, this, AddOnBoardingItem);
             this.messenger.Subscribe(AppMessages.FamilyInitialized, this, OnFamilyAdded);
+            this.messenger.Subscribe(AppMessages.FamilyAdded, this, OnFamilyAdded);
             this.messenger.Subscribe(AppMessages.FamilyLeaved, this, OnFamilyLeaved);
 
             // The handler stays subscribed for the service's lifetime, which keeps this view model

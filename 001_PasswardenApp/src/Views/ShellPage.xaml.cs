@@ -1,4 +1,7 @@
+using GalaSoft.MvvmLight.Ioc;
+using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
+using Passwarden.App.Models;
 using Passwarden.App.ViewModels;
 using System.Windows;
 
@@ -19,6 +22,9 @@ namespace Passwarden.App.Views
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            SimpleIoc.Default.GetInstance<IOnBoardingService>().InitializedVisualMask(OnBoardingMaskContainer,
+                new OnBoardingVisualMask(OnBoardingMainMask, OnBoardingXorMask, OnBoardingTipContainer, OnBoardingTipArrow,
+                    OnBoardingTipTextBlock, OnBoardingTipTextBlockBorder, OnBoardingTipNextButton));
             await ((ShellViewModel)DataContext).Initialize(ShellContentControl, BlurOverlayContent, FrameBlurEffect);
         }
     }

@@ -27,9 +27,26 @@ namespace Passwarden.App.AppServices
         private DispatcherTimer rateTimer;
         private DispatcherTimer preRateTimer;
 
+        /// <summary>
+        /// Once the user has been asked (RateUsShown), the process is not started again.
+        /// </summary>
         public RateUsService(SyncService syncService, ISettings settings, IMessenger messenger, IApplicationInfo applicationInfo)
         {
-           
+            this.syncService = syncService;
+            this.settings = settings;
+            this.messenger = messenger;
+            this.applicationInfo = applicationInfo;
+
+            if (settings.Get<bool>("RateUsShown", false, true, false))
+            {
+                return;
+            }
+            preRateTimer = new DispatcherTimer
+            {
+                Interval = TimeSpan.FromSeconds(5),
+            };
+            preRateTimer.Tick += PreRateTimer_Tick;
+            preRateTimer.Start();
         }
 
         private void PreRateTimer_Tick(object sender, EventArgs e)
@@ -38,6 +55,9 @@ namespace Passwarden.App.AppServices
             preRateTimer = null;
 
             StartRateUsProcess();
+            // The service is first resolved as the signed-in pages open, after this session's
+            // Login was sent: this session's rate timer starts here.
+            OnAppLogin();
         }
 
         private void StartRateUsProcess()

@@ -12,5 +12,7 @@ namespace Passwarden.App.AppServices
         FileVersionInfo AppVersion { get; }
 
         Task<bool> CheckIsUpdateExist();
+
+        Task ShowUpdateDialog();
     }
 }

@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using MetroLog;
+using Passwarden.App.Helpers;
+using Passwarden.App.Views;
 using RpcClient.Rpc.Extended;
+using RpcClientExtended.DataObjects;
 
 namespace Passwarden.App.AppServices
 {
@@ -15,6 +18,8 @@ namespace Passwarden.App.AppServices
         private readonly IRpcServiceExtended rpcService;
 
         public FileVersionInfo AppVersion { get; } = FileVersionInfo.GetVersionInfo(typeof(UpdateService).Assembly.Location);
+
+        private IAppUpdateInfo update;
 
         public UpdateService(IRpcServiceExtended rpcService)
         {
@@ -31,13 +36,29 @@ namespace Passwarden.App.AppServices
             {
                 var info = await rpcService.CheckForUpdate(AppVersion.FileVersion);
                 if (info?.UpdateAvailable == true)
+                {
                     Logger.Info($"Update {info.UpdateVersion} is out: {info.UpdateUrl}");
+                    update = info;
+                }
                 return info?.UpdateAvailable == true;
             }
             catch (Exception ex)
             {
                 Logger.Warn("Update check failed", ex);
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// Tells the user of the update the last check found; OK opens its address.
+        /// </summary>
+        public async Task ShowUpdateDialog()
+        {
+            var dialog = new ModalDialog("UPDATE_AVAILABLE_TITLE".GetLocalizedString(), "UPDATE_AVAILABLE_TEXT".GetLocalizedStringWithArg(update.UpdateVersion), showClose: true);
+            await dialog.ShowAsync();
+            if (dialog.ResultObject?.Result == true)
+            {
+                Process.Start(new ProcessStartInfo(update.UpdateUrl));
             }
         }
     }

@@ -281,7 +281,11 @@ namespace Passwarden.App.ViewModels
             {
                 // The update check runs in finally, so it still happens when the login process
                 // throws; that exception is then rethrown after the check.
-                await SimpleIoc.Default.GetInstance<IUpdateService>().CheckIsUpdateExist();
+                var updateService = SimpleIoc.Default.GetInstance<IUpdateService>();
+                if (await updateService.CheckIsUpdateExist())
+                {
+                    await updateService.ShowUpdateDialog();
+                }
             }
         }
 

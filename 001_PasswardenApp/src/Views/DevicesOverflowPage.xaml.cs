@@ -19,6 +19,11 @@ namespace Passwarden.App.Views
             InitializeComponent();
         }
 
+        private void ManageDevicesButton_Click(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkElement).DataContext as PurchasesViewModel).StartDeviceManagmentUrl();
+        }
+
         private void PurchasesItemsList_PreviewMouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
         {
         }

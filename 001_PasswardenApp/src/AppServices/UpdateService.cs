@@ -50,15 +50,23 @@ namespace Passwarden.App.AppServices
         }
 
         /// <summary>
-        /// Tells the user of the update the last check found; OK opens its address.
+        /// Tells the user of the update the last check found; OK opens its address. Like the check,
+        /// it runs in the shell's finally block, so a failure is only logged.
         /// </summary>
         public async Task ShowUpdateDialog()
         {
-            var dialog = new ModalDialog("UPDATE_AVAILABLE_TITLE".GetLocalizedString(), "UPDATE_AVAILABLE_TEXT".GetLocalizedStringWithArg(update.UpdateVersion), showClose: true);
-            await dialog.ShowAsync();
-            if (dialog.ResultObject?.Result == true)
+            try
             {
-                Process.Start(new ProcessStartInfo(update.UpdateUrl));
+                var dialog = new ModalDialog("UPDATE_AVAILABLE_TITLE".GetLocalizedString(), "UPDATE_AVAILABLE_TEXT".GetLocalizedStringWithArg(update.UpdateVersion), showClose: true);
+                await dialog.ShowAsync();
+                if (dialog.ResultObject?.Result == true)
+                {
+                    Process.Start(new ProcessStartInfo(update.UpdateUrl));
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Warn("Update not shown", ex);
             }
         }
     }

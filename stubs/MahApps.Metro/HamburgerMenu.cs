@@ -1,6 +1,6 @@
 // Stand-in for the MahApps.Metro hamburger menu, as plain WPF: a list of items and a list of
-// options beside the content. A click on an entry selects it, clears the other list's selection,
-// raises ItemClick or OptionsItemClick and runs ItemCommand or OptionsItemCommand.
+// options beside the content. A click on an entry selects it, clears the other list's selection
+// and runs ItemCommand or OptionsItemCommand.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -10,16 +10,6 @@ using System.Windows.Input;
 
 namespace MahApps.Metro.Controls
 {
-    public class ItemClickEventArgs : EventArgs
-    {
-        public ItemClickEventArgs(object clickedItem)
-        {
-            ClickedItem = clickedItem;
-        }
-
-        public object ClickedItem { get; }
-    }
-
     [TemplatePart(Name = "PART_ButtonsListView", Type = typeof(ListBox))]
     [TemplatePart(Name = "PART_OptionsListView", Type = typeof(ListBox))]
     public class HamburgerMenu : ContentControl
@@ -46,9 +36,6 @@ namespace MahApps.Metro.Controls
         private static DependencyProperty Register(string name, object defaultValue, Type type = null, bool twoWay = false) =>
             DependencyProperty.Register(name, type ?? defaultValue?.GetType() ?? typeof(object), typeof(HamburgerMenu),
                 new FrameworkPropertyMetadata(defaultValue, twoWay ? FrameworkPropertyMetadataOptions.BindsTwoWayByDefault : FrameworkPropertyMetadataOptions.None));
-
-        public event EventHandler<ItemClickEventArgs> ItemClick;
-        public event EventHandler<ItemClickEventArgs> OptionsItemClick;
 
         public object ItemsSource
         {
@@ -116,13 +103,11 @@ namespace MahApps.Metro.Controls
             Attach("PART_ButtonsListView", ItemsSourceProperty, SelectedItemProperty, SelectedIndexProperty, item =>
             {
                 SetCurrentValue(SelectedOptionsIndexProperty, -1);
-                ItemClick?.Invoke(this, new ItemClickEventArgs(item));
                 Execute(ItemCommand, item);
             });
             Attach("PART_OptionsListView", OptionsItemsSourceProperty, SelectedOptionsItemProperty, SelectedOptionsIndexProperty, item =>
             {
                 SetCurrentValue(SelectedIndexProperty, -1);
-                OptionsItemClick?.Invoke(this, new ItemClickEventArgs(item));
                 Execute(OptionsItemCommand, item);
             });
         }
@@ -165,22 +150,8 @@ namespace MahApps.Metro.Controls
         }
     }
 
-    /// <summary>
-    /// An entry whose Label is what the menu shows when it has no item template.
-    /// </summary>
     public class HamburgerMenuItem : HamburgerMenuItemBase
     {
-        public static readonly DependencyProperty LabelProperty =
-            DependencyProperty.Register(nameof(Label), typeof(string), typeof(HamburgerMenuItem));
-
-        public string Label
-        {
-            get => (string)GetValue(LabelProperty);
-            set => SetValue(LabelProperty, value);
-        }
-
-        public override string ToString() => Label ?? base.ToString();
-
         protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
     }
 

@@ -1,6 +1,6 @@
-// Stand-in for the Windows Runtime security services the app calls. Random bytes, base64 and the
-// password vault (kept for the life of the process) are computed here; Windows Hello needs a
-// device, so it answers that it is not supported.
+// Stand-in for the Windows Runtime security services the app calls. Random bytes and base64 are
+// computed here; the password vault holds nothing (the app stores no credential in it), so each
+// lookup throws; Windows Hello needs a device, so it answers that it is not supported.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;

@@ -177,7 +177,9 @@ namespace Passwarden.App
             // "ServerUrl" (unset by default) moves every server address, icons included, to one root.
             var serverUrl = settings.Get<string>("ServerUrl");
             if (!string.IsNullOrEmpty(serverUrl))
+            {
                 Favicon.FaviconService.SetServerUrl(serverUrl);
+            }
             SimpleIoc.Default.Register<IRestClientBaseUrlProvider>(() => new RestClientBaseUrlProvider(serverUrl), "imp");
             SimpleIoc.Default.Register<IRestClient>(
                 () => new RestClient(SimpleIoc.Default.GetInstance<IRestClientBaseUrlProvider>()), "imp");

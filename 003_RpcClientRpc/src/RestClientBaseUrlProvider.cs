@@ -29,7 +29,9 @@ namespace RpcClient.Rpc
         public RestClientBaseUrlProvider(string serverUrl) : this()
         {
             if (string.IsNullOrEmpty(serverUrl))
+            {
                 return;
+            }
             var root = serverUrl.TrimEnd('/');
             this.authApi = root + "/auth/api/v1";
             this.serviceApi = root + "/api/v1";

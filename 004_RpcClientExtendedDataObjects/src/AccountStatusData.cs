@@ -18,7 +18,10 @@ namespace RpcClientExtended.DataObjects
         /// Expiration as time since 1970-01-01 UTC.
         /// </summary>
         [JsonIgnore]
-        public TimeSpan Expiration => TimeSpan.FromSeconds(ExpirationUnix);
+        public TimeSpan Expiration
+        {
+            get { return TimeSpan.FromSeconds(ExpirationUnix); }
+        }
 
         /// <summary>
         /// Expiration in unix seconds.

@@ -24,7 +24,10 @@ namespace RpcClientExtended.DataObjects
         /// Type read as the enum by name, case-insensitively; UNKNOWN when it names no member.
         /// </summary>
         [JsonIgnore]
-        public ComponentType ComponentType => Enum.TryParse(Type, true, out ComponentType result) ? result : ComponentType.UNKNOWN;
+        public ComponentType ComponentType
+        {
+            get { return Enum.TryParse(Type, true, out ComponentType result) ? result : ComponentType.UNKNOWN; }
+        }
 
         [JsonProperty("localization_key")]
         public string LocalizationKey { get; set; }
@@ -69,6 +72,9 @@ namespace RpcClientExtended.DataObjects
         [JsonProperty("value")]
         public string Value { get; set; }
 
-        internal RecordOption Copy() => (RecordOption)MemberwiseClone();
+        internal RecordOption Copy()
+        {
+            return (RecordOption)MemberwiseClone();
+        }
     }
 }

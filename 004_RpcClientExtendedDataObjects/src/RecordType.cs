@@ -73,25 +73,31 @@ namespace RpcClientExtended.DataObjects
         public List<TagsModelRpc> TagsComponents { get; set; }
 
         [JsonIgnore]
-        public string RecordUUID => RpcRecord?.RecordUUID;
+        public string RecordUUID
+        {
+            get { return RpcRecord?.RecordUUID; }
+        }
 
         /// <summary>
         /// Encrypted payload of RpcRecord.
         /// </summary>
         [JsonIgnore]
-        public string Payload => RpcRecord?.PayLoad;
+        public string Payload
+        {
+            get { return RpcRecord?.PayLoad; }
+        }
 
         [JsonIgnore]
         public bool IsSynced
         {
-            get => RpcRecord?.IsSynced ?? false;
+            get { return RpcRecord?.IsSynced ?? false; }
             set { if (RpcRecord != null) RpcRecord.IsSynced = value; }
         }
 
         [JsonIgnore]
         public bool StoredWithError
         {
-            get => RpcRecord?.StoredWithError ?? false;
+            get { return RpcRecord?.StoredWithError ?? false; }
             set { if (RpcRecord != null) RpcRecord.StoredWithError = value; }
         }
 
@@ -99,10 +105,16 @@ namespace RpcClientExtended.DataObjects
         public Action DataUpdated { get; set; }
 
         [JsonIgnore]
-        public DateTime CreatedDateTime => UITypesSerializer.UnixTimeStampToDateTime(RpcRecord?.CreatedAtUnix ?? 0);
+        public DateTime CreatedDateTime
+        {
+            get { return UITypesSerializer.UnixTimeStampToDateTime(RpcRecord?.CreatedAtUnix ?? 0); }
+        }
 
         [JsonIgnore]
-        public DateTime UpdatedDateTime => UITypesSerializer.UnixTimeStampToDateTime(RpcRecord?.UpdatedAtUnix ?? 0);
+        public DateTime UpdatedDateTime
+        {
+            get { return UITypesSerializer.UnixTimeStampToDateTime(RpcRecord?.UpdatedAtUnix ?? 0); }
+        }
 
         /// <summary>
         /// Deep copy of the template: components and options are new objects, and RpcRecord a copy
@@ -130,7 +142,10 @@ namespace RpcClientExtended.DataObjects
         /// <summary>
         /// Value of the "mail_provider" component of an email account, used as its favicon key.
         /// </summary>
-        public string GetMailProvider() => GetComponentValue("mail_provider");
+        public string GetMailProvider()
+        {
+            return GetComponentValue("mail_provider");
+        }
 
         /// <summary>
         /// Sets each component's Value from valueSource["components"][Field]; the "vault"
@@ -197,10 +212,19 @@ namespace RpcClientExtended.DataObjects
             }
         }
 
-        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable) => MemberClone(clonable as RecordType);
+        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable)
+        {
+            MemberClone(clonable as RecordType);
+        }
 
-        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable, Func<string, string, string> cryptoDelegate) => MemberClone(clonable as RecordType, cryptoDelegate);
+        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable, Func<string, string, string> cryptoDelegate)
+        {
+            MemberClone(clonable as RecordType, cryptoDelegate);
+        }
 
-        string GetComponentValue(string field) => RecordComponents?.FirstOrDefault(c => c?.Field == field)?.Value?.ToString();
+        string GetComponentValue(string field)
+        {
+            return RecordComponents?.FirstOrDefault(c => c?.Field == field)?.Value?.ToString();
+        }
     }
 }

@@ -17,6 +17,9 @@ namespace RpcClientExtended.Stores
             this.rpcService = rpcService;
         }
 
-        public Task CreateUserIfNotExist() => rpcService.GetAccountStatusAsync(false);
+        public Task CreateUserIfNotExist()
+        {
+            return rpcService.GetAccountStatusAsync(false);
+        }
     }
 }

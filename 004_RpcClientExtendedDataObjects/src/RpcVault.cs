@@ -38,10 +38,13 @@ namespace RpcClientExtended.DataObjects
         [JsonIgnore]
         public string Name
         {
-            get => name;
+            get { return name; }
             set
             {
-                if (name == value) return;
+                if (name == value)
+                {
+                    return;
+                }
                 name = value;
                 NameUpdated?.Invoke();
             }
@@ -56,10 +59,13 @@ namespace RpcClientExtended.DataObjects
         [JsonProperty("permission_mask")]
         public ulong PermissiomMask
         {
-            get => permissiomMask;
+            get { return permissiomMask; }
             set
             {
-                if (permissiomMask == value) return;
+                if (permissiomMask == value)
+                {
+                    return;
+                }
                 permissiomMask = value;
                 PermissionUpdated?.Invoke();
             }
@@ -84,10 +90,16 @@ namespace RpcClientExtended.DataObjects
         public ulong UpdatedAtUnix { get; set; }
 
         [JsonIgnore]
-        public DateTime CreatedDateTime => UITypesSerializer.UnixTimeStampToDateTime(CreatedAtUnix);
+        public DateTime CreatedDateTime
+        {
+            get { return UITypesSerializer.UnixTimeStampToDateTime(CreatedAtUnix); }
+        }
 
         [JsonIgnore]
-        public DateTime UpdatedDateTime => UITypesSerializer.UnixTimeStampToDateTime(UpdatedAtUnix);
+        public DateTime UpdatedDateTime
+        {
+            get { return UITypesSerializer.UnixTimeStampToDateTime(UpdatedAtUnix); }
+        }
 
         [JsonProperty("is_personal")]
         public bool IsPersonal { get; set; }
@@ -164,8 +176,14 @@ namespace RpcClientExtended.DataObjects
             }
         }
 
-        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable) => MemberClone(clonable as RpcVault);
+        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable)
+        {
+            MemberClone(clonable as RpcVault);
+        }
 
-        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable, Func<string, string, string> cryptoDelegate) => MemberClone(clonable as RpcVault, cryptoDelegate);
+        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable, Func<string, string, string> cryptoDelegate)
+        {
+            MemberClone(clonable as RpcVault, cryptoDelegate);
+        }
     }
 }

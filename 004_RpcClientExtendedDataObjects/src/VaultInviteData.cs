@@ -37,6 +37,9 @@ namespace RpcClientExtended.DataObjects
         /// The "errors" array of the reply; code 1022 means the user is already invited.
         /// </summary>
         [JsonIgnore]
-        public ExtendedAPIError[] Errors => extendedAPIErrors;
+        public ExtendedAPIError[] Errors
+        {
+            get { return extendedAPIErrors; }
+        }
     }
 }

@@ -78,11 +78,17 @@ namespace RpcClientExtended.DataObjects
             Removed = source.Removed;
         }
 
-        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable) => MemberClone(clonable as VaultRecord);
+        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable)
+        {
+            MemberClone(clonable as VaultRecord);
+        }
 
         /// <summary>
         /// The payload stays encrypted here, so nothing is decrypted.
         /// </summary>
-        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable, Func<string, string, string> cryptoDelegate) => MemberClone(clonable as VaultRecord);
+        void CustomDeepClonable.MemberClone(CustomDeepClonable clonable, Func<string, string, string> cryptoDelegate)
+        {
+            MemberClone(clonable as VaultRecord);
+        }
     }
 }

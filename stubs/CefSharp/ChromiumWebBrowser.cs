@@ -29,18 +29,23 @@ namespace CefSharp.Wpf
             Loaded += (sender, e) => Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
             {
                 if (!IsDisposed)
+                {
                     SetValue(IsBrowserInitializedPropertyKey, true);
+                }
             }));
         }
 
         public event DependencyPropertyChangedEventHandler IsBrowserInitializedChanged;
 
-        public bool IsBrowserInitialized => (bool)GetValue(IsBrowserInitializedProperty);
+        public bool IsBrowserInitialized
+        {
+            get { return (bool)GetValue(IsBrowserInitializedProperty); }
+        }
 
         public string Address
         {
-            get => (string)GetValue(AddressProperty);
-            set => SetValue(AddressProperty, value);
+            get { return (string)GetValue(AddressProperty); }
+            set { SetValue(AddressProperty, value); }
         }
 
         public IRequestHandler RequestHandler { get; set; }
@@ -49,7 +54,10 @@ namespace CefSharp.Wpf
 
         public bool IsDisposed { get; private set; }
 
-        public IBrowser GetBrowser() => IsBrowserInitialized && !IsDisposed ? browser : null;
+        public IBrowser GetBrowser()
+        {
+            return IsBrowserInitialized && !IsDisposed ? browser : null;
+        }
 
         public void Dispose()
         {
@@ -64,11 +72,15 @@ namespace CefSharp.Wpf
         {
             var address = Address;
             if (!IsBrowserInitialized || IsDisposed || string.IsNullOrEmpty(address))
+            {
                 return;
+            }
 
             var handler = RequestHandler;
             if (handler == null || !handler.OnBeforeBrowse(this, browser, browser, new Request(address), false, false))
+            {
                 handler?.OnDocumentAvailableInMainFrame(this, browser);
+            }
         }
 
         private sealed class Browser : IBrowser, IFrame
@@ -80,7 +92,10 @@ namespace CefSharp.Wpf
                 this.owner = owner;
             }
 
-            public void Reload(bool ignoreCache) => owner.Navigate();
+            public void Reload(bool ignoreCache)
+            {
+                owner.Navigate();
+            }
         }
 
         private sealed class Request : IRequest

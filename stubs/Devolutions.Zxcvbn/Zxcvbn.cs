@@ -4,8 +4,10 @@ namespace Devolutions.Zxcvbn
 {
     public static class Zxcvbn
     {
-        public static Result Evaluate(string password) =>
-            new Result(global::Zxcvbn.Zxcvbn.MatchPassword(password).Score);
+        public static Result Evaluate(string password)
+        {
+            return new Result(global::Zxcvbn.Zxcvbn.MatchPassword(password).Score);
+        }
     }
 
     /// <summary>

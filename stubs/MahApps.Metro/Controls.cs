@@ -21,8 +21,8 @@ namespace MahApps.Metro.Controls
 
         public TransitionType Transition
         {
-            get => (TransitionType)GetValue(TransitionProperty);
-            set => SetValue(TransitionProperty, value);
+            get { return (TransitionType)GetValue(TransitionProperty); }
+            set { SetValue(TransitionProperty, value); }
         }
     }
 
@@ -34,12 +34,24 @@ namespace MahApps.Metro.Controls
         public static readonly DependencyProperty ButtonContentProperty =
             DependencyProperty.RegisterAttached("ButtonContent", typeof(object), typeof(TextBoxHelper));
 
-        public static string GetWatermark(DependencyObject obj) => (string)obj.GetValue(WatermarkProperty);
+        public static string GetWatermark(DependencyObject obj)
+        {
+            return (string)obj.GetValue(WatermarkProperty);
+        }
 
-        public static void SetWatermark(DependencyObject obj, string value) => obj.SetValue(WatermarkProperty, value);
+        public static void SetWatermark(DependencyObject obj, string value)
+        {
+            obj.SetValue(WatermarkProperty, value);
+        }
 
-        public static object GetButtonContent(DependencyObject obj) => obj.GetValue(ButtonContentProperty);
+        public static object GetButtonContent(DependencyObject obj)
+        {
+            return obj.GetValue(ButtonContentProperty);
+        }
 
-        public static void SetButtonContent(DependencyObject obj, object value) => obj.SetValue(ButtonContentProperty, value);
+        public static void SetButtonContent(DependencyObject obj, object value)
+        {
+            obj.SetValue(ButtonContentProperty, value);
+        }
     }
 }

@@ -33,68 +33,70 @@ namespace MahApps.Metro.Controls
         /// <summary>
         /// Only the selection binds both ways by default.
         /// </summary>
-        private static DependencyProperty Register(string name, object defaultValue, Type type = null, bool twoWay = false) =>
-            DependencyProperty.Register(name, type ?? defaultValue?.GetType() ?? typeof(object), typeof(HamburgerMenu),
+        private static DependencyProperty Register(string name, object defaultValue, Type type = null, bool twoWay = false)
+        {
+            return DependencyProperty.Register(name, type ?? defaultValue?.GetType() ?? typeof(object), typeof(HamburgerMenu),
                 new FrameworkPropertyMetadata(defaultValue, twoWay ? FrameworkPropertyMetadataOptions.BindsTwoWayByDefault : FrameworkPropertyMetadataOptions.None));
+        }
 
         public object ItemsSource
         {
-            get => GetValue(ItemsSourceProperty);
-            set => SetValue(ItemsSourceProperty, value);
+            get { return GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
         }
 
         public object OptionsItemsSource
         {
-            get => GetValue(OptionsItemsSourceProperty);
-            set => SetValue(OptionsItemsSourceProperty, value);
+            get { return GetValue(OptionsItemsSourceProperty); }
+            set { SetValue(OptionsItemsSourceProperty, value); }
         }
 
         public object SelectedItem
         {
-            get => GetValue(SelectedItemProperty);
-            set => SetValue(SelectedItemProperty, value);
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
         }
 
         public object SelectedOptionsItem
         {
-            get => GetValue(SelectedOptionsItemProperty);
-            set => SetValue(SelectedOptionsItemProperty, value);
+            get { return GetValue(SelectedOptionsItemProperty); }
+            set { SetValue(SelectedOptionsItemProperty, value); }
         }
 
         public int SelectedIndex
         {
-            get => (int)GetValue(SelectedIndexProperty);
-            set => SetValue(SelectedIndexProperty, value);
+            get { return (int)GetValue(SelectedIndexProperty); }
+            set { SetValue(SelectedIndexProperty, value); }
         }
 
         public int SelectedOptionsIndex
         {
-            get => (int)GetValue(SelectedOptionsIndexProperty);
-            set => SetValue(SelectedOptionsIndexProperty, value);
+            get { return (int)GetValue(SelectedOptionsIndexProperty); }
+            set { SetValue(SelectedOptionsIndexProperty, value); }
         }
 
         public DataTemplate ItemTemplate
         {
-            get => (DataTemplate)GetValue(ItemTemplateProperty);
-            set => SetValue(ItemTemplateProperty, value);
+            get { return (DataTemplate)GetValue(ItemTemplateProperty); }
+            set { SetValue(ItemTemplateProperty, value); }
         }
 
         public DataTemplate OptionsItemTemplate
         {
-            get => (DataTemplate)GetValue(OptionsItemTemplateProperty);
-            set => SetValue(OptionsItemTemplateProperty, value);
+            get { return (DataTemplate)GetValue(OptionsItemTemplateProperty); }
+            set { SetValue(OptionsItemTemplateProperty, value); }
         }
 
         public ICommand ItemCommand
         {
-            get => (ICommand)GetValue(ItemCommandProperty);
-            set => SetValue(ItemCommandProperty, value);
+            get { return (ICommand)GetValue(ItemCommandProperty); }
+            set { SetValue(ItemCommandProperty, value); }
         }
 
         public ICommand OptionsItemCommand
         {
-            get => (ICommand)GetValue(OptionsItemCommandProperty);
-            set => SetValue(OptionsItemCommandProperty, value);
+            get { return (ICommand)GetValue(OptionsItemCommandProperty); }
+            set { SetValue(OptionsItemCommandProperty, value); }
         }
 
         public override void OnApplyTemplate()
@@ -119,7 +121,9 @@ namespace MahApps.Metro.Controls
         private void Attach(string partName, DependencyProperty source, DependencyProperty item, DependencyProperty index, Action<object> clicked)
         {
             if (!(GetTemplateChild(partName) is ListBox list))
+            {
                 return;
+            }
 
             list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Source = this, Path = new PropertyPath(source) });
             list.SetBinding(Selector.SelectedItemProperty, new Binding { Source = this, Path = new PropertyPath(item), Mode = BindingMode.TwoWay });
@@ -127,14 +131,18 @@ namespace MahApps.Metro.Controls
             list.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler((sender, e) =>
             {
                 if (ItemsControl.ContainerFromElement(list, e.OriginalSource as DependencyObject) is ListBoxItem container)
+                {
                     clicked(list.ItemContainerGenerator.ItemFromContainer(container));
+                }
             }), true);
         }
 
         private static void Execute(ICommand command, object item)
         {
             if (command != null && command.CanExecute(item))
+            {
                 command.Execute(item);
+            }
         }
     }
 
@@ -145,18 +153,24 @@ namespace MahApps.Metro.Controls
 
         public object Tag
         {
-            get => GetValue(TagProperty);
-            set => SetValue(TagProperty, value);
+            get { return GetValue(TagProperty); }
+            set { SetValue(TagProperty, value); }
         }
     }
 
     public class HamburgerMenuItem : HamburgerMenuItemBase
     {
-        protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
+        protected override Freezable CreateInstanceCore()
+        {
+            return (Freezable)Activator.CreateInstance(GetType());
+        }
     }
 
     public class HamburgerMenuItemCollection : FreezableCollection<HamburgerMenuItemBase>
     {
-        protected override Freezable CreateInstanceCore() => new HamburgerMenuItemCollection();
+        protected override Freezable CreateInstanceCore()
+        {
+            return new HamburgerMenuItemCollection();
+        }
     }
 }

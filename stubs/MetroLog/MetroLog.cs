@@ -36,11 +36,17 @@ namespace MetroLog
 
         public static LoggingConfiguration DefaultConfiguration { get; } = new LoggingConfiguration();
 
-        internal static NLog.LogLevel ToNLog(LogLevel level) => NLog.LogLevel.FromOrdinal((int)level);
+        internal static NLog.LogLevel ToNLog(LogLevel level)
+        {
+            return NLog.LogLevel.FromOrdinal((int)level);
+        }
 
         private sealed class LogManager : ILogManager
         {
-            public ILogger GetLogger<T>() => new Logger(NLog.LogManager.GetLogger(typeof(T).FullName));
+            public ILogger GetLogger<T>()
+            {
+                return new Logger(NLog.LogManager.GetLogger(typeof(T).FullName));
+            }
         }
 
         private sealed class Logger : ILogger
@@ -52,14 +58,28 @@ namespace MetroLog
                 this.logger = logger;
             }
 
-            public void Trace(string message, Exception ex = null) => Write(LogLevel.Trace, message, ex);
-            public void Info(string message, Exception ex = null) => Write(LogLevel.Info, message, ex);
-            public void Warn(string message, Exception ex = null) => Write(LogLevel.Warn, message, ex);
-            public void Error(string message, Exception ex = null) => Write(LogLevel.Error, message, ex);
+            public void Trace(string message, Exception ex = null)
+            {
+                Write(LogLevel.Trace, message, ex);
+            }
+            public void Info(string message, Exception ex = null)
+            {
+                Write(LogLevel.Info, message, ex);
+            }
+            public void Warn(string message, Exception ex = null)
+            {
+                Write(LogLevel.Warn, message, ex);
+            }
+            public void Error(string message, Exception ex = null)
+            {
+                Write(LogLevel.Error, message, ex);
+            }
 
             // Passed as a ready message, not as a format string: app messages may hold braces.
-            private void Write(LogLevel level, string message, Exception ex) =>
+            private void Write(LogLevel level, string message, Exception ex)
+            {
                 logger.Log(NLog.LogEventInfo.Create(ToNLog(level), logger.Name, ex, null, message));
+            }
         }
     }
 
@@ -89,6 +109,9 @@ namespace MetroLog.Targets
     /// </summary>
     public class DebugTarget : Target
     {
-        internal override NLog.Targets.Target CreateNLogTarget() => new NLog.Targets.DebuggerTarget();
+        internal override NLog.Targets.Target CreateNLogTarget()
+        {
+            return new NLog.Targets.DebuggerTarget();
+        }
     }
 }

@@ -61,11 +61,17 @@ namespace Passwarden.Stubs.Server
         {
             var action = (string)request["action"] ?? "";
             if (open.TryGetValue(action, out var openAction))
+            {
                 return (200, openAction(request));
+            }
             if (!withSession.TryGetValue(action, out var sessionAction))
+            {
                 return null;
+            }
             if (accessToken == null)
+            {
                 return (200, Reply(503, "no session"));
+            }
             var session = store.ByAccessToken(accessToken);
             return session == null ? (401, Reply(401, "unknown or expired access token")) : (200, sessionAction(request, session));
         }
@@ -75,7 +81,9 @@ namespace Passwarden.Stubs.Server
         {
             var login = (string)request["login"];
             if (string.IsNullOrEmpty(login))
+            {
                 return Reply(502, "no login");
+            }
             var account = store.Find(login);
             if (account != null && account.Password == null)
             {
@@ -90,9 +98,13 @@ namespace Passwarden.Stubs.Server
             var login = (string)request["login"];
             var password = withPassword ? (string)request["password"] : null;
             if (login == null || !login.Contains("@"))
+            {
                 return Reply(504, "login is not an email address");
+            }
             if (withPassword && string.IsNullOrEmpty(password))
+            {
                 return Reply(312, "empty password");
+            }
             var account = store.Add(new Account
             {
                 Login = login, Password = password, FirstName = (string)request["firstname"], LastName = (string)request["lastname"]
@@ -100,15 +112,22 @@ namespace Passwarden.Stubs.Server
             return account == null ? Reply(310, "login taken") : MailCode(account, Mail.Confirmation);
         }
 
-        private JObject ConfirmAccount(JObject request) => WithAccount(request, "login", account =>
+        private JObject ConfirmAccount(JObject request)
         {
-            if (account.Confirmed)
-                return Reply(301, "already confirmed");
-            if (!store.TakeCode(account, Mail.Confirmation, (string)request["token"]))
-                return Reply(307, "wrong code");
-            account.Confirmed = true;
-            return Ok();
-        });
+            return WithAccount(request, "login", account =>
+            {
+                if (account.Confirmed)
+                {
+                    return Reply(301, "already confirmed");
+                }
+                if (!store.TakeCode(account, Mail.Confirmation, (string)request["token"]))
+                {
+                    return Reply(307, "wrong code");
+                }
+                account.Confirmed = true;
+                return Ok();
+            });
+        }
 
         /// <summary>
         /// An unconfirmed account signs in too: its user info then asks for confirmation. With the
@@ -147,13 +166,17 @@ namespace Passwarden.Stubs.Server
         {
             var code = (string)request["one_time_password"];
             if (!store.TakeCode(account, Mail.OneTimePassword, code) && !store.TakeCode(account, Mail.Confirmation, code))
+            {
                 return Reply(307, "wrong code");
+            }
             account.Confirmed = true;
             return LoginReply(store.Open(account, request));
         }
 
-        private JObject WithAccount(JObject request, string field, Func<Account, JObject> then) =>
-            store.Find((string)request[field]) is Account account ? then(account) : Reply(502, "unknown login");
+        private JObject WithAccount(JObject request, string field, Func<Account, JObject> then)
+        {
+            return store.Find((string)request[field]) is Account account ? then(account) : Reply(502, "unknown login");
+        }
 
         private JObject MailCode(Account account, Mail kind)
         {
@@ -161,14 +184,17 @@ namespace Passwarden.Stubs.Server
             return Ok();
         }
 
-        private static JObject LoginReply(Session session) => Ok(new JObject
+        private static JObject LoginReply(Session session)
         {
-            ["access_token"] = session.AccessToken,
-            ["refresh_token"] = session.RefreshToken,
-            ["session"] = session.AccessToken,
-            ["username"] = session.Account.Login,
-            ["confirmed"] = session.Account.Confirmed
-        });
+            return Ok(new JObject
+            {
+                ["access_token"] = session.AccessToken,
+                ["refresh_token"] = session.RefreshToken,
+                ["session"] = session.AccessToken,
+                ["username"] = session.Account.Login,
+                ["confirmed"] = session.Account.Confirmed
+            });
+        }
 
         private static JObject Ok(JObject fields = null)
         {
@@ -180,12 +206,15 @@ namespace Passwarden.Stubs.Server
             return reply;
         }
 
-        private static JObject Reply(int code, string error) => new JObject
+        private static JObject Reply(int code, string error)
         {
-            ["response"] = code,
-            ["success"] = false,
-            ["error"] = error,
-            ["errors"] = new JArray(new JObject { ["code"] = code, ["title"] = error, ["long_desc"] = error })
-        };
+            return new JObject
+            {
+                ["response"] = code,
+                ["success"] = false,
+                ["error"] = error,
+                ["errors"] = new JArray(new JObject { ["code"] = code, ["title"] = error, ["long_desc"] = error })
+            };
+        }
     }
 }

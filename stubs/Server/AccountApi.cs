@@ -86,7 +86,9 @@ namespace Passwarden.Stubs.Server
         private object Update(Call c)
         {
             if (!Version.TryParse(c.Query["version"] ?? "", out var asked))
+            {
                 throw Fail(400, "version is missing or not a version");
+            }
             var release = data.Release;
             var newer = release != null && Version.Parse(release.Version) > asked;
             return new
@@ -99,7 +101,9 @@ namespace Passwarden.Stubs.Server
             };
         }
 
-        private static Notification Notification(Call c, int id) =>
-            c.Me.Notifications.FirstOrDefault(n => n.Id == id) ?? throw Fail(404, "no notification " + id);
+        private static Notification Notification(Call c, int id)
+        {
+            return c.Me.Notifications.FirstOrDefault(n => n.Id == id) ?? throw Fail(404, "no notification " + id);
+        }
     }
 }

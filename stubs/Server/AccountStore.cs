@@ -83,7 +83,9 @@ namespace Passwarden.Stubs.Server
             lock (sync)
             {
                 if (accounts.ContainsKey(account.Login))
+                {
                     return null;
+                }
                 account.Id = accounts.Count + 1;
                 accounts[account.Login] = account;
                 return account;
@@ -100,9 +102,11 @@ namespace Passwarden.Stubs.Server
         }
 
         /// <summary>True when the code is the one mailed last; a matching code is used up.</summary>
-        public bool TakeCode(Account account, Mail kind, string code) =>
-            code != null && ((ICollection<KeyValuePair<(string, Mail), string>>)Mailed)
+        public bool TakeCode(Account account, Mail kind, string code)
+        {
+            return code != null && ((ICollection<KeyValuePair<(string, Mail), string>>)Mailed)
                 .Remove(new KeyValuePair<(string, Mail), string>((account.Login, kind), code));
+        }
 
         /// <summary>
         /// A login request's deviceid, platform and service name the device; a device logs in once
@@ -117,7 +121,9 @@ namespace Passwarden.Stubs.Server
             {
                 device = account.Devices.Find(d => d.Id == id && d.Service == service);
                 if (device == null)
+                {
                     account.Devices.Add(device = new Device { Id = id, Platform = (string)request["platform"], Service = service });
+                }
             }
             return Open(account, device);
         }
@@ -153,7 +159,9 @@ namespace Passwarden.Stubs.Server
             lock (sync)
             {
                 if (refreshToken == null || !byRefreshToken.TryGetValue(refreshToken, out var old))
+                {
                     return null;
+                }
                 Close(old);
                 return Open(old.Account, old.Device, old.RefreshToken);
             }

@@ -63,7 +63,10 @@ namespace Passwarden.Stubs.Server
             listener.Close();
         }
 
-        public void Dispose() => Stop();
+        public void Dispose()
+        {
+            Stop();
+        }
 
         /// <summary>
         /// Puts the account (and the family it leads) on a plan paid until the given time, and
@@ -113,7 +116,9 @@ namespace Passwarden.Stubs.Server
             {
                 (status, reply) = Route(context);
                 if (reply == null)
+                {
                     return;
+                }
             }
             catch (ApiError e)
             {
@@ -139,9 +144,13 @@ namespace Passwarden.Stubs.Server
             var token = request.Headers["X-KS-ACCESS-TOKEN"] ?? request.Headers["X-KS-SESSION"];
             if (method == "PUT" && (path == "/auth/api/v1" || path == "/sales/api/v1")
                 && actions.Handle(JObject.Parse(ReadBody(request)), token) is { } answer)
+            {
                 return answer;
+            }
             if (method == "GET" && (path == "/icons/api/v1/icon" || path == "/icons/api/v1/icons"))
+            {
                 return (200, new JObject());
+            }
             if (method == "GET" && path.StartsWith("/buy/"))
             {
                 var page = Encoding.UTF8.GetBytes("<html><body>Nothing is sold here: this is a stand-in server.</body></html>");
@@ -156,7 +165,9 @@ namespace Passwarden.Stubs.Server
                 var keychain = request.QueryString["kc_uuid"] ?? throw new ApiError(400, "kc_uuid is missing");
                 lock (Data)
                     if (!Data.KeyChains.Any(k => k.Owner == session.Account && k.Uuid == keychain))
+                    {
                         throw new ApiError(404, "no keychain " + keychain);
+                    }
                 Events.Serve(context, session);
                 return (200, null);
             }
@@ -171,8 +182,10 @@ namespace Passwarden.Stubs.Server
             }
         }
 
-        private Session SessionOf(string token) =>
-            Accounts.ByAccessToken(token) ?? throw new ApiError(401, "unknown or expired access token");
+        private Session SessionOf(string token)
+        {
+            return Accounts.ByAccessToken(token) ?? throw new ApiError(401, "unknown or expired access token");
+        }
 
         private static string ReadBody(HttpListenerRequest request)
         {
@@ -186,7 +199,10 @@ namespace Passwarden.Stubs.Server
     {
         public int Status { get; }
 
-        public ApiError(int status, string message) : base(message) => Status = status;
+        public ApiError(int status, string message) : base(message)
+        {
+            Status = status;
+        }
     }
 
     /// <summary>One services request: the caller's session, the JSON body, the path's * parts and the query.</summary>
@@ -196,7 +212,10 @@ namespace Passwarden.Stubs.Server
         public JToken Body;
         public string[] Args;
         public NameValueCollection Query, Headers;
-        public Account Me => Session.Account;
+        public Account Me
+        {
+            get { return Session.Account; }
+        }
     }
 
     /// <summary>Services routes by verb and path; a * in a path stands for one segment, handed over in Call.Args.</summary>
@@ -204,17 +223,21 @@ namespace Passwarden.Stubs.Server
     {
         private readonly List<(string method, Regex path, Func<Call, object> handler)> routes = new List<(string, Regex, Func<Call, object>)>();
 
-        public void Add(string method, string path, Func<Call, object> handler) =>
+        public void Add(string method, string path, Func<Call, object> handler)
+        {
             routes.Add((method, new Regex("^" + path.Replace("*", "([^/]+)") + "$"), handler));
+        }
 
         public Func<Call, object> Find(string method, string path, out string[] args)
         {
             foreach (var (verb, pattern, handler) in routes)
+            {
                 if (verb == method && pattern.Match(path) is { Success: true } match)
                 {
                     args = match.Groups.Cast<Group>().Skip(1).Select(g => Uri.UnescapeDataString(g.Value)).ToArray();
                     return handler;
                 }
+            }
             args = null;
             return null;
         }
@@ -233,21 +256,35 @@ namespace Passwarden.Stubs.Server
             this.events = events;
         }
 
-        protected static ApiError Fail(int status, string message) => new ApiError(status, message);
+        protected static ApiError Fail(int status, string message)
+        {
+            return new ApiError(status, message);
+        }
 
         /// <summary>Logins are emails, compared without case.</summary>
-        protected static bool SameEmail(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+        protected static bool SameEmail(string a, string b)
+        {
+            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+        }
 
-        protected static string Need(JToken body, string field) =>
-            body?[field]?.Type == JTokenType.String && (string)body[field] != "" ? (string)body[field] : throw Fail(400, field + " is missing");
+        protected static string Need(JToken body, string field)
+        {
+            return body?[field]?.Type == JTokenType.String && (string)body[field] != "" ? (string)body[field] : throw Fail(400, field + " is missing");
+        }
 
-        protected static JArray List(JToken body) => body as JArray ?? throw Fail(400, "a list is expected");
+        protected static JArray List(JToken body)
+        {
+            return body as JArray ?? throw Fail(400, "a list is expected");
+        }
 
         /// <summary>One reply item per item sent, in the order sent; an item refused carries "errors".</summary>
-        protected static JArray Each(JToken body, Func<JToken, object> handle) => new JArray(List(body).Select(item =>
+        protected static JArray Each(JToken body, Func<JToken, object> handle)
         {
-            try { return JToken.FromObject(handle(item)); }
-            catch (ApiError e) { return new JObject { ["errors"] = new JArray(new JObject { ["code"] = e.Status, ["title"] = e.Message, ["long_desc"] = e.Message }) }; }
-        }));
+            return new JArray(List(body).Select(item =>
+            {
+                try { return JToken.FromObject(handle(item)); }
+                catch (ApiError e) { return new JObject { ["errors"] = new JArray(new JObject { ["code"] = e.Status, ["title"] = e.Message, ["long_desc"] = e.Message }) }; }
+            }));
+        }
     }
 }

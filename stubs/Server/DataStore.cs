@@ -24,7 +24,10 @@ namespace Passwarden.Stubs.Server
         public Account Owner;
         /// <summary>The wire form: keypair_uuid, keychain_uuid, keychain_revision_uuid, client_salt, ... type_id.</summary>
         public JObject Json;
-        public string Uuid => (string)Json["keypair_uuid"];
+        public string Uuid
+        {
+            get { return (string)Json["keypair_uuid"]; }
+        }
     }
 
     /// <summary>One account's way into a vault: the vault key encrypted for one of its key pairs.</summary>
@@ -64,7 +67,10 @@ namespace Passwarden.Stubs.Server
         public List<Access> Access = new List<Access>();
         public List<Record> Records = new List<Record>();
         public List<Invite> Invites = new List<Invite>();
-        public IEnumerable<Account> Members => Access.Select(a => a.Account).Distinct();
+        public IEnumerable<Account> Members
+        {
+            get { return Access.Select(a => a.Account).Distinct(); }
+        }
     }
 
     public class Team
@@ -120,20 +126,37 @@ namespace Passwarden.Stubs.Server
         /// <summary>Data/breaches.json: the breaches CompromizedAccount lists, by email.</summary>
         public JObject Breaches { get; } = (JObject)Load("breaches.json")["accounts"];
 
-        internal static JObject Load(string name) =>
-            JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name)));
+        internal static JObject Load(string name)
+        {
+            return JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name)));
+        }
 
         /// <summary>Every change takes the next revision id, so revision ids only grow.</summary>
-        public ulong NextRevision() => ++revision;
+        public ulong NextRevision()
+        {
+            return ++revision;
+        }
 
-        public int NextId() => ++ids;
+        public int NextId()
+        {
+            return ++ids;
+        }
 
-        public static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        public static long Now
+        {
+            get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+        }
 
-        public Team TeamOf(Account account) => Teams.FirstOrDefault(t => t.Master == account || t.Members.Contains(account));
+        public Team TeamOf(Account account)
+        {
+            return Teams.FirstOrDefault(t => t.Master == account || t.Members.Contains(account));
+        }
 
         /// <summary>A family member holds the plan of the family's admin.</summary>
-        public Account PlanHolder(Account account) => TeamOf(account)?.Master ?? account;
+        public Account PlanHolder(Account account)
+        {
+            return TeamOf(account)?.Master ?? account;
+        }
 
         public bool IsPaid(Account account)
         {
@@ -142,14 +165,21 @@ namespace Passwarden.Stubs.Server
         }
 
         /// <summary>Free accounts hold one vault of their own (the personal one); paid ones any number.</summary>
-        public bool CanCreateVault(Account account) =>
-            IsPaid(account) || !Vaults.Values.Any(v => v.Owner == account);
+        public bool CanCreateVault(Account account)
+        {
+            return IsPaid(account) || !Vaults.Values.Any(v => v.Owner == account);
+        }
 
         /// <summary>The newest normal (type 1) key pair: the one vaults are shared to.</summary>
-        public KeyPair CurrentKeyPair(Account account) =>
-            KeyPairs.LastOrDefault(k => k.Owner == account && (int?)k.Json["type_id"] != 2);
+        public KeyPair CurrentKeyPair(Account account)
+        {
+            return KeyPairs.LastOrDefault(k => k.Owner == account && (int?)k.Json["type_id"] != 2);
+        }
 
-        public Vault VaultOrNull(string uuid) => uuid != null && Vaults.TryGetValue(uuid, out var vault) ? vault : null;
+        public Vault VaultOrNull(string uuid)
+        {
+            return uuid != null && Vaults.TryGetValue(uuid, out var vault) ? vault : null;
+        }
 
         public JObject VaultJson(Vault vault, Account account, bool withRecords = false, string keyPair = null)
         {
@@ -173,25 +203,31 @@ namespace Passwarden.Stubs.Server
             });
         }
 
-        public static JObject RecordJson(Vault vault, Record record) => JObject.FromObject(new
+        public static JObject RecordJson(Vault vault, Record record)
         {
-            record_uuid = record.Uuid,
-            vault_uuid = vault.Uuid,
-            payload = record.Payload,
-            revision_id = record.Revision,
-            created_at = record.Created,
-            updated_at = record.Updated,
-            removed = record.Removed
-        });
+            return JObject.FromObject(new
+            {
+                record_uuid = record.Uuid,
+                vault_uuid = vault.Uuid,
+                payload = record.Payload,
+                revision_id = record.Revision,
+                created_at = record.Created,
+                updated_at = record.Updated,
+                removed = record.Removed
+            });
+        }
 
-        public static JObject InviteJson(Invite invite) => JObject.FromObject(new
+        public static JObject InviteJson(Invite invite)
         {
-            id = invite.Id,
-            invitee_email = invite.Email,
-            permission_mask = invite.Mask,
-            invite_status_id = invite.Status,
-            send_counter = invite.Sent,
-            updated_at = invite.Updated
-        });
+            return JObject.FromObject(new
+            {
+                id = invite.Id,
+                invitee_email = invite.Email,
+                permission_mask = invite.Mask,
+                invite_status_id = invite.Status,
+                send_counter = invite.Sent,
+                updated_at = invite.Updated
+            });
+        }
     }
 }

@@ -42,14 +42,21 @@ namespace Passwarden.Stubs.Server
             foreach (var account in to.Distinct().ToList())
             {
                 if (Kept.Contains(type) && account != actor?.Account)
+                {
                     account.Notifications.Add(new Notification { Id = ++notificationIds, Type = type, Data = fields });
+                }
                 lock (streams)
                     foreach (var (session, queue) in streams.Where(s => s.session.Account == account && s.session != actor))
+                    {
                         queue.TryAdd(line);
+                    }
             }
         }
 
-        public void Send(Account to, string type, object data, Session actor = null) => Send(new[] { to }, type, data, actor);
+        public void Send(Account to, string type, object data, Session actor = null)
+        {
+            Send(new[] { to }, type, data, actor);
+        }
 
         /// <summary>
         /// Keeps the response open, chunked, until the client goes (a write fails; a comment line
@@ -73,7 +80,9 @@ namespace Passwarden.Stubs.Server
                     response.OutputStream.Write(bytes, 0, bytes.Length);
                     response.OutputStream.Flush();
                     if (!entry.Item2.TryTake(out text, KeepAlive))
+                    {
                         text = entry.Item2.IsCompleted ? null : ": keep-alive\n\n";
+                    }
                 }
                 while (text != null);
             }
@@ -94,7 +103,9 @@ namespace Passwarden.Stubs.Server
         {
             lock (streams)
                 foreach (var (_, queue) in streams)
+                {
                     queue.CompleteAdding();
+                }
         }
     }
 }

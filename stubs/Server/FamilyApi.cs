@@ -62,7 +62,9 @@ namespace Passwarden.Stubs.Server
             {
                 var team = Mine(c);
                 if (team.Master == c.Me)
+                {
                     throw Fail(409, "the admin cannot leave the family");
+                }
                 team.Members.Remove(c.Me);
                 events.Send(team.Master, "teams.master.slave_leaved", new { slave_username = c.Me.Login });
                 events.Send(c.Me, "subscription.updated", null, c.Session);
@@ -70,26 +72,42 @@ namespace Passwarden.Stubs.Server
             });
         }
 
-        private Team Mine(Call c) => data.TeamOf(c.Me) ?? throw Fail(404, "not in a family");
+        private Team Mine(Call c)
+        {
+            return data.TeamOf(c.Me) ?? throw Fail(404, "not in a family");
+        }
 
-        private Team Admin(Call c) => Mine(c) is var team && team.Master == c.Me ? team : throw Fail(403, "only the family's admin may do this");
+        private Team Admin(Call c)
+        {
+            return Mine(c) is var team && team.Master == c.Me ? team : throw Fail(403, "only the family's admin may do this");
+        }
 
-        private static object Members(Team team) =>
-            team.Members.Prepend(team.Master).Select(m => new { user_id = m.Id, username = m.Login });
+        private static object Members(Team team)
+        {
+            return team.Members.Prepend(team.Master).Select(m => new { user_id = m.Id, username = m.Login });
+        }
 
-        private static object Invites(Team team) => team.Invites.Select(i => new { invite_uuid = i.Uuid, slave_username = i.Email });
+        private static object Invites(Team team)
+        {
+            return team.Invites.Select(i => new { invite_uuid = i.Uuid, slave_username = i.Email });
+        }
 
         /// <summary>The partners of the admin's vaults who are neither in the family nor invited.</summary>
-        private object Recommended(Team team) => data.Vaults.Values.Where(v => v.Members.Contains(team.Master))
-            .SelectMany(v => v.Members).Distinct()
-            .Where(a => a != team.Master && !team.Members.Contains(a) && !team.Invites.Any(i => SameEmail(a.Login, i.Email)))
-            .Select(a => new { username = a.Login });
+        private object Recommended(Team team)
+        {
+            return data.Vaults.Values.Where(v => v.Members.Contains(team.Master))
+                .SelectMany(v => v.Members).Distinct()
+                .Where(a => a != team.Master && !team.Members.Contains(a) && !team.Invites.Any(i => SameEmail(a.Login, i.Email)))
+                .Select(a => new { username = a.Login });
+        }
 
         private object Invite(Call c)
         {
             var holder = data.PlanHolder(c.Me);
             if (holder != c.Me || holder.Plan != "family" || !data.IsPaid(c.Me))
+            {
                 throw Fail(403, "inviting to a family needs the paid family plan");
+            }
             var team = data.TeamOf(c.Me);
             var replies = new JObject();
             foreach (var email in ((c.Body["emails"] as JArray) ?? throw Fail(400, "emails is missing")).Select(e => (string)e))
@@ -115,7 +133,9 @@ namespace Passwarden.Stubs.Server
             var team = data.Teams.FirstOrDefault(t => t.Invites.Any(i => i.Uuid == c.Args[0] && SameEmail(c.Me.Login, i.Email)))
                 ?? throw Fail(404, "no family invite " + c.Args[0]);
             if (accept && data.TeamOf(c.Me) != null)
+            {
                 throw Fail(409, "already in a family");
+            }
             team.Invites.Remove(InviteOf(team, c.Args[0]));
             if (accept)
             {
@@ -132,16 +152,22 @@ namespace Passwarden.Stubs.Server
             return true;
         }
 
-        private static (string Uuid, string Email) InviteOf(Team team, string uuid) =>
-            team.Invites.FirstOrDefault(i => i.Uuid == uuid) is var invite && invite.Uuid != null ? invite : throw Fail(404, "no family invite " + uuid);
+        private static (string Uuid, string Email) InviteOf(Team team, string uuid)
+        {
+            return team.Invites.FirstOrDefault(i => i.Uuid == uuid) is var invite && invite.Uuid != null ? invite : throw Fail(404, "no family invite " + uuid);
+        }
 
-        private void Notify(Team team, (string Uuid, string Email) invite) =>
+        private void Notify(Team team, (string Uuid, string Email) invite)
+        {
             Send(invite.Email, "teams.slave.new_invite", new { master_username = team.Master.Login, invite_uuid = invite.Uuid });
+        }
 
         private void Send(string email, string type, object data)
         {
             if (accounts.Find(email) is Account account)
+            {
                 events.Send(account, type, data);
+            }
         }
     }
 }

@@ -27,7 +27,9 @@ namespace Passwarden.Stubs.Server
             {
                 var keychain = Mine(c, c.Args[0]);
                 if ((string)keychain.Current["revision_uuid"] == c.Args[1])
+                {
                     throw Fail(409, "the current revision stays");
+                }
                 return keychain.Old.RemoveAll(r => (string)r["revision_uuid"] == c.Args[1]) > 0 ? true : throw Fail(404, "no revision " + c.Args[1]);
             });
             routes.Add("GET", S + "keypairs", c => data.KeyPairs
@@ -42,7 +44,9 @@ namespace Passwarden.Stubs.Server
             var uuid = Need(c.Body, "keychain_uuid");
             Need(c.Body, "revision_uuid");
             if (data.KeyChains.Any(k => k.Uuid == uuid))
+            {
                 throw Fail(409, "keychain " + uuid + " exists");
+            }
             var keychain = new KeyChain { Owner = c.Me, Uuid = uuid, UsageType = (int?)c.Body["usage_type"] ?? 1, Current = Revision(c.Body) };
             data.KeyChains.Add(keychain);
             return Json(keychain);
@@ -57,7 +61,9 @@ namespace Passwarden.Stubs.Server
         {
             var keychain = Mine(c, c.Args[0]);
             if (Need(c.Body, "parent_uuid") != (string)keychain.Current["revision_uuid"])
+            {
                 throw Fail(409, "parent_uuid is not the current revision");
+            }
             var next = Revision(c.Body);
             Need(c.Body, "revision_uuid");
             keychain.Current["replaced_uuid"] = next["revision_uuid"];
@@ -78,7 +84,9 @@ namespace Passwarden.Stubs.Server
         {
             var uuid = Need(c.Body, "keypair_uuid");
             if (data.KeyPairs.Any(k => k.Uuid == uuid))
+            {
                 throw Fail(409, "key pair " + uuid + " exists");
+            }
             var keychain = Mine(c, Need(c.Body, "keychain_uuid"));
             CheckRevision(keychain, c.Body);
             var keyPair = new KeyPair { Owner = c.Me, Json = Pick(c.Body, "keypair_uuid", "keychain_uuid", "type_id") };
@@ -105,17 +113,23 @@ namespace Passwarden.Stubs.Server
             return keyPair.Json;
         }
 
-        private KeyChain Mine(Call c, string uuid) =>
-            data.KeyChains.FirstOrDefault(k => k.Uuid == uuid && k.Owner == c.Me) ?? throw Fail(404, "no keychain " + uuid);
+        private KeyChain Mine(Call c, string uuid)
+        {
+            return data.KeyChains.FirstOrDefault(k => k.Uuid == uuid && k.Owner == c.Me) ?? throw Fail(404, "no keychain " + uuid);
+        }
 
         private static void CheckRevision(KeyChain keychain, JToken body)
         {
             if ((string)body["keychain_revision_uuid"] != (string)keychain.Current["revision_uuid"])
+            {
                 throw Fail(409, "keychain_revision_uuid is not the keychain's current revision");
+            }
         }
 
-        private static JObject KeyFields(JToken body) =>
-            Pick(body, "keychain_revision_uuid", "client_salt", "client_metadata", "encrypted_key", "enc_key_pair", "sign_key_pair");
+        private static JObject KeyFields(JToken body)
+        {
+            return Pick(body, "keychain_revision_uuid", "client_salt", "client_metadata", "encrypted_key", "enc_key_pair", "sign_key_pair");
+        }
 
         private static JObject Revision(JToken body)
         {
@@ -124,14 +138,19 @@ namespace Passwarden.Stubs.Server
             return revision;
         }
 
-        private static JObject Pick(JToken body, params string[] fields) =>
-            new JObject(fields.Select(f => new JProperty(f, body[f]?.DeepClone())));
-
-        private static JObject Json(KeyChain keychain) => new JObject
+        private static JObject Pick(JToken body, params string[] fields)
         {
-            ["uuid"] = keychain.Uuid,
-            ["current_key_pair"] = keychain.Current,
-            ["old_key_pairs"] = new JArray(keychain.Old)
-        };
+            return new JObject(fields.Select(f => new JProperty(f, body[f]?.DeepClone())));
+        }
+
+        private static JObject Json(KeyChain keychain)
+        {
+            return new JObject
+            {
+                ["uuid"] = keychain.Uuid,
+                ["current_key_pair"] = keychain.Current,
+                ["old_key_pairs"] = new JArray(keychain.Old)
+            };
+        }
     }
 }

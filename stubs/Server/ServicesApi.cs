@@ -90,7 +90,10 @@ namespace Passwarden.Stubs.Server
             return (access.Mask & right) == right ? vault : throw Fail(403, "no right to do this in vault " + uuid);
         }
 
-        private static ulong MaskOf(Vault vault, Account account) => vault.Access.First(a => a.Account == account).Mask;
+        private static ulong MaskOf(Vault vault, Account account)
+        {
+            return vault.Access.First(a => a.Account == account).Mask;
+        }
 
         /// <summary>A mask given to someone else holds only rights the caller has.</summary>
         private static ulong Mask(Call c, Vault vault, JToken body)
@@ -117,10 +120,14 @@ namespace Passwarden.Stubs.Server
             if (created)
             {
                 if (!data.CanCreateVault(c.Me))
+                {
                     throw Fail(403, "the free plan holds one vault");
+                }
                 var keyPair = (string)c.Body["account_vault"]?["keypair_uuid"];
                 if (!data.KeyPairs.Any(k => k.Owner == c.Me && k.Uuid == keyPair))
+                {
                     throw Fail(400, "account_vault.keypair_uuid is not a key pair of the caller");
+                }
                 vault = new Vault { Uuid = uuid, Owner = c.Me, Personal = (bool?)c.Body["is_personal"] ?? false, Created = DataStore.Now };
                 vault.Access.Add(new Access
                 {
@@ -130,13 +137,19 @@ namespace Passwarden.Stubs.Server
                 data.Vaults[uuid] = vault;
             }
             else
+            {
                 Vault(c, uuid, DataStore.VaultEdit);
+            }
             vault.Name = (string)c.Body["name"] ?? vault.Name;
             Touch(vault);
             if (created)
+            {
                 events.Send(c.Me, "vault.created", new { vault_uuid = uuid }, c.Session);
+            }
             else
+            {
                 events.Send(vault.Members, "vault.updated", new { vault_uuid = uuid, revision_id = vault.Revision }, c.Session);
+            }
             return data.VaultJson(vault, c.Me);
         }
 
@@ -147,21 +160,27 @@ namespace Passwarden.Stubs.Server
             vault.Removed = removed;
             Touch(vault);
             if (removed == 2)
+            {
                 data.Vaults.Remove(uuid);
+            }
             var type = removed == 0 ? "vault.restored" : removed == 1 ? "vault.deleted.soft" : "vault.deleted.hard";
             events.Send(vault.Members, type, new { vault_uuid = uuid, revision_id = vault.Revision, username = c.Me.Login }, c.Session);
             return data.VaultJson(vault, c.Me);
         }
 
-        private static int Removed(JToken body) =>
-            (int?)body["removed"] is int removed && removed >= 0 && removed <= 2 ? removed : throw Fail(400, "removed is 0, 1 or 2");
+        private static int Removed(JToken body)
+        {
+            return (int?)body["removed"] is int removed && removed >= 0 && removed <= 2 ? removed : throw Fail(400, "removed is 0, 1 or 2");
+        }
 
         /// <summary>A partner leaves; the owner cannot.</summary>
         private object Leave(Call c)
         {
             var vault = Vault(c, c.Args[0], 0);
             if (vault.Owner == c.Me)
+            {
                 throw Fail(409, "the owner cannot leave the vault");
+            }
             vault.Access.RemoveAll(a => a.Account == c.Me);
             Touch(vault);
             events.Send(vault.Members, "vault.leave", new { username = c.Me.Login, vault_uuid = vault.Uuid });
@@ -176,7 +195,9 @@ namespace Passwarden.Stubs.Server
             var access = item["new_account_vault"];
             var keyPair = (string)access?["keypair_uuid"];
             if (!data.KeyPairs.Any(k => k.Owner == c.Me && k.Uuid == keyPair))
+            {
                 throw Fail(400, "new_account_vault.keypair_uuid is not a key pair of the caller");
+            }
             var mask = ((ulong?)access["permission_mask"] ?? 0) & MaskOf(vault, c.Me);
             vault.Access.RemoveAll(a => a.Account == c.Me && a.KeyPair == keyPair);
             vault.Access.Add(new Access
@@ -193,7 +214,9 @@ namespace Passwarden.Stubs.Server
             var invite = vault.Invites.FirstOrDefault(i => i.Id == (int?)c.Body["invite_id"]) ?? throw Fail(404, "no invite " + c.Body["invite_id"]);
             var keyPair = (string)c.Body["keypair_id"];
             if (!Invitee(invite).Any(a => data.KeyPairs.Any(k => k.Owner == a && k.Uuid == keyPair)))
+            {
                 throw Fail(409, "keypair_id is not a key pair of the invitee");
+            }
             invite.Key = Need(c.Body, "encrypted_key");
             invite.KeyPair = keyPair;
             invite.Status = 3;
@@ -208,13 +231,19 @@ namespace Passwarden.Stubs.Server
             var vault = Vault(c, c.Args[0], change ? DataStore.ChangePermission : DataStore.RemovePartner);
             var partner = vault.Members.FirstOrDefault(m => m.Id.ToString() == c.Args[1]) ?? throw Fail(404, "no partner " + c.Args[1]);
             if (partner == vault.Owner)
+            {
                 throw Fail(403, "the owner's access stays");
+            }
             var mask = change ? Mask(c, vault, c.Body) : 0;
             var members = vault.Members.ToList();
             if (change)
+            {
                 vault.Access.Where(a => a.Account == partner).ToList().ForEach(a => a.Mask = mask);
+            }
             else
+            {
                 vault.Access.RemoveAll(a => a.Account == partner);
+            }
             Touch(vault);
             events.Send(members, change ? "partner.updated" : "partner.removed", new { vault_uuid = vault.Uuid, user_id = partner.Id }, c.Session);
             return data.VaultJson(vault, c.Me);
@@ -226,12 +255,16 @@ namespace Passwarden.Stubs.Server
             int offset = 0, limit = int.MaxValue;
             if (c.Query["offset"] != null && !int.TryParse(c.Query["offset"], out offset) || offset < 0
                 || c.Query["limit"] != null && !int.TryParse(c.Query["limit"], out limit) || limit < 0)
+            {
                 throw Fail(400, "limit and offset are numbers from 0");
+            }
             return vault.Records.Skip(offset).Take(limit).Select(r => DataStore.RecordJson(vault, r));
         }
 
-        private static Record Record(Vault vault, string uuid) =>
-            vault.Records.FirstOrDefault(r => r.Uuid == uuid) ?? throw Fail(404, "no record " + uuid);
+        private static Record Record(Vault vault, string uuid)
+        {
+            return vault.Records.FirstOrDefault(r => r.Uuid == uuid) ?? throw Fail(404, "no record " + uuid);
+        }
 
         /// <summary>Creates (create right) or updates (edit right) one record.</summary>
         private JObject EditRecord(Call c, Vault vault, JToken item, RecordEvents changes)
@@ -242,7 +275,9 @@ namespace Passwarden.Stubs.Server
             var payload = Need(item, "payload");
             var created = record == null;
             if (created)
+            {
                 vault.Records.Add(record = new Record { Uuid = uuid, Created = DataStore.Now });
+            }
             record.Payload = payload;
             record.Revision = data.NextRevision();
             record.Updated = DataStore.Now;
@@ -261,7 +296,9 @@ namespace Passwarden.Stubs.Server
             record.Updated = DataStore.Now;
             Touch(vault);
             if (removed == 2)
+            {
                 vault.Records.Remove(record);
+            }
             changes.Add(vault, removed == 0 ? "records.restored" : removed == 1 ? "records.deleted.soft" : "records.deleted.hard", null, record);
             return DataStore.RecordJson(vault, record);
         }
@@ -276,7 +313,9 @@ namespace Passwarden.Stubs.Server
                 var to = Vault(c, Need(item, "new_vault_uuid"), DataStore.RecordCreate);
                 var record = Record(from, Need(item, "record_uuid"));
                 if (to.Records.Any(r => r.Uuid == Need(item, "new_record_uuid")))
+                {
                     throw Fail(409, "record " + item["new_record_uuid"] + " exists");
+                }
                 var moved = EditRecord(c, to, new JObject { ["record_uuid"] = item["new_record_uuid"], ["payload"] = item["payload"] }, changes);
                 SetRemoved(c, from, record.Uuid, new JObject { ["removed"] = 2 }, changes);
                 return moved;
@@ -297,9 +336,13 @@ namespace Passwarden.Stubs.Server
         {
             var email = Need(item, "invitee_email");
             if (!email.Contains("@"))
+            {
                 throw Fail(400, "invitee_email is not an email address");
+            }
             if (vault.Members.Any(m => SameEmail(m.Login, email)) || vault.Invites.Any(i => SameEmail(i.Email, email)))
+            {
                 throw Fail(1022, email + " is invited already");
+            }
             var invitee = accounts.Find(email);
             var invite = new Invite
             {
@@ -315,7 +358,9 @@ namespace Passwarden.Stubs.Server
         {
             var invite = Invite(c, DataStore.VaultInvite);
             if (invite.Sent >= 5)
+            {
                 throw Fail(403, "an invite is sent at most 5 times");
+            }
             invite.Sent++;
             invite.Updated = DataStore.Now;
             Notify(invite);
@@ -326,15 +371,24 @@ namespace Passwarden.Stubs.Server
         private void Notify(Invite invite)
         {
             if (invite.Status == 3)
+            {
                 events.Send(Invitee(invite), "invite.confirmation", new { username = invite.From.Login, confirmtoken = invite.Token, vault_uuid = invite.Vault.Uuid });
+            }
             else
+            {
                 events.Send(Invitee(invite), "has.new.invite", new { vault_uuid = invite.Vault.Uuid, username = invite.From.Login });
+            }
         }
 
-        private IEnumerable<Account> Invitee(Invite invite) => accounts.Find(invite.Email) is Account a ? new[] { a } : new Account[0];
+        private IEnumerable<Account> Invitee(Invite invite)
+        {
+            return accounts.Find(invite.Email) is Account a ? new[] { a } : new Account[0];
+        }
 
-        private Invite Invite(Call c, ulong right) =>
-            Vault(c, c.Args[0], right).Invites.FirstOrDefault(i => i.Id.ToString() == c.Args[1]) ?? throw Fail(404, "no invite " + c.Args[1]);
+        private Invite Invite(Call c, ulong right)
+        {
+            return Vault(c, c.Args[0], right).Invites.FirstOrDefault(i => i.Id.ToString() == c.Args[1]) ?? throw Fail(404, "no invite " + c.Args[1]);
+        }
 
         /// <summary>The invitee confirms (becomes a partner with the key handed over) or declines.</summary>
         private object Answer(Call c, bool confirm)
@@ -344,7 +398,9 @@ namespace Passwarden.Stubs.Server
                 ?? throw Fail(404, "no invite with this token");
             var vault = invite.Vault;
             if (confirm && invite.Status != 3)
+            {
                 throw Fail(409, "the vault key is not shared yet");
+            }
             vault.Invites.Remove(invite);
             if (confirm)
             {
@@ -365,11 +421,13 @@ namespace Passwarden.Stubs.Server
             public void Add(Vault vault, string type, string group, Record record)
             {
                 if (!events.TryGetValue((vault, type), out var data))
+                {
                     events[(vault, type)] = data = new JObject
                     {
                         ["vault_uuid"] = vault.Uuid,
                         ["records_uuid_list"] = group == null ? new JArray() : (JToken)new JObject { ["created"] = new JArray(), ["updated"] = new JArray() }
                     };
+                }
                 var list = group == null ? data["records_uuid_list"] : data["records_uuid_list"][group];
                 ((JArray)list).Add(new JObject { ["uuid"] = record.Uuid, ["revision_id"] = record.Revision });
             }
@@ -377,7 +435,9 @@ namespace Passwarden.Stubs.Server
             public void Send(EventStream stream, Session actor)
             {
                 foreach (var e in events)
+                {
                     stream.Send(e.Key.Item1.Members, e.Key.Item2, e.Value, actor);
+                }
             }
         }
     }

@@ -33,7 +33,9 @@ namespace UAM_WPF.Models
         protected bool Set<T>(ref T field, T value, [CallerMemberName] string name = null)
         {
             if (Equals(field, value))
+            {
                 return false;
+            }
             field = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
             return true;
@@ -50,19 +52,21 @@ namespace UAM_WPF.Models
 
         public string Email
         {
-            get => email;
+            get { return email; }
             set
             {
                 if (Set(ref email, value))
+                {
                     EmailChanged?.Invoke();
+                }
             }
         }
 
-        public string Password { get => password; set => Set(ref password, value); }
+        public string Password { get { return password; } set { Set(ref password, value); } }
 
-        public bool IsRequesting { get => isRequesting; set => Set(ref isRequesting, value); }
+        public bool IsRequesting { get { return isRequesting; } set { Set(ref isRequesting, value); } }
 
-        public bool PreventKSLoaderAnimation { get => preventKSLoaderAnimation; set => Set(ref preventKSLoaderAnimation, value); }
+        public bool PreventKSLoaderAnimation { get { return preventKSLoaderAnimation; } set { Set(ref preventKSLoaderAnimation, value); } }
 
         /// <summary>True when the sign-in started from a mailed one-time code.</summary>
         public bool IsOneTime { get; set; }
@@ -87,7 +91,7 @@ namespace UAM_WPF.Models
 
         public string LoaderPath { get; set; }
 
-        public UAMTheme Theme { get => theme; set => Set(ref theme, value); }
+        public UAMTheme Theme { get { return theme; } set { Set(ref theme, value); } }
 
         /// <summary>Run by the page host once it has loaded: it opens the first page.</summary>
         public Action PageLoadedAction { get; set; }
@@ -96,26 +100,34 @@ namespace UAM_WPF.Models
         public Func<List<DialogExcetpionItem>, Task> ShowDialogExceptionCallback { get; set; }
 
         /// <summary>The page shown, bound by the page host.</summary>
-        public UAMPage Content { get => content; private set => Set(ref content, value); }
+        public UAMPage Content { get { return content; } private set { Set(ref content, value); } }
 
         /// <summary>The full type name of the page shown, or null.</summary>
-        public string GetOpenedContentType => content?.GetType().FullName;
+        public string GetOpenedContentType
+        {
+            get { return content?.GetType().FullName; }
+        }
 
         /// <summary>The window's back button: it goes one page back, and shows only when there is one.</summary>
         public Button BackButton
         {
-            get => backButton;
+            get { return backButton; }
             set
             {
                 backButton = value;
                 if (value == null)
+                {
                     return;
+                }
                 value.Click += (s, e) => GoBack();
                 UpdateBackButton();
             }
         }
 
-        public void Navigate<T>(object model) where T : UAMPage, new() => Navigate(typeof(T), model);
+        public void Navigate<T>(object model) where T : UAMPage, new()
+        {
+            Navigate(typeof(T), model);
+        }
 
         public void Navigate(Type pageType, object model)
         {
@@ -123,7 +135,9 @@ namespace UAM_WPF.Models
             page.Host = this;
             page.Model = model;
             if (content != null)
+            {
                 history.Push(content);
+            }
             Content = page;
             UpdateBackButton();
         }
@@ -137,7 +151,9 @@ namespace UAM_WPF.Models
         public void GoBack()
         {
             if (history.Count == 0)
+            {
                 return;
+            }
             Content = history.Pop();
             UpdateBackButton();
         }
@@ -145,7 +161,9 @@ namespace UAM_WPF.Models
         private void UpdateBackButton()
         {
             if (backButton != null)
+            {
                 backButton.Visibility = history.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+            }
         }
     }
 
@@ -225,7 +243,7 @@ namespace UAM_WPF.Models
 
         public SocialLoginRegNeeded SocialLoginRegNeeded { get; set; }
 
-        public bool IsEmailNeeded { get => isEmailNeeded; set => Set(ref isEmailNeeded, value); }
+        public bool IsEmailNeeded { get { return isEmailNeeded; } set { Set(ref isEmailNeeded, value); } }
 
         public string Email { get; set; }
 
@@ -257,11 +275,11 @@ namespace UAM_WPF.Models
 
         public BackInfo BackInfo { get; set; }
 
-        public bool IsResendMailsLeft { get => isResendMailsLeft; set => Set(ref isResendMailsLeft, value); }
+        public bool IsResendMailsLeft { get { return isResendMailsLeft; } set { Set(ref isResendMailsLeft, value); } }
 
-        public int SecondsInResendMailBlock { get => secondsInResendMailBlock; set => Set(ref secondsInResendMailBlock, value); }
+        public int SecondsInResendMailBlock { get { return secondsInResendMailBlock; } set { Set(ref secondsInResendMailBlock, value); } }
 
-        public RegConfPageState RegConfPageState { get => regConfPageState; set => Set(ref regConfPageState, value); }
+        public RegConfPageState RegConfPageState { get { return regConfPageState; } set { Set(ref regConfPageState, value); } }
     }
 
     public class OneTimePasswordModel : CodeModelBase
@@ -284,9 +302,9 @@ namespace UAM_WPF.Models
         public TFAType TFAType { get; set; }
 
         /// <summary>False while the method is blocked, for SecondsInBlock seconds.</summary>
-        public bool IsActive { get => isActive; set => Set(ref isActive, value); }
+        public bool IsActive { get { return isActive; } set { Set(ref isActive, value); } }
 
-        public int SecondsInBlock { get => secondsInBlock; set => Set(ref secondsInBlock, value); }
+        public int SecondsInBlock { get { return secondsInBlock; } set { Set(ref secondsInBlock, value); } }
     }
 
     public class TFAModel : PageModelBase
@@ -298,17 +316,17 @@ namespace UAM_WPF.Models
         public BackInfo BackInfo { get; set; }
 
         /// <summary>The method the code is asked for.</summary>
-        public TFATypeItem TFATypeItem { get => tfaTypeItem; set => Set(ref tfaTypeItem, value); }
+        public TFATypeItem TFATypeItem { get { return tfaTypeItem; } set { Set(ref tfaTypeItem, value); } }
 
         public ObservableCollection<TFATypeItem> TryTFATypeOptions { get; } = new ObservableCollection<TFATypeItem>();
 
         public ObservableCollection<TFATypeItem> NotActiveTFATypeOptions { get; } = new ObservableCollection<TFATypeItem>();
 
-        public bool IsResendMailsLeft { get => isResendMailsLeft; set => Set(ref isResendMailsLeft, value); }
+        public bool IsResendMailsLeft { get { return isResendMailsLeft; } set { Set(ref isResendMailsLeft, value); } }
 
-        public bool IsResendMailEnabled { get => isResendMailEnabled; set => Set(ref isResendMailEnabled, value); }
+        public bool IsResendMailEnabled { get { return isResendMailEnabled; } set { Set(ref isResendMailEnabled, value); } }
 
-        public int SecondsInResendMailBlock { get => secondsInResendMailBlock; set => Set(ref secondsInResendMailBlock, value); }
+        public int SecondsInResendMailBlock { get { return secondsInResendMailBlock; } set { Set(ref secondsInResendMailBlock, value); } }
 
         public Func<string, Task> SubmitTFAKeyFunc { get; set; }
 
@@ -321,7 +339,7 @@ namespace UAM_WPF.Models
 
         public BackInfo BackInfo { get; set; }
 
-        public RecoveryPageState RecoveryPageState { get => recoveryPageState; set => Set(ref recoveryPageState, value); }
+        public RecoveryPageState RecoveryPageState { get { return recoveryPageState; } set { Set(ref recoveryPageState, value); } }
 
         public Func<Task> PassRecoveryFunc { get; set; }
 

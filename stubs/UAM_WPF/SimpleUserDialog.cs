@@ -20,7 +20,9 @@ namespace UAM_WPF
             var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
             buttons.Children.Add(Choice(button1, SimpleDialogResult.button1LeftPositive));
             if (button2 != null)
+            {
                 buttons.Children.Add(Choice(button2, SimpleDialogResult.button2RightNegative));
+            }
             Content = new StackPanel
             {
                 Margin = new Thickness(16),

@@ -18,11 +18,15 @@ namespace UAM_WPF.Helpers
         });
 
         /// <summary>The text of key; an argument, if given, goes where the text has %s or {0}.</summary>
-        public static string GetUAMLocalizedString(this string key, params object[] args) =>
-            args.Length == 0 ? Lookup(key) ?? key : key.GetUAMLocalizedStringWithArg(args[0]?.ToString());
+        public static string GetUAMLocalizedString(this string key, params object[] args)
+        {
+            return args.Length == 0 ? Lookup(key) ?? key : key.GetUAMLocalizedStringWithArg(args[0]?.ToString());
+        }
 
-        public static string GetUAMLocalizedStringWithArg(this string key, string arg) =>
-            Lookup(key)?.Replace("%s", arg).Replace("{0}", arg) ?? key;
+        public static string GetUAMLocalizedStringWithArg(this string key, string arg)
+        {
+            return Lookup(key)?.Replace("%s", arg).Replace("{0}", arg) ?? key;
+        }
 
         private static string Lookup(string key)
         {

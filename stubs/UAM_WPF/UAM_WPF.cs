@@ -21,11 +21,20 @@ namespace UAM_WPF
     {
         private readonly Func<object, object> convert;
 
-        public FuncConverter(Func<object, object> convert) => this.convert = convert;
+        public FuncConverter(Func<object, object> convert)
+        {
+            this.convert = convert;
+        }
 
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => convert(value);
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return convert(value);
+        }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 
     /// <summary>The page host the shell shows; its model is the UAMPageModel it is navigated with.</summary>
@@ -62,7 +71,10 @@ namespace UAM_WPF
         }
 
         /// <summary>The shell tells its pages apart by this name.</summary>
-        public override string ToString() => GetType().FullName;
+        public override string ToString()
+        {
+            return GetType().FullName;
+        }
 
         private static Task ShowErrors(List<DialogExcetpionItem> items)
         {
@@ -85,7 +97,9 @@ namespace UAM_WPF
             Loaded += (s, e) =>
             {
                 if (Model is PageModelBase page && page.Shared != null)
+                {
                     page.Shared.ShowPageExceptionCallback = ShowError;
+                }
             };
         }
 
@@ -93,7 +107,7 @@ namespace UAM_WPF
 
         public object Model
         {
-            get => model;
+            get { return model; }
             set
             {
                 model = value;
@@ -111,11 +125,15 @@ namespace UAM_WPF
         {
             error.Text = message;
             if (clearInput)
+            {
                 Code.Clear();
+            }
         }
 
-        protected static TextBlock Label(string text) =>
-            new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 8, 0, 2) };
+        protected static TextBlock Label(string text)
+        {
+            return new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 8, 0, 2) };
+        }
 
         protected static T Bind<T>(T element, DependencyProperty property, string path, Func<object, object> convert = null) where T : FrameworkElement
         {
@@ -128,13 +146,20 @@ namespace UAM_WPF
         }
 
         /// <summary>Shown when the bound value equals state.</summary>
-        protected static T ShownWhen<T>(T element, string path, object state) where T : FrameworkElement =>
-            Bind(element, VisibilityProperty, path, v => Equals(v, state) ? Visibility.Visible : Visibility.Collapsed);
+        protected static T ShownWhen<T>(T element, string path, object state) where T : FrameworkElement
+        {
+            return Bind(element, VisibilityProperty, path, v => Equals(v, state) ? Visibility.Visible : Visibility.Collapsed);
+        }
 
-        protected static TextBox Field(string path) => Bind(new TextBox(), TextBox.TextProperty, path);
+        protected static TextBox Field(string path)
+        {
+            return Bind(new TextBox(), TextBox.TextProperty, path);
+        }
 
-        protected static CheckBox Check(string text, string path) =>
-            Bind(new CheckBox { Content = text, Margin = new Thickness(0, 8, 0, 0) }, ToggleButton.IsCheckedProperty, path);
+        protected static CheckBox Check(string text, string path)
+        {
+            return Bind(new CheckBox { Content = text, Margin = new Thickness(0, 8, 0, 0) }, ToggleButton.IsCheckedProperty, path);
+        }
 
         /// <summary>A password box that writes the shared password.</summary>
         protected static PasswordBox Secret(UAMSharedModel shared)
@@ -158,9 +183,15 @@ namespace UAM_WPF
             return button;
         }
 
-        protected Button BackTo(BackInfo back) => Link("Back", () => Host.Navigate(back.ContentType, back.Param));
+        protected Button BackTo(BackInfo back)
+        {
+            return Link("Back", () => Host.Navigate(back.ContentType, back.Param));
+        }
 
-        protected Button Back(Action<string> navigateToBack) => Link("Back", () => navigateToBack?.Invoke(GetType().FullName));
+        protected Button Back(Action<string> navigateToBack)
+        {
+            return Link("Back", () => navigateToBack?.Invoke(GetType().FullName));
+        }
 
         /// <summary>The terms text, with its links.</summary>
         protected static TextBlock Terms(IEnumerable<PolicyItemBase> items)
@@ -175,7 +206,9 @@ namespace UAM_WPF
                     text.Inlines.Add(link);
                 }
                 else
+                {
                     text.Inlines.Add(new Run(item.Text));
+                }
             }
             return text;
         }
@@ -187,11 +220,13 @@ namespace UAM_WPF
         {
             var m = (OnBoardingModel)Model;
             foreach (var item in m.ItemsSource ?? new List<OnBoardingItem>())
+            {
                 panel.Children.Add(new StackPanel
                 {
                     Orientation = Orientation.Horizontal,
                     Children = { new Image { Source = item.Icon, Width = 32, Height = 32 }, Label(item.Text) },
                 });
+            }
             panel.Children.Add(Link("Sign in", () => m.NavigateToLoginAction?.Invoke()));
             panel.Children.Add(Link("Create an account", () => m.NavigateToCreateAccountAction?.Invoke()));
         }

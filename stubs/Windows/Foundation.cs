@@ -24,12 +24,20 @@ namespace Windows.Foundation
             this.task = task;
         }
 
-        public static IAsyncOperation<TResult> FromResult(TResult result) =>
-            new AsyncOperation<TResult>(Task.FromResult(result));
+        public static IAsyncOperation<TResult> FromResult(TResult result)
+        {
+            return new AsyncOperation<TResult>(Task.FromResult(result));
+        }
 
-        public Task<TResult> AsTask() => task;
+        public Task<TResult> AsTask()
+        {
+            return task;
+        }
 
-        public TaskAwaiter<TResult> GetAwaiter() => task.GetAwaiter();
+        public TaskAwaiter<TResult> GetAwaiter()
+        {
+            return task.GetAwaiter();
+        }
     }
 }
 
@@ -49,7 +57,10 @@ namespace Windows.Storage.Streams
 
         public byte[] Bytes { get; }
 
-        public uint Length => (uint)Bytes.Length;
+        public uint Length
+        {
+            get { return (uint)Bytes.Length; }
+        }
     }
 
     /// <summary>
@@ -65,7 +76,10 @@ namespace Windows.Storage.Streams
             this.bytes = bytes;
         }
 
-        public static DataReader FromBuffer(IBuffer buffer) => new DataReader(((Buffer)buffer).Bytes);
+        public static DataReader FromBuffer(IBuffer buffer)
+        {
+            return new DataReader(((Buffer)buffer).Bytes);
+        }
 
         /// <summary>
         /// Fills the whole array; throws when fewer bytes are left.
@@ -73,7 +87,9 @@ namespace Windows.Storage.Streams
         public void ReadBytes(byte[] value)
         {
             if (value.Length > bytes.Length - position)
+            {
                 throw new InvalidOperationException("The buffer has fewer bytes left than asked for.");
+            }
 
             Array.Copy(bytes, position, value, 0, value.Length);
             position += value.Length;

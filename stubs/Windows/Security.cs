@@ -21,8 +21,10 @@ namespace Windows.Security.Cryptography
             return new Storage.Streams.Buffer(bytes);
         }
 
-        public static string EncodeToBase64String(IBuffer buffer) =>
-            Convert.ToBase64String(((Storage.Streams.Buffer)buffer).Bytes);
+        public static string EncodeToBase64String(IBuffer buffer)
+        {
+            return Convert.ToBase64String(((Storage.Streams.Buffer)buffer).Bytes);
+        }
     }
 }
 
@@ -50,7 +52,10 @@ namespace Windows.Security.Credentials
             this.publicKey = publicKey;
         }
 
-        public IBuffer RetrievePublicKey() => new Storage.Streams.Buffer(publicKey);
+        public IBuffer RetrievePublicKey()
+        {
+            return new Storage.Streams.Buffer(publicKey);
+        }
     }
 
     public sealed class KeyCredentialRetrievalResult
@@ -70,13 +75,20 @@ namespace Windows.Security.Credentials
     /// </summary>
     public static class KeyCredentialManager
     {
-        public static IAsyncOperation<bool> IsSupportedAsync() => AsyncOperation<bool>.FromResult(false);
+        public static IAsyncOperation<bool> IsSupportedAsync()
+        {
+            return AsyncOperation<bool>.FromResult(false);
+        }
 
-        public static IAsyncOperation<KeyCredentialRetrievalResult> OpenAsync(string name) =>
-            AsyncOperation<KeyCredentialRetrievalResult>.FromResult(new KeyCredentialRetrievalResult(KeyCredentialStatus.NotFound));
+        public static IAsyncOperation<KeyCredentialRetrievalResult> OpenAsync(string name)
+        {
+            return AsyncOperation<KeyCredentialRetrievalResult>.FromResult(new KeyCredentialRetrievalResult(KeyCredentialStatus.NotFound));
+        }
 
-        public static IAsyncOperation<KeyCredentialRetrievalResult> RequestCreateAsync(string name, KeyCredentialCreationOption option) =>
-            AsyncOperation<KeyCredentialRetrievalResult>.FromResult(new KeyCredentialRetrievalResult(KeyCredentialStatus.UnknownError));
+        public static IAsyncOperation<KeyCredentialRetrievalResult> RequestCreateAsync(string name, KeyCredentialCreationOption option)
+        {
+            return AsyncOperation<KeyCredentialRetrievalResult>.FromResult(new KeyCredentialRetrievalResult(KeyCredentialStatus.UnknownError));
+        }
     }
 
     public sealed class PasswordCredential
@@ -107,7 +119,9 @@ namespace Windows.Security.Credentials.UI
 
     public static class UserConsentVerifier
     {
-        public static IAsyncOperation<UserConsentVerificationResult> RequestVerificationAsync(string message) =>
-            AsyncOperation<UserConsentVerificationResult>.FromResult(UserConsentVerificationResult.DeviceNotPresent);
+        public static IAsyncOperation<UserConsentVerificationResult> RequestVerificationAsync(string message)
+        {
+            return AsyncOperation<UserConsentVerificationResult>.FromResult(UserConsentVerificationResult.DeviceNotPresent);
+        }
     }
 }

@@ -20,9 +20,18 @@ namespace Windows.System
 
     public static class KnownUserProperties
     {
-        public static string AccountName => "AccountName";
-        public static string FirstName => "FirstName";
-        public static string LastName => "LastName";
+        public static string AccountName
+        {
+            get { return "AccountName"; }
+        }
+        public static string FirstName
+        {
+            get { return "FirstName"; }
+        }
+        public static string LastName
+        {
+            get { return "LastName"; }
+        }
     }
 
     /// <summary>
@@ -34,15 +43,25 @@ namespace Windows.System
         {
         }
 
-        public UserAuthenticationStatus AuthenticationStatus => UserAuthenticationStatus.LocallyAuthenticated;
+        public UserAuthenticationStatus AuthenticationStatus
+        {
+            get { return UserAuthenticationStatus.LocallyAuthenticated; }
+        }
 
-        public UserType Type => UserType.LocalUser;
+        public UserType Type
+        {
+            get { return UserType.LocalUser; }
+        }
 
-        public static IAsyncOperation<IReadOnlyList<User>> FindAllAsync() =>
-            AsyncOperation<IReadOnlyList<User>>.FromResult(new[] { new User() });
+        public static IAsyncOperation<IReadOnlyList<User>> FindAllAsync()
+        {
+            return AsyncOperation<IReadOnlyList<User>>.FromResult(new[] { new User() });
+        }
 
-        public IAsyncOperation<object> GetPropertyAsync(string value) =>
-            AsyncOperation<object>.FromResult(value == KnownUserProperties.AccountName ? Environment.UserName : "");
+        public IAsyncOperation<object> GetPropertyAsync(string value)
+        {
+            return AsyncOperation<object>.FromResult(value == KnownUserProperties.AccountName ? Environment.UserName : "");
+        }
     }
 }
 
@@ -67,7 +86,10 @@ namespace Windows.System.Profile
             get
             {
                 var version = Environment.OSVersion.Version;
-                ulong Part(int value) => (ulong)Math.Max(value, 0) & 0xFFFF;
+                ulong Part(int value)
+                {
+                    return (ulong)Math.Max(value, 0) & 0xFFFF;
+                }
                 return (Part(version.Major) << 48 | Part(version.Minor) << 32 | Part(version.Build) << 16 | Part(version.Revision)).ToString(CultureInfo.InvariantCulture);
             }
         }
@@ -109,6 +131,9 @@ namespace Windows.Globalization
 {
     public sealed class GeographicRegion
     {
-        public string CodeTwoLetter => RegionInfo.CurrentRegion.TwoLetterISORegionName;
+        public string CodeTwoLetter
+        {
+            get { return RegionInfo.CurrentRegion.TwoLetterISORegionName; }
+        }
     }
 }

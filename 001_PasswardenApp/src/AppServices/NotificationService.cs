@@ -16,7 +16,10 @@ namespace Passwarden.App.AppServices
     /// </summary>
     public class NotificationService : INotificationService
     {
-        private static ILogger Logger => LogManagerFactory.DefaultLogManager.GetLogger<NotificationService>();
+        private static ILogger Logger
+        {
+            get { return LogManagerFactory.DefaultLogManager.GetLogger<NotificationService>(); }
+        }
         private readonly IRpcServiceExtended rpcService;
         private readonly ToastService toastService;
 
@@ -28,7 +31,10 @@ namespace Passwarden.App.AppServices
             this.toastService = toastService;
         }
 
-        private InternalNavigationNotificationSSEItem[] Stored => Notifications.OfType<InternalNavigationNotificationSSEItem>().ToArray();
+        private InternalNavigationNotificationSSEItem[] Stored
+        {
+            get { return Notifications.OfType<InternalNavigationNotificationSSEItem>().ToArray(); }
+        }
 
         public async void ReinitList()
         {
@@ -38,7 +44,9 @@ namespace Passwarden.App.AppServices
                     .Where(n => NotificationGenerator.GetInnerInfo(n)?.IsForUI == true)
                     .Select(n => new InternalNavigationNotificationSSEItem(n)).ToList();
                 if (shown == null)
+                {
                     return;
+                }
                 OnUI(() =>
                 {
                     Notifications.Clear();
@@ -58,7 +66,9 @@ namespace Passwarden.App.AppServices
             try
             {
                 if (unread.Length == 0 || await rpcService.AcknowledgeMassNotification(unread.Select(n => n.RpcNotification.Id).ToArray()) == null)
+                {
                     return;
+                }
                 foreach (var item in unread)
                 {
                     item.RpcNotification.IsProcessed = true;
@@ -76,7 +86,9 @@ namespace Passwarden.App.AppServices
         public async Task<bool> Remove(InternalNavigationNotificationSSEItem notification)
         {
             if (await rpcService.DeleteMassNotification(new[] { notification.RpcNotification.Id }) == null)
+            {
                 return false;
+            }
             OnUI(() => Notifications.Remove(notification));
             UpdateNotificationCounter();
             return true;
@@ -88,7 +100,9 @@ namespace Passwarden.App.AppServices
             {
                 var stored = Stored;
                 if (stored.Length > 0 && await rpcService.DeleteMassNotification(stored.Select(n => n.RpcNotification.Id).ToArray()) == null)
+                {
                     return;
+                }
                 ClearData();
             }
             catch (Exception ex)
@@ -132,7 +146,10 @@ namespace Passwarden.App.AppServices
             await SimpleIoc.Default.GetInstance<IVaultsService>().ConnectSharedVault(invite.InviteId, invite.VaultUUID);
         }
 
-        public void ShowToastNotification(string title, string text) => toastService.SendToast(title, text, null, null);
+        public void ShowToastNotification(string title, string text)
+        {
+            toastService.SendToast(title, text, null, null);
+        }
 
         public void ClearData()
         {
@@ -153,6 +170,9 @@ namespace Passwarden.App.AppServices
         }
 
         /// <summary>The list is bound to the notifications page: it changes on the UI thread.</summary>
-        private static void OnUI(Action change) => GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(change);
+        private static void OnUI(Action change)
+        {
+            GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(change);
+        }
     }
 }

@@ -32,7 +32,9 @@ namespace Passwarden.App.AppServices
             {
                 if (member.Setter == null || typeof(Delegate).IsAssignableFrom(member.DataType)
                     || type == typeof(RpcVault) && member.MemberName == nameof(RpcVault.Name))
+                {
                     member.FieldName = null;
+                }
             }
         };
 
@@ -46,43 +48,70 @@ namespace Passwarden.App.AppServices
             this.encoder = encoder;
         }
 
-        public RpcVault[] LoadVaultsForUser(string user) =>
-            Use(user, d => d.GetCollection(Vaults).FindAll().Select(Mapper.ToObject<RpcVault>).ToArray()) ?? new RpcVault[0];
+        public RpcVault[] LoadVaultsForUser(string user)
+        {
+            return Use(user, d => d.GetCollection(Vaults).FindAll().Select(Mapper.ToObject<RpcVault>).ToArray()) ?? new RpcVault[0];
+        }
 
         /// <summary>
         /// Replaces the stored list; it is read back in this order.
         /// </summary>
-        public void SaveVaultsForUser(string user, RpcVault[] vaults) => Use(user, d =>
+        public void SaveVaultsForUser(string user, RpcVault[] vaults)
         {
-            d.GetCollection(Vaults).DeleteAll();
-            foreach (var vault in vaults.Where(i => i?.VaultUUID != null))
-                d.GetCollection(Vaults).Insert(Mapper.ToDocument(vault));
-            return true;
-        });
+            Use(user, d =>
+            {
+                d.GetCollection(Vaults).DeleteAll();
+                foreach (var vault in vaults.Where(i => i?.VaultUUID != null))
+                {
+                    d.GetCollection(Vaults).Insert(Mapper.ToDocument(vault));
+                }
+                return true;
+            });
+        }
 
-        public void SaveSingleVaultForUser(string user, RpcVault vault) => Use(user, d => Upsert(d, vault));
+        public void SaveSingleVaultForUser(string user, RpcVault vault)
+        {
+            Use(user, d => Upsert(d, vault));
+        }
 
-        public void RemoveVault(RpcVault vault) => Use(null, d => d.GetCollection(Vaults).DeleteMany(Query.EQ(nameof(RpcVault.VaultUUID), vault.VaultUUID)));
+        public void RemoveVault(RpcVault vault)
+        {
+            Use(null, d => d.GetCollection(Vaults).DeleteMany(Query.EQ(nameof(RpcVault.VaultUUID), vault.VaultUUID)));
+        }
 
         /// <summary>
         /// Stores an item's current state: a vault as a whole, a record inside its vault. A record
         /// whose vault isn't stored, or a vault with no UUID yet, is left out.
         /// </summary>
-        public void PerformDataUpdate(CustomDeepClonable item) => Use(null, d =>
+        public void PerformDataUpdate(CustomDeepClonable item)
         {
-            var record = (item as RecordType)?.RpcRecord ?? item as VaultRecord;
-            if (item is RpcVault vault)
-                return Upsert(d, vault);
-            return record != null && EditVault(d, record.VaultUUID, v => v.VaultRecords = (v.VaultRecords ?? new VaultRecord[0])
-                .Where(i => i.RecordUUID != record.RecordUUID).Append(record).ToArray());
-        });
+            Use(null, d =>
+            {
+                var record = (item as RecordType)?.RpcRecord ?? item as VaultRecord;
+                if (item is RpcVault vault)
+                {
+                    return Upsert(d, vault);
+                }
+                return record != null && EditVault(d, record.VaultUUID, v => v.VaultRecords = (v.VaultRecords ?? new VaultRecord[0])
+                    .Where(i => i.RecordUUID != record.RecordUUID).Append(record).ToArray());
+            });
+        }
 
-        public void PerformDataRemove(RecordType record) => Use(null, d => EditVault(d, record.RpcRecord.VaultUUID,
-            v => v.VaultRecords = v.VaultRecords?.Where(i => i.RecordUUID != record.RecordUUID).ToArray()));
+        public void PerformDataRemove(RecordType record)
+        {
+            Use(null, d => EditVault(d, record.RpcRecord.VaultUUID,
+                v => v.VaultRecords = v.VaultRecords?.Where(i => i.RecordUUID != record.RecordUUID).ToArray()));
+        }
 
-        public string ReadCryptoParams(CryptoType type) => ReadBlob(type.ToString());
+        public string ReadCryptoParams(CryptoType type)
+        {
+            return ReadBlob(type.ToString());
+        }
 
-        public void SaveCryptoParams(string data, CryptoType type) => SaveBlob(type.ToString(), data);
+        public void SaveCryptoParams(string data, CryptoType type)
+        {
+            SaveBlob(type.ToString(), data);
+        }
 
         public Task<UITypesSerializer> LoadUITypeSerializer()
         {
@@ -96,18 +125,29 @@ namespace Passwarden.App.AppServices
             return Task.FromResult(true);
         }
 
-        public DashBoardCache[] LoadDashBoardCache(string user) =>
-            Use(user, d => d.GetCollection(DashBoard).FindAll().Select(Mapper.ToObject<DashBoardCache>).ToArray()) ?? new DashBoardCache[0];
+        public DashBoardCache[] LoadDashBoardCache(string user)
+        {
+            return Use(user, d => d.GetCollection(DashBoard).FindAll().Select(Mapper.ToObject<DashBoardCache>).ToArray()) ?? new DashBoardCache[0];
+        }
 
-        public void SaveDashBoardCache(string user, DashBoardCache cache) => Use(user, d => d.GetCollection(DashBoard).Upsert(1, Mapper.ToDocument(cache)));
+        public void SaveDashBoardCache(string user, DashBoardCache cache)
+        {
+            Use(user, d => d.GetCollection(DashBoard).Upsert(1, Mapper.ToDocument(cache)));
+        }
 
         /// <summary>
         /// Encrypts with this install's key, made on first use and kept beside the caches, so the
         /// result can be decoded before anyone signs in. Empty text stays as it is.
         /// </summary>
-        public string EncodeStringThroughEncoder(string text) => string.IsNullOrEmpty(text) ? text : encoder.EncryptString(text, Keys());
+        public string EncodeStringThroughEncoder(string text)
+        {
+            return string.IsNullOrEmpty(text) ? text : encoder.EncryptString(text, Keys());
+        }
 
-        public string DecodeStringThroughEncoder(string text) => string.IsNullOrEmpty(text) ? text : encoder.DecryptString(text, Keys());
+        public string DecodeStringThroughEncoder(string text)
+        {
+            return string.IsNullOrEmpty(text) ? text : encoder.DecryptString(text, Keys());
+        }
 
         /// <summary>
         /// Deletes the cache of one account, or with no user the caches of every account; the
@@ -118,10 +158,15 @@ namespace Passwarden.App.AppServices
             lock (sync)
             {
                 Close();
-                if (!Directory.Exists(Folder)) return;
+                if (!Directory.Exists(Folder))
+                {
+                    return;
+                }
                 // LiteDB keeps the writes not yet merged into the file in its "-log" file.
                 foreach (var file in user == null ? Directory.GetFiles(Folder, "*.db") : new[] { FileFor(user), FileFor(user + "-log") })
+                {
                     File.Delete(file);
+                }
             }
         }
 
@@ -130,16 +175,28 @@ namespace Passwarden.App.AppServices
             lock (sync) Close();
         }
 
-        private string ReadBlob(string name) => Use(null, d => d.GetCollection(Blobs).FindById(name)?["value"].AsString);
+        private string ReadBlob(string name)
+        {
+            return Use(null, d => d.GetCollection(Blobs).FindById(name)?["value"].AsString);
+        }
 
-        private void SaveBlob(string name, string value) => Use(null, d => d.GetCollection(Blobs).Upsert(name, new BsonDocument { ["value"] = value }));
+        private void SaveBlob(string name, string value)
+        {
+            Use(null, d => d.GetCollection(Blobs).Upsert(name, new BsonDocument { ["value"] = value }));
+        }
 
         private static bool Upsert(LiteDatabase d, RpcVault vault)
         {
-            if (vault.VaultUUID == null) return false;
+            if (vault.VaultUUID == null)
+            {
+                return false;
+            }
             var doc = Mapper.ToDocument(vault);
             var stored = d.GetCollection(Vaults).FindOne(Query.EQ(nameof(RpcVault.VaultUUID), vault.VaultUUID));
-            if (stored == null) return d.GetCollection(Vaults).Insert(doc) != null;
+            if (stored == null)
+            {
+                return d.GetCollection(Vaults).Insert(doc) != null;
+            }
             doc["_id"] = stored["_id"];
             return d.GetCollection(Vaults).Update(doc);
         }
@@ -147,7 +204,10 @@ namespace Passwarden.App.AppServices
         private static bool EditVault(LiteDatabase d, string vaultUUID, Action<RpcVault> edit)
         {
             var stored = d.GetCollection(Vaults).FindOne(Query.EQ(nameof(RpcVault.VaultUUID), vaultUUID));
-            if (stored == null) return false;
+            if (stored == null)
+            {
+                return false;
+            }
             var vault = Mapper.ToObject<RpcVault>(stored);
             edit(vault);
             var doc = Mapper.ToDocument(vault);
@@ -162,8 +222,13 @@ namespace Passwarden.App.AppServices
         private T Use<T>(string user, Func<LiteDatabase, T> action)
         {
             if (string.IsNullOrEmpty(user))
+            {
                 user = SimpleIoc.Default.GetInstance<AccountService>().Login;
-            if (string.IsNullOrEmpty(user)) return default(T);
+            }
+            if (string.IsNullOrEmpty(user))
+            {
+                return default(T);
+            }
             lock (sync)
             {
                 if (db == null || dbUser != user)
@@ -183,7 +248,10 @@ namespace Passwarden.App.AppServices
             db = null;
         }
 
-        private static string FileFor(string user) => Path.Combine(Folder, string.Concat(user.ToLowerInvariant().Split(Path.GetInvalidFileNameChars())) + ".db");
+        private static string FileFor(string user)
+        {
+            return Path.Combine(Folder, string.Concat(user.ToLowerInvariant().Split(Path.GetInvalidFileNameChars())) + ".db");
+        }
 
         private string Keys()
         {

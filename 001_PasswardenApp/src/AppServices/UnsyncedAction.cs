@@ -21,7 +21,10 @@ namespace Passwarden.App.AppServices
             Action = action;
         }
 
-        public CustomDeepClonable ActionItem => Dest;
+        public CustomDeepClonable ActionItem
+        {
+            get { return Dest; }
+        }
 
         /// <summary>
         /// Runs the action once and takes its result into Dest; an action that gives nothing
@@ -31,7 +34,10 @@ namespace Passwarden.App.AppServices
         {
             TryCount++;
             var result = await Action();
-            if (result == null) return false;
+            if (result == null)
+            {
+                return false;
+            }
             Dest.MemberClone(result);
             return true;
         }

@@ -14,7 +14,10 @@ namespace Passwarden.App.AppServices
     /// </summary>
     public class UpdateService : IUpdateService
     {
-        private static ILogger Logger => LogManagerFactory.DefaultLogManager.GetLogger<UpdateService>();
+        private static ILogger Logger
+        {
+            get { return LogManagerFactory.DefaultLogManager.GetLogger<UpdateService>(); }
+        }
         private readonly IRpcServiceExtended rpcService;
 
         public FileVersionInfo AppVersion { get; } = FileVersionInfo.GetVersionInfo(typeof(UpdateService).Assembly.Location);

@@ -16,8 +16,8 @@ namespace Passwarden.App.Controls
 
         public ObservableCollection<InviteItem> ItemsSource
         {
-            get => (ObservableCollection<InviteItem>)GetValue(ItemsSourceProperty);
-            set => SetValue(ItemsSourceProperty, value);
+            get { return (ObservableCollection<InviteItem>)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
         }
 
         public FastInvitingUserControl()
@@ -30,7 +30,9 @@ namespace Passwarden.App.Controls
         {
             var email = EmailRawInput.Text.Trim();
             if (email.Length > 0)
+            {
                 ItemsSource.Add(new InviteItem { Email = email });
+            }
             EmailRawInput.Clear();
         }
 
@@ -43,8 +45,14 @@ namespace Passwarden.App.Controls
             }
         }
 
-        private void EmailRawInput_LostFocus(object sender, RoutedEventArgs e) => AddTypedAddress();
+        private void EmailRawInput_LostFocus(object sender, RoutedEventArgs e)
+        {
+            AddTypedAddress();
+        }
 
-        private void RemoveButton_Click(object sender, RoutedEventArgs e) => ItemsSource.Remove((InviteItem)((FrameworkElement)sender).DataContext);
+        private void RemoveButton_Click(object sender, RoutedEventArgs e)
+        {
+            ItemsSource.Remove((InviteItem)((FrameworkElement)sender).DataContext);
+        }
     }
 }

@@ -18,13 +18,19 @@ namespace Passwarden.App.Controls
 
         public StepItem CurrentStep
         {
-            get => (StepItem)GetValue(CurrentStepProperty);
-            private set => SetValue(CurrentStepProperty, value);
+            get { return (StepItem)GetValue(CurrentStepProperty); }
+            private set { SetValue(CurrentStepProperty, value); }
         }
 
         public HorizontalStepper()
         {
-            Steps.CollectionChanged += (sender, e) => CurrentStep ??= Steps.Count > 0 ? Steps[0] : null;
+            Steps.CollectionChanged += (sender, e) =>
+            {
+                if (CurrentStep == null)
+                {
+                    CurrentStep = Steps.Count > 0 ? Steps[0] : null;
+                }
+            };
             var panel = new FrameworkElementFactory(typeof(StackPanel));
             panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
             var titles = new ItemsControl { ItemsSource = Steps, DisplayMemberPath = nameof(StepItem.Title), ItemsPanel = new ItemsPanelTemplate(panel) };
@@ -41,7 +47,9 @@ namespace Passwarden.App.Controls
         {
             var next = Steps.IndexOf(CurrentStep) + 1;
             if (next >= Steps.Count)
+            {
                 return false;
+            }
             CurrentStep = Steps[next];
             return true;
         }

@@ -14,8 +14,8 @@ namespace Passwarden.App.Controls
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(InternalNavigationNotificationsView), new PropertyMetadata(null));
         public IEnumerable ItemsSource
         {
-            get => (IEnumerable)GetValue(ItemsSourceProperty);
-            set => SetValue(ItemsSourceProperty, value);
+            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
         }
 
         /// <summary>
@@ -25,8 +25,8 @@ namespace Passwarden.App.Controls
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(InternalNavigationNotificationsView), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedItemChanged));
         public object SelectedItem
         {
-            get => GetValue(SelectedItemProperty);
-            set => SetValue(SelectedItemProperty, value);
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
         }
 
         public event Action InternalLoaded;
@@ -40,15 +40,22 @@ namespace Passwarden.App.Controls
         {
             var view = (InternalNavigationNotificationsView)d;
             if (view.ItemsList.Items.Contains(e.NewValue))
+            {
                 view.ItemsList.SelectedItem = e.NewValue;
+            }
         }
 
         private void ItemsList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (ItemsList.SelectedItem != null)
+            {
                 SelectedItem = ItemsList.SelectedItem;
+            }
         }
 
-        private void UserControl_Loaded(object sender, RoutedEventArgs e) => InternalLoaded?.Invoke();
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            InternalLoaded?.Invoke();
+        }
     }
 }

@@ -28,16 +28,26 @@ namespace Passwarden.App.Helpers
         /// <summary>
         /// Title of a record saved without one: the name of its kind, as the importers set it.
         /// </summary>
-        public static string FillTitle(RecordInnerType innerType) =>
-            new RecordInnerTypeToTextIcon().Convert(innerType, typeof(string), null, null) as string;
+        public static string FillTitle(RecordInnerType innerType)
+        {
+            return new RecordInnerTypeToTextIcon().Convert(innerType, typeof(string), null, null) as string;
+        }
 
-        public void CreateProblemView(Panel panel, FrameworkElement problemView) => panel.Children.Add(problemView);
+        public void CreateProblemView(Panel panel, FrameworkElement problemView)
+        {
+            panel.Children.Add(problemView);
+        }
 
-        public void CreateTextViewComponent(Panel panel, RecordComponent component, bool canCopy) => AddView(panel, component,
-            component.RecordOptions?.FirstOrDefault(i => i.Value == Text(component))?.LocalizationKey.GetLocalizedString() ?? Text(component), canCopy);
+        public void CreateTextViewComponent(Panel panel, RecordComponent component, bool canCopy)
+        {
+            AddView(panel, component,
+                component.RecordOptions?.FirstOrDefault(i => i.Value == Text(component))?.LocalizationKey.GetLocalizedString() ?? Text(component), canCopy);
+        }
 
-        public void CreateDateViewComponent(Panel panel, RecordComponent component, bool canCopy) =>
+        public void CreateDateViewComponent(Panel panel, RecordComponent component, bool canCopy)
+        {
             AddView(panel, component, ToDate(component.Value)?.ToShortDateString() ?? Text(component), canCopy);
+        }
 
         public void CreateUrlViewComponent(Panel panel, RecordComponent component, bool canCopy)
         {
@@ -57,14 +67,18 @@ namespace Passwarden.App.Helpers
             AddRow(panel, component.LocalizationKey, new TextBlock(link), canCopy ? CopyButton(url) : null);
         }
 
-        public void CreateHiddenViewComponent(Panel panel, RecordComponent component, bool canCopy) =>
+        public void CreateHiddenViewComponent(Panel panel, RecordComponent component, bool canCopy)
+        {
             AddSecret(panel, component, new string('•', 8), canCopy);
+        }
 
         /// <summary>
         /// Shows only the last four characters, as on a card number.
         /// </summary>
-        public void CreateSemiHiddenViewComponent(Panel panel, RecordComponent component, bool canCopy) =>
+        public void CreateSemiHiddenViewComponent(Panel panel, RecordComponent component, bool canCopy)
+        {
             AddSecret(panel, component, "•••• " + Text(component).Substring(Math.Max(0, Text(component).Length - 4)), canCopy);
+        }
 
         /// <summary>
         /// The date the password expires by its own period or the one in the settings; nothing
@@ -74,7 +88,9 @@ namespace Passwarden.App.Helpers
         {
             var end = DashBoardService.GetDashBoard().PasswordEnd(record.settings);
             if (end != null)
+            {
                 AddRow(panel, "EXPIRATION_DATE", new TextBlock { Text = end.Value.ToLocalTime().ToShortDateString() });
+            }
         }
 
         /// <summary>
@@ -89,11 +105,20 @@ namespace Passwarden.App.Helpers
             });
         }
 
-        public void CreateViewTagComboBoxComponent(Panel panel, RecordType recordType) => AddTags(panel, recordType, false);
+        public void CreateViewTagComboBoxComponent(Panel panel, RecordType recordType)
+        {
+            AddTags(panel, recordType, false);
+        }
 
-        public void CreateTagComboBoxComponent(Panel panel, RecordType recordType) => AddTags(panel, recordType, true);
+        public void CreateTagComboBoxComponent(Panel panel, RecordType recordType)
+        {
+            AddTags(panel, recordType, true);
+        }
 
-        public void CreateTextComponent(Panel panel, RecordComponent component) => AddRow(panel, component.LocalizationKey, Input(component));
+        public void CreateTextComponent(Panel panel, RecordComponent component)
+        {
+            AddRow(panel, component.LocalizationKey, Input(component));
+        }
 
         public void CreateWrapTextComponent(Panel panel, RecordComponent component)
         {
@@ -139,7 +164,9 @@ namespace Passwarden.App.Helpers
         {
             var input = new ComboBox { SelectedValuePath = "Tag" };
             foreach (var option in component.RecordOptions ?? new RecordOption[0])
+            {
                 input.Items.Add(new ComboBoxItem { Content = option.LocalizationKey.GetLocalizedString(), Tag = option.Value });
+            }
             input.SelectedValue = Text(component);
             input.SelectionChanged += (s, e) => component.Value = input.SelectedValue;
             AddRow(panel, component.LocalizationKey, input);
@@ -156,14 +183,17 @@ namespace Passwarden.App.Helpers
             AddRow(panel, component.LocalizationKey, input);
         }
 
-        private static List<Frequency> Frequencies() => new List<Frequency>
+        private static List<Frequency> Frequencies()
         {
-            new Frequency(0, 5) { Name = "AS_IN_SETTINGS".GetLocalizedString() },
-            new Frequency(30, 1) { Name = "DAILY".GetLocalizedString() },
-            new Frequency(4, 2) { Name = "WEEKLY".GetLocalizedString() },
-            new Frequency(12, 3) { Name = "MONTHLY".GetLocalizedString() },
-            new Frequency(10, 4) { Name = "YEARLY".GetLocalizedString() },
-        };
+            return new List<Frequency>
+            {
+                new Frequency(0, 5) { Name = "AS_IN_SETTINGS".GetLocalizedString() },
+                new Frequency(30, 1) { Name = "DAILY".GetLocalizedString() },
+                new Frequency(4, 2) { Name = "WEEKLY".GetLocalizedString() },
+                new Frequency(12, 3) { Name = "MONTHLY".GetLocalizedString() },
+                new Frequency(10, 4) { Name = "YEARLY".GetLocalizedString() },
+            };
+        }
 
         private static void SetEvery(Frequency frequency, int? every)
         {
@@ -188,8 +218,10 @@ namespace Passwarden.App.Helpers
             AddRow(panel, component.LocalizationKey, value, show, canCopy ? CopyButton(Text(component)) : null);
         }
 
-        private static void AddView(Panel panel, RecordComponent component, string text, bool canCopy) =>
+        private static void AddView(Panel panel, RecordComponent component, string text, bool canCopy)
+        {
             AddRow(panel, component.LocalizationKey, new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap }, canCopy ? CopyButton(text) : null);
+        }
 
         private static TextBox Input(RecordComponent component)
         {
@@ -221,9 +253,14 @@ namespace Passwarden.App.Helpers
             panel.Children.Add(row);
         }
 
-        private static string Text(RecordComponent component) => component.Value?.ToString() ?? "";
+        private static string Text(RecordComponent component)
+        {
+            return component.Value?.ToString() ?? "";
+        }
 
-        private static DateTime? ToDate(object value) =>
-            double.TryParse(value as string, out var unix) ? UITypesSerializer.UnixTimeStampToDateTime(unix) : (DateTime?)null;
+        private static DateTime? ToDate(object value)
+        {
+            return double.TryParse(value as string, out var unix) ? UITypesSerializer.UnixTimeStampToDateTime(unix) : (DateTime?)null;
+        }
     }
 }

@@ -43,7 +43,9 @@ namespace Passwarden.App.Helpers
                     pipe.Connect(3000);
                     writer.Write(args.Length);
                     foreach (var arg in args)
+                    {
                         writer.Write(arg);
+                    }
                 }
             }
             catch (Exception e) when (e is IOException || e is TimeoutException)
@@ -69,7 +71,9 @@ namespace Passwarden.App.Helpers
                             var reader = new BinaryReader(pipe);
                             var read = new string[reader.ReadInt32()];
                             for (int i = 0; i < read.Length; i++)
+                            {
                                 read[i] = reader.ReadString();
+                            }
                             return read;
                         });
                     }

@@ -9,6 +9,9 @@ namespace Passwarden.App.Helpers
         /// </summary>
         private static readonly Regex EmailFormat = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s.]+$");
 
-        public static bool IsEmailValid(string email) => email != null && EmailFormat.IsMatch(email.Trim());
+        public static bool IsEmailValid(string email)
+        {
+            return email != null && EmailFormat.IsMatch(email.Trim());
+        }
     }
 }

@@ -13,23 +13,32 @@ namespace Passwarden.App.Helpers
         public static T FindVisualChild<T>(this DependencyObject parent, string name = null) where T : DependencyObject
         {
             if (parent == null)
+            {
                 return null;
+            }
 
             for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
             {
                 var child = VisualTreeHelper.GetChild(parent, i);
                 if (child is T found && (name == null || (child as FrameworkElement)?.Name == name))
+                {
                     return found;
+                }
 
                 var below = FindVisualChild<T>(child, name);
                 if (below != null)
+                {
                     return below;
+                }
             }
 
             return null;
         }
 
-        public static T FindChild<T>(this DependencyObject parent) where T : DependencyObject => FindVisualChild<T>(parent);
+        public static T FindChild<T>(this DependencyObject parent) where T : DependencyObject
+        {
+            return FindVisualChild<T>(parent);
+        }
 
         /// <summary>
         /// Removes the bindings of the element and of everything below it, so a page that is left
@@ -39,7 +48,9 @@ namespace Passwarden.App.Helpers
         {
             BindingOperations.ClearAllBindings(element);
             for (var i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
                 ClearBindings(VisualTreeHelper.GetChild(element, i));
+            }
         }
     }
 }

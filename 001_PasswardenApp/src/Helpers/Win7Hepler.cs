@@ -15,8 +15,10 @@ namespace Passwarden.App.Helpers
         /// <summary>
         /// True on Windows 8 (NT 6.2) and later, where the Windows Runtime services exist.
         /// </summary>
-        public static bool GetOS() =>
-            Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 2);
+        public static bool GetOS()
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 2);
+        }
 
         /// <summary>
         /// Opens the link with the program the system has for it (browser, store, mail client).

@@ -19,7 +19,9 @@ namespace Passwarden.App.Models
         protected bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
+            {
                 return false;
+            }
 
             field = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
@@ -29,14 +31,14 @@ namespace Passwarden.App.Models
         private string title;
         public string Title
         {
-            get => title;
-            set => Set(ref title, value);
+            get { return title; }
+            set { Set(ref title, value); }
         }
 
         private string sideIconKey;
         public string SideIconKey
         {
-            get => sideIconKey;
+            get { return sideIconKey; }
             set
             {
                 Set(ref sideIconKey, value);
@@ -47,37 +49,39 @@ namespace Passwarden.App.Models
         private ImageSource sideIconSource;
         public ImageSource SideIconSource
         {
-            get => sideIconSource;
-            private set => Set(ref sideIconSource, value);
+            get { return sideIconSource; }
+            private set { Set(ref sideIconSource, value); }
         }
 
         private int sideItemCounter;
         public int SideItemCounter
         {
-            get => sideItemCounter;
-            set => Set(ref sideItemCounter, value);
+            get { return sideItemCounter; }
+            set { Set(ref sideItemCounter, value); }
         }
 
         private Brush foreground = Brushes.White;
         public Brush Foreground
         {
-            get => foreground;
-            set => Set(ref foreground, value);
+            get { return foreground; }
+            set { Set(ref foreground, value); }
         }
 
         private ICommand viewCommand;
         public ICommand ViewCommand
         {
-            get => viewCommand;
-            set => Set(ref viewCommand, value);
+            get { return viewCommand; }
+            set { Set(ref viewCommand, value); }
         }
 
         /// <summary>
         /// Looks the icon up under SideIconKey in the application's resources, which hold the
         /// current theme's icons.
         /// </summary>
-        public void UpdateSideIconSource() =>
+        public void UpdateSideIconSource()
+        {
             SideIconSource = SideIconKey == null ? null : Application.Current?.TryFindResource(SideIconKey) as ImageSource;
+        }
     }
 
     /// <summary>

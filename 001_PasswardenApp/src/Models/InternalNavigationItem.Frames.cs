@@ -12,8 +12,8 @@ namespace Passwarden.App.Models
         private RecordGridViewModel viewModel;
         public RecordGridViewModel ViewModel
         {
-            get => viewModel;
-            set => Set(ref viewModel, value);
+            get { return viewModel; }
+            set { Set(ref viewModel, value); }
         }
 
         protected override object BuildFrame()
@@ -38,7 +38,7 @@ namespace Passwarden.App.Models
         private ManageFamilyViewModel viewModel;
         public ManageFamilyViewModel ViewModel
         {
-            get => viewModel;
+            get { return viewModel; }
             set
             {
                 Set(ref viewModel, value);
@@ -55,14 +55,17 @@ namespace Passwarden.App.Models
         private VaultGridViewModel viewModel;
         public VaultGridViewModel ViewModel
         {
-            get => viewModel;
-            set => Set(ref viewModel, value);
+            get { return viewModel; }
+            set { Set(ref viewModel, value); }
         }
 
         /// <summary>
         /// The grid shows the trash actions when GridType is Trash.
         /// </summary>
-        protected override object BuildFrame() => new VaultEditGrid { DataContext = ViewModel };
+        protected override object BuildFrame()
+        {
+            return new VaultEditGrid { DataContext = ViewModel };
+        }
     }
 
     /// <summary>
@@ -73,8 +76,8 @@ namespace Passwarden.App.Models
     {
         public override object FrameContent
         {
-            get => frameContent ?? (frameContent = new NotificationSBGrid { DataContext = new NotificationSBGridViewModel(this) });
-            set => base.FrameContent = value;
+            get { return frameContent ?? (frameContent = new NotificationSBGrid { DataContext = new NotificationSBGridViewModel(this) }); }
+            set { base.FrameContent = value; }
         }
     }
 

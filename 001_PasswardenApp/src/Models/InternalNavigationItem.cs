@@ -15,36 +15,36 @@ namespace Passwarden.App.Models
         private string title;
         public string Title
         {
-            get => title;
-            set => Set(ref title, value);
+            get { return title; }
+            set { Set(ref title, value); }
         }
 
         private string subtitle;
         public string Subtitle
         {
-            get => subtitle;
-            set => Set(ref subtitle, value);
+            get { return subtitle; }
+            set { Set(ref subtitle, value); }
         }
 
         private ImageSource iconSource;
         public ImageSource IconSource
         {
-            get => iconSource;
-            set => Set(ref iconSource, value);
+            get { return iconSource; }
+            set { Set(ref iconSource, value); }
         }
 
         private Brush background;
         public Brush Background
         {
-            get => background;
-            set => Set(ref background, value);
+            get { return background; }
+            set { Set(ref background, value); }
         }
 
         protected object frameContent;
         public virtual object FrameContent
         {
-            get => frameContent;
-            set => Set(ref frameContent, value);
+            get { return frameContent; }
+            set { Set(ref frameContent, value); }
         }
     }
 
@@ -61,15 +61,15 @@ namespace Passwarden.App.Models
         private DateTime createdDate;
         public DateTime CreatedDate
         {
-            get => createdDate;
-            set => Set(ref createdDate, value);
+            get { return createdDate; }
+            set { Set(ref createdDate, value); }
         }
 
         private DateTime updatedDate;
         public DateTime UpdatedDate
         {
-            get => updatedDate;
-            set => Set(ref updatedDate, value);
+            get { return updatedDate; }
+            set { Set(ref updatedDate, value); }
         }
 
         private GridType gridType;
@@ -78,15 +78,15 @@ namespace Passwarden.App.Models
         /// </summary>
         public GridType GridType
         {
-            get => gridType;
-            protected set => Set(ref gridType, value);
+            get { return gridType; }
+            protected set { Set(ref gridType, value); }
         }
 
         private string problemGroup;
         public string ProblemGroup
         {
-            get => problemGroup;
-            set => Set(ref problemGroup, value);
+            get { return problemGroup; }
+            set { Set(ref problemGroup, value); }
         }
 
         /// <summary>
@@ -115,10 +115,12 @@ namespace Passwarden.App.Models
             get
             {
                 if (frameOutdated)
+                {
                     UpdateForceFrameContent();
+                }
                 return frameContent;
             }
-            set => base.FrameContent = value;
+            set { base.FrameContent = value; }
         }
 
         public void SetLazyFrameContent(GridType gridType)
@@ -154,8 +156,8 @@ namespace Passwarden.App.Models
         private FamilyModel manageFamily;
         public FamilyModel ManageFamily
         {
-            get => manageFamily;
-            set => Set(ref manageFamily, value);
+            get { return manageFamily; }
+            set { Set(ref manageFamily, value); }
         }
     }
 
@@ -167,15 +169,15 @@ namespace Passwarden.App.Models
         private bool isRead;
         public bool IsRead
         {
-            get => isRead;
-            set => Set(ref isRead, value);
+            get { return isRead; }
+            set { Set(ref isRead, value); }
         }
 
         private DateTime updatedDate;
         public DateTime UpdatedDate
         {
-            get => updatedDate;
-            set => Set(ref updatedDate, value);
+            get { return updatedDate; }
+            set { Set(ref updatedDate, value); }
         }
     }
 
@@ -189,18 +191,21 @@ namespace Passwarden.App.Models
         private Uri salesBannerUrl;
         public Uri SalesBannerUrl
         {
-            get => salesBannerUrl;
-            set => Set(ref salesBannerUrl, value);
+            get { return salesBannerUrl; }
+            set { Set(ref salesBannerUrl, value); }
         }
 
         private SalesBannerState salesBannerState = SalesBannerState.NotLoaded;
         public SalesBannerState SalesBannerState
         {
-            get => salesBannerState;
-            set => Set(ref salesBannerState, value);
+            get { return salesBannerState; }
+            set { Set(ref salesBannerState, value); }
         }
 
-        public int GetNotificationId() => bannerId;
+        public int GetNotificationId()
+        {
+            return bannerId;
+        }
 
         /// <summary>
         /// A banner the server does not ask to display, or one without a valid link, leaves the

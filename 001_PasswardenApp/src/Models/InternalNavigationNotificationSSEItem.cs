@@ -21,6 +21,9 @@ namespace Passwarden.App.Models
 
         public string NotificationText { get; }
 
-        public T GetNotificationData<T>() => NotificationGenerator.ConverEventDataToObject<T>(RpcNotification.Data.ToString());
+        public T GetNotificationData<T>()
+        {
+            return NotificationGenerator.ConverEventDataToObject<T>(RpcNotification.Data.ToString());
+        }
     }
 }

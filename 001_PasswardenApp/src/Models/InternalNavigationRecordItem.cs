@@ -13,45 +13,61 @@ namespace Passwarden.App.Models
         private RecordType recordType;
         public RecordType RecordType
         {
-            get => recordType;
+            get { return recordType; }
             set
             {
                 if (recordType != null)
+                {
                     recordType.DataUpdated -= OnRecordDataUpdated;
+                }
                 Set(ref recordType, value);
                 if (recordType != null)
+                {
                     recordType.DataUpdated += OnRecordDataUpdated;
+                }
                 OnRecordDataUpdated();
             }
         }
 
-        public override string UUID => RecordType?.RecordUUID;
+        public override string UUID
+        {
+            get { return RecordType?.RecordUUID; }
+        }
 
-        public override ulong RevisionID => RecordType?.RpcRecord?.RevisionID ?? 0;
+        public override ulong RevisionID
+        {
+            get { return RecordType?.RpcRecord?.RevisionID ?? 0; }
+        }
 
-        public bool IsTrash => RecordType?.RpcRecord?.Removed > 0;
+        public bool IsTrash
+        {
+            get { return RecordType?.RpcRecord?.Removed > 0; }
+        }
 
-        public CategoryType CategoryType => (CategoryType)(RecordType?.CategoryID ?? 0);
+        public CategoryType CategoryType
+        {
+            get { return (CategoryType)(RecordType?.CategoryID ?? 0); }
+        }
 
         private Vault vault;
         public Vault Vault
         {
-            get => vault;
-            set => Set(ref vault, value);
+            get { return vault; }
+            set { Set(ref vault, value); }
         }
 
         private SyncStatus syncStatus;
         public SyncStatus SyncStatus
         {
-            get => syncStatus;
-            set => Set(ref syncStatus, value);
+            get { return syncStatus; }
+            set { Set(ref syncStatus, value); }
         }
 
         private ImageSource problemIconSource;
         public ImageSource ProblemIconSource
         {
-            get => problemIconSource;
-            set => Set(ref problemIconSource, value);
+            get { return problemIconSource; }
+            set { Set(ref problemIconSource, value); }
         }
 
         private void OnRecordDataUpdated()
@@ -78,13 +94,19 @@ namespace Passwarden.App.Models
         private Vault vault;
         public Vault Vault
         {
-            get => vault;
-            set => Set(ref vault, value);
+            get { return vault; }
+            set { Set(ref vault, value); }
         }
 
-        public override string UUID => Vault?.VaultUUID;
+        public override string UUID
+        {
+            get { return Vault?.VaultUUID; }
+        }
 
-        public override ulong RevisionID => Vault?.RpcVault?.RevisionID ?? 0;
+        public override ulong RevisionID
+        {
+            get { return Vault?.RpcVault?.RevisionID ?? 0; }
+        }
 
         private SyncStatus syncStatus;
         public SyncStatus SyncStatus

@@ -11,7 +11,7 @@ namespace Passwarden.App.Models
         private string email;
         public string Email
         {
-            get => email;
+            get { return email; }
             set
             {
                 Set(ref email, value);
@@ -23,8 +23,8 @@ namespace Passwarden.App.Models
         private bool isValid;
         public bool IsValid
         {
-            get => isValid;
-            set => Set(ref isValid, value);
+            get { return isValid; }
+            set { Set(ref isValid, value); }
         }
 
         public event Action AfterVailidation;

@@ -33,15 +33,15 @@ namespace Passwarden.App.Models
         private string email;
         public string Email
         {
-            get => email;
-            set => Set(ref email, value);
+            get { return email; }
+            set { Set(ref email, value); }
         }
 
         private int userInviteID;
         public int UserInviteID
         {
-            get => userInviteID;
-            set => Set(ref userInviteID, value);
+            get { return userInviteID; }
+            set { Set(ref userInviteID, value); }
         }
 
         private AccessType accessType;
@@ -59,36 +59,36 @@ namespace Passwarden.App.Models
         private InviteStatus inviteStatusId = InviteStatus.None;
         public InviteStatus InviteStatusId
         {
-            get => inviteStatusId;
-            set => Set(ref inviteStatusId, value);
+            get { return inviteStatusId; }
+            set { Set(ref inviteStatusId, value); }
         }
 
         private bool isRequesting;
         public bool IsRequesting
         {
-            get => isRequesting;
-            set => Set(ref isRequesting, value);
+            get { return isRequesting; }
+            set { Set(ref isRequesting, value); }
         }
 
         private bool isDeleting;
         public bool IsDeleting
         {
-            get => isDeleting;
-            set => Set(ref isDeleting, value);
+            get { return isDeleting; }
+            set { Set(ref isDeleting, value); }
         }
 
         private bool isRoleChanging;
         public bool IsRoleChanging
         {
-            get => isRoleChanging;
-            set => Set(ref isRoleChanging, value);
+            get { return isRoleChanging; }
+            set { Set(ref isRoleChanging, value); }
         }
 
         private bool isResendInviteEnabled;
         public bool IsResendInviteEnabled
         {
-            get => isResendInviteEnabled;
-            set => Set(ref isResendInviteEnabled, value);
+            get { return isResendInviteEnabled; }
+            set { Set(ref isResendInviteEnabled, value); }
         }
 
         /// <summary>

@@ -25,7 +25,9 @@ namespace Passwarden.App.ViewModels
         {
             purchasesViewModel.DevicesPageVisibility = Visibility.Visible;
             if (purchasesViewModel.PurchaseLoaderStatus == PurchaseLoaderStatus.NotLoaded)
+            {
                 await purchasesViewModel.GetPurchases();
+            }
         }
     }
 }

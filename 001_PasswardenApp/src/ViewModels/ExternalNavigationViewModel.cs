@@ -998,18 +998,28 @@ namespace Passwarden.App.ViewModels
             var tag = TagsItem.SelectedTag;
             var allItems = VaultsItem?.Vaults?.FirstOrDefault(cur => cur.Vault?.IsAllVault ?? false);
             if (!(allItems?.Tag is AllVaultsPage page) || (tag == null && !(page.DataContext is AllTagsViewModel)))
+            {
                 return;
+            }
             (page.DataContext as InternalCollectionContainer)?.ClearCollection();
             var list = tag == null ? new AllVaultsViewModel() : (InternalCollectionContainer)new AllTagsViewModel(tag.Tag);
             page.DataContext = list;
             if (page.IsLoaded)
+            {
                 list.RetrieveCollection();
+            }
             if (tag == null)
+            {
                 return;
+            }
             if (VaultsItem.SelectedVault == allItems)
+            {
                 VaultsItem_SelectedVaultChanged();
+            }
             else
+            {
                 VaultsItem.SelectedVault = allItems;
+            }
         }
 
         private void OnCloudVaultAdded(string vaultUUID)
@@ -2178,8 +2188,10 @@ namespace Passwarden.App.ViewModels
                     TagItemsSource = new ObservableCollection<TagsModelRpc>(TagsFromVaults);
                     // The side menu's tag list, each tag with the vaults whose records carry it.
                     if (TagsItem != null)
+                    {
                         TagsItem.Tags = new ObservableCollection<ExternalNavigationTag>(TagsFromVaults.Select(t => new ExternalNavigationTag(t,
                             local_list.Where(v => v.VaultRecords?.Any(r => r.RecordTagsList?.Any(rt => rt.Tag == t.Tag) == true) == true).Select(v => v.VaultUUID).ToList())));
+                    }
 
                     if (TagItemsSource.Count == 0)
                     {

@@ -25,14 +25,18 @@ namespace Passwarden.App.Views
             items = ((HamburgerMenuItemCollection)HamburgerMenu.ItemsSource).ToArray();
             options = ((HamburgerMenuItemCollection)HamburgerMenu.OptionsItemsSource).ToArray();
             foreach (var item in items.Concat(options).OfType<ExternalNavigationItem>())
+            {
                 item.Title = item.Title.GetLocalizedString();
+            }
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             var viewModel = (ExternalNavigationViewModel)DataContext;
             if (viewModel.hamburgerMenu != null)
+            {
                 return;
+            }
 
             Refill((HamburgerMenuItemCollection)HamburgerMenu.ItemsSource, items);
             Refill((HamburgerMenuItemCollection)HamburgerMenu.OptionsItemsSource, options);
@@ -46,7 +50,9 @@ namespace Passwarden.App.Views
         private async void HamburgerMenu_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (!((e.OriginalSource as FrameworkElement)?.DataContext is ExternalNavigationItem item))
+            {
                 return;
+            }
             var allowed = ((ExternalNavigationViewModel)DataContext).BeforeSelectionChanged(item);
             e.Handled = !allowed.IsCompleted || !allowed.Result;
             await allowed;
@@ -55,8 +61,12 @@ namespace Passwarden.App.Views
         private static void Refill(HamburgerMenuItemCollection collection, HamburgerMenuItemBase[] entries)
         {
             if (collection.Count == 0)
+            {
                 foreach (var entry in entries)
+                {
                     collection.Add(entry);
+                }
+            }
         }
     }
 }

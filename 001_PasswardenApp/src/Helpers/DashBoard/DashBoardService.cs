@@ -55,13 +55,34 @@ namespace Passwarden.App.Helpers.DashBoard
         /// <summary>Records whose passwords have no problem.</summary>
         public List<string> ExcellentRecords { get; private set; } = new List<string>();
 
-        public int WeakProblemsCount => WeakProblems.Count;
-        public int ReusedProblemsCount => ReusedProblems.Count;
-        public int ExpiringProblemsCount => ExpiringProblems.Count;
-        public int VulnerableProblemsCount => VulnerableProblems.Count;
-        public int CompromisedProblemsCount => CompromisedProblems.Count;
-        public int AllProblemsCount => WeakProblemsCount + ReusedProblemsCount + ExpiringProblemsCount + VulnerableProblemsCount + CompromisedProblemsCount;
-        public int ExcellentRecordsCount => ExcellentRecords.Count;
+        public int WeakProblemsCount
+        {
+            get { return WeakProblems.Count; }
+        }
+        public int ReusedProblemsCount
+        {
+            get { return ReusedProblems.Count; }
+        }
+        public int ExpiringProblemsCount
+        {
+            get { return ExpiringProblems.Count; }
+        }
+        public int VulnerableProblemsCount
+        {
+            get { return VulnerableProblems.Count; }
+        }
+        public int CompromisedProblemsCount
+        {
+            get { return CompromisedProblems.Count; }
+        }
+        public int AllProblemsCount
+        {
+            get { return WeakProblemsCount + ReusedProblemsCount + ExpiringProblemsCount + VulnerableProblemsCount + CompromisedProblemsCount; }
+        }
+        public int ExcellentRecordsCount
+        {
+            get { return ExcellentRecords.Count; }
+        }
 
         /// <summary>Share of records with passwords that have no problem, 0 to 100.</summary>
         public double Progress { get; private set; } = 100;
@@ -82,13 +103,20 @@ namespace Passwarden.App.Helpers.DashBoard
             isEnabled = Settings.Get("dashboardenable", false);
         }
 
-        private static ISettings Settings => SimpleIoc.Default.GetInstance<ISettings>();
+        private static ISettings Settings
+        {
+            get { return SimpleIoc.Default.GetInstance<ISettings>(); }
+        }
 
         public static DashBoardService GetDashBoard()
         {
             lock (sync)
             {
-                return dashBoard ??= new DashBoardService();
+                if (dashBoard == null)
+                {
+                    dashBoard = new DashBoardService();
+                }
+                return dashBoard;
             }
         }
 
@@ -124,7 +152,9 @@ namespace Passwarden.App.Helpers.DashBoard
             RegenerateReusedProblems();
             RegenerateExpiredPasswords();
             if (isEnabled)
+            {
                 _ = CheckBreaches(LoginEmailRecords.ToList(), true);
+            }
         }
 
         /// <summary>
@@ -133,18 +163,35 @@ namespace Passwarden.App.Helpers.DashBoard
         public void UpdateRecord(LoginEmailRecord login)
         {
             if (isEnabled)
+            {
                 _ = CheckBreaches(new List<LoginEmailRecord> { login }, false);
+            }
         }
 
-        public void OnCloudRecordAdded(VaultRecord record) => UpdateAll();
+        public void OnCloudRecordAdded(VaultRecord record)
+        {
+            UpdateAll();
+        }
 
-        public void OnCloudVaultAdded(Vault vault) => UpdateAll();
+        public void OnCloudVaultAdded(Vault vault)
+        {
+            UpdateAll();
+        }
 
-        public void OnVaultRestored(RpcVault vault) => UpdateAll();
+        public void OnVaultRestored(RpcVault vault)
+        {
+            UpdateAll();
+        }
 
-        public void RemoveRecord(string recordUUID) => Remove(i => i.RecordUUID == recordUUID);
+        public void RemoveRecord(string recordUUID)
+        {
+            Remove(i => i.RecordUUID == recordUUID);
+        }
 
-        public void RemoveVault(RpcVault vault) => Remove(i => i.VaultUUID == vault.VaultUUID);
+        public void RemoveVault(RpcVault vault)
+        {
+            Remove(i => i.VaultUUID == vault.VaultUUID);
+        }
 
         /// <summary>
         /// A record moved to another vault has a new UUID; its problems follow it.
@@ -170,7 +217,9 @@ namespace Passwarden.App.Helpers.DashBoard
                     var others = group.Where(i => i.record.RecordUUID != item.record.RecordUUID)
                         .GroupBy(i => i.record.RecordUUID).Select(i => i.First()).ToList();
                     if (others.Count > 0 && !reused.ContainsKey(item.record.RecordUUID))
+                    {
                         reused[item.record.RecordUUID] = (item, others);
+                    }
                 }
             }
             ReusedProblems = reused;
@@ -195,27 +244,44 @@ namespace Passwarden.App.Helpers.DashBoard
             {
                 var state = end <= now ? ExpiringState.Expired : ExpiringState.Expiring;
                 if (!expiring.TryGetValue(record.RecordUUID, out var known) || state > known)
+                {
                     expiring[record.RecordUUID] = state;
+                }
             }
             ExpiringProblems = expiring;
             ExpiringProgress = false;
             Publish();
         }
 
-        public List<Problem> GetWeakProblemsByUUID(string uuid) => WeakProblems.ContainsKey(uuid)
-            ? new List<Problem> { new WeakPasswordProblem("WEAK_PASSWORD_TITLE".GetLocalizedString(), "WEAK_PASSWORD_TEXT".GetLocalizedString()) } : null;
+        public List<Problem> GetWeakProblemsByUUID(string uuid)
+        {
+            return WeakProblems.ContainsKey(uuid)
+                ? new List<Problem> { new WeakPasswordProblem("WEAK_PASSWORD_TITLE".GetLocalizedString(), "WEAK_PASSWORD_TEXT".GetLocalizedString()) } : null;
+        }
 
-        public List<Problem> GetReusedProblemsByUUID(string uuid) => ReusedProblems.TryGetValue(uuid, out var reused)
-            ? new List<Problem> { ReusedProblem(reused.record, reused.others) } : null;
+        public List<Problem> GetReusedProblemsByUUID(string uuid)
+        {
+            return ReusedProblems.TryGetValue(uuid, out var reused)
+                ? new List<Problem> { ReusedProblem(reused.record, reused.others) } : null;
+        }
 
-        public List<Problem> GetExpiringProblemsByUUID(string uuid) => ExpiringProblems.TryGetValue(uuid, out var state)
-            ? new List<Problem> { new ExpiringDateProblem(state) } : null;
+        public List<Problem> GetExpiringProblemsByUUID(string uuid)
+        {
+            return ExpiringProblems.TryGetValue(uuid, out var state)
+                ? new List<Problem> { new ExpiringDateProblem(state) } : null;
+        }
 
-        public List<Problem> GetVulnerableProblemsByUUID(string uuid) => VulnerableProblems.TryGetValue(uuid, out var login)
-            ? new List<Problem> { new VulnerablePasswordProblem("VULNERABLE_PASSWORD_TITLE".GetLocalizedString(), "VULNERABLE_PASSWORD_TEXT".GetLocalizedString(), login.record.VaultUUID) } : null;
+        public List<Problem> GetVulnerableProblemsByUUID(string uuid)
+        {
+            return VulnerableProblems.TryGetValue(uuid, out var login)
+                ? new List<Problem> { new VulnerablePasswordProblem("VULNERABLE_PASSWORD_TITLE".GetLocalizedString(), "VULNERABLE_PASSWORD_TEXT".GetLocalizedString(), login.record.VaultUUID) } : null;
+        }
 
-        public List<Problem> GetCompromisedProblemsByUUID(string uuid) => CompromisedProblems.TryGetValue(uuid, out var found)
-            ? found.breaches.Select(i => (Problem)new CompromisedAccountProblem(i, found.login.record.VaultUUID)).ToList() : null;
+        public List<Problem> GetCompromisedProblemsByUUID(string uuid)
+        {
+            return CompromisedProblems.TryGetValue(uuid, out var found)
+                ? found.breaches.Select(i => (Problem)new CompromisedAccountProblem(i, found.login.record.VaultUUID)).ToList() : null;
+        }
 
         public List<Problem> GetProblemsByUUID(string uuid)
         {
@@ -224,28 +290,38 @@ namespace Passwarden.App.Helpers.DashBoard
             return problems.Count == 0 ? null : problems;
         }
 
-        public List<Problem> GetReusedProblemsByPassword(string password) => ReusedProblems.Values
-            .Where(i => i.record.password == password).Select(i => ReusedProblem(i.record, i.others)).ToList();
+        public List<Problem> GetReusedProblemsByPassword(string password)
+        {
+            return ReusedProblems.Values
+                .Where(i => i.record.password == password).Select(i => ReusedProblem(i.record, i.others)).ToList();
+        }
 
         /// <summary>
         /// The icon of the record's gravest problem, or null when it has none.
         /// </summary>
-        public DrawingImage GetIconForProblem(string uuid) => IconsHelper.GetDrawingImage(
-            CompromisedProblems.ContainsKey(uuid) ? "Active_Compromized_DrawingImage"
-            : VulnerableProblems.ContainsKey(uuid) ? "Active_Vulnerable_DrawingImage"
-            : WeakProblems.ContainsKey(uuid) ? "Active_Weak_DrawingImage"
-            : ReusedProblems.ContainsKey(uuid) ? "Active_Reused_DrawingImage"
-            : ExpiringProblems.ContainsKey(uuid) ? "Active_Expired_DrawingImage" : null);
+        public DrawingImage GetIconForProblem(string uuid)
+        {
+            return IconsHelper.GetDrawingImage(
+                CompromisedProblems.ContainsKey(uuid) ? "Active_Compromized_DrawingImage"
+                : VulnerableProblems.ContainsKey(uuid) ? "Active_Vulnerable_DrawingImage"
+                : WeakProblems.ContainsKey(uuid) ? "Active_Weak_DrawingImage"
+                : ReusedProblems.ContainsKey(uuid) ? "Active_Reused_DrawingImage"
+                : ExpiringProblems.ContainsKey(uuid) ? "Active_Expired_DrawingImage" : null);
+        }
 
-        private static Problem ReusedProblem(PasswordRecord record, List<PasswordRecord> others) =>
-            new ReusedPasswordProblem("REUSED_PASSWORD_TITLE".GetLocalizedString(), "REUSED_PASSWORD_TEXT".GetLocalizedString(), others, record);
+        private static Problem ReusedProblem(PasswordRecord record, List<PasswordRecord> others)
+        {
+            return new ReusedPasswordProblem("REUSED_PASSWORD_TITLE".GetLocalizedString(), "REUSED_PASSWORD_TEXT".GetLocalizedString(), others, record);
+        }
 
         private void RegenerateWeakProblems()
         {
             WeakProgress = true;
             var weak = new Dictionary<string, PasswordRecord>();
             foreach (var item in PasswordRecords.ToList().Where(i => Zxcvbn.Evaluate(i.password).Score < StrongScore))
+            {
                 weak[item.record.RecordUUID] = item;
+            }
             WeakProblems = weak;
             WeakProgress = false;
         }
@@ -254,7 +330,10 @@ namespace Passwarden.App.Helpers.DashBoard
         {
             var period = expires.Frequency != null ? new[] { expires.Every ?? 0, expires.Frequency.Value }
                 : Settings.Get("period", "").Split('%').Select(i => int.TryParse(i, out var n) ? n : 0).ToArray();
-            if (period.Length != 2 || expires.Password_expiration_date == null) return null;
+            if (period.Length != 2 || expires.Password_expiration_date == null)
+            {
+                return null;
+            }
             var start = expires.Password_expiration_date.Value;
             var count = period[0] + 1;
             switch (period[1])
@@ -314,10 +393,15 @@ namespace Passwarden.App.Helpers.DashBoard
                         breaches.RemoveAll(i => login.url.IndexOf(i.Name, StringComparison.OrdinalIgnoreCase) >= 0);
                     }
                     if (breaches.Count > 0)
+                    {
                         compromised[uuid] = (login, breaches);
+                    }
                 }
                 cacheManager.Save();
-                if (!isEnabled) return;
+                if (!isEnabled)
+                {
+                    return;
+                }
                 VulnerableProblems = vulnerable;
                 CompromisedProblems = compromised;
             }
@@ -342,7 +426,10 @@ namespace Passwarden.App.Helpers.DashBoard
 
         private static Dictionary<string, T> Rekey<T>(Dictionary<string, T> problems, string oldUUID, string newUUID)
         {
-            if (oldUUID == newUUID || !problems.TryGetValue(oldUUID, out var value)) return problems;
+            if (oldUUID == newUUID || !problems.TryGetValue(oldUUID, out var value))
+            {
+                return problems;
+            }
             var moved = new Dictionary<string, T>(problems);
             moved.Remove(oldUUID);
             moved[newUUID] = value;
@@ -364,13 +451,18 @@ namespace Passwarden.App.Helpers.DashBoard
             var changed = false;
             for (var i = 0; i < counts.Length; i++)
             {
-                if (counts[i] == published[i]) continue;
+                if (counts[i] == published[i])
+                {
+                    continue;
+                }
                 changed = true;
                 events[i]?.Invoke();
             }
             published = counts;
             if (changed)
+            {
                 AllProblemsCountChanged?.Invoke();
+            }
         }
     }
 }

@@ -94,22 +94,39 @@ namespace RpcClient.Rpc.Extended
         public RpcServiceExtended(IRequestBuilder requestBuilder, RpcBase.Client.IRestClient restClient, IRpcServiceLocalizer localizer)
             : base(requestBuilder, restClient, localizer) { }
 
-        public string CurrentAccessToken => AccessToken;
-        public new string RefreshToken => base.RefreshToken;
+        public string CurrentAccessToken
+        {
+            get { return AccessToken; }
+        }
+        public new string RefreshToken
+        {
+            get { return base.RefreshToken; }
+        }
         public string CurrentKeyPairUUID { get; set; }
-        public void SetRefreshToken(string token) => base.RefreshToken = token;
+        public void SetRefreshToken(string token)
+        {
+            base.RefreshToken = token;
+        }
 
         public override async Task<IResponseLogin> LoginPlainAsync(string login, string password, int TFAType = -1, string TFAKeys = null, CancellationToken token = default)
-            => Authorized(await base.LoginPlainAsync(login, password, TFAType, TFAKeys, token));
+        {
+            return Authorized(await base.LoginPlainAsync(login, password, TFAType, TFAKeys, token));
+        }
 
         public override async Task<IResponseLogin> LoginWithRefreshToken(string refreshToken, CancellationToken token = default)
-            => Authorized(await base.LoginWithRefreshToken(refreshToken, token));
+        {
+            return Authorized(await base.LoginWithRefreshToken(refreshToken, token));
+        }
 
         public override async Task<IResponseLogin> LoginSocialAsync(SocialLoginArgs socialLoginArgs, int TFAType = -1, string TFAKeys = null, CancellationToken token = default)
-            => Authorized(await base.LoginSocialAsync(socialLoginArgs, TFAType, TFAKeys, token));
+        {
+            return Authorized(await base.LoginSocialAsync(socialLoginArgs, TFAType, TFAKeys, token));
+        }
 
         public override async Task<IResponseLogin> RegisterSocialAccountAsync(SocialLoginArgs socialLoginArgs, bool isAgreeTermsConditions, bool doReceiveEmails, CancellationToken token = default)
-            => Authorized(await base.RegisterSocialAccountAsync(socialLoginArgs, isAgreeTermsConditions, doReceiveEmails, token));
+        {
+            return Authorized(await base.RegisterSocialAccountAsync(socialLoginArgs, isAgreeTermsConditions, doReceiveEmails, token));
+        }
 
         /// <summary>
         /// The tokens and the access-token header go even when the logout request fails.
@@ -123,116 +140,211 @@ namespace RpcClient.Rpc.Extended
         IResponseLogin Authorized(IResponseLogin result)
         {
             if (result?.Success == true)
+            {
                 ClientRpcModule.AddHeaderItem(headerOAuthKey, AccessToken);
+            }
             return result;
         }
 
         public async Task<IAccountStatus> GetAccountStatusAsync(bool showKeys, CancellationToken token = default)
-            => await Get<AccountStatusData>(S, "account/status", token, new { show_keys = Flag(showKeys) });
+        {
+            return await Get<AccountStatusData>(S, "account/status", token, new { show_keys = Flag(showKeys) });
+        }
 
         public async Task<DeviceResponse> GetDevices(string service, CancellationToken token = default)
-            => Ok(new DeviceResponse { Devices = await Get<DeviceInfo[]>(S, "devices", token, new { service }) });
+        {
+            return Ok(new DeviceResponse { Devices = await Get<DeviceInfo[]>(S, "devices", token, new { service }) });
+        }
 
         public async Task<GetResponseBaseSingle<JObject>> GetCryptoParams(CancellationToken token = default)
-            => ProcessResult(await GetRequest<Reply<JObject>>(S, "crypto-params", token), messagesGeneral);
+        {
+            return ProcessResult(await GetRequest<Reply<JObject>>(S, "crypto-params", token), messagesGeneral);
+        }
 
         public Task<UITypesSerializer> GetUITypes(string version, CancellationToken token = default)
-            => Get<UITypesSerializer>(S, "ui-types", token, new { version });
+        {
+            return Get<UITypesSerializer>(S, "ui-types", token, new { version });
+        }
 
         public async Task<IAppUpdateInfo> CheckForUpdate(string appVersion, CancellationToken token = default)
-            => await Get<AppUpdateInfo>(S, "app/update", token, new { version = appVersion });
+        {
+            return await Get<AppUpdateInfo>(S, "app/update", token, new { version = appVersion });
+        }
 
         public Task<HaveIBeenPwnedInfo[]> CompromizedAccount(string email, CancellationToken token = default)
-            => Get<HaveIBeenPwnedInfo[]>(S, "breaches", token, new { email });
+        {
+            return Get<HaveIBeenPwnedInfo[]>(S, "breaches", token, new { email });
+        }
 
         public Task<GetTrialResponce> GetTrial(string plan, CancellationToken token = default)
-            => Post<GetTrialResponce>(S, "trial", new { plan }, token);
+        {
+            return Post<GetTrialResponce>(S, "trial", new { plan }, token);
+        }
 
         public async Task<bool> StartTrialRequest(bool showKeys, CancellationToken token = default)
-            => (await Post<GetTrialResponce>(S, "trial", new { }, token)).Success;
+        {
+            return (await Post<GetTrialResponce>(S, "trial", new { }, token)).Success;
+        }
 
         public async Task<KeyPairsResponse> GetKeyPairs(string keyChainFilter = null, CancellationToken token = default)
-            => Ok(new KeyPairsResponse { Data = await Get<RpcPasswardenKeyPair[]>(S, "keypairs", token, new { keychain_uuid = keyChainFilter }) });
+        {
+            return Ok(new KeyPairsResponse { Data = await Get<RpcPasswardenKeyPair[]>(S, "keypairs", token, new { keychain_uuid = keyChainFilter }) });
+        }
 
         public Task<RpcPasswardenKeyPair> GenerateKeyPair(RpcPasswardenKeyPair kp, CancellationToken token = default)
-            => Post<RpcPasswardenKeyPair>(S, "keypairs", kp, token);
+        {
+            return Post<RpcPasswardenKeyPair>(S, "keypairs", kp, token);
+        }
 
         public Task<RpcPasswardenKeyPair> EditServiceKeyChain(RpcPasswardenKeyPairEdit rpcSkcRequest, string kcUUID, string signHeader, CancellationToken token = default)
-            => Put<RpcPasswardenKeyPair>(S, $"keychains/{kcUUID}/keypair", rpcSkcRequest, token,
+        {
+            return Put<RpcPasswardenKeyPair>(S, $"keychains/{kcUUID}/keypair", rpcSkcRequest, token,
                 Header(ClientRpcModule.SignKCKey, signHeader));
+        }
 
         public Task<bool> ShareVaultToKeypair(ConnectVaultToOwnKeypairsRequest[] connectVaultToOwnKeypairsRequest, CancellationToken token = default)
-            => Post<bool>(S, "vaults/own-keypairs", connectVaultToOwnKeypairsRequest, token);
+        {
+            return Post<bool>(S, "vaults/own-keypairs", connectVaultToOwnKeypairsRequest, token);
+        }
 
         public async Task<KeyChainsResponse> GetAllKeyChains(CancellationToken token = default)
-            => Ok(new KeyChainsResponse { Data = await Get<RpcKeyChain[]>(K, "keychains", token) });
+        {
+            return Ok(new KeyChainsResponse { Data = await Get<RpcKeyChain[]>(K, "keychains", token) });
+        }
 
         public Task<RpcKeyChain> CreateKeyChain(CreteRpcKeyPairRequest kc, CancellationToken token = default)
-            => Post<RpcKeyChain>(K, "keychains", kc, token);
+        {
+            return Post<RpcKeyChain>(K, "keychains", kc, token);
+        }
 
         public Task<RpcKeyChain> EditKeyChain(RpcKeyChainEdit rpcKcRequest, string signHeader, CancellationToken token = default)
-            => Put<RpcKeyChain>(K, $"keychains/{rpcKcRequest.KeychainUUIDForRequest}", rpcKcRequest, token,
+        {
+            return Put<RpcKeyChain>(K, $"keychains/{rpcKcRequest.KeychainUUIDForRequest}", rpcKcRequest, token,
                 Header(ClientRpcModule.SignKCKey, signHeader));
+        }
 
         public Task SendUsageToKeyChain(string uuid, string revision, CancellationToken token = default)
-            => Post<bool>(K, $"keychains/{uuid}/usage", new { revision_uuid = revision }, token);
+        {
+            return Post<bool>(K, $"keychains/{uuid}/usage", new { revision_uuid = revision }, token);
+        }
 
         public Task SendDeleteToKeyChain(string uuid, string revision, CancellationToken token = default)
-            => Delete<bool>(K, $"keychains/{uuid}/revisions/{revision}", token);
+        {
+            return Delete<bool>(K, $"keychains/{uuid}/revisions/{revision}", token);
+        }
 
-        public Task<SummaryResponse> GetTeamsSummary(CancellationToken token = default) => Get<SummaryResponse>(S, "teams/summary", token);
+        public Task<SummaryResponse> GetTeamsSummary(CancellationToken token = default)
+        {
+            return Get<SummaryResponse>(S, "teams/summary", token);
+        }
 
-        public Task<MainTeamDataResponce> GetTeamsStatus(CancellationToken token = default) => Get<MainTeamDataResponce>(S, "teams/status", token);
+        public Task<MainTeamDataResponce> GetTeamsStatus(CancellationToken token = default)
+        {
+            return Get<MainTeamDataResponce>(S, "teams/status", token);
+        }
 
-        public Task<ListAllInvites[]> ListFamilyInvitesForMaster(CancellationToken token = default) => Get<ListAllInvites[]>(S, "teams/invites", token);
+        public Task<ListAllInvites[]> ListFamilyInvitesForMaster(CancellationToken token = default)
+        {
+            return Get<ListAllInvites[]>(S, "teams/invites", token);
+        }
 
         /// <summary>
         /// Returned as {"data": ...}, the shape ManageFamilyService reads data.invites_success from.
         /// </summary>
         public async Task<JObject> InviteNewMembersFamily(string[] invites, CancellationToken token = default)
-            => new JObject { ["data"] = await Post<JObject>(S, "teams/invites", new { emails = invites }, token) };
+        {
+            return new JObject { ["data"] = await Post<JObject>(S, "teams/invites", new { emails = invites }, token) };
+        }
 
         public Task<ListRecomendedUsersForMaster> ListRecomendedUsersForMaster(CancellationToken token = default)
-            => Get<ListRecomendedUsersForMaster>(S, "teams/recommended", token);
+        {
+            return Get<ListRecomendedUsersForMaster>(S, "teams/recommended", token);
+        }
 
-        public Task<bool> ResendSingleInvite(string inviteUuid, CancellationToken token = default) => Post<bool>(S, $"teams/invites/{inviteUuid}/resend", new { }, token);
+        public Task<bool> ResendSingleInvite(string inviteUuid, CancellationToken token = default)
+        {
+            return Post<bool>(S, $"teams/invites/{inviteUuid}/resend", new { }, token);
+        }
 
-        public Task<bool> DeleteSingleInviteByMaster(string inviteUuid, CancellationToken token = default) => Delete<bool>(S, $"teams/invites/{inviteUuid}", token);
+        public Task<bool> DeleteSingleInviteByMaster(string inviteUuid, CancellationToken token = default)
+        {
+            return Delete<bool>(S, $"teams/invites/{inviteUuid}", token);
+        }
 
-        public Task<bool> AcceptInviteBySlave(string inviteUuid, CancellationToken token = default) => Post<bool>(S, $"teams/invites/{inviteUuid}/accept", new { }, token);
+        public Task<bool> AcceptInviteBySlave(string inviteUuid, CancellationToken token = default)
+        {
+            return Post<bool>(S, $"teams/invites/{inviteUuid}/accept", new { }, token);
+        }
 
-        public Task<bool> DeclineInviteBySlave(string inviteUuid, CancellationToken token = default) => Post<bool>(S, $"teams/invites/{inviteUuid}/decline", new { }, token);
+        public Task<bool> DeclineInviteBySlave(string inviteUuid, CancellationToken token = default)
+        {
+            return Post<bool>(S, $"teams/invites/{inviteUuid}/decline", new { }, token);
+        }
 
-        public Task<ListAllMembers[]> ListAllMembersForMaster(CancellationToken token = default) => Get<ListAllMembers[]>(S, "teams/members", token);
+        public Task<ListAllMembers[]> ListAllMembersForMaster(CancellationToken token = default)
+        {
+            return Get<ListAllMembers[]>(S, "teams/members", token);
+        }
 
-        public Task<bool> DeleteSingleMember(int memberUserId, CancellationToken token = default) => Delete<bool>(S, $"teams/members/{memberUserId}", token);
+        public Task<bool> DeleteSingleMember(int memberUserId, CancellationToken token = default)
+        {
+            return Delete<bool>(S, $"teams/members/{memberUserId}", token);
+        }
 
-        public Task<bool> LeaveFamily(CancellationToken token = default) => Post<bool>(S, "teams/leave", new { }, token);
+        public Task<bool> LeaveFamily(CancellationToken token = default)
+        {
+            return Post<bool>(S, "teams/leave", new { }, token);
+        }
 
-        public Task<RpcNotification[]> GetAllNotification(CancellationToken token = default) => Get<RpcNotification[]>(S, "notifications", token);
+        public Task<RpcNotification[]> GetAllNotification(CancellationToken token = default)
+        {
+            return Get<RpcNotification[]>(S, "notifications", token);
+        }
 
         public Task<RpcNotificationStatus[]> AcknowledgeMassNotification(int[] idArray, CancellationToken token = default)
-            => Patch<RpcNotificationStatus[]>("notifications", new { ids = idArray, is_processed = true }, token);
+        {
+            return Patch<RpcNotificationStatus[]>("notifications", new { ids = idArray, is_processed = true }, token);
+        }
 
         public async Task<RpcNotificationStatus[]> DeleteMassNotification(int[] idArray, CancellationToken token = default)
         {
             var result = new RpcNotificationStatus[idArray.Length];
             for (int i = 0; i < idArray.Length; i++)
+            {
                 result[i] = await Delete<RpcNotificationStatus>(S, $"notifications/{idArray[i]}", token);
+            }
             return result;
         }
 
-        Task<T> Get<T>(BaseUrlKey key, string path, CancellationToken token, object query = null) => Data(GetRequest<Reply<T>>(key, path, token, query));
+        Task<T> Get<T>(BaseUrlKey key, string path, CancellationToken token, object query = null)
+        {
+            return Data(GetRequest<Reply<T>>(key, path, token, query));
+        }
 
-        Task<T> Post<T>(BaseUrlKey key, string path, object body, CancellationToken token) => Data(PostRequest<Reply<T>>(key, body, path, token));
+        Task<T> Post<T>(BaseUrlKey key, string path, object body, CancellationToken token)
+        {
+            return Data(PostRequest<Reply<T>>(key, body, path, token));
+        }
 
-        Task<T> Put<T>(BaseUrlKey key, string path, object body, CancellationToken token, (string, string)? header = null) => Data(PutRequest<Reply<T>>(key, body, token, header, path));
+        Task<T> Put<T>(BaseUrlKey key, string path, object body, CancellationToken token, (string, string)? header = null)
+        {
+            return Data(PutRequest<Reply<T>>(key, body, token, header, path));
+        }
 
-        Task<T> Patch<T>(string path, object body, CancellationToken token) => Data(PatchJsonRequest<Reply<T>>(S, body, path, token));
+        Task<T> Patch<T>(string path, object body, CancellationToken token)
+        {
+            return Data(PatchJsonRequest<Reply<T>>(S, body, path, token));
+        }
 
-        Task<T> Delete<T>(BaseUrlKey key, string path, CancellationToken token) => Data(DeleteRequest<Reply<T>>(key, null, path, token));
+        Task<T> Delete<T>(BaseUrlKey key, string path, CancellationToken token)
+        {
+            return Data(DeleteRequest<Reply<T>>(key, null, path, token));
+        }
 
-        async Task<T> Data<T>(Task<Reply<T>> call) => Ok(ProcessResult(await call.ConfigureAwait(false), i => i.Data, messagesGeneral));
+        async Task<T> Data<T>(Task<Reply<T>> call)
+        {
+            return Ok(ProcessResult(await call.ConfigureAwait(false), i => i.Data, messagesGeneral));
+        }
 
         /// <summary>
         /// Marks the reply object, or each item of a reply list, as a success unless it carries
@@ -242,13 +354,23 @@ namespace RpcClient.Rpc.Extended
         static T Ok<T>(T data)
         {
             foreach (var item in data is IEnumerable list ? list.Cast<object>() : new object[] { data })
+            {
                 if (item is ResponseBase r && r.Response == 0 && !(r.extendedAPIErrors?.Length > 0))
+                {
                     r.InnerStatus = true;
+                }
+            }
             return data;
         }
 
-        static int Flag(bool value) => value ? 1 : 0;
+        static int Flag(bool value)
+        {
+            return value ? 1 : 0;
+        }
 
-        static (string, string)? Header(string key, string value) => string.IsNullOrEmpty(value) ? null : (key, value);
+        static (string, string)? Header(string key, string value)
+        {
+            return string.IsNullOrEmpty(value) ? null : (key, value);
+        }
     }
 }

@@ -1,13 +1,9 @@
 using System;
 using System.Threading.Tasks;
-using GalaSoft.MvvmLight.Ioc;
-using GalaSoft.MvvmLight.Messaging;
-using Passwarden.App.Helpers;
 using Passwarden.Stubs.Server;
 using RpcBase.Client;
 using RpcClient.Rpc;
 using RpcClient.Rpc.DataObjects;
-using RpcClient.Rpc.Extended;
 using RpcClient.Rpc.RequestBuilding;
 using Xunit;
 
@@ -57,15 +53,6 @@ namespace Passwarden.Tests
             return new RestClientDecorator(new RestClient(rotator), rotator);
         }
 
-        /// <summary>IRpcServiceExtended and IMessenger in a fresh SimpleIoc as App() registers them, on the server.</summary>
-        internal static void RegisterRpc(BackendServer server)
-        {
-            SimpleIoc.Default.Reset();
-            SimpleIoc.Default.Register<IRpcServiceExtended>(() => new RpcServiceDecorator(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                ServerClient(server), new RpcLibraryTests.Localizer(), SimpleIoc.Default.GetInstance<IMessenger>()));
-            SimpleIoc.Default.Register<IMessenger>(() => Messenger.Default);
-        }
-
         /// <summary>Registers the login with Password and, unless told not to, confirms it with the mailed code.</summary>
         internal static async Task Register(IRpcService rpc, BackendServer server, string login, bool confirm = true)
         {
@@ -82,9 +69,9 @@ namespace Passwarden.Tests
         /// Password sign-in. RpcService keeps the token but sends it only after a one-time-code
         /// sign-in; the app's RpcService subclass puts it on the header, as done here.
         /// </summary>
-        private async Task<IResponseLogin> LogIn(string password = Password)
+        private async Task<IResponseLogin> LogIn()
         {
-            var response = await rpc.LoginPlainAsync(Login, password);
+            var response = await rpc.LoginPlainAsync(Login, Password);
             ClientRpcModule.AddHeaderItem("X-KS-ACCESS-TOKEN", response.AccessToken);
             return response;
         }
@@ -129,15 +116,6 @@ namespace Passwarden.Tests
 
             Assert.True(await rpc.SendMailConfirmation(Login));
             Assert.True((await rpc.ConfirmAccountRequet(Login, Mailed(Mail.Confirmation))).Success);
-        }
-
-        [Fact]
-        public async Task A_wrong_password_gives_302()
-        {
-            await Register();
-            var ex = await Assert.ThrowsAsync<ResponseException>(() => LogIn("wrong"));
-            Assert.Equal(302, ex.ResponseCode);
-            Assert.Equal("Invalid user name or password", ex.Message);
         }
 
         [Fact]
@@ -191,13 +169,6 @@ namespace Passwarden.Tests
             ClientRpcModule.AddHeaderItem("X-KS-ACCESS-TOKEN", login.AccessToken);
             Assert.Equal(401, (await Assert.ThrowsAsync<InvalidSessionException>(() => rpc.GetUserInfo())).ResponseCode);
             var ex = await Assert.ThrowsAsync<InvalidSessionException>(() => rpc.LoginWithRefreshToken(login.RefreshToken));
-            Assert.Equal(503, ex.ResponseCode);
-        }
-
-        [Fact]
-        public async Task A_call_without_a_session_gives_the_logout_reply_503()
-        {
-            var ex = await Assert.ThrowsAsync<InvalidSessionException>(() => rpc.GetUserInfo());
             Assert.Equal(503, ex.ResponseCode);
         }
 

@@ -6,7 +6,6 @@ using Passwarden.App.AppServices.DataServices;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
-using RpcClient.Rpc.RequestBuilding;
 using Xunit;
 
 namespace Passwarden.Tests
@@ -15,15 +14,10 @@ namespace Passwarden.Tests
     /// The app's account-side services, registered in SimpleIoc as App() registers them, against
     /// the server stand-in reached through the ServerUrl root.
     /// </summary>
-    public class AccountSideTests : IDisposable
+    public class AccountSideTests : ServerTestBase
     {
-        private readonly BackendServer server = new BackendServer();
-
         public AccountSideTests()
         {
-            server.Start(LoopbackHttp.FreePort());
-            ClientRpcModule.ClearHeadersCache();
-            AccountRpcTests.RegisterRpc(server);
             RegisterAccountServices();
         }
 
@@ -36,12 +30,6 @@ namespace Passwarden.Tests
             SimpleIoc.Default.Register<AesEncoder>();
             SimpleIoc.Default.Register<StorageService>();
             SimpleIoc.Default.Register<AccountService>();
-        }
-
-        public void Dispose()
-        {
-            server.Dispose();
-            SimpleIoc.Default.Reset();
         }
 
         private async Task SignIn(string login)

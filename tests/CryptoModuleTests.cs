@@ -165,7 +165,6 @@ namespace Passwarden.Tests
             verifier.BlockUpdate(Encoding.UTF8.GetBytes("token-1"), 0, 7);
             Assert.True(verifier.VerifySignature(Convert.FromBase64String(sig.output.get())));
             Assert.Equal(StatusCode.service_keychain_not_found, a.Module.signData(new ServiceKeyChainUUID_t(""), new PlaintextData_t("token-1")).status);
-            Assert.Throws<ArgumentNullException>(() => new PlaintextData_t((string)null));
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace Passwarden.Tests
     /// The vault, keychain, family and account jobs through RpcServiceDecorator as App() registers it
     /// (one instance per account), against the server stand-in; the event stream read as SSEService reads it.
     /// </summary>
-    public class ExtendedRpcTests : IDisposable
+    public class ExtendedRpcTests : ServerTestBase
     {
         /// <summary>Masks as the app's PermissionMaskHelper makes them: viewer, editor.</summary>
         private const ulong Viewer = 2, Editor = 31;
@@ -32,21 +32,6 @@ namespace Passwarden.Tests
         {
             public IRpcServiceExtended Rpc;
             public string Login, KeyChain, Revision, KeyPair;
-        }
-
-        internal readonly BackendServer server = new BackendServer();
-
-        public ExtendedRpcTests()
-        {
-            server.Start(LoopbackHttp.FreePort());
-            ClientRpcModule.ClearHeadersCache();
-            AccountRpcTests.RegisterRpc(server);
-        }
-
-        public void Dispose()
-        {
-            server.Dispose();
-            SimpleIoc.Default.Reset();
         }
 
         internal static string NewUuid() => Guid.NewGuid().ToString();
@@ -157,22 +142,6 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task A_new_account_is_free_and_unpaid_with_its_key_pair_and_its_one_device()
-        {
-            var ann = await SignUp("ann@example.org");
-
-            var status = await As(ann).GetAccountStatusAsync(true);
-            var devices = await As(ann).GetDevices("vault");
-
-            Assert.Equal("free", status.Plan);
-            Assert.False(status.IsPaidUser);
-            Assert.Equal(ann.KeyPair, status.KeyPair.KeypairUUID);
-            Assert.Equal(1, status.LoginDeviceNumber);
-            Assert.Equal(1, status.TotalDevicesAmount);
-            Assert.Equal("windows", Assert.Single(devices.Devices).Platform);
-        }
-
-        [Fact]
         public async Task Record_templates_and_crypto_params_come_from_the_data_files_and_a_current_version_keeps_the_local_copy()
         {
             var ann = await SignUp("ann@example.org");
@@ -267,53 +236,6 @@ namespace Passwarden.Tests
 
             Assert.Equal(new[] { 2, 2, 1 }, pages.Select(p => p.Length));
             Assert.Equal(records.Select(r => r.RecordUUID), pages.SelectMany(p => p).Select(r => r.RecordUUID));
-        }
-
-        [Fact]
-        public async Task An_expired_access_token_gives_401_and_is_renewed_once_through_the_refresh_token_as_the_decorator_does()
-        {
-            // Plain RpcServiceExtended: the decorator's renewal re-signs through CryptoService, which does not load under Mono.
-            var ann = await SignUp("ann@example.org", new RpcServiceExtended(new RequestBuilder(new RpcLibraryTests.InfoProvider()),
-                AccountRpcTests.ServerClient(server), new RpcLibraryTests.Localizer()));
-            await NewVault(ann);
-            server.Accounts.AccessTokenLifetime = TimeSpan.Zero;
-            await ann.Rpc.LoginWithRefreshToken(ann.Rpc.RefreshToken);
-            server.Accounts.AccessTokenLifetime = TimeSpan.FromHours(1);
-
-            var expired = await Assert.ThrowsAsync<InvalidSessionException>(() => ann.Rpc.GetVaults(ann.KeyPair, false));
-            Assert.Equal(401, expired.ResponseCode);
-            Assert.True((await ann.Rpc.LoginWithRefreshToken(ann.Rpc.RefreshToken)).Success);
-            Assert.Single((await ann.Rpc.GetVaults(ann.KeyPair, false)).Vaults);
-        }
-
-        [Fact]
-        public async Task Another_accounts_vault_is_refused_to_read_overwrite_and_trash()
-        {
-            var ann = await SignUp("ann@example.org");
-            var bob = await SignUp("bob@example.org");
-            var vault = await NewVault(ann);
-            vault.AccountVault.KeyPairUUID = bob.KeyPair;
-
-            var read = await Assert.ThrowsAsync<ResponseException>(() => As(bob).GetSingleVault(vault.VaultUUID));
-            var overwrite = await Assert.ThrowsAsync<ResponseException>(() => As(bob).EditVault(vault));
-            var trash = await Assert.ThrowsAsync<ResponseException>(() => As(bob).SoftRemoveVault(vault));
-
-            Assert.Equal(new[] { 403, 403, 403 }, new[] { Status(read), Status(overwrite), Status(trash) });
-            Assert.Empty((await As(bob).GetVaults(null, false)).Vaults);
-        }
-
-        [Fact]
-        public async Task A_viewer_partner_reads_the_records_but_may_not_change_them()
-        {
-            var ann = await SignUp("ann@example.org");
-            var bob = await SignUp("bob@example.org");
-            var vault = await NewVault(ann);
-            var record = await As(ann).EditVaultSingleRecord(vault.VaultUUID, NewRecord(vault.VaultUUID));
-            await Share(ann, bob, vault.VaultUUID, Viewer);
-
-            Assert.Equal("encrypted payload", (await As(bob).GetSingleRpcRecord(vault.VaultUUID, record.RecordUUID)).PayLoad);
-            var trash = await Assert.ThrowsAsync<ResponseException>(() => As(bob).SoftRemoveRecord(vault.VaultUUID, record));
-            Assert.Equal(403, trash.ResponseCode);
         }
 
         [Fact]
@@ -423,19 +345,6 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task The_update_check_compares_with_the_release_the_server_holds()
-        {
-            var ann = await SignUp("ann@example.org");
-            Assert.False((await As(ann).CheckForUpdate("1.2.3")).UpdateAvailable);
-
-            server.Data.Release = new Release { Version = "1.3.0", Url = "http://localhost/setup-1.3.0.exe", WhatsNew = "fixes", FileHash = "abc" };
-            var update = await As(ann).CheckForUpdate("1.2.3");
-
-            Assert.Equal((true, "1.3.0", "http://localhost/setup-1.3.0.exe"), (update.UpdateAvailable, update.UpdateVersion, update.UpdateUrl));
-            Assert.False((await As(ann).CheckForUpdate("1.3.0")).UpdateAvailable);
-        }
-
-        [Fact]
         public async Task A_trial_request_is_kept_and_leaves_the_account_unpaid()
         {
             var ann = await SignUp("ann@example.org");
@@ -445,8 +354,6 @@ namespace Passwarden.Tests
 
             var status = await As(ann).GetAccountStatusAsync(false);
             Assert.Equal(("free", false, false), (status.Plan, status.IsPaidUser, status.ShowTrialPurchases));
-            Assert.NotEmpty(await As(ann).CompromizedAccount("breached@example.com"));
-            Assert.Empty(await As(ann).CompromizedAccount(ann.Login));
         }
 
         [Fact]

@@ -7,8 +7,6 @@ using System.Windows.Threading;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers.DashBoard;
-using Passwarden.Stubs.Server;
-using RpcClient.Rpc.RequestBuilding;
 using RpcClientExtended.DataObjects;
 using Xunit;
 
@@ -18,24 +16,13 @@ namespace Passwarden.Tests
     /// Auto-lock, the recovery key and the security dashboard, with the services registered in
     /// SimpleIoc as App() registers them, on the server stand-in.
     /// </summary>
-    public class LockAndDashboardTests : IDisposable
+    public class LockAndDashboardTests : ServerTestBase
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
-        private readonly BackendServer server = new BackendServer();
-
         public LockAndDashboardTests()
         {
-            server.Start(LoopbackHttp.FreePort());
-            ClientRpcModule.ClearHeadersCache();
-            AccountRpcTests.RegisterRpc(server);
             AccountSideTests.RegisterAccountServices();
-        }
-
-        public void Dispose()
-        {
-            server.Dispose();
-            SimpleIoc.Default.Reset();
         }
 
         [Fact]

@@ -17,8 +17,6 @@ namespace Passwarden.Tests
         private readonly Func<string, (int status, string body)> reply;
 
         public string BaseUrl { get; }
-        public string LastBody { get; private set; }
-        public WebHeaderCollection LastHeaders { get; private set; }
 
         public LoopbackHttp(Func<string, (int status, string body)> reply)
         {
@@ -46,10 +44,12 @@ namespace Passwarden.Tests
                 HttpListenerContext ctx;
                 try { ctx = await listener.GetContextAsync(); }
                 catch { return; }
+                string request;
                 using (var reader = new StreamReader(ctx.Request.InputStream))
-                    LastBody = reader.ReadToEnd();
-                LastHeaders = (WebHeaderCollection)ctx.Request.Headers;
-                var (status, body) = reply(LastBody);
+                {
+                    request = reader.ReadToEnd();
+                }
+                var (status, body) = reply(request);
                 var bytes = Encoding.UTF8.GetBytes(body);
                 ctx.Response.StatusCode = status;
                 ctx.Response.ContentType = "application/json";

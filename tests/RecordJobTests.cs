@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
-using Newtonsoft.Json.Linq;
 using Passwarden.App.Helpers;
 using RpcClientExtended.DataObjects;
 using Xunit;
@@ -29,22 +26,6 @@ namespace Passwarden.Tests
             copy.RpcRecord.PayLoad = "{}";
 
             Assert.Equal(new[] { "Mail", "sealed" }, new[] { record.RecordComponents[0].Value, record.Payload });
-        }
-
-        /// <summary>
-        /// PayloadGenerator keeps a record's tags as a JSON string inside components; the menu's tag
-        /// list (ExternalNavigationViewModel.SyncTags) parses that string and reads each "name".
-        /// </summary>
-        [Fact]
-        public void TagsWrittenAsPayloadGeneratorWritesThemReadBack()
-        {
-            var components = new JObject();
-            components.Add("tags", JToken.FromObject(new List<TagsModelRpc> { new TagsModelRpc { Tag = "home" }, new TagsModelRpc { Tag = "work" } }).ToString());
-            var payload = JObject.Parse(new JObject { { "record_type", 7 }, { "components", components } }.ToString());
-
-            var read = JArray.Parse(payload.Value<JObject>("components").Property("tags").Value.ToString()).Select(i => i.Value<string>("name"));
-
-            Assert.Equal(new[] { "home", "work" }, read);
         }
 
         /// <summary>

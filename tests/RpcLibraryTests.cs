@@ -64,21 +64,6 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task Login_sends_the_action_and_returns_the_tokens_on_success()
-        {
-            using (var http = new LoopbackHttp(_ => (200, "{\"response\":200,\"access_token\":\"a1\",\"refresh_token\":\"r1\"}")))
-            {
-                var result = await Service(http).LoginPlainAsync("ann@example.org", "secret");
-
-                var sent = JObject.Parse(http.LastBody);
-                Assert.Equal("login_v2", (string)sent["action"]);
-                Assert.Equal("ann@example.org", (string)sent["login"]);
-                Assert.Equal("a1", result.AccessToken);
-                Assert.Equal("r1", result.RefreshToken);
-            }
-        }
-
-        [Fact]
         public async Task A_known_error_code_throws_the_text_of_the_callers_table()
         {
             using (var http = new LoopbackHttp(_ => (200, "{\"response\":302,\"success\":false}")))

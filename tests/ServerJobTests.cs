@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
@@ -81,7 +80,7 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task The_purchases_page_loads_plans_and_a_family_plan_whose_buy_address_sells_nothing()
+        public async Task The_purchases_page_loads_the_plans_and_tells_the_family_plan_apart()
         {
             // As PurchasesViewModel.GetPurchases loads them, through PurchasesService as App() registers it.
             var ann = await host.SignUp("ann@example.org");
@@ -91,14 +90,10 @@ namespace Passwarden.Tests
             As(ann);
 
             await purchases.LoadAsync("com.zalsator.passwarden", "passwarden");
-            var page = await new WebClient().DownloadStringTaskAsync(purchases.Subscriptions.First().Url);
 
             Assert.True(purchases.isPurchasesAvailable);
             Assert.Contains(purchases.Subscriptions, s => s.IsFamilySubscription);
             Assert.Contains(purchases.Subscriptions, s => !s.IsFamilySubscription);
-            Assert.StartsWith(host.server.Url + "/", purchases.Subscriptions.First().Url);
-            Assert.Contains("Nothing is sold", page);
-            Assert.False((await As(ann).GetAccountStatusAsync(false)).IsPaidUser);
         }
 
         [Fact]

@@ -2,9 +2,7 @@ using System;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.Helpers;
-using Passwarden.Stubs.Server;
 using RpcClient.Rpc.Extended;
-using RpcClient.Rpc.RequestBuilding;
 using Xunit;
 
 namespace Passwarden.Tests
@@ -12,23 +10,8 @@ namespace Passwarden.Tests
     /// <summary>
     /// Session renewal through RpcServiceDecorator as App() registers it, against the server stand-in.
     /// </summary>
-    public class SessionRenewalTests : IDisposable
+    public class SessionRenewalTests : ServerTestBase
     {
-        private readonly BackendServer server = new BackendServer();
-
-        public SessionRenewalTests()
-        {
-            server.Start(LoopbackHttp.FreePort());
-            ClientRpcModule.ClearHeadersCache();
-            AccountRpcTests.RegisterRpc(server);
-        }
-
-        public void Dispose()
-        {
-            server.Dispose();
-            SimpleIoc.Default.Reset();
-        }
-
         [Fact]
         public async Task An_expired_access_token_with_a_refused_refresh_token_ends_the_session_with_an_empty_result()
         {

@@ -20,7 +20,10 @@ namespace Passwarden.Tests
     {
         private class NoDecoder : IRotatorDecoder
         {
-            public string DecryptString(string inputString, string jsonKeys) => throw new NotSupportedException();
+            public string DecryptString(string inputString, string jsonKeys)
+            {
+                throw new NotSupportedException();
+            }
         }
 
         private const string Login = "ann@example.org";
@@ -44,7 +47,10 @@ namespace Passwarden.Tests
             rpc = new RpcService(new RequestBuilder(new RpcLibraryTests.InfoProvider()), ServerClient(server), new RpcLibraryTests.Localizer());
         }
 
-        public void Dispose() => server.Dispose();
+        public void Dispose()
+        {
+            server.Dispose();
+        }
 
         /// <summary>The REST client as App() joins it (rotator over the ServerUrl root, decorator), on the server.</summary>
         internal static IRestClient ServerClient(BackendServer server)
@@ -58,12 +64,20 @@ namespace Passwarden.Tests
         {
             await rpc.RegisterAccountAsync(login, Password, "Ann", "Lee", null, null, true, false);
             if (confirm)
+            {
                 await rpc.ConfirmAccountRequet(login, server.Accounts.Mailed[(login, Mail.Confirmation)]);
+            }
         }
 
-        private string Mailed(Mail kind) => server.Accounts.Mailed[(Login, kind)];
+        private string Mailed(Mail kind)
+        {
+            return server.Accounts.Mailed[(Login, kind)];
+        }
 
-        private Task Register(bool confirm = true) => Register(rpc, server, Login, confirm);
+        private Task Register(bool confirm = true)
+        {
+            return Register(rpc, server, Login, confirm);
+        }
 
         /// <summary>
         /// Password sign-in. RpcService keeps the token but sends it only after a one-time-code

@@ -20,11 +20,15 @@ namespace Passwarden.Tests
             return module;
         }
 
-        private static MasterPassword_t Password(string text) =>
-            new MasterPassword_t(new SensitiveChars_t(new UnsignedCharVector_t(Encoding.UTF8.GetBytes(text))));
+        private static MasterPassword_t Password(string text)
+        {
+            return new MasterPassword_t(new SensitiveChars_t(new UnsignedCharVector_t(Encoding.UTF8.GetBytes(text))));
+        }
 
-        private static KeyPair Pair(KeyPair kp) =>
-            new KeyPair { privkey = new PrivKey_t(kp.privkey.get()), pubkey = new PubKey_t(kp.pubkey.get()) };
+        private static KeyPair Pair(KeyPair kp)
+        {
+            return new KeyPair { privkey = new PrivKey_t(kp.privkey.get()), pubkey = new PubKey_t(kp.pubkey.get()) };
+        }
 
         private static CryptoModule Reload(params KeyChain[] keychains)
         {
@@ -47,24 +51,32 @@ namespace Passwarden.Tests
             return module;
         }
 
-        private static ServiceKeyChain Stored(ServiceKeyChain skc, string encryptedKey = null, string revision = null) => new ServiceKeyChain
+        private static ServiceKeyChain Stored(ServiceKeyChain skc, string encryptedKey = null, string revision = null)
         {
-            client_salt = new KeyChainSalt_t(skc.client_salt.get()),
-            parent_uuid = new KeyChainUUID_t(skc.parent_uuid.get()),
-            uuid = new ServiceKeyChainUUID_t(skc.uuid.get()),
-            parent_revision_uuid = new KeyChainRevisionUUID_t(revision ?? skc.parent_revision_uuid.get()),
-            encrypted_key = new EncryptedKey_t(encryptedKey ?? skc.encrypted_key.get()),
-            keypair_encrypt = Pair(skc.keypair_encrypt),
-            keypair_sign = Pair(skc.keypair_sign),
-        };
+            return new ServiceKeyChain
+            {
+                client_salt = new KeyChainSalt_t(skc.client_salt.get()),
+                parent_uuid = new KeyChainUUID_t(skc.parent_uuid.get()),
+                uuid = new ServiceKeyChainUUID_t(skc.uuid.get()),
+                parent_revision_uuid = new KeyChainRevisionUUID_t(revision ?? skc.parent_revision_uuid.get()),
+                encrypted_key = new EncryptedKey_t(encryptedKey ?? skc.encrypted_key.get()),
+                keypair_encrypt = Pair(skc.keypair_encrypt),
+                keypair_sign = Pair(skc.keypair_sign),
+            };
+        }
 
-        private static VaultDataVector_t Vaults(string key, string vault, ServiceKeyChain skc) => new VaultDataVector_t
+        private static VaultDataVector_t Vaults(string key, string vault, ServiceKeyChain skc)
         {
-            new VaultData { key = new VaultKey_t(key), uuid = new VaultUUID_t(vault), kc_uuid = new ServiceKeyChainUUID_t(skc.uuid.get()) }
-        };
+            return new VaultDataVector_t
+            {
+                new VaultData { key = new VaultKey_t(key), uuid = new VaultUUID_t(vault), kc_uuid = new ServiceKeyChainUUID_t(skc.uuid.get()) }
+            };
+        }
 
-        private static string Encrypt(CryptoModule module, string vault, string text) =>
-            module.encryptRecord(new VaultUUID_t(vault), PlaintextData_t.makeFromUCharVector(new UnsignedCharVector_t(Encoding.UTF8.GetBytes(text)))).output.get();
+        private static string Encrypt(CryptoModule module, string vault, string text)
+        {
+            return module.encryptRecord(new VaultUUID_t(vault), PlaintextData_t.makeFromUCharVector(new UnsignedCharVector_t(Encoding.UTF8.GetBytes(text)))).output.get();
+        }
 
         private static string Decrypt(CryptoModule module, string vault, string payload)
         {

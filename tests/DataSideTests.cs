@@ -37,7 +37,10 @@ namespace Passwarden.Tests
             SimpleIoc.Default.Reset();
         }
 
-        private static T Get<T>() => SimpleIoc.Default.GetInstance<T>();
+        private static T Get<T>()
+        {
+            return SimpleIoc.Default.GetInstance<T>();
+        }
 
         [Fact]
         public void The_offline_cache_gives_back_the_vaults_it_stored_with_their_records_and_tags_in_order()

@@ -34,7 +34,10 @@ namespace Passwarden.Tests
             public string Login, KeyChain, Revision, KeyPair;
         }
 
-        internal static string NewUuid() => Guid.NewGuid().ToString();
+        internal static string NewUuid()
+        {
+            return Guid.NewGuid().ToString();
+        }
 
         /// <summary>
         /// Registers and logs in, then makes a keychain and its service key pair as CryptoService
@@ -70,14 +73,19 @@ namespace Passwarden.Tests
         }
 
         /// <summary>A vault as SyncService makes one: client-made uuid, encrypted name and key.</summary>
-        internal static async Task<RpcVault> NewVault(User owner) => await As(owner).EditVault(new RpcVault
+        internal static async Task<RpcVault> NewVault(User owner)
         {
-            VaultUUID = NewUuid(), RpcName = "encrypted name", IsPersonal = true,
-            AccountVault = new AccountVault { EcryptedKey = "vault key", KeyPairUUID = owner.KeyPair },
-        });
+            return await As(owner).EditVault(new RpcVault
+            {
+                VaultUUID = NewUuid(), RpcName = "encrypted name", IsPersonal = true,
+                AccountVault = new AccountVault { EcryptedKey = "vault key", KeyPairUUID = owner.KeyPair },
+            });
+        }
 
-        internal static RecordType NewRecord(string vault, string payload = "encrypted payload") =>
-            new RecordType { RpcRecord = new VaultRecord { RecordUUID = NewUuid(), VaultUUID = vault, PayLoad = payload } };
+        internal static RecordType NewRecord(string vault, string payload = "encrypted payload")
+        {
+            return new RecordType { RpcRecord = new VaultRecord { RecordUUID = NewUuid(), VaultUUID = vault, PayLoad = payload } };
+        }
 
         /// <summary>
         /// VaultsService's share: invite, then the vault key for the invitee's public key; the
@@ -102,8 +110,11 @@ namespace Passwarden.Tests
         }
 
         /// <summary>The HTTP status of a refused call (GET and PUT keep it in the inner Flurl error).</summary>
-        private static int Status(Exception e) => e is ResponseException r && r.ResponseCode != 0
-            ? r.ResponseCode : (int)((FlurlHttpException)e.InnerException).Call.HttpStatus;
+        private static int Status(Exception e)
+        {
+            return e is ResponseException r && r.ResponseCode != 0
+                ? r.ResponseCode : (int)((FlurlHttpException)e.InnerException).Call.HttpStatus;
+        }
 
         /// <summary>The event stream as SSEService reads it: HttpWebRequest, "data: " lines.</summary>
         private sealed class EventReader : IDisposable
@@ -127,10 +138,14 @@ namespace Passwarden.Tests
                 {
                     var read = reader.ReadLineAsync();
                     if (await Task.WhenAny(read, Task.Delay(TimeSpan.FromTicks(Math.Max(0, (deadline - DateTime.UtcNow).Ticks)))) != read)
+                    {
                         throw new TimeoutException("no " + type + " event");
+                    }
                     var line = await read ?? throw new EndOfStreamException();
                     if (line.StartsWith("d") && JsonConvert.DeserializeObject<RpcNotificationBase>(line.Substring(5)) is { } e && e.Type == type)
+                    {
                         return e;
+                    }
                 }
             }
 
@@ -232,7 +247,9 @@ namespace Passwarden.Tests
 
             var pages = new List<VaultRecord[]>();
             for (var offset = 0; offset < 6; offset += 2)
+            {
                 pages.Add((await As(ann).GetVaultRecords(vault.VaultUUID, new Dictionary<string, int> { ["limit"] = 2, ["offset"] = offset })).VaultRecords);
+            }
 
             Assert.Equal(new[] { 2, 2, 1 }, pages.Select(p => p.Length));
             Assert.Equal(records.Select(r => r.RecordUUID), pages.SelectMany(p => p).Select(r => r.RecordUUID));

@@ -81,9 +81,15 @@ namespace Passwarden.Tests
         }
 
         /// <summary>As ImportBase(...) in the view model: nulls dropped, each converted into the vault.</summary>
-        private RecordType[] Convert(ImportBase[] raw) => raw.Where(cur => cur != null).Select(cur => cur.Convert(vault)).Where(cur => cur != null).ToArray();
+        private RecordType[] Convert(ImportBase[] raw)
+        {
+            return raw.Where(cur => cur != null).Select(cur => cur.Convert(vault)).Where(cur => cur != null).ToArray();
+        }
 
-        private static string Value(RecordType record, string field) => record.RecordComponents.FirstOrDefault(c => c.Field == field)?.Value?.ToString();
+        private static string Value(RecordType record, string field)
+        {
+            return record.RecordComponents.FirstOrDefault(c => c.Field == field)?.Value?.ToString();
+        }
 
         private static void AssertLogin(RecordType record, string title, string login, string password, string url, string loginField = "username")
         {
@@ -101,37 +107,47 @@ namespace Passwarden.Tests
                 csv.Configuration.HeaderValidated = null;
                 csv.Configuration.MissingFieldFound = null;
                 if (option != "Dashlane")
+                {
                     return option == "Browser" ? csv.GetRecords<DefaultBrowserRecord>().ToArray() : option == "Firefox" ? csv.GetRecords<FirefoxRecord>().ToArray()
                         : option == "Safari" ? csv.GetRecords<ImportFromSafariCSV>().ToArray() : option == "LastPass" ? csv.GetRecords<LastPassRecord>().ToArray()
                         : (ImportBase[])csv.GetRecords<OnePasswordCSV>().ToArray();
+                }
                 csv.Read();
                 csv.ReadHeader();
                 var type = DashlaneRecordHelper.GetImportType(csv.Context.HeaderRecord).GetType();
                 var list = new List<ImportBase>();
                 while (csv.Read())
+                {
                     list.Add(csv.GetRecord(type) as ImportBase);
+                }
                 return list.ToArray();
             }
         }
 
-        public static IEnumerable<object[]> CsvFiles => new[]
+        public static IEnumerable<object[]> CsvFiles
         {
-            new object[] { "Browser", "name,url,username,password\nMail,https://mail.example.org/,ann,s3cret!\nShop,https://shop.example.org/,ann2,pw2\n",
-                "Mail", "ann", "s3cret!", "https://mail.example.org/", "username" },
-            new object[] { "Firefox", "url,username,password,httpRealm,formActionOrigin,guid,timeCreated,timeLastUsed,timePasswordChanged\n"
-                + "https://mail.example.org,ann,s3cret!,,https://mail.example.org,{a1},1600000000000,1600000000000,1600000000000\n"
-                + "https://shop.example.org,ann2,pw2,,,{a2},1600000000000,1600000000000,1600000000000\n",
-                "https://mail.example.org", "ann", "s3cret!", "https://mail.example.org", "username" },
-            new object[] { "Safari", "Title,URL,Username,Password,Notes,OTPAuth\nMail,https://mail.example.org/,ann,s3cret!,,\nShop,https://shop.example.org/,ann2,pw2,,\n",
-                "Mail", "ann", "s3cret!", "https://mail.example.org/", "username" },
-            new object[] { "LastPass", "url,username,password,totp,extra,name,grouping,fav\nhttps://mail.example.org/,ann,s3cret!,,,Mail,Work,0\n"
-                + "http://sn,,,,a note,Note,,0\n", "Mail", "ann", "s3cret!", "https://mail.example.org/", "username" },
-            new object[] { "OnePassword", "Title,Url,Username,Password,OTPAuth,Favorite,Archived,Tags,Notes\nLogin,https://mail.example.org/,ann,s3cret!,,false,false,,\n"
-                + "Shop,https://shop.example.org/,ann2,pw2,,false,false,,\n", "Login", "ann", "s3cret!", "https://mail.example.org/", "username" },
-            new object[] { "Dashlane", "username,username2,username3,title,password,note,url,category,otpSecret\n"
-                + "ann@example.org,ann,,Mail,s3cret!,,https://mail.example.org/,,\nbob@example.org,bob,,Shop,pw2,,https://shop.example.org/,,\n",
-                "Mail", "ann@example.org", "s3cret!", "https://mail.example.org/", "email" },
-        };
+            get
+            {
+                return new[]
+                {
+                    new object[] { "Browser", "name,url,username,password\nMail,https://mail.example.org/,ann,s3cret!\nShop,https://shop.example.org/,ann2,pw2\n",
+                        "Mail", "ann", "s3cret!", "https://mail.example.org/", "username" },
+                    new object[] { "Firefox", "url,username,password,httpRealm,formActionOrigin,guid,timeCreated,timeLastUsed,timePasswordChanged\n"
+                        + "https://mail.example.org,ann,s3cret!,,https://mail.example.org,{a1},1600000000000,1600000000000,1600000000000\n"
+                        + "https://shop.example.org,ann2,pw2,,,{a2},1600000000000,1600000000000,1600000000000\n",
+                        "https://mail.example.org", "ann", "s3cret!", "https://mail.example.org", "username" },
+                    new object[] { "Safari", "Title,URL,Username,Password,Notes,OTPAuth\nMail,https://mail.example.org/,ann,s3cret!,,\nShop,https://shop.example.org/,ann2,pw2,,\n",
+                        "Mail", "ann", "s3cret!", "https://mail.example.org/", "username" },
+                    new object[] { "LastPass", "url,username,password,totp,extra,name,grouping,fav\nhttps://mail.example.org/,ann,s3cret!,,,Mail,Work,0\n"
+                        + "http://sn,,,,a note,Note,,0\n", "Mail", "ann", "s3cret!", "https://mail.example.org/", "username" },
+                    new object[] { "OnePassword", "Title,Url,Username,Password,OTPAuth,Favorite,Archived,Tags,Notes\nLogin,https://mail.example.org/,ann,s3cret!,,false,false,,\n"
+                        + "Shop,https://shop.example.org/,ann2,pw2,,false,false,,\n", "Login", "ann", "s3cret!", "https://mail.example.org/", "username" },
+                    new object[] { "Dashlane", "username,username2,username3,title,password,note,url,category,otpSecret\n"
+                        + "ann@example.org,ann,,Mail,s3cret!,,https://mail.example.org/,,\nbob@example.org,bob,,Shop,pw2,,https://shop.example.org/,,\n",
+                        "Mail", "ann@example.org", "s3cret!", "https://mail.example.org/", "email" },
+                };
+            }
+        }
 
         /// <summary>The 1Password CSV's Title column picks the kind ("Login", "Password", else a secure note) and is the title.</summary>
         [Theory]
@@ -181,8 +197,10 @@ namespace Passwarden.Tests
             string jsonText = null;
             using (var archive = ZipFile.Open(path, ZipArchiveMode.Read))
                 foreach (var entry in archive.Entries.Where(e => e.Name == "export.data"))
+                {
                     using (var sr = new StreamReader(entry.Open(), Encoding.UTF8))
                         jsonText = sr.ReadToEnd();
+                }
             var file = JsonConvert.DeserializeObject<OnePasswordFilePUX>(jsonText);
             var records = Convert(file.Accounts.SelectMany(cur => cur.Vaults.SelectMany(a => a.Items)).ToArray());
 

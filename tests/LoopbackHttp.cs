@@ -58,6 +58,9 @@ namespace Passwarden.Tests
             }
         }
 
-        public void Dispose() => listener.Close();
+        public void Dispose()
+        {
+            listener.Close();
+        }
     }
 }

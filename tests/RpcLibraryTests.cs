@@ -13,43 +13,93 @@ namespace Passwarden.Tests
     {
         internal class InfoProvider : IRestClientInfoProvider
         {
-            public string DeviceId => "device-1";
-            public string DeviceModel => "model";
-            public string Device => "pc";
-            public string Platform => "windows";
-            public Version PlatformVersion => new Version(10, 0);
-            public int ApplicationId => 7;
-            public string ApplicationVersion => "1.2.3";
-            public string UserFirstName => "Ann";
-            public string UserLastName => "Lee";
-            public string ServiceKey => "vault";
+            public string DeviceId
+            {
+                get { return "device-1"; }
+            }
+            public string DeviceModel
+            {
+                get { return "model"; }
+            }
+            public string Device
+            {
+                get { return "pc"; }
+            }
+            public string Platform
+            {
+                get { return "windows"; }
+            }
+            public Version PlatformVersion
+            {
+                get { return new Version(10, 0); }
+            }
+            public int ApplicationId
+            {
+                get { return 7; }
+            }
+            public string ApplicationVersion
+            {
+                get { return "1.2.3"; }
+            }
+            public string UserFirstName
+            {
+                get { return "Ann"; }
+            }
+            public string UserLastName
+            {
+                get { return "Lee"; }
+            }
+            public string ServiceKey
+            {
+                get { return "vault"; }
+            }
         }
 
         internal class Localizer : IRpcServiceLocalizer
         {
-            public string GetLocalized(string arg) => arg;
-            public string GetLocalizedWithArg(string arg, string value) => arg + value;
+            public string GetLocalized(string arg)
+            {
+                return arg;
+            }
+            public string GetLocalizedWithArg(string arg, string value)
+            {
+                return arg + value;
+            }
         }
 
         private class OneUrl : IRestClientBaseUrlProvider
         {
             private readonly string url;
             public OneUrl(string url) { this.url = url; }
-            public string GetBaseUrl(object key) => url;
+            public string GetBaseUrl(object key)
+            {
+                return url;
+            }
             public void SetBaseUrls((string, string, string) tuple) { }
         }
 
         private class NoRotation : IRotatorImpl
         {
-            public bool Next(int stopIndex) => false;
-            public int CurrentUrlsIndex => 0;
-            public IDisposable SuppressRotate() => null;
+            public bool Next(int stopIndex)
+            {
+                return false;
+            }
+            public int CurrentUrlsIndex
+            {
+                get { return 0; }
+            }
+            public IDisposable SuppressRotate()
+            {
+                return null;
+            }
         }
 
-        private static RpcService Service(LoopbackHttp http) =>
-            new RpcService(new RequestBuilder(new InfoProvider()),
+        private static RpcService Service(LoopbackHttp http)
+        {
+            return new RpcService(new RequestBuilder(new InfoProvider()),
                 new RestClientDecorator(new RestClient(new OneUrl(http.BaseUrl)), new NoRotation()),
                 new Localizer());
+        }
 
         [Fact]
         public void RequestBuilder_fills_unset_values_and_keeps_those_the_constructor_set()

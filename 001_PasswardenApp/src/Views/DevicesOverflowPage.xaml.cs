@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
+using GalaSoft.MvvmLight.Ioc;
+using Passwarden.App.AppServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.ViewModels;
 
@@ -22,6 +24,15 @@ namespace Passwarden.App.Views
         private void ManageDevicesButton_Click(object sender, RoutedEventArgs e)
         {
             ((sender as FrameworkElement).DataContext as PurchasesViewModel).StartDeviceManagmentUrl();
+        }
+
+        /// <summary>
+        /// Leaving the page frees the dialog lock it holds, as going to the purchases page does.
+        /// </summary>
+        private void LogoutButton_Click(object sender, RoutedEventArgs e)
+        {
+            SimpleIoc.Default.GetInstance<DialogsManager>().CurrentOpenedDialog = DialogType.None;
+            SimpleIoc.Default.GetInstance<ShellViewModel>().LogoutCommand.Execute(null);
         }
 
         private void PurchasesItemsList_PreviewMouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)

@@ -3,6 +3,8 @@ using Passwarden.App.Helpers;
 using Passwarden.App.Models;
 using Passwarden.App.ViewModels;
 using System;
+using System.Collections;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -45,6 +47,10 @@ namespace Passwarden.App.Views
                 isLoaded = true;
 
                 (DataContext as NotificationsViewModel)?.RetrieveCollection();
+                if ((DataContext as NotificationsViewModel)?.ItemsSource != null)
+                {
+                    (DataContext as NotificationsViewModel).ItemsSource.CollectionChanged += ItemsSource_CollectionChanged;
+                }
 
                 // If the view model is missing, Count == 0 evaluates to false and the buttons are
                 // shown.
@@ -77,6 +83,15 @@ namespace Passwarden.App.Views
             }
         }
 
+        /// <summary>
+        /// The list loads after the page opens, so the read-all and delete-all buttons follow its
+        /// count.
+        /// </summary>
+        private void ItemsSource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            InternalCollection.BorderButtons.Visibility = (sender as ICollection).Count == 0 ? Visibility.Collapsed : Visibility.Visible;
+        }
+
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             // Only clears the collection and restores the menu entry when a load actually
@@ -84,6 +99,10 @@ namespace Passwarden.App.Views
             if (isLoaded)
             {
                 isLoaded = false;
+                if ((DataContext as NotificationsViewModel)?.ItemsSource != null)
+                {
+                    (DataContext as NotificationsViewModel).ItemsSource.CollectionChanged -= ItemsSource_CollectionChanged;
+                }
                 (DataContext as NotificationsViewModel)?.ClearCollection();
 
                 try

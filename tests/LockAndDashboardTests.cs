@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers.DashBoard;
+using RpcClient.Rpc.Extended;
 using RpcClientExtended.DataObjects;
 using Xunit;
 
@@ -73,6 +76,42 @@ namespace Passwarden.Tests
             Assert.Equal(StatusCode.ok, module.signData(kc.uuid, new PlaintextData_t("token")).status);
             Assert.Equal("note", Encoding.UTF8.GetString(module.decryptRecord(vault, new EncryptedData_t(record)).output.toUCharVector().ToArray()));
             Assert.Equal(StatusCode.ok, module.encryptRecord(vault, new PlaintextData_t("changed")).status);
+        }
+
+        [Fact]
+        public async Task A_paid_account_gets_the_breaches_of_a_saved_email_and_a_login_at_a_breached_site_is_vulnerable()
+        {
+            // The sign-in and its status load end in SendEx messages, which fail under Mono: the
+            // paid status is read from the server and set as the status load sets it.
+            const string login = "old.user@example.org";
+            var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            var accountService = SimpleIoc.Default.GetInstance<AccountService>();
+            await AccountRpcTests.Register(rpc, server, login);
+            await Assert.ThrowsAnyAsync<Exception>(() => accountService.LoginAsync(login, AccountRpcTests.Password, true));
+            server.SetPlan(login, "personal", DateTime.UtcNow.AddDays(30));
+            typeof(AccountService).GetProperty("AccountStatus").SetValue(accountService, await rpc.GetAccountStatusAsync(false));
+
+            var dashBoard = DashBoardService.GetDashBoard();
+            dashBoard.Refresh();
+            dashBoard.LoginEmailRecords.Add(new LoginEmailRecord(new VaultRecord { RecordUUID = "forum" }, "breached@example.com", "forum.example.org", new List<string>()));
+            dashBoard.LoginEmailRecords.Add(new LoginEmailRecord(new VaultRecord { RecordUUID = "safe" }, "nobody@example.org", "shop.example.net", new List<string>()));
+            try
+            {
+                dashBoard.DashBoardServiceEnabledChanged(true);
+                for (int i = 0; i < 200 && !dashBoard.CompromisedProblems.ContainsKey("forum"); i++)
+                {
+                    await Task.Delay(50);
+                }
+
+                Assert.Equal(new[] { "forum" }, dashBoard.VulnerableProblems.Keys);
+                Assert.Equal("shop.example.net", dashBoard.CompromisedProblems["forum"].breaches.Single().Name);
+                Assert.DoesNotContain("safe", dashBoard.CompromisedProblems.Keys);
+            }
+            finally
+            {
+                dashBoard.DashBoardServiceEnabledChanged(false);
+                SimpleIoc.Default.GetInstance<StorageService>().ClearCache(login);
+            }
         }
 
         [Fact]

@@ -69,60 +69,36 @@ namespace Passwarden.App.Models
     }
 
     /// <summary>
-    /// The sales-banner entry's frame: the banner page of its NotificationSBGridViewModel, built
-    /// when the frame is first read.
+    /// The sales-banner entry's frame: the banner page of its NotificationSBGridViewModel.
     /// </summary>
     public partial class InternalNavigationNotificationSBItem
     {
-        public override object FrameContent
+        protected override object BuildFrame()
         {
-            get { return frameContent ?? (frameContent = new NotificationSBGrid { DataContext = new NotificationSBGridViewModel(this) }); }
-            set { base.FrameContent = value; }
+            return new NotificationSBGrid { DataContext = new NotificationSBGridViewModel(this) };
         }
     }
 
     /// <summary>
     /// A stored notification's frame: its text and actions (accept, decline, open, remove) through
-    /// its NotificationSSEGridViewModel, built when the frame is first read.
+    /// its NotificationSSEGridViewModel.
     /// </summary>
     public partial class InternalNavigationNotificationSSEItem
     {
-        public override object FrameContent
+        protected override object BuildFrame()
         {
-            get
-            {
-                if (frameContent == null)
-                {
-                    frameContent = new NotificationSSEGrid { DataContext = new NotificationSSEGridViewModel(this) };
-                }
-                return frameContent;
-            }
-            set
-            {
-                base.FrameContent = value;
-            }
+            return new NotificationSSEGrid { DataContext = new NotificationSSEGridViewModel(this) };
         }
     }
 
     /// <summary>
-    /// The family-invitation entry's frame, built when the frame is first read.
+    /// The family-invitation entry's frame.
     /// </summary>
     public partial class InternalNavigationNotificationFamilyItem
     {
-        public override object FrameContent
+        protected override object BuildFrame()
         {
-            get
-            {
-                if (frameContent == null)
-                {
-                    frameContent = new NotificationFamilyGrid { DataContext = new NotificationFamilyGridViewModel(this) };
-                }
-                return frameContent;
-            }
-            set
-            {
-                base.FrameContent = value;
-            }
+            return new NotificationFamilyGrid { DataContext = new NotificationFamilyGridViewModel(this) };
         }
     }
 }

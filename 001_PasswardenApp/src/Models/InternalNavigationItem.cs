@@ -162,9 +162,9 @@ namespace Passwarden.App.Models
     }
 
     /// <summary>
-    /// Entry of the notification list.
+    /// Entry of the notification list; its frame is built when it is first read.
     /// </summary>
-    public class InternalNavigationNotificationItem : InternalNavigationItem
+    public abstract class InternalNavigationNotificationItem : InternalNavigationItem
     {
         private bool isRead;
         public bool IsRead
@@ -179,6 +179,21 @@ namespace Passwarden.App.Models
             get { return updatedDate; }
             set { Set(ref updatedDate, value); }
         }
+
+        public override object FrameContent
+        {
+            get
+            {
+                if (frameContent == null)
+                {
+                    frameContent = BuildFrame();
+                }
+                return frameContent;
+            }
+            set { base.FrameContent = value; }
+        }
+
+        protected abstract object BuildFrame();
     }
 
     /// <summary>

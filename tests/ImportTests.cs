@@ -190,17 +190,25 @@ namespace Passwarden.Tests
                 new { attrs = new { name = "Personal" }, items = new[] { item, item } } } } } });
             var path = Path.Combine(dir, "export.1pux");
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(zip.CreateEntry("export.data").Open()))
-                writer.Write(export);
+            {
+                using (var writer = new StreamWriter(zip.CreateEntry("export.data").Open()))
+                {
+                    writer.Write(export);
+                }
+            }
 
             // As AddCommand reads a .1pux.
             string jsonText = null;
             using (var archive = ZipFile.Open(path, ZipArchiveMode.Read))
+            {
                 foreach (var entry in archive.Entries.Where(e => e.Name == "export.data"))
                 {
                     using (var sr = new StreamReader(entry.Open(), Encoding.UTF8))
+                    {
                         jsonText = sr.ReadToEnd();
+                    }
                 }
+            }
             var file = JsonConvert.DeserializeObject<OnePasswordFilePUX>(jsonText);
             var records = Convert(file.Accounts.SelectMany(cur => cur.Vaults.SelectMany(a => a.Items)).ToArray());
 

@@ -70,12 +70,17 @@ namespace Passwarden.Tests
         private class OneUrl : IRestClientBaseUrlProvider
         {
             private readonly string url;
-            public OneUrl(string url) { this.url = url; }
+            public OneUrl(string url)
+            {
+                this.url = url;
+            }
             public string GetBaseUrl(object key)
             {
                 return url;
             }
-            public void SetBaseUrls((string, string, string) tuple) { }
+            public void SetBaseUrls((string, string, string) tuple)
+            {
+            }
         }
 
         private class NoRotation : IRotatorImpl

@@ -172,7 +172,10 @@ namespace Passwarden.App.AppServices
 
         public void Dispose()
         {
-            lock (sync) Close();
+            lock (sync)
+            {
+                Close();
+            }
         }
 
         private string ReadBlob(string name)

@@ -350,8 +350,10 @@ namespace Passwarden.App.ViewModels
 
             messenger.Subscribe(AppMessages.RefreshVisibleVaults, this, RefreshVisibleVauls, true);
 
-            // Sent after a move, delete or restore: the menu's tag list is rebuilt from every vault.
-            messenger.Subscribe(AppMessages.OnRefreshTagsFromPayload, this, () => OnRefreshTagsFromPayload(null), true);
+            // Sent after a move, delete or restore and at the end of every GenerateRecordTypes: the
+            // menu's tag list is rebuilt from the vaults already generated, without a sync that
+            // would send this message again.
+            messenger.Subscribe(AppMessages.OnRefreshTagsFromPayload, this, () => OnRefreshTagsFromPayload(null, false), true);
 
             // Only the first constructed instance is published through the static field.
             if (ExternalNavigationViewModel.viewModel == null)
@@ -2085,9 +2087,10 @@ namespace Passwarden.App.ViewModels
         private int RefreshTagsDebounce;
         /// <summary>
         /// Debounced by 150 ms. Syncs vaults with the cloud, falling back to storage, then rebuilds
-        /// the sorted tag list across all vaults and saves the vaults back to storage.
+        /// the sorted tag list across all vaults and saves the vaults back to storage. Without
+        /// sync, only the tag list is rebuilt from the vaults the sync service holds.
         /// </summary>
-        public async Task OnRefreshTagsFromPayload(RecordType recordType)
+        public async Task OnRefreshTagsFromPayload(RecordType recordType, bool sync = true)
         {
             RefreshTagsDebounce++;
             await Task.Delay(150);
@@ -2101,15 +2104,18 @@ namespace Passwarden.App.ViewModels
                 var syncService = SimpleIoc.Default.GetInstance<SyncService>();
                 List<RpcVault> allvaultList = new List<RpcVault>();
                 // Writes the shared field, which the save at the end uses.
-                local_list = storageService.LoadVaultsForUser(accountService.Login);
+                local_list = syncService.syncedTypes.Keys.ToArray();
 
-                try
+                if (sync)
                 {
-                    local_list = await syncService.SyncVaultsWithCloud(local_list);
-                }
-                catch (Exception e)
-                {
-                    local_list = storageService.LoadVaultsForUser(accountService.Login);
+                    try
+                    {
+                        local_list = await syncService.SyncVaultsWithCloud(storageService.LoadVaultsForUser(accountService.Login));
+                    }
+                    catch (Exception e)
+                    {
+                        local_list = storageService.LoadVaultsForUser(accountService.Login);
+                    }
                 }
 
                 if (local_list.Count() > 0)
@@ -2202,8 +2208,13 @@ namespace Passwarden.App.ViewModels
                         HideTagsList = false;
                     }
                 }
-                syncService.GenerateRecordTypes(in local_list, true, true);
-                storageService.SaveVaultsForUser(accountService.Login, local_list);
+                // GenerateRecordTypes sends OnRefreshTagsFromPayload, whose receiver comes here
+                // without sync.
+                if (sync)
+                {
+                    syncService.GenerateRecordTypes(in local_list, true, true);
+                    storageService.SaveVaultsForUser(accountService.Login, local_list);
+                }
             }
 
             catch (Exception e)

@@ -992,35 +992,35 @@ namespace Passwarden.App.ViewModels
         }
 
         /// <summary>
-        /// A tag chosen in the menu's tag list shows the records that carry it on the all-items
-        /// page (AllTagsViewModel); a cleared tag gives that page back its all-items list.
+        /// A tag chosen in the menu's tag list shows the records that carry it on the "All items"
+        /// category page (SimpleCategoryViewModel's tag search); a cleared tag gives that page back
+        /// its whole list.
         /// </summary>
         private void TagsItem_SelectedTagChanged()
         {
             var tag = TagsItem.SelectedTag;
-            var allItems = VaultsItem?.Vaults?.FirstOrDefault(cur => cur.Vault?.IsAllVault ?? false);
-            if (!(allItems?.Tag is AllVaultsPage page) || (tag == null && !(page.DataContext is AllTagsViewModel)))
+            var allItems = ItemsSource?.OfType<ExternalNavigationCategoryItem>().FirstOrDefault(cur => cur.CategoryType == CategoryType.AllItems);
+            if (!(allItems?.Tag is SimpleCategoryPage page) || !(page.DataContext is SimpleCategoryViewModel list) || (tag == null && !list.IsTagSearch))
             {
                 return;
             }
-            (page.DataContext as InternalCollectionContainer)?.ClearCollection();
-            var list = tag == null ? new AllVaultsViewModel() : (InternalCollectionContainer)new AllTagsViewModel(tag.Tag);
-            page.DataContext = list;
+            list.ClearCollection();
+            if (tag == null)
+            {
+                list.IsTagSearch = false;
+            }
+            else
+            {
+                list.OnTagSearchSelected(tag.Tag);
+            }
             if (page.IsLoaded)
             {
                 list.RetrieveCollection();
             }
-            if (tag == null)
+            if (tag != null)
             {
-                return;
-            }
-            if (VaultsItem.SelectedVault == allItems)
-            {
-                VaultsItem_SelectedVaultChanged();
-            }
-            else
-            {
-                VaultsItem.SelectedVault = allItems;
+                hamburgerMenu.SelectedItem = allItems;
+                ItemInvokedCommand.Execute(null);
             }
         }
 
@@ -2193,9 +2193,11 @@ namespace Passwarden.App.ViewModels
                     }
                     TagItemsSource = new ObservableCollection<TagsModelRpc>(TagsFromVaults);
                     // The side menu's tag list, each tag with the vaults whose records carry it.
+                    // The chosen tag keeps its entry, so the list's selection (and the tag search
+                    // on the "All items" page) outlives the rebuild.
                     if (TagsItem != null)
                     {
-                        TagsItem.Tags = new ObservableCollection<ExternalNavigationTag>(TagsFromVaults.Select(t => new ExternalNavigationTag(t,
+                        TagsItem.Tags = new ObservableCollection<ExternalNavigationTag>(TagsFromVaults.Select(t => t.Tag == TagsItem.SelectedTag?.Tag ? TagsItem.SelectedTag : new ExternalNavigationTag(t,
                             local_list.Where(v => v.VaultRecords?.Any(r => r.RecordTagsList?.Any(rt => rt.Tag == t.Tag) == true) == true).Select(v => v.VaultUUID).ToList())));
                     }
 

@@ -137,9 +137,10 @@ namespace Passwarden.App.ViewModels
             IsVaultNameVisible = true;
         }
         /// <summary>
-        /// Not subscribed in the constructor, so IsTagSearch is set only by whoever calls this.
+        /// Called by the side menu when a tag is chosen (ExternalNavigationViewModel); the next
+        /// RetrieveCollection lists that tag's records from every vault.
         /// </summary>
-        private void OnTagSearchSelected(string tag)
+        public void OnTagSearchSelected(string tag)
         {
             IsTagSearch = true;
             Tag = tag;

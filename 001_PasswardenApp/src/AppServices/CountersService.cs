@@ -28,11 +28,15 @@ namespace Passwarden.App.AppServices
             messenger.Subscribe(AppMessages.RefreshVaultsCounters, this, () => UpdateCategoryCounters(), true);
         }
 
-        public void InitializeService(HamburgerMenuItemCollection externalNavigationItems)
+        /// <summary>
+        /// Takes the menu's collections: the category entries and the vault list are in its items,
+        /// trash and notifications in its options.
+        /// </summary>
+        public void InitializeService(params HamburgerMenuItemCollection[] externalNavigationItems)
         {
             categoryItemCounters = new List<ExternalNavigationCategoryItem>();
 
-            foreach (var cur in externalNavigationItems)
+            foreach (var cur in externalNavigationItems.SelectMany(items => items))
             {
                 if (cur is ExternalNavigationCounterItem item)
                 {

@@ -18,7 +18,7 @@ namespace Passwarden.App.AppServices
 
         void UpdateTrashCounter(int count);
 
-        void InitializeService(HamburgerMenuItemCollection externalNavigationItems);
+        void InitializeService(params HamburgerMenuItemCollection[] externalNavigationItems);
 
         void UnInitialize();
     }

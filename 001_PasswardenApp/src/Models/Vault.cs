@@ -267,15 +267,18 @@ namespace Passwarden.App.Models
 					return 0;
 				}
 
+				// Looked up by UUID: every regenerate keys syncedTypes with new vault objects.
+				List<RecordType> records = syncService.syncedTypes.First(i => i.Key.VaultUUID == RpcVault.VaultUUID).Value;
+
 				if (categoryType == CategoryType.AllItems)
 				{
 					// Only records whose RpcRecord.Removed is 0 count; records without an
 					// RpcRecord are skipped.
-					return syncService.syncedTypes[RpcVault].Where(cur => cur.RpcRecord?.Removed == 0).Count();
+					return records.Where(cur => cur.RpcRecord?.Removed == 0).Count();
 				}
 
 				ulong categoryID = (ulong)categoryType;
-				return syncService.syncedTypes[RpcVault].Where(cur => cur.CategoryID == categoryID && cur.RpcRecord?.Removed == 0).Count();
+				return records.Where(cur => cur.CategoryID == categoryID && cur.RpcRecord?.Removed == 0).Count();
 			}
 			catch (Exception)
 			{

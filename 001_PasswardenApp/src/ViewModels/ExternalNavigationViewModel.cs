@@ -501,7 +501,7 @@ namespace Passwarden.App.ViewModels
             InitializeVaultsListItem();
 
             simpleCategoryService.Initialize();
-            countersService.InitializeService(hamburgerMenu.OptionsItemsSource as HamburgerMenuItemCollection);
+            countersService.InitializeService(ItemsSource, OptionsItemsSource);
             
             // If vaults were initialized before the menu existed, that setup is run again now
             // without forcing the default vault to be selected.

@@ -23,6 +23,7 @@ namespace Passwarden.App.Helpers
 				CreatedDate = recordType.CreatedDateTime,
 				UpdatedDate = recordType.UpdatedDateTime,
 				RecordType = recordType,
+				IconSource = IconsHelper.GetDrawingImage(recordType.IconKey),
 				ProblemIconSource = dashBoard.GetIconForProblem(recordType.RecordUUID),
 				Vault = vault,
 				SyncStatus = recordType.IsSynced ? SyncStatus.Good : SyncStatus.Bad

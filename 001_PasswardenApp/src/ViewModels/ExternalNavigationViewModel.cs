@@ -350,8 +350,10 @@ namespace Passwarden.App.ViewModels
 
             messenger.Subscribe(AppMessages.RefreshVisibleVaults, this, RefreshVisibleVauls, true);
 
-            // Sent after a move, delete or restore: the menu's tag list is rebuilt from every vault.
-            messenger.Subscribe(AppMessages.OnRefreshTagsFromPayload, this, () => OnRefreshTagsFromPayload(null), true);
+            // Sent after a move, delete or restore and at the end of every GenerateRecordTypes: the
+            // menu's tag list is rebuilt from the vaults already generated, without a sync that
+            // would send this message again.
+            messenger.Subscribe(AppMessages.OnRefreshTagsFromPayload, this, () => OnRefreshTagsFromPayload(null, false), true);
 
             // Only the first constructed instance is published through the static field.
             if (ExternalNavigationViewModel.viewModel == null)
@@ -499,7 +501,7 @@ namespace Passwarden.App.ViewModels
             InitializeVaultsListItem();
 
             simpleCategoryService.Initialize();
-            countersService.InitializeService(hamburgerMenu.OptionsItemsSource as HamburgerMenuItemCollection);
+            countersService.InitializeService(ItemsSource, OptionsItemsSource);
             
             // If vaults were initialized before the menu existed, that setup is run again now
             // without forcing the default vault to be selected.
@@ -990,35 +992,35 @@ namespace Passwarden.App.ViewModels
         }
 
         /// <summary>
-        /// A tag chosen in the menu's tag list shows the records that carry it on the all-items
-        /// page (AllTagsViewModel); a cleared tag gives that page back its all-items list.
+        /// A tag chosen in the menu's tag list shows the records that carry it on the "All items"
+        /// category page (SimpleCategoryViewModel's tag search); a cleared tag gives that page back
+        /// its whole list.
         /// </summary>
         private void TagsItem_SelectedTagChanged()
         {
             var tag = TagsItem.SelectedTag;
-            var allItems = VaultsItem?.Vaults?.FirstOrDefault(cur => cur.Vault?.IsAllVault ?? false);
-            if (!(allItems?.Tag is AllVaultsPage page) || (tag == null && !(page.DataContext is AllTagsViewModel)))
+            var allItems = ItemsSource?.OfType<ExternalNavigationCategoryItem>().FirstOrDefault(cur => cur.CategoryType == CategoryType.AllItems);
+            if (!(allItems?.Tag is SimpleCategoryPage page) || !(page.DataContext is SimpleCategoryViewModel list) || (tag == null && !list.IsTagSearch))
             {
                 return;
             }
-            (page.DataContext as InternalCollectionContainer)?.ClearCollection();
-            var list = tag == null ? new AllVaultsViewModel() : (InternalCollectionContainer)new AllTagsViewModel(tag.Tag);
-            page.DataContext = list;
+            list.ClearCollection();
+            if (tag == null)
+            {
+                list.IsTagSearch = false;
+            }
+            else
+            {
+                list.OnTagSearchSelected(tag.Tag);
+            }
             if (page.IsLoaded)
             {
                 list.RetrieveCollection();
             }
-            if (tag == null)
+            if (tag != null)
             {
-                return;
-            }
-            if (VaultsItem.SelectedVault == allItems)
-            {
-                VaultsItem_SelectedVaultChanged();
-            }
-            else
-            {
-                VaultsItem.SelectedVault = allItems;
+                hamburgerMenu.SelectedItem = allItems;
+                ItemInvokedCommand.Execute(null);
             }
         }
 
@@ -2085,9 +2087,10 @@ namespace Passwarden.App.ViewModels
         private int RefreshTagsDebounce;
         /// <summary>
         /// Debounced by 150 ms. Syncs vaults with the cloud, falling back to storage, then rebuilds
-        /// the sorted tag list across all vaults and saves the vaults back to storage.
+        /// the sorted tag list across all vaults and saves the vaults back to storage. Without
+        /// sync, only the tag list is rebuilt from the vaults the sync service holds.
         /// </summary>
-        public async Task OnRefreshTagsFromPayload(RecordType recordType)
+        public async Task OnRefreshTagsFromPayload(RecordType recordType, bool sync = true)
         {
             RefreshTagsDebounce++;
             await Task.Delay(150);
@@ -2101,15 +2104,18 @@ namespace Passwarden.App.ViewModels
                 var syncService = SimpleIoc.Default.GetInstance<SyncService>();
                 List<RpcVault> allvaultList = new List<RpcVault>();
                 // Writes the shared field, which the save at the end uses.
-                local_list = storageService.LoadVaultsForUser(accountService.Login);
+                local_list = syncService.syncedTypes.Keys.ToArray();
 
-                try
+                if (sync)
                 {
-                    local_list = await syncService.SyncVaultsWithCloud(local_list);
-                }
-                catch (Exception e)
-                {
-                    local_list = storageService.LoadVaultsForUser(accountService.Login);
+                    try
+                    {
+                        local_list = await syncService.SyncVaultsWithCloud(storageService.LoadVaultsForUser(accountService.Login));
+                    }
+                    catch (Exception e)
+                    {
+                        local_list = storageService.LoadVaultsForUser(accountService.Login);
+                    }
                 }
 
                 if (local_list.Count() > 0)
@@ -2187,9 +2193,11 @@ namespace Passwarden.App.ViewModels
                     }
                     TagItemsSource = new ObservableCollection<TagsModelRpc>(TagsFromVaults);
                     // The side menu's tag list, each tag with the vaults whose records carry it.
+                    // The chosen tag keeps its entry, so the list's selection (and the tag search
+                    // on the "All items" page) outlives the rebuild.
                     if (TagsItem != null)
                     {
-                        TagsItem.Tags = new ObservableCollection<ExternalNavigationTag>(TagsFromVaults.Select(t => new ExternalNavigationTag(t,
+                        TagsItem.Tags = new ObservableCollection<ExternalNavigationTag>(TagsFromVaults.Select(t => t.Tag == TagsItem.SelectedTag?.Tag ? TagsItem.SelectedTag : new ExternalNavigationTag(t,
                             local_list.Where(v => v.VaultRecords?.Any(r => r.RecordTagsList?.Any(rt => rt.Tag == t.Tag) == true) == true).Select(v => v.VaultUUID).ToList())));
                     }
 
@@ -2202,8 +2210,13 @@ namespace Passwarden.App.ViewModels
                         HideTagsList = false;
                     }
                 }
-                syncService.GenerateRecordTypes(in local_list, true, true);
-                storageService.SaveVaultsForUser(accountService.Login, local_list);
+                // GenerateRecordTypes sends OnRefreshTagsFromPayload, whose receiver comes here
+                // without sync.
+                if (sync)
+                {
+                    syncService.GenerateRecordTypes(in local_list, true, true);
+                    storageService.SaveVaultsForUser(accountService.Login, local_list);
+                }
             }
 
             catch (Exception e)

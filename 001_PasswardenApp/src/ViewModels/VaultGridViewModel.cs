@@ -806,6 +806,7 @@ namespace Passwarden.App.ViewModels
         {
             get
             {
+                // Offered to the owner alone, as Leave is to partners: the server refuses a partner.
                 return new RelayCommand(async () =>
                 {
                     var dialog = new ModalDialog(
@@ -846,7 +847,7 @@ namespace Passwarden.App.ViewModels
 
                         IsRequesting = false;
                     }
-                });
+                }, () => !IsLeaveEnabled);
             }
         }
 

@@ -25,7 +25,7 @@ namespace Passwarden.Tests
     public class ExtendedRpcTests : ServerTestBase
     {
         /// <summary>Masks as the app's PermissionMaskHelper makes them: viewer, editor.</summary>
-        private const ulong Viewer = 2, Editor = 31;
+        internal const ulong Viewer = 2, Editor = 31;
 
         /// <summary>One signed-up account: its client and the keychain and key pair it made.</summary>
         internal class User
@@ -102,7 +102,7 @@ namespace Passwarden.Tests
             return invite;
         }
 
-        private static async Task Share(User owner, User invitee, string vault, ulong mask)
+        internal static async Task Share(User owner, User invitee, string vault, ulong mask)
         {
             await Invite(owner, invitee, vault, mask);
             var notice = (await As(invitee).GetAllNotification()).Last(n => n.RpcType == "invite.confirmation");

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
@@ -48,12 +50,17 @@ namespace Passwarden.Tests
         }
 
         /// <summary>Signs up, then signs in through AccountService, whose login names the offline cache.</summary>
-        private async Task<RpcVault> SignInWithVault()
+        private async Task<ExtendedRpcTests.User> SignIn()
         {
             var user = await rpcTests.SignUp(Login, Rpc);
             // The sign-in ends in a SendEx message, which fails under Mono once the account is set.
             await Assert.ThrowsAnyAsync<Exception>(() => Get<AccountService>().LoginAsync(Login, AccountRpcTests.Password, true));
-            return await ExtendedRpcTests.NewVault(user);
+            return user;
+        }
+
+        private async Task<RpcVault> SignInWithVault()
+        {
+            return await ExtendedRpcTests.NewVault(await SignIn());
         }
 
         [Fact]
@@ -79,6 +86,43 @@ namespace Passwarden.Tests
             await Get<SyncService>().HardRemoveVault(vault);
 
             Assert.DoesNotContain(storage.LoadVaultsForUser(Login), i => i.VaultUUID == vault.VaultUUID);
+        }
+
+        [Fact]
+        public async Task A_change_of_access_and_a_removed_partner_show_in_the_partner_list_of_the_vault_passed_in()
+        {
+            var ann = await SignIn();
+            var vault = await ExtendedRpcTests.NewVault(ann);
+            var bob = await rpcTests.SignUp("bob@example.org");
+            await ExtendedRpcTests.Share(ann, bob, vault.VaultUUID, ExtendedRpcTests.Viewer);
+            var id = (await ExtendedRpcTests.As(ann).GetSingleVault(vault.VaultUUID)).Partners.Single(p => p.Username == bob.Login).Id;
+
+            // VaultsService.ChangePermissionForVaultUser, then DeleteUserFromVault, on the vault its rows are built from.
+            await Rpc.ChangePermissionToUserFromVault(vault, id, ExtendedRpcTests.Editor);
+            Assert.Equal(ExtendedRpcTests.Editor, vault.Partners.Single(p => p.Id == id).PermissionMask);
+            await Get<SyncService>().RemovePartnerFromVault(vault, id);
+            Assert.DoesNotContain(vault.Partners, p => p.Id == id);
+        }
+
+        [Fact]
+        public async Task A_vault_trashed_by_its_owner_is_trashed_in_the_partners_list_and_cache_once_its_sync_service_reads_it()
+        {
+            var ann = await SignIn();
+            var bob = await rpcTests.SignUp("bob@example.org");
+            var shared = await ExtendedRpcTests.NewVault(bob);
+            await ExtendedRpcTests.Share(bob, ann, shared.VaultUUID, ExtendedRpcTests.Editor);
+            var sync = Get<SyncService>();
+            var local = await ExtendedRpcTests.As(ann).GetSingleVault(shared.VaultUUID);
+            sync.syncedTypes.Add(local, new List<RecordType>());
+            Get<StorageService>().SaveSingleVaultForUser(Login, local);
+
+            await ExtendedRpcTests.As(bob).SoftRemoveVault(shared);
+            ExtendedRpcTests.As(ann);
+            // The vault.updated handler; it stops after the read, at the name's decryption (no CryptoService under Mono).
+            await sync.OnUpdateVaultEvent(shared.VaultUUID);
+
+            Assert.Equal(1, local.Removed);
+            Assert.Equal(1, Get<StorageService>().LoadVaultsForUser(Login).Single(v => v.VaultUUID == local.VaultUUID).Removed);
         }
     }
 }

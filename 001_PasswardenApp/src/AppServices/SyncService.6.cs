@@ -713,9 +713,10 @@ public partial class SyncService : IDisposable
     }
 
     /// <summary>
-    /// Awaits the task and returns its result rather than dest. The finally block makes dest get
-    /// saved locally whether the task succeeded or threw, and the exception is rethrown after the
-    /// save.
+    /// Awaits the task, takes its result into dest (a reply that is another object, such as a
+    /// read of the vault) and returns dest, or null when there was no reply. The finally block
+    /// makes dest get saved locally whether the task succeeded or threw, and the exception is
+    /// rethrown after the save.
     /// </summary>
     public async   Task<T> Perform<T>(T dest, Task<T> task) where T : StorageCapable
     {
@@ -723,7 +724,8 @@ public partial class SyncService : IDisposable
         {
             var response = await task;
 
-            return response;
+            dest.MemberClone(response);
+            return response == null ? response : dest;
         }
         catch (Exception e)
         {

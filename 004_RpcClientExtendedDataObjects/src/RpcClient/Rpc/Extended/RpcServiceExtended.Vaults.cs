@@ -65,14 +65,14 @@ namespace RpcClient.Rpc.Extended
             return Post<VaultSingleResponse>(S, $"vaults/{vaultUUId}/partners", data, token);
         }
 
-        public Task<RpcVault> ChangePermissionToUserFromVault(RpcVault vault, int partnerId, ulong newPermission, CancellationToken toke = default)
+        public async Task<RpcVault> ChangePermissionToUserFromVault(RpcVault vault, int partnerId, ulong newPermission, CancellationToken toke = default)
         {
-            return Patch<RpcVault>($"vaults/{vault.VaultUUID}/partners/{partnerId}", new { permission_mask = newPermission }, toke);
+            return Wrap(vault, await Patch<RpcVault>($"vaults/{vault.VaultUUID}/partners/{partnerId}", new { permission_mask = newPermission }, toke));
         }
 
-        public Task<RpcVault> DeletePartnerFromVault(RpcVault vault, int partnerId, CancellationToken toke = default)
+        public async Task<RpcVault> DeletePartnerFromVault(RpcVault vault, int partnerId, CancellationToken toke = default)
         {
-            return Delete<RpcVault>(S, $"vaults/{vault.VaultUUID}/partners/{partnerId}", toke);
+            return Wrap(vault, await Delete<RpcVault>(S, $"vaults/{vault.VaultUUID}/partners/{partnerId}", toke));
         }
 
         public async Task<VaultRecordsResponse> GetVaultRecords(string vaultId, Dictionary<string, int> additional_params, CancellationToken token = default)

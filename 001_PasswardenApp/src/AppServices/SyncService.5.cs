@@ -642,15 +642,22 @@ namespace Passwarden.App.AppServices
             {
                 if (actionQ.Count > 0)
                 {
-                    // Any exception stops the draining and the failed action stays first in the
-                    // queue; an action leaves it once its job has run, a job that returns false
-                    // included.
+                    // An action leaves the queue once its job has run, a job that returns false
+                    // included, or once the server refused it (an HTTP error answer, such as 403 or
+                    // 404, which a retry would meet again). Any other exception (no connection)
+                    // stops the draining and the failed action stays first in the queue.
                     while (actionQ.Count > 0)
                     {
                         var action = actionQ.Peek();
-                        if (await action.Job())
+                        try
                         {
-                            storageService.PerformDataUpdate(action.ActionItem);
+                            if (await action.Job())
+                            {
+                                storageService.PerformDataUpdate(action.ActionItem);
+                            }
+                        }
+                        catch (RpcClient.Rpc.ResponseException e) when (e.ResponseCode != 0 || (e.InnerException as Flurl.Http.FlurlHttpException)?.Call?.Response != null)
+                        {
                         }
                         actionQ.Dequeue();
                     }

@@ -100,10 +100,11 @@ namespace Passwarden.App.Models
         }
 
         /// <summary>
-        /// Enables resending once the interval has passed.
+        /// Disables resending until the interval has passed.
         /// </summary>
         public void StartResendTimer()
         {
+            IsResendInviteEnabled = false;
             resendTimer?.Dispose();
             resendTimer = new Timer(_ => IsResendInviteEnabled = true, null, resendTimerInterval, Timeout.InfiniteTimeSpan);
             resendTimerInterval = TimeSpan.FromMinutes(1);

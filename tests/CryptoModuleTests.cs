@@ -13,14 +13,14 @@ namespace Passwarden.Tests
     {
         private const string Note = "{\"record_type\":3,\"title\":\"Bank\"}";
 
-        private static CryptoModule Module()
+        internal static CryptoModule Module()
         {
             var module = new CryptoModule();
             module.setPreferredParams("{\"kdf_memory_kib\":64,\"kdf_iterations\":1}");
             return module;
         }
 
-        private static MasterPassword_t Password(string text)
+        internal static MasterPassword_t Password(string text)
         {
             return new MasterPassword_t(new SensitiveChars_t(new UnsignedCharVector_t(Encoding.UTF8.GetBytes(text))));
         }

@@ -238,6 +238,25 @@ namespace Passwarden.Tests
         }
 
         [Fact]
+        public async Task A_vault_deleted_for_good_reads_as_removed_2_to_a_partner_leaves_its_list_and_refuses_its_upload()
+        {
+            // On vault.deleted.hard the partner's SyncService reads the vault before it drops it; a
+            // vault missing from the list would go up again as the partner's own at its next merge.
+            var ann = await SignUp("ann@example.org");
+            var bob = await SignUp("bob@example.org");
+            var vault = await NewVault(ann);
+            await Share(ann, bob, vault.VaultUUID, Editor);
+
+            await As(ann).HardRemoveVault(vault);
+            var read = await As(bob).GetSingleVault(vault.VaultUUID);
+            var upload = await Assert.ThrowsAsync<ResponseException>(() => As(bob).EditVault(read));
+
+            Assert.Equal(2, read.Removed);
+            Assert.Empty((await As(bob).GetVaults(bob.KeyPair, false)).Vaults);
+            Assert.Equal(410, Status(upload));
+        }
+
+        [Fact]
         public async Task Records_come_in_pages_by_limit_and_offset_in_the_order_made()
         {
             var ann = await SignUp("ann@example.org");

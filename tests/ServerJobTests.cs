@@ -5,6 +5,7 @@ using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc.Extended;
+using RpcClient.Rpc.RequestBuilding;
 using RpcClientExtended.DataObjects;
 using Xunit;
 using static Passwarden.Tests.ExtendedRpcTests;
@@ -12,9 +13,8 @@ using static Passwarden.Tests.ExtendedRpcTests;
 namespace Passwarden.Tests
 {
     /// <summary>
-    /// The server stand-in's answers that the app's jobs stop on (duress sharing, the merge after a
-    /// move, the family owner, the purchases page, the second factor), through the client as the
-    /// ExtendedRpcTests host it.
+    /// The server stand-in's answers that the app's jobs stop on (duress sharing and the duress
+    /// list, the merge after a move, the family owner, the purchases page, the second factor), through the client as the ExtendedRpcTests host it.
     /// </summary>
     public class ServerJobTests : IDisposable
     {
@@ -45,6 +45,37 @@ namespace Passwarden.Tests
                 },
             }));
             Assert.Equal("vault key for duress", Assert.Single((await As(ann).GetVaults(duress, false)).Vaults).AccountVault.EcryptedKey);
+        }
+
+        [Fact]
+        public async Task Vaults_loaded_with_no_key_pair_filter_are_those_of_the_key_pair_that_signed_the_session()
+        {
+            // As after an unlock with the duress password: CryptoService signs the access token with the
+            // duress service key pair (X-PW-SIGN) and SyncService.LoadAllVaults(null) reads the list.
+            var ann = await host.SignUp("ann@example.org");
+            host.server.SetPlan(ann.Login, "personal", DateTime.UtcNow.AddDays(30));
+            await NewVault(ann);
+            var shared = await NewVault(ann);
+            var module = CryptoModuleTests.Module();
+            var duress = module.createServiceKeyChain(module.createKeyChain(CryptoModuleTests.Password("duress"), true).output.uuid, true).output;
+            await As(ann).GenerateKeyPair(new RpcPasswardenKeyPair
+            {
+                KeychainUUID = ann.KeyChain, KeypairUUID = duress.uuid.get(), KeychainRevisionUUID = ann.Revision, EncryptedKey = "duress key", TypeId = 2,
+                SignKeyPair = new RpcKeyPair { PublicKey = duress.keypair_sign.pubkey.get() },
+            });
+            await As(ann).ShareVaultToKeypair(new[]
+            {
+                new ConnectVaultToOwnKeypairsRequest
+                {
+                    VaultUUID = shared.VaultUUID, AccountVault = new AccountVault(),
+                    NewAccountVault = new AccountVault { KeyPairUUID = duress.uuid.get(), EcryptedKey = "vault key for duress", PermissonMask = 2047 },
+                },
+            });
+
+            ClientRpcModule.AddHeaderItem(ClientRpcModule.SignPWKey, module.signData(duress.uuid, new PlaintextData_t(ann.Rpc.CurrentAccessToken)).output.get());
+            var seen = Assert.Single((await As(ann).GetVaults(null, false)).Vaults);
+
+            Assert.Equal((shared.VaultUUID, "vault key for duress"), (seen.VaultUUID, seen.AccountVault.EcryptedKey));
         }
 
         [Fact]

@@ -167,7 +167,7 @@ namespace Passwarden.Stubs.Server
         /// <summary>Free accounts hold one vault of their own (the personal one); paid ones any number.</summary>
         public bool CanCreateVault(Account account)
         {
-            return IsPaid(account) || !Vaults.Values.Any(v => v.Owner == account);
+            return IsPaid(account) || !Vaults.Values.Any(v => v.Owner == account && v.Removed != 2);
         }
 
         /// <summary>The newest normal (type 1) key pair: the one vaults are shared to.</summary>

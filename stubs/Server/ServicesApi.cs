@@ -1,14 +1,17 @@
 // Stand-in for the maker's backend: vaults, records, vault invites and partners (services API).
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Security;
 
 namespace Passwarden.Stubs.Server
 {
     /// <summary>
     /// A vault is seen by the accounts with an access to it (its members), each through its own
     /// permission mask (DataStore); others get 403, an unknown vault or record 404. removed: 0 live,
-    /// 1 in the trash, 2 deleted for good (then gone from the store). Sharing: the owner invites an
+    /// 1 in the trash, 2 deleted for good (then kept, with no records or invites, as a marker that
+    /// a read answers, lists leave out and a write gets 410 from). Sharing: the owner invites an
     /// email (status 1 while that account has no key pair, 2 once it has one), connects the vault
     /// key encrypted for the invitee's key pair (status 3; the invitee gets invite.confirmation with
     /// the token), and the invitee confirms with the token and becomes a partner.
@@ -20,10 +23,14 @@ namespace Passwarden.Stubs.Server
         public ServicesApi(DataStore data, EventStream events, Routes routes, AccountStore accounts) : base(data, events)
         {
             this.accounts = accounts;
-            routes.Add("GET", S + "vaults", c => data.Vaults.Values
-                .Where(v => v.Access.Any(a => a.Account == c.Me && (string.IsNullOrEmpty(c.Query["keypair_uuid"]) || a.KeyPair == c.Query["keypair_uuid"])))
-                .Select(v => data.VaultJson(v, c.Me, c.Query["with_records"] == "1", c.Query["keypair_uuid"])));
-            routes.Add("GET", S + "vaults/*", c => data.VaultJson(Vault(c, c.Args[0], 0), c.Me, c.Query["with_records"] == "1"));
+            routes.Add("GET", S + "vaults", c =>
+            {
+                var keyPair = string.IsNullOrEmpty(c.Query["keypair_uuid"]) ? SignedBy(c) : c.Query["keypair_uuid"];
+                return data.Vaults.Values
+                    .Where(v => v.Removed != 2 && v.Access.Any(a => a.Account == c.Me && (keyPair == null || a.KeyPair == keyPair)))
+                    .Select(v => data.VaultJson(v, c.Me, c.Query["with_records"] == "1", keyPair));
+            });
+            routes.Add("GET", S + "vaults/*", c => data.VaultJson(Vault(c, c.Args[0], 0, true), c.Me, c.Query["with_records"] == "1"));
             routes.Add("POST", S + "vaults", c => data.VaultOrNull(Need(c.Body, "vault_uuid")) == null
                 ? EditVault(c, (string)c.Body["vault_uuid"]) : throw Fail(409, "the vault exists"));
             routes.Add("PUT", S + "vaults/*", c => EditVault(c, c.Args[0]));
@@ -82,12 +89,48 @@ namespace Passwarden.Stubs.Server
             routes.Add("POST", S + "invites/decline", c => Answer(c, false));
         }
 
-        /// <summary>The vault, when the caller is a member whose mask holds every bit of right.</summary>
-        private Vault Vault(Call c, string uuid, ulong right)
+        /// <summary>
+        /// The vault, when the caller is a member whose mask holds every bit of right; a vault
+        /// deleted for good only when it is read.
+        /// </summary>
+        private Vault Vault(Call c, string uuid, ulong right, bool read = false)
         {
             var vault = data.VaultOrNull(uuid) ?? throw Fail(404, "no vault " + uuid);
             var access = vault.Access.FirstOrDefault(a => a.Account == c.Me) ?? throw Fail(403, "not a member of vault " + uuid);
+            if (vault.Removed == 2 && !read)
+            {
+                throw Fail(410, "vault " + uuid + " is deleted for good");
+            }
             return (access.Mask & right) == right ? vault : throw Fail(403, "no right to do this in vault " + uuid);
+        }
+
+        /// <summary>
+        /// The caller's key pair whose sign key verifies X-PW-SIGN, the access token signed by the
+        /// service key pair the app opened; null when none does.
+        /// </summary>
+        private string SignedBy(Call c)
+        {
+            var signature = c.Headers["X-PW-SIGN"];
+            return signature == null ? null : data.KeyPairs
+                .FirstOrDefault(k => k.Owner == c.Me && Verifies((string)k.Json["sign_key_pair"]?["public_key"], c.Session.AccessToken, signature))?.Uuid;
+        }
+
+        /// <summary>The app's signature: base64 DER ECDSA over SHA-512, the key base64 DER SubjectPublicKeyInfo.</summary>
+        private static bool Verifies(string publicKey, string text, string signature)
+        {
+            try
+            {
+                var verifier = SignerUtilities.GetSigner("SHA-512withECDSA");
+                verifier.Init(false, PublicKeyFactory.CreateKey(System.Convert.FromBase64String(publicKey)));
+                var bytes = Encoding.UTF8.GetBytes(text);
+                verifier.BlockUpdate(bytes, 0, bytes.Length);
+                return verifier.VerifySignature(System.Convert.FromBase64String(signature));
+            }
+            catch (System.Exception)
+            {
+                // Not a key, or not a signature.
+                return false;
+            }
         }
 
         private static ulong MaskOf(Vault vault, Account account)
@@ -161,7 +204,8 @@ namespace Passwarden.Stubs.Server
             Touch(vault);
             if (removed == 2)
             {
-                data.Vaults.Remove(uuid);
+                vault.Records.Clear();
+                vault.Invites.Clear();
             }
             var type = removed == 0 ? "vault.restored" : removed == 1 ? "vault.deleted.soft" : "vault.deleted.hard";
             events.Send(vault.Members, type, new { vault_uuid = uuid, revision_id = vault.Revision, username = c.Me.Login }, c.Session);

@@ -45,9 +45,10 @@ namespace RpcClient.Rpc.RequestBuilding
 					// to later calls without registering again.
 					foreach (var kv in additionalHeaders)
 					{
-						// The PW signature goes only to hosts ending in the vault domain.
+						// The PW signature goes only to hosts ending in the vault domain, or to the
+						// server stand-in on this machine that the ServerUrl setting points at.
 						if (kv.Key == SignPWKey) {
-							if (call.Request.RequestUri.Host.ToString().EndsWith("api.vault.example")) {
+							if (call.Request.RequestUri.Host.ToString().EndsWith("api.vault.example") || call.Request.RequestUri.IsLoopback) {
 								call.Request.Headers.Add(kv.Key, kv.Value);
 							}
 						}

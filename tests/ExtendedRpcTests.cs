@@ -168,7 +168,7 @@ namespace Passwarden.Tests
             Assert.Equal(RecordInnerType.SECURE_NOTES, note.InnerType);
             Assert.Contains(login.RecordComponents, c => c.Field == "password" && c.ComponentType == ComponentType.PASSWORD);
             Assert.Null(await As(ann).GetUITypes(types.Version));
-            Assert.Equal("AES_256_GCM", (string)(await As(ann).GetCryptoParams()).Data["cipher"]);
+            Assert.Equal(65536, (int)(await As(ann).GetCryptoParams()).Data["kdf_memory_kib"]);
         }
 
         [Fact]

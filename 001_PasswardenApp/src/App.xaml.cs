@@ -174,11 +174,13 @@ namespace Passwarden.App
             SimpleIoc.Default.Register<IAesEncoder>(() => SimpleIoc.Default.GetInstance<AesEncoder>());
             SimpleIoc.Default.Register<IRotatorDecoder>(() => SimpleIoc.Default.GetInstance<AesEncoder>());
 
-            // "ServerUrl" (unset by default) moves every server address, icons included, to one root.
+            // "ServerUrl" (unset by default) moves every server address, icons and the device page
+            // included, to one root.
             var serverUrl = settings.Get<string>("ServerUrl");
             if (!string.IsNullOrEmpty(serverUrl))
             {
                 Favicon.FaviconService.SetServerUrl(serverUrl);
+                ViewModels.PurchasesViewModel.ManageDevicesUrl = serverUrl.TrimEnd('/') + "/manage-devices";
             }
             SimpleIoc.Default.Register<IRestClientBaseUrlProvider>(() => new RestClientBaseUrlProvider(serverUrl), "imp");
             SimpleIoc.Default.Register<IRestClient>(

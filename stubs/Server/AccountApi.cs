@@ -16,7 +16,8 @@ namespace Passwarden.Stubs.Server
             routes.Add("GET", S + "crypto-params", c => data.CryptoParams);
             routes.Add("GET", S + "ui-types", c => c.Query["version"] == (string)data.UiTypes["version"] ? null : data.UiTypes);
             routes.Add("GET", S + "app/update", Update);
-            routes.Add("GET", S + "breaches", c => data.Breaches.GetValue(c.Query["email"] ?? "", StringComparison.OrdinalIgnoreCase) ?? new JArray());
+            routes.Add("GET", S + "breaches", c => data.IsPaid(c.Me)
+                ? data.Breaches.GetValue(c.Query["email"] ?? "", StringComparison.OrdinalIgnoreCase) ?? new JArray() : throw Fail(403, "breach checks need a paid plan"));
             routes.Add("POST", S + "trial", c =>
             {
                 c.Me.TrialRequests.Add((string)c.Body["plan"] ?? "personal");

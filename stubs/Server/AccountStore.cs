@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace Passwarden.Stubs.Server
@@ -128,14 +129,14 @@ namespace Passwarden.Stubs.Server
             return Open(account, device);
         }
 
-        private Session Open(Account account, Device device, string refreshToken = null)
+        private Session Open(Account account, Device device)
         {
             var session = new Session
             {
                 Account = account,
                 Device = device,
                 AccessToken = Guid.NewGuid().ToString("N"),
-                RefreshToken = refreshToken ?? Guid.NewGuid().ToString("N"),
+                RefreshToken = Guid.NewGuid().ToString("N"),
                 Expires = DateTime.UtcNow + AccessTokenLifetime
             };
             lock (sync)
@@ -153,17 +154,44 @@ namespace Passwarden.Stubs.Server
                 return token != null && byAccessToken.TryGetValue(token, out var session) && session.Expires > DateTime.UtcNow ? session : null;
         }
 
-        /// <summary>Closes the session of the refresh token and opens a new one that keeps it; null when the token is unknown.</summary>
+        /// <summary>
+        /// Gives the session of the refresh token a new access token and keeps the session (its
+        /// event streams stay its own) and the refresh token; null when the token is unknown.
+        /// </summary>
         public Session Refresh(string refreshToken)
         {
             lock (sync)
             {
-                if (refreshToken == null || !byRefreshToken.TryGetValue(refreshToken, out var old))
+                if (refreshToken == null || !byRefreshToken.TryGetValue(refreshToken, out var session))
                 {
                     return null;
                 }
-                Close(old);
-                return Open(old.Account, old.Device, old.RefreshToken);
+                byAccessToken.Remove(session.AccessToken);
+                session.AccessToken = Guid.NewGuid().ToString("N");
+                session.Expires = DateTime.UtcNow + AccessTokenLifetime;
+                byAccessToken[session.AccessToken] = session;
+                return session;
+            }
+        }
+
+        /// <summary>
+        /// Takes the device at that place off the account's list and closes its sessions, so it
+        /// signs in again as a new device; an index off the list changes nothing.
+        /// </summary>
+        public void RemoveDevice(Account account, int index)
+        {
+            lock (sync)
+            {
+                if (index < 0 || index >= account.Devices.Count)
+                {
+                    return;
+                }
+                var device = account.Devices[index];
+                account.Devices.RemoveAt(index);
+                foreach (var session in byAccessToken.Values.Where(s => s.Device == device).ToList())
+                {
+                    Close(session);
+                }
             }
         }
 

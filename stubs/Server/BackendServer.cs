@@ -17,11 +17,12 @@ namespace Passwarden.Stubs.Server
     /// Serves, under Url (the value for the app's ServerUrl setting): PUT /auth/api/v1 and
     /// PUT /sales/api/v1 (the "action" requests), GET /icons/api/v1/icon and /icons (no icons are
     /// kept, so both answer with an empty object), GET /buy/... (a plan's buy URL: a page saying
-    /// nothing is sold here), the services API under /api/v1 and /kc/api/v1
+    /// nothing is sold here), /manage-devices (the account's devices, each with a Remove), the
+    /// services API under /api/v1 and /kc/api/v1
     /// (the route table at the top of the client's RpcServiceExtended.cs) and the event stream
     /// GET /sse?kc_uuid=. A services reply is {"data": ...}; a refused call gets its HTTP status
     /// and {"response": status, "error": text}, 401 when the X-KS-ACCESS-TOKEN is missing, unknown
-    /// or expired.
+    /// or expired (the update check needs none).
     /// </summary>
     public sealed class BackendServer : IDisposable
     {
@@ -153,11 +154,11 @@ namespace Passwarden.Stubs.Server
             }
             if (method == "GET" && path.StartsWith("/buy/"))
             {
-                var page = Encoding.UTF8.GetBytes("<html><body>Nothing is sold here: this is a stand-in server.</body></html>");
-                context.Response.ContentType = "text/html";
-                context.Response.OutputStream.Write(page, 0, page.Length);
-                context.Response.Close();
-                return (200, null);
+                return Page(context, "Nothing is sold here: this is a stand-in server.");
+            }
+            if (path == "/manage-devices")
+            {
+                return Page(context, DevicesPage(SessionOf(request.QueryString["accessToken"]), ReadBody(request)));
             }
             if (method == "GET" && path == "/sse")
             {
@@ -172,7 +173,7 @@ namespace Passwarden.Stubs.Server
                 return (200, null);
             }
             var handler = routes.Find(method, path, out var args) ?? throw new ApiError(404, $"{method} {path} is not served");
-            var call = new Call { Session = SessionOf(token), Args = args, Query = request.QueryString, Headers = request.Headers };
+            var call = new Call { Session = path == "/api/v1/app/update" ? null : SessionOf(token), Args = args, Query = request.QueryString, Headers = request.Headers };
             var body = ReadBody(request);
             call.Body = body.Trim().Length == 0 ? new JObject() : JToken.Parse(body);
             lock (Data)
@@ -180,6 +181,30 @@ namespace Passwarden.Stubs.Server
                 var data = handler(call);
                 return (200, new JObject { ["data"] = data == null ? JValue.CreateNull() : JToken.FromObject(data) });
             }
+        }
+
+        private static (int, JToken) Page(HttpListenerContext context, string body)
+        {
+            var page = Encoding.UTF8.GetBytes("<html><body>" + body + "</body></html>");
+            context.Response.ContentType = "text/html";
+            context.Response.OutputStream.Write(page, 0, page.Length);
+            context.Response.Close();
+            return (200, null);
+        }
+
+        /// <summary>
+        /// The page the app's Manage devices opens (?accessToken=): the account's devices, each
+        /// with a Remove button that posts its place in the list back to this page.
+        /// </summary>
+        private string DevicesPage(Session session, string form)
+        {
+            if (form.StartsWith("remove=") && int.TryParse(form.Substring(7), out var index))
+            {
+                Accounts.RemoveDevice(session.Account, index);
+            }
+            var rows = session.Account.Devices.ToList().Select((d, i) =>
+                $"<p>{WebUtility.HtmlEncode(d.Platform + " " + d.Id)} <button name=\"remove\" value=\"{i}\">Remove</button></p>");
+            return $"<h1>Devices of {WebUtility.HtmlEncode(session.Account.Login)}</h1><form method=\"post\">{string.Concat(rows)}</form>";
         }
 
         private Session SessionOf(string token)

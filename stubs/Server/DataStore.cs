@@ -116,7 +116,7 @@ namespace Passwarden.Stubs.Server
 
         /// <summary>Data/ui-types.json: {"version", "record_types": [templates]}, template id = RecordInnerType number.</summary>
         public JObject UiTypes { get; } = Load("ui-types.json");
-        /// <summary>Data/crypto-params.json, handed to the app's crypto module as it is.</summary>
+        /// <summary>Data/crypto-params.json: the Argon2id costs the app's crypto module reads (setPreferredParams).</summary>
         public JObject CryptoParams { get; } = Load("crypto-params.json");
 
         public int FreeDevicesLimit { get; set; } = 2;
@@ -126,9 +126,12 @@ namespace Passwarden.Stubs.Server
         /// <summary>Data/breaches.json: the breaches CompromizedAccount lists, by email.</summary>
         public JObject Breaches { get; } = (JObject)Load("breaches.json")["accounts"];
 
+        /// <summary>A data file without its "//" note.</summary>
         internal static JObject Load(string name)
         {
-            return JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name)));
+            var json = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name)));
+            json.Remove("//");
+            return json;
         }
 
         /// <summary>Every change takes the next revision id, so revision ids only grow.</summary>

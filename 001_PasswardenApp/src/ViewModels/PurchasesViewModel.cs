@@ -421,11 +421,14 @@ namespace Passwarden.App.ViewModels
 
        
 
+        /// <summary>The account site's device page; the ServerUrl setting moves it (App.xaml.cs).</summary>
+        public static string ManageDevicesUrl { get; set; } = "http://account.vendor.example/manage-devices";
+
         public async void StartDeviceManagmentUrl()
         {
             IRpcServiceExtended rpcService = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
             var user = await rpcService.GetUserInfo();
-            Process.Start("http://account.vendor.example/manage-devices?accessToken=" + rpcService.CurrentAccessToken);
+            Process.Start(ManageDevicesUrl + "?accessToken=" + rpcService.CurrentAccessToken);
         }
     }
 

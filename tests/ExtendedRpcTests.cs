@@ -348,14 +348,13 @@ namespace Passwarden.Tests
             var notice = (await As(bob).GetAllNotification()).Single(n => n.RpcType == "teams.slave.new_invite");
             Assert.True((await As(bob).GetAccountStatusAsync(false)).HasTeamsInvites);
             Assert.True(await As(bob).AcceptInviteBySlave((string)notice.Data["invite_uuid"]));
-            await As(bob).AcknowledgeMassNotification(new[] { notice.Id });
 
             Assert.Equal(403, free.ResponseCode);
             Assert.Equal(new (string, int?)[] { (bob.Login, null), (ann.Login, 1035) }, sent);
             var status = await As(bob).GetAccountStatusAsync(false);
             Assert.Equal(("family", true, 2), (status.Plan, status.IsPaidUser, status.TeamMemberType));
             Assert.Equal(ann.Login, (await As(bob).GetTeamsStatus()).AdminUsername);
-            Assert.True(Assert.Single(await As(bob).GetAllNotification()).IsProcessed);
+            Assert.Empty(await As(bob).GetAllNotification());
         }
 
         [Fact]

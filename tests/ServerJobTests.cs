@@ -14,7 +14,8 @@ namespace Passwarden.Tests
 {
     /// <summary>
     /// The server stand-in's answers that the app's jobs stop on (duress sharing and the duress
-    /// list, the merge after a move, the family owner, the purchases page, the second factor), through the client as the ExtendedRpcTests host it.
+    /// list, the merge after a move, the family owner and a late invitee, the purchases page, the
+    /// second factor), through the client as the ExtendedRpcTests host it.
     /// </summary>
     public class ServerJobTests : IDisposable
     {
@@ -76,6 +77,22 @@ namespace Passwarden.Tests
             var seen = Assert.Single((await As(ann).GetVaults(null, false)).Vaults);
 
             Assert.Equal((shared.VaultUUID, "vault key for duress"), (seen.VaultUUID, seen.AccountVault.EcryptedKey));
+        }
+
+        [Fact]
+        public async Task An_address_invited_to_a_family_before_it_registers_finds_the_invite_notification_and_joins_through_it()
+        {
+            // Its status says invites, so AccountService opens NotificationToFamilyPage, which acts on that notification.
+            var ann = await host.SignUp("ann@example.org");
+            host.server.SetPlan(ann.Login, "family", DateTime.UtcNow.AddDays(30));
+            await As(ann).InviteNewMembersFamily(new[] { "carol@example.org" });
+
+            var carol = await host.SignUp("carol@example.org");
+            var notice = Assert.Single(await As(carol).GetAllNotification());
+
+            Assert.True((await As(carol).GetAccountStatusAsync(false)).HasTeamsInvites);
+            Assert.Equal("teams.slave.new_invite", notice.RpcType);
+            Assert.True(await As(carol).AcceptInviteBySlave((string)notice.Data["invite_uuid"]));
         }
 
         [Fact]

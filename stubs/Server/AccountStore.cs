@@ -78,6 +78,9 @@ namespace Passwarden.Stubs.Server
                 return login != null && accounts.TryGetValue(login, out var account) ? account : null;
         }
 
+        /// <summary>Called with each account added, outside the store's lock.</summary>
+        public Action<Account> OnAdded { get; set; }
+
         /// <summary>Returns null when the login is taken.</summary>
         public Account Add(Account account)
         {
@@ -89,8 +92,9 @@ namespace Passwarden.Stubs.Server
                 }
                 account.Id = accounts.Count + 1;
                 accounts[account.Login] = account;
-                return account;
             }
+            OnAdded?.Invoke(account);
+            return account;
         }
 
         public void MailCode(Account account, Mail kind)

@@ -302,13 +302,18 @@ namespace Passwarden.Stubs.Server
             return body as JArray ?? throw Fail(400, "a list is expected");
         }
 
-        /// <summary>One reply item per item sent, in the order sent; an item refused carries "errors".</summary>
+        /// <summary>One reply item per item sent, in the order sent; an item refused is the item sent with "errors".</summary>
         protected static JArray Each(JToken body, Func<JToken, object> handle)
         {
             return new JArray(List(body).Select(item =>
             {
                 try { return JToken.FromObject(handle(item)); }
-                catch (ApiError e) { return new JObject { ["errors"] = new JArray(new JObject { ["code"] = e.Status, ["title"] = e.Message, ["long_desc"] = e.Message }) }; }
+                catch (ApiError e)
+                {
+                    var error = item is JObject sent ? (JObject)sent.DeepClone() : new JObject();
+                    error["errors"] = new JArray(new JObject { ["code"] = e.Status, ["title"] = e.Message, ["long_desc"] = e.Message });
+                    return error;
+                }
             }));
         }
     }

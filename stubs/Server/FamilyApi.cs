@@ -7,8 +7,11 @@ namespace Passwarden.Stubs.Server
 {
     /// <summary>
     /// Only an account on the paid family plan invites; the family forms when it gets that plan.
-    /// An account is in one family at most; its members hold the admin's plan. Code 1035 in an
-    /// invite reply: that email cannot be invited (not an email, the admin, in a family, invited).
+    /// An account is in one family at most; its members hold the admin's plan. The family plan's
+    /// count (Data/plans.json) bounds the admin, the members and the pending invites. Code 1035 in
+    /// an invite reply: that email cannot be invited (not an email, the admin, in a family,
+    /// invited, the family full). The invitee keeps one teams.slave.new_invite notification of
+    /// each pending invite, from the invite or, when it registers later, from its registration.
     /// </summary>
     public class FamilyApi : Api
     {
@@ -17,6 +20,19 @@ namespace Passwarden.Stubs.Server
         public FamilyApi(DataStore data, EventStream events, Routes routes, AccountStore accounts) : base(data, events)
         {
             this.accounts = accounts;
+            accounts.OnAdded = account =>
+            {
+                lock (data)
+                {
+                    foreach (var team in data.Teams)
+                    {
+                        foreach (var invite in team.Invites.Where(i => SameEmail(i.Email, account.Login)))
+                        {
+                            Notify(team, invite);
+                        }
+                    }
+                }
+            };
             routes.Add("GET", S + "teams/summary", c =>
             {
                 var team = Mine(c);
@@ -43,6 +59,7 @@ namespace Passwarden.Stubs.Server
                 var team = Admin(c);
                 var invite = InviteOf(team, c.Args[0]);
                 team.Invites.Remove(invite);
+                Forget(invite);
                 Send(invite.Email, "teams.slave.invite_declined", new { invite_uuid = invite.Uuid });
                 return true;
             });
@@ -114,7 +131,7 @@ namespace Passwarden.Stubs.Server
             {
                 var account = accounts.Find(email);
                 if (email == null || !email.Contains("@") || SameEmail(c.Me.Login, email) || account != null && data.TeamOf(account) != null
-                    || team.Invites.Any(i => SameEmail(i.Email, email)))
+                    || team.Invites.Any(i => SameEmail(i.Email, email)) || Full(team, team.Invites.Count))
                 {
                     replies[email ?? ""] = new JObject { ["code"] = 1035 };
                     continue;
@@ -136,7 +153,13 @@ namespace Passwarden.Stubs.Server
             {
                 throw Fail(409, "already in a family");
             }
-            team.Invites.Remove(InviteOf(team, c.Args[0]));
+            if (accept && Full(team, 0))
+            {
+                throw Fail(409, "the family is full");
+            }
+            var invite = InviteOf(team, c.Args[0]);
+            team.Invites.Remove(invite);
+            Forget(invite);
             if (accept)
             {
                 team.Members.Add(c.Me);
@@ -157,9 +180,23 @@ namespace Passwarden.Stubs.Server
             return team.Invites.FirstOrDefault(i => i.Uuid == uuid) is var invite && invite.Uuid != null ? invite : throw Fail(404, "no family invite " + uuid);
         }
 
+        /// <summary>True when the admin, the members and that many invites fill the family plan's count.</summary>
+        private bool Full(Team team, int invites)
+        {
+            return 1 + team.Members.Count + invites >= accounts.Plans["passwarden_teams"].Max(p => (int)p["count"]);
+        }
+
+        /// <summary>A resend replaces the invite's notification.</summary>
         private void Notify(Team team, (string Uuid, string Email) invite)
         {
+            Forget(invite);
             Send(invite.Email, "teams.slave.new_invite", new { master_username = team.Master.Login, invite_uuid = invite.Uuid });
+        }
+
+        /// <summary>Drops the invitee's notification of the invite, once it is answered, deleted or sent again.</summary>
+        private void Forget((string Uuid, string Email) invite)
+        {
+            accounts.Find(invite.Email)?.Notifications.RemoveAll(n => n.Type == "teams.slave.new_invite" && (string)n.Data["invite_uuid"] == invite.Uuid);
         }
 
         private void Send(string email, string type, object data)

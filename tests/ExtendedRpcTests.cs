@@ -168,7 +168,7 @@ namespace Passwarden.Tests
             Assert.Equal(RecordInnerType.SECURE_NOTES, note.InnerType);
             Assert.Contains(login.RecordComponents, c => c.Field == "password" && c.ComponentType == ComponentType.PASSWORD);
             Assert.Null(await As(ann).GetUITypes(types.Version));
-            Assert.Equal("AES_256_GCM", (string)(await As(ann).GetCryptoParams()).Data["cipher"]);
+            Assert.Equal(65536, (int)(await As(ann).GetCryptoParams()).Data["kdf_memory_kib"]);
         }
 
         [Fact]
@@ -235,6 +235,25 @@ namespace Passwarden.Tests
             await As(ann).HardRemoveRecord(vault.VaultUUID, record);
             var gone = await Assert.ThrowsAsync<ResponseException>(() => As(ann).GetSingleRpcRecord(vault.VaultUUID, record.RecordUUID));
             Assert.Equal(404, Status(gone));
+        }
+
+        [Fact]
+        public async Task A_vault_deleted_for_good_reads_as_removed_2_to_a_partner_leaves_its_list_and_refuses_its_upload()
+        {
+            // On vault.deleted.hard the partner's SyncService reads the vault before it drops it; a
+            // vault missing from the list would go up again as the partner's own at its next merge.
+            var ann = await SignUp("ann@example.org");
+            var bob = await SignUp("bob@example.org");
+            var vault = await NewVault(ann);
+            await Share(ann, bob, vault.VaultUUID, Editor);
+
+            await As(ann).HardRemoveVault(vault);
+            var read = await As(bob).GetSingleVault(vault.VaultUUID);
+            var upload = await Assert.ThrowsAsync<ResponseException>(() => As(bob).EditVault(read));
+
+            Assert.Equal(2, read.Removed);
+            Assert.Empty((await As(bob).GetVaults(bob.KeyPair, false)).Vaults);
+            Assert.Equal(410, Status(upload));
         }
 
         [Fact]
@@ -329,14 +348,13 @@ namespace Passwarden.Tests
             var notice = (await As(bob).GetAllNotification()).Single(n => n.RpcType == "teams.slave.new_invite");
             Assert.True((await As(bob).GetAccountStatusAsync(false)).HasTeamsInvites);
             Assert.True(await As(bob).AcceptInviteBySlave((string)notice.Data["invite_uuid"]));
-            await As(bob).AcknowledgeMassNotification(new[] { notice.Id });
 
             Assert.Equal(403, free.ResponseCode);
             Assert.Equal(new (string, int?)[] { (bob.Login, null), (ann.Login, 1035) }, sent);
             var status = await As(bob).GetAccountStatusAsync(false);
             Assert.Equal(("family", true, 2), (status.Plan, status.IsPaidUser, status.TeamMemberType));
             Assert.Equal(ann.Login, (await As(bob).GetTeamsStatus()).AdminUsername);
-            Assert.True(Assert.Single(await As(bob).GetAllNotification()).IsProcessed);
+            Assert.Empty(await As(bob).GetAllNotification());
         }
 
         [Fact]

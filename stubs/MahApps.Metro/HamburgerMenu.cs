@@ -20,8 +20,6 @@ namespace MahApps.Metro.Controls
         public static readonly DependencyProperty SelectedOptionsItemProperty = Register(nameof(SelectedOptionsItem), null, twoWay: true);
         public static readonly DependencyProperty SelectedIndexProperty = Register(nameof(SelectedIndex), -1, twoWay: true);
         public static readonly DependencyProperty SelectedOptionsIndexProperty = Register(nameof(SelectedOptionsIndex), -1, twoWay: true);
-        public static readonly DependencyProperty ItemTemplateProperty = Register(nameof(ItemTemplate), null, typeof(DataTemplate));
-        public static readonly DependencyProperty OptionsItemTemplateProperty = Register(nameof(OptionsItemTemplate), null, typeof(DataTemplate));
         public static readonly DependencyProperty ItemCommandProperty = Register(nameof(ItemCommand), null, typeof(ICommand));
         public static readonly DependencyProperty OptionsItemCommandProperty = Register(nameof(OptionsItemCommand), null, typeof(ICommand));
 
@@ -73,18 +71,6 @@ namespace MahApps.Metro.Controls
         {
             get { return (int)GetValue(SelectedOptionsIndexProperty); }
             set { SetValue(SelectedOptionsIndexProperty, value); }
-        }
-
-        public DataTemplate ItemTemplate
-        {
-            get { return (DataTemplate)GetValue(ItemTemplateProperty); }
-            set { SetValue(ItemTemplateProperty, value); }
-        }
-
-        public DataTemplate OptionsItemTemplate
-        {
-            get { return (DataTemplate)GetValue(OptionsItemTemplateProperty); }
-            set { SetValue(OptionsItemTemplateProperty, value); }
         }
 
         public ICommand ItemCommand

@@ -107,7 +107,7 @@ namespace Passwarden.Stubs.Server
             }
             var account = store.Add(new Account
             {
-                Login = login, Password = password, FirstName = (string)request["firstname"], LastName = (string)request["lastname"]
+                Login = login, Password = password
             });
             return account == null ? Reply(310, "login taken") : MailCode(account, Mail.Confirmation);
         }

@@ -20,8 +20,6 @@ namespace Passwarden.Stubs.Server
         public string Login { get; set; }
         /// <summary>Null for an account made by fast registration, which signs in by mailed code.</summary>
         public string Password { get; set; }
-        public string FirstName { get; set; }
-        public string LastName { get; set; }
         public bool Confirmed { get; set; }
         /// <summary>"free" until a test's own call to BackendServer.SetPlan sets another plan.</summary>
         public string Plan { get; set; } = "free";

@@ -12,11 +12,9 @@ namespace Passwarden.Stubs.Server
     {
         public Account Owner;
         public string Uuid;
-        public int UsageType;
         /// <summary>Revisions in the wire form: revision_uuid, replaced_uuid, client_salt, encrypted_key, enc/sign_key_pair.</summary>
         public JObject Current;
         public List<JObject> Old = new List<JObject>();
-        public string UsedRevision;
     }
 
     public class KeyPair

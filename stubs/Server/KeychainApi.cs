@@ -19,9 +19,7 @@ namespace Passwarden.Stubs.Server
             {
                 var keychain = Mine(c, c.Args[0]);
                 var revision = Need(c.Body, "revision_uuid");
-                keychain.UsedRevision = keychain.Old.Append(keychain.Current).Any(r => (string)r["revision_uuid"] == revision)
-                    ? revision : throw Fail(404, "no revision " + revision);
-                return true;
+                return keychain.Old.Append(keychain.Current).Any(r => (string)r["revision_uuid"] == revision) ? true : throw Fail(404, "no revision " + revision);
             });
             routes.Add("DELETE", K + "keychains/*/revisions/*", c =>
             {
@@ -32,9 +30,6 @@ namespace Passwarden.Stubs.Server
                 }
                 return keychain.Old.RemoveAll(r => (string)r["revision_uuid"] == c.Args[1]) > 0 ? true : throw Fail(404, "no revision " + c.Args[1]);
             });
-            routes.Add("GET", S + "keypairs", c => data.KeyPairs
-                .Where(k => k.Owner == c.Me && (c.Query["keychain_uuid"] == null || (string)k.Json["keychain_uuid"] == c.Query["keychain_uuid"]))
-                .Select(k => k.Json));
             routes.Add("POST", S + "keypairs", CreateKeyPair);
             routes.Add("PUT", S + "keychains/*/keypair", EditKeyPair);
         }
@@ -47,7 +42,7 @@ namespace Passwarden.Stubs.Server
             {
                 throw Fail(409, "keychain " + uuid + " exists");
             }
-            var keychain = new KeyChain { Owner = c.Me, Uuid = uuid, UsageType = (int?)c.Body["usage_type"] ?? 1, Current = Revision(c.Body) };
+            var keychain = new KeyChain { Owner = c.Me, Uuid = uuid, Current = Revision(c.Body) };
             data.KeyChains.Add(keychain);
             return Json(keychain);
         }

@@ -35,7 +35,6 @@ namespace Passwarden.Stubs.Server
                 ? EditVault(c, (string)c.Body["vault_uuid"]) : throw Fail(409, "the vault exists"));
             routes.Add("PUT", S + "vaults/*", c => EditVault(c, c.Args[0]));
             routes.Add("PATCH", S + "vaults/*", c => SetRemoved(c, c.Args[0], c.Body));
-            routes.Add("PATCH", S + "vaults", c => Each(c.Body, i => SetRemoved(c, Need(i, "vault_uuid"), i)));
             routes.Add("POST", S + "vaults/*/leave", Leave);
             routes.Add("POST", S + "vaults/own-keypairs", c => Each(c.Body, i => ConnectOwnKeyPair(c, i)).All(i => i.Type == JTokenType.Boolean));
             routes.Add("POST", S + "vaults/*/partners", Connect);
@@ -61,7 +60,6 @@ namespace Passwarden.Stubs.Server
 
             routes.Add("GET", S + "vaults/*/invites", c => Vault(c, c.Args[0], DataStore.VaultInvite).Invites.Select(DataStore.InviteJson));
             routes.Add("POST", S + "vaults/*/invites", c => Each(c.Body, i => AddInvite(c, Vault(c, c.Args[0], DataStore.VaultInvite), i)));
-            routes.Add("GET", S + "vaults/*/invites/*", c => DataStore.InviteJson(Invite(c, DataStore.VaultInvite)));
             routes.Add("PATCH", S + "vaults/*/invites/*", c =>
             {
                 var invite = Invite(c, DataStore.ChangePermission);

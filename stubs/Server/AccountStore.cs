@@ -73,7 +73,9 @@ namespace Passwarden.Stubs.Server
         public Account Find(string login)
         {
             lock (sync)
+            {
                 return login != null && accounts.TryGetValue(login, out var account) ? account : null;
+            }
         }
 
         /// <summary>Called with each account added, outside the store's lock.</summary>
@@ -99,7 +101,9 @@ namespace Passwarden.Stubs.Server
         {
             string code;
             lock (sync)
+            {
                 code = random.Next(100000, 1000000).ToString();
+            }
             Mailed[(account.Login, kind)] = code;
             OnMail?.Invoke(account.Login, kind, code);
         }
@@ -153,7 +157,9 @@ namespace Passwarden.Stubs.Server
         public Session ByAccessToken(string token)
         {
             lock (sync)
+            {
                 return token != null && byAccessToken.TryGetValue(token, out var session) && session.Expires > DateTime.UtcNow ? session : null;
+            }
         }
 
         /// <summary>

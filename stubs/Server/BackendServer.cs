@@ -165,10 +165,12 @@ namespace Passwarden.Stubs.Server
                 var session = SessionOf(token);
                 var keychain = request.QueryString["kc_uuid"] ?? throw new ApiError(400, "kc_uuid is missing");
                 lock (Data)
+                {
                     if (!Data.KeyChains.Any(k => k.Owner == session.Account && k.Uuid == keychain))
                     {
                         throw new ApiError(404, "no keychain " + keychain);
                     }
+                }
                 Events.Serve(context, session);
                 return (200, null);
             }
@@ -215,7 +217,9 @@ namespace Passwarden.Stubs.Server
         private static string ReadBody(HttpListenerRequest request)
         {
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            {
                 return reader.ReadToEnd();
+            }
         }
     }
 

@@ -46,10 +46,12 @@ namespace Passwarden.Stubs.Server
                     account.Notifications.Add(new Notification { Id = ++notificationIds, Type = type, Data = fields });
                 }
                 lock (streams)
+                {
                     foreach (var (session, queue) in streams.Where(s => s.session.Account == account && s.session != actor))
                     {
                         queue.TryAdd(line);
                     }
+                }
             }
         }
 
@@ -66,7 +68,9 @@ namespace Passwarden.Stubs.Server
         {
             var entry = (session, new BlockingCollection<string>());
             lock (streams)
+            {
                 streams.Add(entry);
+            }
             var response = context.Response;
             try
             {
@@ -93,7 +97,9 @@ namespace Passwarden.Stubs.Server
             finally
             {
                 lock (streams)
+                {
                     streams.Remove(entry);
+                }
                 try { response.Close(); } catch (Exception) { }
             }
         }
@@ -102,10 +108,12 @@ namespace Passwarden.Stubs.Server
         public void Stop()
         {
             lock (streams)
+            {
                 foreach (var (_, queue) in streams)
                 {
                     queue.CompleteAdding();
                 }
+            }
         }
     }
 }

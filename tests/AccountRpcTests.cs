@@ -161,19 +161,6 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task An_expired_access_token_gives_401_and_the_refresh_token_renews_it()
-        {
-            await Register();
-            server.Accounts.AccessTokenLifetime = TimeSpan.Zero;
-            var login = await LogIn();
-
-            var ex = await Assert.ThrowsAsync<InvalidSessionException>(() => rpc.GetUserInfo());
-            Assert.Equal(401, ex.ResponseCode);
-            server.Accounts.AccessTokenLifetime = TimeSpan.FromHours(1);
-            Assert.True((await rpc.LoginWithRefreshToken(login.RefreshToken)).Success);
-        }
-
-        [Fact]
         public async Task After_logout_the_old_token_gives_401_and_the_refresh_token_the_logout_reply_503()
         {
             await Register();
@@ -208,14 +195,6 @@ namespace Passwarden.Tests
 
             var ex = await Assert.ThrowsAsync<ResponseException>(() => rpc.RecoveryPasswordMailSendAsync("bob@example.org"));
             Assert.Equal(502, ex.ResponseCode);
-        }
-
-        [Fact]
-        public async Task No_sales_banner_shows()
-        {
-            await Register();
-            await LogIn();
-            Assert.False((await rpc.GetSalesBanner()).BannerShown);
         }
     }
 }

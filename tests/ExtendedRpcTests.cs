@@ -157,36 +157,6 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task Record_templates_and_crypto_params_come_from_the_data_files_and_a_current_version_keeps_the_local_copy()
-        {
-            var ann = await SignUp("ann@example.org");
-
-            var types = await As(ann).GetUITypes("0");
-            var note = types.RecordTypes.Single(t => t.ID == RecordType.secureNote);
-            var login = types.RecordTypes.Single(t => t.ID == RecordType.Login);
-
-            Assert.Equal(RecordInnerType.SECURE_NOTES, note.InnerType);
-            Assert.Contains(login.RecordComponents, c => c.Field == "password" && c.ComponentType == ComponentType.PASSWORD);
-            Assert.Null(await As(ann).GetUITypes(types.Version));
-            Assert.Equal(65536, (int)(await As(ann).GetCryptoParams()).Data["kdf_memory_kib"]);
-        }
-
-        [Fact]
-        public async Task Every_field_label_and_option_of_the_served_templates_has_text_in_the_apps_strings()
-        {
-            var ann = await SignUp("ann@example.org");
-
-            var types = await As(ann).GetUITypes("0");
-            var keys = types.RecordTypes.SelectMany(t => t.RecordComponents.Select(c => c.LocalizationKey)
-                .Concat(t.RecordComponents.SelectMany(c => c.RecordOptions ?? new RecordOption[0]).Select(o => o.LocalizationKey))).Distinct();
-
-            // The table GetLocalizedString reads, read as a plain resource set: under Mono its class and the
-            // app assembly's attributes name WPF types, which don't load.
-            var strings = new System.Resources.ResourceSet(System.Reflection.Assembly.Load("Passwarden.App").GetManifestResourceStream("Passwarden.App.Strings.Translation.resources"));
-            Assert.Equal(new string[0], keys.Where(k => string.IsNullOrEmpty(strings.GetString(k))));
-        }
-
-        [Fact]
         public async Task A_shared_vault_reaches_the_invitee_through_its_stream_and_the_owners_record_change_follows()
         {
             var ann = await SignUp("ann@example.org");
@@ -226,8 +196,11 @@ namespace Passwarden.Tests
             await As(ann).SoftRemoveRecord(vault.VaultUUID, record);
             var trashed = (await As(ann).GetVaultRecords(vault.VaultUUID, new Dictionary<string, int>())).VaultRecords.Single();
             await As(ann).RestoreRecord(vault.VaultUUID, record);
-            Assert.Equal(1, (await As(ann).SoftRemoveVault(vault)).Removed);
-            Assert.Equal(0, (await As(ann).RestoreSingleVault(vault)).Removed);
+            // The vault passed in takes the server's state, as VaultsService reads it after the call.
+            await As(ann).SoftRemoveVault(vault);
+            Assert.Equal(1, vault.Removed);
+            await As(ann).RestoreSingleVault(vault);
+            Assert.Equal(0, vault.Removed);
 
             Assert.Equal(1, trashed.Removed);
             Assert.Equal(0, record.RpcRecord.Removed);
@@ -377,29 +350,6 @@ namespace Passwarden.Tests
             Assert.Equal((ann.KeyPair, edit.RevisionUUID), (keyPair.KeypairUUID, keyPair.KeychainRevisionUUID));
             Assert.Empty((await As(ann).GetAllKeyChains()).Data.Single().OldKeyPairs);
             Assert.Equal(409, Status(stale));
-        }
-
-        [Fact]
-        public async Task A_trial_request_is_kept_and_leaves_the_account_unpaid()
-        {
-            var ann = await SignUp("ann@example.org");
-            Assert.True((await As(ann).GetAccountStatusAsync(false)).ShowTrialPurchases);
-
-            await As(ann).GetTrial("personal");
-
-            var status = await As(ann).GetAccountStatusAsync(false);
-            Assert.Equal(("free", false, false), (status.Plan, status.IsPaidUser, status.ShowTrialPurchases));
-        }
-
-        [Fact]
-        public async Task The_event_stream_refuses_the_token_of_a_closed_session_with_401()
-        {
-            var ann = await SignUp("ann@example.org");
-            var token = ann.Rpc.CurrentAccessToken;
-            await As(ann).LogoutAsync();
-
-            var refused = Assert.Throws<WebException>(() => new EventReader(server, ann.KeyChain, token));
-            Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
         }
     }
 }

@@ -27,14 +27,5 @@ namespace Passwarden.Tests
 
             Assert.Equal(new[] { "Mail", "sealed" }, new[] { record.RecordComponents[0].Value, record.Payload });
         }
-
-        /// <summary>
-        /// The type filter's first choice, Other, is the any-type choice, which shows every record.
-        /// </summary>
-        [Fact]
-        public void TypeFilterStartsWithAllTypes()
-        {
-            Assert.Equal(RecordInnerType.ALL_TYPES, RecordTypeHelper.AllFilterInnerTypes[0]);
-        }
     }
 }

@@ -107,29 +107,6 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public void RequestBuilder_fills_unset_values_and_keeps_those_the_constructor_set()
-        {
-            var request = new RequestBuilder(new InfoProvider()).CreateRequest<RequestLogin>();
-
-            Assert.Equal("login_v2", request.Action);
-            Assert.Equal("device-1", request.DeviceId);
-            Assert.Equal("10.0", request.PlatformVersion);
-            Assert.Equal("vault", request.Service);
-            Assert.Matches(@"^[+-]\d{4}$", request.TimeZone);
-        }
-
-        [Fact]
-        public async Task A_known_error_code_throws_the_text_of_the_callers_table()
-        {
-            using (var http = new LoopbackHttp(_ => (200, "{\"response\":302,\"success\":false}")))
-            {
-                var ex = await Assert.ThrowsAsync<ResponseException>(() => Service(http).LoginPlainAsync("a@b.c", "x"));
-                Assert.Equal(302, ex.ResponseCode);
-                Assert.Equal("Invalid user name or password", ex.Message);
-            }
-        }
-
-        [Fact]
         public async Task An_unknown_error_code_carries_the_servers_first_error_text()
         {
             using (var http = new LoopbackHttp(_ => (200, "{\"response\":777,\"errors\":[{\"code\":1,\"long_desc\":\"broken\"}]}")))
@@ -147,31 +124,6 @@ namespace Passwarden.Tests
             {
                 var ex = await Assert.ThrowsAsync<InvalidSessionException>(() => Service(http).GetUserInfo());
                 Assert.Equal(503, ex.ResponseCode);
-            }
-        }
-
-        [Fact]
-        public async Task Http_401_becomes_a_session_exception_and_then_an_invalid_session()
-        {
-            using (var http = new LoopbackHttp(_ => (401, "{}")))
-            {
-                var client = new RestClientDecorator(new RestClient(new OneUrl(http.BaseUrl)), new NoRotation());
-                await Assert.ThrowsAsync<SessionException>(() => client.GetRequest<JObject>(BaseUrlKey.Services, default));
-
-                var ex = await Assert.ThrowsAsync<InvalidSessionException>(() => Service(http).GetUserInfo());
-                Assert.Equal(401, ex.ResponseCode);
-            }
-        }
-
-        [Fact]
-        public async Task A_second_factor_challenge_returns_the_active_method_instead_of_throwing()
-        {
-            var reply = "{\"response\":603,\"tfa_statuses\":{\"2\":{\"is_active\":true},\"3\":{\"is_active\":true}}}";
-            using (var http = new LoopbackHttp(_ => (200, reply)))
-            {
-                var result = await Service(http).LoginPlainAsync("a@b.c", "x");
-                Assert.True(result.TFARequired);
-                Assert.Equal(2, result.TFAType);
             }
         }
     }

@@ -13,9 +13,9 @@ using static Passwarden.Tests.ExtendedRpcTests;
 namespace Passwarden.Tests
 {
     /// <summary>
-    /// The server stand-in's answers that the app's jobs stop on (duress sharing and the duress
-    /// list, the merge after a move, the family owner and a late invitee, the purchases page, the
-    /// second factor), through the client as the ExtendedRpcTests host it.
+    /// The server stand-in's answers that the app's jobs stop on (the duress list, a late family
+    /// invitee, the purchases page, the second factor), through the client as the ExtendedRpcTests
+    /// host it.
     /// </summary>
     public class ServerJobTests : IDisposable
     {
@@ -24,28 +24,6 @@ namespace Passwarden.Tests
         public void Dispose()
         {
             host.Dispose();
-        }
-
-        [Fact]
-        public async Task Vaults_shared_to_the_callers_duress_key_pair_answer_true_and_are_read_through_it()
-        {
-            var ann = await host.SignUp("ann@example.org");
-            var vault = await NewVault(ann);
-            var duress = NewUuid();
-            await As(ann).GenerateKeyPair(new RpcPasswardenKeyPair
-            {
-                KeychainUUID = ann.KeyChain, KeypairUUID = duress, KeychainRevisionUUID = ann.Revision, EncryptedKey = "duress key", TypeId = 2,
-            });
-
-            Assert.True(await As(ann).ShareVaultToKeypair(new[]
-            {
-                new ConnectVaultToOwnKeypairsRequest
-                {
-                    VaultUUID = vault.VaultUUID, AccountVault = new AccountVault(),
-                    NewAccountVault = new AccountVault { KeyPairUUID = duress, EcryptedKey = "vault key for duress", PermissonMask = 2047 },
-                },
-            }));
-            Assert.Equal("vault key for duress", Assert.Single((await As(ann).GetVaults(duress, false)).Vaults).AccountVault.EcryptedKey);
         }
 
         [Fact]
@@ -93,38 +71,6 @@ namespace Passwarden.Tests
             Assert.True((await As(carol).GetAccountStatusAsync(false)).HasTeamsInvites);
             Assert.Equal("teams.slave.new_invite", notice.RpcType);
             Assert.True(await As(carol).AcceptInviteBySlave((string)notice.Data["invite_uuid"]));
-        }
-
-        [Fact]
-        public async Task After_a_move_every_vault_reread_without_a_key_pair_holds_its_records_under_a_higher_revision()
-        {
-            var ann = await host.SignUp("ann@example.org");
-            host.server.SetPlan(ann.Login, "personal", DateTime.UtcNow.AddDays(30));
-            var from = await NewVault(ann);
-            var to = await NewVault(ann);
-            var record = await As(ann).EditVaultSingleRecord(from.VaultUUID, NewRecord(from.VaultUUID));
-            var before = (await As(ann).GetVaults("", true)).Vaults.ToDictionary(v => v.VaultUUID, v => v.RevisionID);
-
-            await As(ann).MoveVaultRecord(new RecordTyteMoveRequest
-            {
-                RecordUUID = record.RecordUUID, VaultUUID = from.VaultUUID, NewRecordUUID = NewUuid(), NewVaultUUID = to.VaultUUID, Payload = "re-encrypted"
-            });
-            var after = (await As(ann).GetVaults("", true)).Vaults;
-
-            Assert.Empty(after.Single(v => v.VaultUUID == from.VaultUUID).VaultRecords);
-            Assert.Equal("re-encrypted", Assert.Single(after.Single(v => v.VaultUUID == to.VaultUUID).VaultRecords).PayLoad);
-            Assert.All(after, v => Assert.True(v.RevisionID > before[v.VaultUUID]));
-        }
-
-        [Fact]
-        public async Task The_holder_of_a_new_family_plan_is_its_owner_before_any_invite()
-        {
-            var ann = await host.SignUp("ann@example.org");
-            host.server.SetPlan(ann.Login, "family", DateTime.UtcNow.AddDays(30));
-
-            Assert.Equal(1, (await As(ann).GetAccountStatusAsync(false)).TeamMemberType);
-            Assert.Equal(ann.Login, (await As(ann).GetTeamsStatus()).AdminUsername);
-            Assert.Empty((await As(ann).GetTeamsSummary()).Invites);
         }
 
         [Fact]

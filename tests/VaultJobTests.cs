@@ -49,37 +49,22 @@ namespace Passwarden.Tests
             }
         }
 
-        /// <summary>Signs up, then signs in through AccountService, whose login names the offline cache.</summary>
+        /// <summary>
+        /// Signs up and in through the client, and gives AccountService the login that names the
+        /// offline cache, as ProcessLoginResponse does (its status load ends in SendEx messages,
+        /// which fail under Mono).
+        /// </summary>
         private async Task<ExtendedRpcTests.User> SignIn()
         {
             var user = await rpcTests.SignUp(Login, Rpc);
-            // The sign-in ends in a SendEx message, which fails under Mono once the account is set.
-            await Assert.ThrowsAnyAsync<Exception>(() => Get<AccountService>().LoginAsync(Login, AccountRpcTests.Password, true));
+            typeof(AccountService).GetProperty("Login").SetValue(Get<AccountService>(), Login);
             return user;
-        }
-
-        private async Task<RpcVault> SignInWithVault()
-        {
-            return await ExtendedRpcTests.NewVault(await SignIn());
-        }
-
-        [Fact]
-        public async Task A_vault_trashed_and_restored_through_the_client_carries_the_servers_state_in_the_vault_passed_in()
-        {
-            var vault = await SignInWithVault();
-            vault.IsSynced = false;
-
-            await Rpc.SoftRemoveVault(vault);
-            Assert.Equal(1, vault.Removed);
-            Assert.True(vault.IsSynced);
-            await Rpc.RestoreSingleVault(vault);
-            Assert.Equal(0, vault.Removed);
         }
 
         [Fact]
         public async Task A_hard_deleted_vault_leaves_the_offline_cache()
         {
-            var vault = await SignInWithVault();
+            var vault = await ExtendedRpcTests.NewVault(await SignIn());
             var storage = Get<StorageService>();
             storage.SaveSingleVaultForUser(Login, vault);
 

@@ -1,4 +1,10 @@
-using Passwarden.App.Helpers;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Passwarden.App.AppServices;
+using RpcClient.Rpc.Extended;
 using RpcClientExtended.DataObjects;
 using Xunit;
 
@@ -6,10 +12,39 @@ namespace Passwarden.Tests
 {
     /// <summary>
     /// The record jobs' rules that load under Mono. The grids, PayloadGenerator.GeneratePayload and
-    /// ExternalNavigationViewModel name WPF types, so their own code is not run here.
+    /// ExternalNavigationViewModel name WPF types, so their own code is not run here: saving and
+    /// moving a record build its payload through PayloadGenerator, and a restore ends in a SendEx
+    /// message.
     /// </summary>
     public class RecordJobTests
     {
+        /// <summary>
+        /// A record trashed as VaultsService.SoftDeleteRecord trashes it, through SyncService as App()
+        /// registers it: the server keeps it in the vault's trash and the record takes the server's
+        /// trashed copy.
+        /// </summary>
+        [Fact]
+        public async Task A_saved_record_trashed_through_SyncService_is_in_the_servers_trash_and_takes_its_revision()
+        {
+            using (var host = new ExtendedRpcTests())
+            {
+                AccountSideTests.RegisterAccountServices();
+                SimpleIoc.Default.Register<IRequestUIService, RequestUIService>();
+                var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+                var vault = await ExtendedRpcTests.NewVault(await host.SignUp("ann@example.org", rpc));
+                var record = await rpc.EditVaultSingleRecord(vault.VaultUUID, ExtendedRpcTests.NewRecord(vault.VaultUUID));
+                var created = record.RpcRecord.RevisionID;
+                var sync = new SyncService(Messenger.Default, rpc, null, SimpleIoc.Default.GetInstance<StorageService>(), null, null);
+
+                await sync.SoftRemoveRecord(record, vault.VaultUUID);
+
+                var trashed = (await rpc.GetVaultRecords(vault.VaultUUID, new Dictionary<string, int>())).VaultRecords.Single();
+                Assert.Equal(1, trashed.Removed);
+                Assert.True(trashed.RevisionID > created);
+                Assert.Equal(trashed.RevisionID, record.RpcRecord.RevisionID);
+            }
+        }
+
         /// <summary>
         /// The edit grid is built on RecordType.Copy: it reads the record's payload and identity, and
         /// what is written to it (the typed values, a decrypted payload) leaves the record as it was.

@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Threading;
+using Microsoft.Win32;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers.DashBoard;
@@ -29,13 +30,23 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public void The_lock_settings_a_sign_in_writes_start_the_idle_timer()
+        public async Task The_lock_settings_a_sign_up_leaves_start_the_idle_timer()
         {
-            // A user this machine has not seen signs in: ProcessLoginResponse fills in the lock
-            // settings it lacks, then the Login message reaches the interceptor.
+            // A machine with no lock settings yet, where a new account (no key pair: its master
+            // setup comes next) signs in. The status load ends in SendEx, which fails under Mono,
+            // after the settings are in place.
+            const string login = "new.user@example.org";
             var settings = SimpleIoc.Default.GetInstance<ISettings>();
-            settings.CurrentUser = Guid.NewGuid().ToString();
-            typeof(AccountService).GetMethod("SetDefaultLockSettings", Private).Invoke(SimpleIoc.Default.GetInstance<AccountService>(), new object[] { false });
+            using (var key = Registry.CurrentUser.OpenSubKey(@"Software\ZalsaTor Inc.\Passwarden", true))
+            {
+                foreach (var name in new[] { "lockTime", "lockState", "lockOnSleep" })
+                {
+                    key.DeleteValue(name, false);
+                }
+            }
+            settings.LoadCommon();
+            await AccountRpcTests.Register(SimpleIoc.Default.GetInstance<IRpcServiceExtended>(), server, login);
+            await Assert.ThrowsAnyAsync<Exception>(() => SimpleIoc.Default.GetInstance<AccountService>().LoginAsync(login, AccountRpcTests.Password, true));
 
             // OSActionInterceptor's constructor hooks WPF window input, which Mono lacks: its
             // lock-state step runs on an instance made without it.
@@ -46,7 +57,7 @@ namespace Passwarden.Tests
             typeof(OSActionInterceptor).GetMethod("OnLockStateChanged", Private).Invoke(interceptor, null);
 
             Assert.True(timer.IsEnabled);
-            Assert.Equal(TimeSpan.FromSeconds(settings.Get<int>("lockTime")), timer.Interval);
+            Assert.Equal(TimeSpan.FromMinutes(5), timer.Interval);
             timer.Stop();
         }
 

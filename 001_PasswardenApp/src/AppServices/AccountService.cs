@@ -407,6 +407,9 @@ namespace Passwarden.App.AppServices
                 throw new ResponseException("Account is not confirmed", 311);
             }
             settings.CurrentUser = Login;
+            // Lock settings this machine lacks get their defaults, whether the master setup of a new
+            // account or the master password comes next.
+            SetDefaultLockSettings(false);
             IsWaitingForMaster = true;
             // ConfigureAwait(false) lets the rest of this method, including the messages below,
             // run off the UI thread.
@@ -420,7 +423,6 @@ namespace Passwarden.App.AppServices
             }
             else
             {
-                SetDefaultLockSettings(false);
                 messenger.SendEx(AppMessages.LoggedIn);
             }
             if (onetime)

@@ -90,6 +90,49 @@ namespace Passwarden.Tests
         }
 
         [Fact]
+        public async Task An_unlock_with_the_duress_password_reads_no_vault_that_was_not_shared_to_it()
+        {
+            // The account's main and duress keychains on the server, as StartCreateMaster sends
+            // them; the main password's session has its service keychain and a vault open.
+            var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            await AccountRpcTests.Register(rpc, server, "ann@example.org");
+            await rpc.LoginPlainAsync("ann@example.org", AccountRpcTests.Password);
+            var module = new CryptoModule();
+            module.setPreferredParams("{\"kdf_memory_kib\":64,\"kdf_iterations\":1}");
+            var main = module.createKeyChain(Password("master pass"), true).output;
+            foreach (var kc in new[] { main, module.createKeyChain(Password("duress pass"), false).output })
+            {
+                Assert.True((await rpc.CreateKeyChain(new CreteRpcKeyPairRequest
+                {
+                    ClientSalt = kc.client_salt.get(), RevisionUUID = kc.revision_uuid.get(), KeychainUUID = kc.uuid.get(),
+                    EncKeyPair = new RpcKeyPair { PrivateKey = kc.keypair_encrypt.privkey.get(), PublicKey = kc.keypair_encrypt.pubkey.get() },
+                    SignKeyPair = new RpcKeyPair { PrivateKey = kc.keypair_sign.privkey.get(), PublicKey = kc.keypair_sign.pubkey.get() },
+                })).Success);
+            }
+            var skc = module.createServiceKeyChain(main.uuid, true).output;
+            var vault = module.createVault(new ServiceKeyChainUUID_t(skc.uuid.get())).output;
+            var record = new EncryptedData_t(module.encryptRecord(new VaultUUID_t(vault.uuid.get()), new PlaintextData_t("hidden note")).output.get());
+
+            // The lock screen's unlock, on a CryptoService made without its constructor (which
+            // does not run under Mono). StartProcessingMaster's open is done on the module: its
+            // keychain message is a SendEx.
+            var crypto = FormatterServices.GetUninitializedObject(typeof(CryptoService));
+            typeof(CryptoService).GetField("rpcService", Private).SetValue(crypto, rpc);
+            typeof(CryptoService).GetField("storageService", Private).SetValue(crypto, SimpleIoc.Default.GetInstance<StorageService>());
+            typeof(CryptoService).GetField("_cryptoModule", Private).SetValue(crypto, module);
+            await ((CryptoService)crypto).UpdateKeyChainTask(true);
+            Assert.Equal(StatusCode.ok, module.tryOpenKeyChain(Password("duress pass"), true).status);
+            // The account's service keychains and vaults come back as after every unlock.
+            module.addServiceKeyChain(skc);
+            module.addVaults(new VaultDataVector_t
+            {
+                new VaultData { key = new VaultKey_t(vault.key.get()), uuid = new VaultUUID_t(vault.uuid.get()), kc_uuid = new ServiceKeyChainUUID_t(skc.uuid.get()) }
+            });
+
+            Assert.NotEqual(StatusCode.ok, module.decryptRecord(new VaultUUID_t(vault.uuid.get()), record).status);
+        }
+
+        [Fact]
         public async Task A_paid_account_gets_the_breaches_of_a_saved_email_and_a_login_at_a_breached_site_is_vulnerable()
         {
             // The sign-in and its status load end in SendEx messages, which fail under Mono: the

@@ -207,10 +207,15 @@ namespace Passwarden.App.AppServices
         /// <summary>
         /// Refreshes crypto params and all keychains from the server into the module, made anew
         /// when none is open. On network failure it falls back to the offline cache. A 503
-        /// response is treated as an expired session.
+        /// response is treated as an expired session. An unlock first empties the module, so it
+        /// holds no keys opened before it.
         /// </summary>
-        public async Task UpdateKeyChainTask()
+        public async Task UpdateKeyChainTask(bool unlock = false)
         {
+            if (unlock)
+            {
+                _cryptoModule?.clearData();
+            }
             try
             {
                 var cpr = await rpcService.GetCryptoParams();
@@ -219,7 +224,8 @@ namespace Passwarden.App.AppServices
                 KeyChainVector_t kcv = await GetNewKeychainTask();
                 if (cpr.Success && cpr.Data != null)
                 {
-                    // An open module takes the refreshed keychains and keeps the keys opened in it.
+                    // An open module takes the refreshed keychains and, unless this is an unlock,
+                    // keeps the keys opened in it.
                     if (_cryptoModule == null)
                     {
                         _cryptoModule = new CryptoModule();
@@ -776,6 +782,14 @@ namespace Passwarden.App.AppServices
                 _proxyKC = null;
                 return res;
             }
+        }
+        /// <summary>
+        /// Forgets the paranoid keychain of a cancelled duress wizard, so the next recovery key
+        /// shown is that of the current keychain.
+        /// </summary>
+        public void DropParanoidKeyChain()
+        {
+            _proxyKC = null;
         }
         /// <summary>
         /// Opens the keychain with the recovery key, makes it current, loads its service keypairs,

@@ -208,6 +208,7 @@ namespace Passwarden.App.ViewModels
             get
             {
                 return new RelayCommand(() => {
+                    cryptoService.DropParanoidKeyChain();
                     dialog.Close();
                 });
             }

@@ -114,7 +114,7 @@ namespace Passwarden.App.ViewModels
                 IsRequesting = true;
                 blurRequestUIService.StartRequestUIUpdate("");
 
-                await cryptoService.UpdateKeyChainTask();
+                await cryptoService.UpdateKeyChainTask(true);
                 
                 // The box can be detached by navigation during the key chain await above, so it is
                 // checked again after that await.

@@ -168,7 +168,7 @@ namespace Passwarden.App.ViewModels
 
                     // The key chain is refreshed before recovery so StartProcessingRecovery works
                     // against current server state.
-                    await cryptoService.UpdateKeyChainTask();
+                    await cryptoService.UpdateKeyChainTask(true);
 
                     if (!await cryptoService.StartProcessingRecovery(disposablePassword.Password, RecoveryKey))
                     {

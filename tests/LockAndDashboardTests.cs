@@ -188,5 +188,30 @@ namespace Passwarden.Tests
                 dashBoard.DashBoardServiceEnabledChanged(false);
             }
         }
+
+        [Fact]
+        public void A_free_account_signed_in_after_a_paid_one_keeps_none_of_its_breach_results()
+        {
+            // The dashboard lives as long as the process, and a paid account switched extended
+            // protection on and left a breach result of each kind. The account now in the app has
+            // no paid plan; its records are checked.
+            var dashBoard = DashBoardService.GetDashBoard();
+            dashBoard.DashBoardServiceEnabledChanged(true);
+            var login = new LoginEmailRecord(new VaultRecord { RecordUUID = "forum" }, "breached@example.com", "forum.example.org", new List<string>());
+            typeof(DashBoardService).GetProperty("VulnerableProblems").SetValue(dashBoard, new Dictionary<string, LoginEmailRecord> { ["forum"] = login });
+            typeof(DashBoardService).GetProperty("CompromisedProblems").SetValue(dashBoard,
+                new Dictionary<string, (LoginEmailRecord, List<HaveIBeenPwnedInfo>)> { ["forum"] = (login, new List<HaveIBeenPwnedInfo> { new HaveIBeenPwnedInfo { Name = "Shop" } }) });
+            try
+            {
+                dashBoard.UpdateAll();
+
+                Assert.Equal(0, dashBoard.VulnerableProblemsCount);
+                Assert.Equal(0, dashBoard.CompromisedProblemsCount);
+            }
+            finally
+            {
+                dashBoard.DashBoardServiceEnabledChanged(false);
+            }
+        }
     }
 }

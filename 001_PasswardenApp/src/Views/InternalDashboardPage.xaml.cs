@@ -41,8 +41,9 @@ namespace Passwarden.App.Views
             // InitializeComponent; a null here makes the next line throw.
             this.viewModel = this.DataContext as InternalDashboardViewModel;
             // The extended protection flag is read from local settings with false as default, so a
-            // fresh install starts with the dashboard disabled.
-            this.viewModel.IsDashBoardEnable = settings.Get<bool>("dashboardenable", false);
+            // fresh install starts with the dashboard disabled. The setting is the machine's: it
+            // holds only for a paid account, as when it is switched on.
+            this.viewModel.IsDashBoardEnable = settings.Get<bool>("dashboardenable", false) && (accountService.AccountStatus?.IsPaidUser ?? false);
         }
 
         private Binding binding;

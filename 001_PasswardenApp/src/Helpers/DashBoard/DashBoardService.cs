@@ -354,9 +354,13 @@ namespace Passwarden.App.Helpers.DashBoard
         /// </summary>
         private async Task CheckBreaches(List<LoginEmailRecord> logins, bool all)
         {
-            // Extended protection needs a paid account, as when it is switched on.
+            // Extended protection needs a paid account, as when it is switched on. An unpaid one
+            // keeps no results, not even those an earlier paid account of this process left.
             if (!(SimpleIoc.Default.GetInstance<AccountService>().AccountStatus?.IsPaidUser ?? false))
             {
+                VulnerableProblems = new Dictionary<string, LoginEmailRecord>();
+                CompromisedProblems = new Dictionary<string, (LoginEmailRecord, List<HaveIBeenPwnedInfo>)>();
+                Publish();
                 return;
             }
             VulnerableProgress = CompromisedProgress = true;

@@ -51,8 +51,8 @@ namespace Passwarden.App.AppServices
                 {
                     Notifications.Clear();
                     shown.ForEach(Notifications.Add);
+                    UpdateNotificationCounter();
                 });
-                UpdateNotificationCounter();
             }
             catch (Exception ex)
             {

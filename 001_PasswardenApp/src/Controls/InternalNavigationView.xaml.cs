@@ -561,12 +561,13 @@ namespace Passwarden.App.Controls
         {
             AddNewItemListPopup.IsOpen = true;
 
-            // Second tour step. The highlight rectangle is emptied and the tip text changes.
+            // Second tour step. The highlight moves to the frame where the new record opens, so its
+            // fields and Save/Cancel take clicks, and the tip text changes.
             // Clearing Canvas.Bottom lets UpdateTipPosition place the tip by Top instead.
             if (IsCreatingExampleRecord)
             {
                 tipStep = 1;
-                visualMask.XorMask.Rect = new Rect(0, 0, 0, 0);
+                visualMask.XorMask.Rect = new Rect(Frame.TranslatePoint(new Point(0, 0), Application.Current.MainWindow), Frame.RenderSize);
                 visualMask.TipTextBlock.Text = Helpers.StringExtensions.GetLocalizedString("ONBOARDING_RECORD_CREATION_TIP_2");
                 visualMask.TipContainer.ClearValue(Canvas.BottomProperty);
                 UpdateTipPosition();

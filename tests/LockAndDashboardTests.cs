@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Threading;
+using Microsoft.Win32;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
 using Passwarden.App.Helpers.DashBoard;
@@ -29,13 +30,23 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public void The_lock_settings_a_sign_in_writes_start_the_idle_timer()
+        public async Task The_lock_settings_a_sign_up_leaves_start_the_idle_timer()
         {
-            // A user this machine has not seen signs in: ProcessLoginResponse fills in the lock
-            // settings it lacks, then the Login message reaches the interceptor.
+            // A machine with no lock settings yet, where a new account (no key pair: its master
+            // setup comes next) signs in. The status load ends in SendEx, which fails under Mono,
+            // after the settings are in place.
+            const string login = "new.user@example.org";
             var settings = SimpleIoc.Default.GetInstance<ISettings>();
-            settings.CurrentUser = Guid.NewGuid().ToString();
-            typeof(AccountService).GetMethod("SetDefaultLockSettings", Private).Invoke(SimpleIoc.Default.GetInstance<AccountService>(), new object[] { false });
+            using (var key = Registry.CurrentUser.OpenSubKey(@"Software\ZalsaTor Inc.\Passwarden", true))
+            {
+                foreach (var name in new[] { "lockTime", "lockState", "lockOnSleep" })
+                {
+                    key.DeleteValue(name, false);
+                }
+            }
+            settings.LoadCommon();
+            await AccountRpcTests.Register(SimpleIoc.Default.GetInstance<IRpcServiceExtended>(), server, login);
+            await Assert.ThrowsAnyAsync<Exception>(() => SimpleIoc.Default.GetInstance<AccountService>().LoginAsync(login, AccountRpcTests.Password, true));
 
             // OSActionInterceptor's constructor hooks WPF window input, which Mono lacks: its
             // lock-state step runs on an instance made without it.
@@ -46,7 +57,7 @@ namespace Passwarden.Tests
             typeof(OSActionInterceptor).GetMethod("OnLockStateChanged", Private).Invoke(interceptor, null);
 
             Assert.True(timer.IsEnabled);
-            Assert.Equal(TimeSpan.FromSeconds(settings.Get<int>("lockTime")), timer.Interval);
+            Assert.Equal(TimeSpan.FromMinutes(5), timer.Interval);
             timer.Stop();
         }
 
@@ -76,6 +87,49 @@ namespace Passwarden.Tests
             Assert.Equal(StatusCode.ok, module.signData(kc.uuid, new PlaintextData_t("token")).status);
             Assert.Equal("note", Encoding.UTF8.GetString(module.decryptRecord(vault, new EncryptedData_t(record)).output.toUCharVector().ToArray()));
             Assert.Equal(StatusCode.ok, module.encryptRecord(vault, new PlaintextData_t("changed")).status);
+        }
+
+        [Fact]
+        public async Task An_unlock_with_the_duress_password_reads_no_vault_that_was_not_shared_to_it()
+        {
+            // The account's main and duress keychains on the server, as StartCreateMaster sends
+            // them; the main password's session has its service keychain and a vault open.
+            var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            await AccountRpcTests.Register(rpc, server, "ann@example.org");
+            await rpc.LoginPlainAsync("ann@example.org", AccountRpcTests.Password);
+            var module = new CryptoModule();
+            module.setPreferredParams("{\"kdf_memory_kib\":64,\"kdf_iterations\":1}");
+            var main = module.createKeyChain(Password("master pass"), true).output;
+            foreach (var kc in new[] { main, module.createKeyChain(Password("duress pass"), false).output })
+            {
+                Assert.True((await rpc.CreateKeyChain(new CreteRpcKeyPairRequest
+                {
+                    ClientSalt = kc.client_salt.get(), RevisionUUID = kc.revision_uuid.get(), KeychainUUID = kc.uuid.get(),
+                    EncKeyPair = new RpcKeyPair { PrivateKey = kc.keypair_encrypt.privkey.get(), PublicKey = kc.keypair_encrypt.pubkey.get() },
+                    SignKeyPair = new RpcKeyPair { PrivateKey = kc.keypair_sign.privkey.get(), PublicKey = kc.keypair_sign.pubkey.get() },
+                })).Success);
+            }
+            var skc = module.createServiceKeyChain(main.uuid, true).output;
+            var vault = module.createVault(new ServiceKeyChainUUID_t(skc.uuid.get())).output;
+            var record = new EncryptedData_t(module.encryptRecord(new VaultUUID_t(vault.uuid.get()), new PlaintextData_t("hidden note")).output.get());
+
+            // The lock screen's unlock, on a CryptoService made without its constructor (which
+            // does not run under Mono). StartProcessingMaster's open is done on the module: its
+            // keychain message is a SendEx.
+            var crypto = FormatterServices.GetUninitializedObject(typeof(CryptoService));
+            typeof(CryptoService).GetField("rpcService", Private).SetValue(crypto, rpc);
+            typeof(CryptoService).GetField("storageService", Private).SetValue(crypto, SimpleIoc.Default.GetInstance<StorageService>());
+            typeof(CryptoService).GetField("_cryptoModule", Private).SetValue(crypto, module);
+            await ((CryptoService)crypto).UpdateKeyChainTask(true);
+            Assert.Equal(StatusCode.ok, module.tryOpenKeyChain(Password("duress pass"), true).status);
+            // The account's service keychains and vaults come back as after every unlock.
+            module.addServiceKeyChain(skc);
+            module.addVaults(new VaultDataVector_t
+            {
+                new VaultData { key = new VaultKey_t(vault.key.get()), uuid = new VaultUUID_t(vault.uuid.get()), kc_uuid = new ServiceKeyChainUUID_t(skc.uuid.get()) }
+            });
+
+            Assert.NotEqual(StatusCode.ok, module.decryptRecord(new VaultUUID_t(vault.uuid.get()), record).status);
         }
 
         [Fact]
@@ -128,6 +182,31 @@ namespace Passwarden.Tests
                 dashBoard.UpdateAll();
 
                 Assert.False(dashBoard.CompromisedProgress);
+            }
+            finally
+            {
+                dashBoard.DashBoardServiceEnabledChanged(false);
+            }
+        }
+
+        [Fact]
+        public void A_free_account_signed_in_after_a_paid_one_keeps_none_of_its_breach_results()
+        {
+            // The dashboard lives as long as the process, and a paid account switched extended
+            // protection on and left a breach result of each kind. The account now in the app has
+            // no paid plan; its records are checked.
+            var dashBoard = DashBoardService.GetDashBoard();
+            dashBoard.DashBoardServiceEnabledChanged(true);
+            var login = new LoginEmailRecord(new VaultRecord { RecordUUID = "forum" }, "breached@example.com", "forum.example.org", new List<string>());
+            typeof(DashBoardService).GetProperty("VulnerableProblems").SetValue(dashBoard, new Dictionary<string, LoginEmailRecord> { ["forum"] = login });
+            typeof(DashBoardService).GetProperty("CompromisedProblems").SetValue(dashBoard,
+                new Dictionary<string, (LoginEmailRecord, List<HaveIBeenPwnedInfo>)> { ["forum"] = (login, new List<HaveIBeenPwnedInfo> { new HaveIBeenPwnedInfo { Name = "Shop" } }) });
+            try
+            {
+                dashBoard.UpdateAll();
+
+                Assert.Equal(0, dashBoard.VulnerableProblemsCount);
+                Assert.Equal(0, dashBoard.CompromisedProblemsCount);
             }
             finally
             {

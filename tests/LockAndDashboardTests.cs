@@ -33,8 +33,8 @@ namespace Passwarden.Tests
         public async Task The_lock_settings_a_sign_up_leaves_start_the_idle_timer()
         {
             // A machine with no lock settings yet, where a new account (no key pair: its master
-            // setup comes next) signs in. The status load ends in SendEx, which fails under Mono,
-            // after the settings are in place.
+            // setup comes next) signs in. The status load's SendEx, after the settings are in
+            // place, is what fails under Mono (no DispatcherOperation.GetAwaiter).
             const string login = "new.user@example.org";
             var settings = SimpleIoc.Default.GetInstance<ISettings>();
             using (var key = Registry.CurrentUser.OpenSubKey(@"Software\ZalsaTor Inc.\Passwarden", true))
@@ -46,7 +46,7 @@ namespace Passwarden.Tests
             }
             settings.LoadCommon();
             await AccountRpcTests.Register(SimpleIoc.Default.GetInstance<IRpcServiceExtended>(), server, login);
-            await Assert.ThrowsAnyAsync<Exception>(() => SimpleIoc.Default.GetInstance<AccountService>().LoginAsync(login, AccountRpcTests.Password, true));
+            await Assert.ThrowsAsync<MissingMethodException>(() => SimpleIoc.Default.GetInstance<AccountService>().LoginAsync(login, AccountRpcTests.Password, true));
 
             // OSActionInterceptor's constructor hooks WPF window input, which Mono lacks: its
             // lock-state step runs on an instance made without it.
@@ -66,41 +66,25 @@ namespace Passwarden.Tests
             return new MasterPassword_t(new SensitiveChars_t(new UnsignedCharVector_t(Encoding.UTF8.GetBytes(text))));
         }
 
-        [Fact]
-        public void A_refreshed_keychain_joins_the_open_module_which_still_signs_and_opens_and_seals_records_after_showing_the_recovery_key()
+        private readonly CryptoModule module = new CryptoModule();
+        private KeyChain mainKeyChain;
+        private ServiceKeyChain serviceKeyChain;
+        private VaultData vault;
+        private string record;
+
+        /// <summary>
+        /// The account's main and duress keychains on the server, as StartCreateMaster sends them;
+        /// the main password's session has its service keychain and a vault open in the module of
+        /// a CryptoService made without its constructor (which does not run under Mono).
+        /// </summary>
+        private async Task<CryptoService> OpenSession()
         {
-            var module = new CryptoModule();
-            module.setPreferredParams("{\"kdf_memory_kib\":64,\"kdf_iterations\":1}");
-            var kc = module.createKeyChain(Password("master pass"), true).output;
-            var skc = module.createServiceKeyChain(kc.uuid, true).output;
-            var vault = new VaultUUID_t(module.createVault(new ServiceKeyChainUUID_t(skc.uuid.get())).output.uuid.get());
-            var record = module.encryptRecord(vault, new PlaintextData_t("note")).output.get();
-
-            // UpdateKeyChainTask hands the open module the keychains the server keeps, then
-            // GetRecoveryKeyFromMaster checks the password and asks for the key.
-            var refreshed = new KeyChainVector_t();
-            refreshed.Add(kc);
-            Assert.Equal(StatusCode.ok, module.addKeyChains(refreshed));
-            Assert.Equal(StatusCode.ok, module.tryOpenKeyChain(Password("master pass"), false).status);
-            Assert.Equal(StatusCode.ok, module.getRecoveryKey(kc.uuid, Password("master pass")).status);
-
-            Assert.Equal(StatusCode.ok, module.signData(kc.uuid, new PlaintextData_t("token")).status);
-            Assert.Equal("note", Encoding.UTF8.GetString(module.decryptRecord(vault, new EncryptedData_t(record)).output.toUCharVector().ToArray()));
-            Assert.Equal(StatusCode.ok, module.encryptRecord(vault, new PlaintextData_t("changed")).status);
-        }
-
-        [Fact]
-        public async Task An_unlock_with_the_duress_password_reads_no_vault_that_was_not_shared_to_it()
-        {
-            // The account's main and duress keychains on the server, as StartCreateMaster sends
-            // them; the main password's session has its service keychain and a vault open.
             var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
             await AccountRpcTests.Register(rpc, server, "ann@example.org");
             await rpc.LoginPlainAsync("ann@example.org", AccountRpcTests.Password);
-            var module = new CryptoModule();
             module.setPreferredParams("{\"kdf_memory_kib\":64,\"kdf_iterations\":1}");
-            var main = module.createKeyChain(Password("master pass"), true).output;
-            foreach (var kc in new[] { main, module.createKeyChain(Password("duress pass"), false).output })
+            mainKeyChain = module.createKeyChain(Password("master pass"), true).output;
+            foreach (var kc in new[] { mainKeyChain, module.createKeyChain(Password("duress pass"), false).output })
             {
                 Assert.True((await rpc.CreateKeyChain(new CreteRpcKeyPairRequest
                 {
@@ -109,39 +93,60 @@ namespace Passwarden.Tests
                     SignKeyPair = new RpcKeyPair { PrivateKey = kc.keypair_sign.privkey.get(), PublicKey = kc.keypair_sign.pubkey.get() },
                 })).Success);
             }
-            var skc = module.createServiceKeyChain(main.uuid, true).output;
-            var vault = module.createVault(new ServiceKeyChainUUID_t(skc.uuid.get())).output;
-            var record = new EncryptedData_t(module.encryptRecord(new VaultUUID_t(vault.uuid.get()), new PlaintextData_t("hidden note")).output.get());
+            serviceKeyChain = module.createServiceKeyChain(mainKeyChain.uuid, true).output;
+            vault = module.createVault(new ServiceKeyChainUUID_t(serviceKeyChain.uuid.get())).output;
+            record = module.encryptRecord(new VaultUUID_t(vault.uuid.get()), new PlaintextData_t("hidden note")).output.get();
 
-            // The lock screen's unlock, on a CryptoService made without its constructor (which
-            // does not run under Mono). StartProcessingMaster's open is done on the module: its
-            // keychain message is a SendEx.
             var crypto = FormatterServices.GetUninitializedObject(typeof(CryptoService));
             typeof(CryptoService).GetField("rpcService", Private).SetValue(crypto, rpc);
             typeof(CryptoService).GetField("storageService", Private).SetValue(crypto, SimpleIoc.Default.GetInstance<StorageService>());
             typeof(CryptoService).GetField("_cryptoModule", Private).SetValue(crypto, module);
-            await ((CryptoService)crypto).UpdateKeyChainTask(true);
+            return (CryptoService)crypto;
+        }
+
+        [Fact]
+        public async Task Showing_the_recovery_key_refreshes_the_keychains_into_the_open_session_which_still_opens_its_vault()
+        {
+            var crypto = await OpenSession();
+
+            // GetRecoveryKeyFromMaster: the keychains the server keeps, then the password's check.
+            await crypto.UpdateKeyChainTask();
+            Assert.Equal(StatusCode.ok, module.getRecoveryKey(mainKeyChain.uuid, Password("master pass")).status);
+
+            Assert.Equal("hidden note", crypto.DecryptEncodedString(record, vault.uuid.get()));
+        }
+
+        [Fact]
+        public async Task An_unlock_with_the_duress_password_reads_no_vault_that_was_not_shared_to_it()
+        {
+            var crypto = await OpenSession();
+
+            // The lock screen's unlock. StartProcessingMaster's open is done on the module: its
+            // keychain message is a SendEx.
+            await crypto.UpdateKeyChainTask(true);
             Assert.Equal(StatusCode.ok, module.tryOpenKeyChain(Password("duress pass"), true).status);
             // The account's service keychains and vaults come back as after every unlock.
-            module.addServiceKeyChain(skc);
+            module.addServiceKeyChain(serviceKeyChain);
             module.addVaults(new VaultDataVector_t
             {
-                new VaultData { key = new VaultKey_t(vault.key.get()), uuid = new VaultUUID_t(vault.uuid.get()), kc_uuid = new ServiceKeyChainUUID_t(skc.uuid.get()) }
+                new VaultData { key = new VaultKey_t(vault.key.get()), uuid = new VaultUUID_t(vault.uuid.get()), kc_uuid = new ServiceKeyChainUUID_t(serviceKeyChain.uuid.get()) }
             });
 
-            Assert.NotEqual(StatusCode.ok, module.decryptRecord(new VaultUUID_t(vault.uuid.get()), record).status);
+            Assert.NotEqual(StatusCode.ok, module.decryptRecord(new VaultUUID_t(vault.uuid.get()), new EncryptedData_t(record)).status);
         }
 
         [Fact]
         public async Task A_paid_account_gets_the_breaches_of_a_saved_email_and_a_login_at_a_breached_site_is_vulnerable()
         {
             // The sign-in and its status load end in SendEx messages, which fail under Mono: the
-            // paid status is read from the server and set as the status load sets it.
+            // account signs in through the client, and its login and paid status are set as
+            // ProcessLoginResponse and the status load set them.
             const string login = "old.user@example.org";
             var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
             var accountService = SimpleIoc.Default.GetInstance<AccountService>();
             await AccountRpcTests.Register(rpc, server, login);
-            await Assert.ThrowsAnyAsync<Exception>(() => accountService.LoginAsync(login, AccountRpcTests.Password, true));
+            await rpc.LoginPlainAsync(login, AccountRpcTests.Password);
+            typeof(AccountService).GetProperty("Login").SetValue(accountService, login);
             server.SetPlan(login, "personal", DateTime.UtcNow.AddDays(30));
             typeof(AccountService).GetProperty("AccountStatus").SetValue(accountService, await rpc.GetAccountStatusAsync(false));
 
@@ -169,28 +174,7 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public void An_account_without_a_paid_plan_gets_no_breach_check_while_extended_protection_is_on()
-        {
-            // A paid account switched extended protection on for this machine; the account now in
-            // the app has no paid plan (the server stand-in's accounts are free).
-            var dashBoard = DashBoardService.GetDashBoard();
-            dashBoard.Refresh();
-            dashBoard.LoginEmailRecords.Add(new LoginEmailRecord(new VaultRecord { RecordUUID = "mail" }, "ann@example.org", "example.org", new List<string>()));
-            try
-            {
-                dashBoard.DashBoardServiceEnabledChanged(true);
-                dashBoard.UpdateAll();
-
-                Assert.False(dashBoard.CompromisedProgress);
-            }
-            finally
-            {
-                dashBoard.DashBoardServiceEnabledChanged(false);
-            }
-        }
-
-        [Fact]
-        public void A_free_account_signed_in_after_a_paid_one_keeps_none_of_its_breach_results()
+        public void A_free_account_signed_in_after_a_paid_one_gets_no_breach_check_and_keeps_none_of_its_results()
         {
             // The dashboard lives as long as the process, and a paid account switched extended
             // protection on and left a breach result of each kind. The account now in the app has
@@ -205,6 +189,7 @@ namespace Passwarden.Tests
             {
                 dashBoard.UpdateAll();
 
+                Assert.False(dashBoard.CompromisedProgress);
                 Assert.Equal(0, dashBoard.VulnerableProblemsCount);
                 Assert.Equal(0, dashBoard.CompromisedProblemsCount);
             }

@@ -239,7 +239,7 @@ namespace Passwarden.App.AppServices
                     throw new Exception("Inner error");
                 }
 
-                // Keychains are added only after setPreferredParams on the new module.
+                // Keychains are added only after setPreferredParams on the module.
                 _cryptoModule.addKeyChains(kcv);
             }
             catch (Exception ex)

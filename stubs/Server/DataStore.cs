@@ -165,10 +165,16 @@ namespace Passwarden.Stubs.Server
             return holder.Plan != "free" && holder.PaidUntil > DateTime.UtcNow;
         }
 
+        /// <summary>The vaults not deleted for good: those are kept only as markers (removed 2) that a single read answers.</summary>
+        public IEnumerable<Vault> LiveVaults
+        {
+            get { return Vaults.Values.Where(v => v.Removed != 2); }
+        }
+
         /// <summary>Free accounts hold one vault of their own (the personal one); paid ones any number.</summary>
         public bool CanCreateVault(Account account)
         {
-            return IsPaid(account) || !Vaults.Values.Any(v => v.Owner == account && v.Removed != 2);
+            return IsPaid(account) || !LiveVaults.Any(v => v.Owner == account);
         }
 
         /// <summary>The newest normal (type 1) key pair: the one vaults are shared to.</summary>

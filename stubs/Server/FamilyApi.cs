@@ -112,7 +112,7 @@ namespace Passwarden.Stubs.Server
         /// <summary>The partners of the admin's vaults who are neither in the family nor invited.</summary>
         private object Recommended(Team team)
         {
-            return data.Vaults.Values.Where(v => v.Removed != 2 && v.Members.Contains(team.Master))
+            return data.LiveVaults.Where(v => v.Members.Contains(team.Master))
                 .SelectMany(v => v.Members).Distinct()
                 .Where(a => a != team.Master && !team.Members.Contains(a) && !team.Invites.Any(i => SameEmail(a.Login, i.Email)))
                 .Select(a => new { username = a.Login });

@@ -26,8 +26,8 @@ namespace Passwarden.Stubs.Server
             routes.Add("GET", S + "vaults", c =>
             {
                 var keyPair = string.IsNullOrEmpty(c.Query["keypair_uuid"]) ? SignedBy(c) : c.Query["keypair_uuid"];
-                return data.Vaults.Values
-                    .Where(v => v.Removed != 2 && v.Access.Any(a => a.Account == c.Me && (keyPair == null || a.KeyPair == keyPair)))
+                return data.LiveVaults
+                    .Where(v => v.Access.Any(a => a.Account == c.Me && (keyPair == null || a.KeyPair == keyPair)))
                     .Select(v => data.VaultJson(v, c.Me, c.Query["with_records"] == "1", keyPair));
             });
             routes.Add("GET", S + "vaults/*", c => data.VaultJson(Vault(c, c.Args[0], 0, true), c.Me, c.Query["with_records"] == "1"));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Microsoft.Win32;
@@ -61,12 +60,7 @@ namespace Passwarden.Tests
             timer.Stop();
         }
 
-        private static MasterPassword_t Password(string text)
-        {
-            return new MasterPassword_t(new SensitiveChars_t(new UnsignedCharVector_t(Encoding.UTF8.GetBytes(text))));
-        }
-
-        private readonly CryptoModule module = new CryptoModule();
+        private readonly CryptoModule module = CryptoModuleTests.Module();
         private KeyChain mainKeyChain;
         private ServiceKeyChain serviceKeyChain;
         private VaultData vault;
@@ -82,9 +76,8 @@ namespace Passwarden.Tests
             var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
             await AccountRpcTests.Register(rpc, server, "ann@example.org");
             await rpc.LoginPlainAsync("ann@example.org", AccountRpcTests.Password);
-            module.setPreferredParams("{\"kdf_memory_kib\":64,\"kdf_iterations\":1}");
-            mainKeyChain = module.createKeyChain(Password("master pass"), true).output;
-            foreach (var kc in new[] { mainKeyChain, module.createKeyChain(Password("duress pass"), false).output })
+            mainKeyChain = module.createKeyChain(CryptoModuleTests.Password("master pass"), true).output;
+            foreach (var kc in new[] { mainKeyChain, module.createKeyChain(CryptoModuleTests.Password("duress pass"), false).output })
             {
                 Assert.True((await rpc.CreateKeyChain(new CreteRpcKeyPairRequest
                 {
@@ -111,7 +104,7 @@ namespace Passwarden.Tests
 
             // GetRecoveryKeyFromMaster: the keychains the server keeps, then the password's check.
             await crypto.UpdateKeyChainTask();
-            Assert.Equal(StatusCode.ok, module.getRecoveryKey(mainKeyChain.uuid, Password("master pass")).status);
+            Assert.Equal(StatusCode.ok, module.getRecoveryKey(mainKeyChain.uuid, CryptoModuleTests.Password("master pass")).status);
 
             Assert.Equal("hidden note", crypto.DecryptEncodedString(record, vault.uuid.get()));
         }
@@ -124,7 +117,7 @@ namespace Passwarden.Tests
             // The lock screen's unlock. StartProcessingMaster's open is done on the module: its
             // keychain message is a SendEx.
             await crypto.UpdateKeyChainTask(true);
-            Assert.Equal(StatusCode.ok, module.tryOpenKeyChain(Password("duress pass"), true).status);
+            Assert.Equal(StatusCode.ok, module.tryOpenKeyChain(CryptoModuleTests.Password("duress pass"), true).status);
             // The account's service keychains and vaults come back as after every unlock.
             module.addServiceKeyChain(serviceKeyChain);
             module.addVaults(new VaultDataVector_t

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
-using GalaSoft.MvvmLight.Messaging;
 using Passwarden.App.AppServices;
 using RpcClient.Rpc.Extended;
 using RpcClientExtended.DataObjects;
@@ -28,15 +27,13 @@ namespace Passwarden.Tests
         {
             using (var host = new ExtendedRpcTests())
             {
-                AccountSideTests.RegisterAccountServices();
-                SimpleIoc.Default.Register<IRequestUIService, RequestUIService>();
+                VaultJobTests.RegisterSyncService();
                 var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
                 var vault = await ExtendedRpcTests.NewVault(await host.SignUp("ann@example.org", rpc));
                 var record = await rpc.EditVaultSingleRecord(vault.VaultUUID, ExtendedRpcTests.NewRecord(vault.VaultUUID));
                 var created = record.RpcRecord.RevisionID;
-                var sync = new SyncService(Messenger.Default, rpc, null, SimpleIoc.Default.GetInstance<StorageService>(), null, null);
 
-                await sync.SoftRemoveRecord(record, vault.VaultUUID);
+                await SimpleIoc.Default.GetInstance<SyncService>().SoftRemoveRecord(record, vault.VaultUUID);
 
                 var trashed = (await rpc.GetVaultRecords(vault.VaultUUID, new Dictionary<string, int>())).VaultRecords.Single();
                 Assert.Equal(1, trashed.Removed);

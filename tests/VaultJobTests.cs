@@ -23,6 +23,12 @@ namespace Passwarden.Tests
 
         public VaultJobTests()
         {
+            RegisterSyncService();
+        }
+
+        /// <summary>SyncService as App() registers it, with no CryptoService or SSEService (neither loads under Mono).</summary>
+        internal static void RegisterSyncService()
+        {
             AccountSideTests.RegisterAccountServices();
             SimpleIoc.Default.Register<IRequestUIService, RequestUIService>();
             SimpleIoc.Default.Register(() => new SyncService(Messenger.Default, Rpc, null, Get<StorageService>(), null, null));

@@ -1118,6 +1118,12 @@ namespace Passwarden.App.ViewModels
                 var neededExternalVault = VaultsItem?.Vaults.First(cur => cur.VaultUUIDBeforeReleased == vaultUUID);
                 if (neededExternalVault != null)
                 {
+                    // A trash made here or elsewhere turns the frame to the trash panel; a leave
+                    // or a delete for good keeps it.
+                    if (neededExternalVault.Vault?.RpcVault.Removed == 1)
+                    {
+                        neededExternalVault.Vault.SelfInternalItem.SetLazyFrameContent(GridType.Trash);
+                    }
                     try
                     {
                         if (VaultsItem.Vaults.Count > 0)
@@ -1208,6 +1214,7 @@ namespace Passwarden.App.ViewModels
             var restoredVault = vaultsService.Vaults.FirstOrDefault(i => i.VaultUUID == vaultUUID);
             if (restoredVault == null)
                 return;
+            restoredVault.SelfInternalItem.SetLazyFrameContent(GridType.Edit);
             var newExternalVaultItem = new ExternalNavigationVaultItem()
             {
                 Title = restoredVault.Name,
@@ -1766,6 +1773,9 @@ namespace Passwarden.App.ViewModels
                     {
                         vaultsService.CurrentVault = vaultsService.Vaults.Find(cur => cur.RpcVault.VaultUUID == VaultsItem.SelectedVault?.Vault.RpcVault.VaultUUID);
                         messenger.SendEx(AppMessages.CurrentVaultChanged);
+                        // The page drops its tag search, so the menu lets go of the tag too and
+                        // choosing it again searches anew.
+                        TagsItem.SelectedTag = null;
                         vaultsService.IsAllVaultSelected = false;
                     }
                     if (!VaultsItem.SelectedVault.Vault.IsDefault || !VaultsItem.SelectedVault.Vault.IsAllVault)

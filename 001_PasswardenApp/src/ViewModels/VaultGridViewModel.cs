@@ -877,7 +877,7 @@ namespace Passwarden.App.ViewModels
                     await requestUIService.EndRequestUIUpdate();
 
                     IsRequesting = false;
-                });
+                }, () => !IsLeaveEnabled);
             }
         }
 
@@ -920,7 +920,7 @@ namespace Passwarden.App.ViewModels
 
                         IsRequesting = false;
                     }
-                });
+                }, () => !IsLeaveEnabled);
             }
         }
 

@@ -34,7 +34,7 @@ namespace Passwarden.Stubs.Server
             }));
             routes.Add("DELETE", S + "notifications/*", c =>
             {
-                c.Me.Notifications.Remove(Notification(c, int.TryParse(c.Args[0], out var id) ? id : 0));
+                c.Me.Notifications.RemoveAll(n => n.Id.ToString() == c.Args[0]);
                 return new { };
             });
         }

@@ -1,5 +1,6 @@
 // Stand-in for the maker's backend: the data of the services API (keychains, key pairs, vaults, records,
-// invites, families, notifications), in memory, and the record templates, crypto params and breaches it ships in Data/.
+// invites, families, notifications), in memory, and the record templates, crypto params, breaches and
+// release it ships in Data/.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,7 +87,7 @@ namespace Passwarden.Stubs.Server
         public bool Processed;
     }
 
-    /// <summary>The release the update check compares with; a test's call may set one.</summary>
+    /// <summary>The release the update check compares with: Data/release.json's; a test's call may set another.</summary>
     public class Release
     {
         public string Version, Url, WhatsNew, FileHash;
@@ -110,7 +111,8 @@ namespace Passwarden.Stubs.Server
         public List<KeyPair> KeyPairs { get; } = new List<KeyPair>();
         public Dictionary<string, Vault> Vaults { get; } = new Dictionary<string, Vault>();
         public List<Team> Teams { get; } = new List<Team>();
-        public Release Release { get; set; }
+        /// <summary>Data/release.json: shipped at the app's own version, so that nothing is announced until it is raised.</summary>
+        public Release Release { get; set; } = ShippedRelease();
 
         /// <summary>Data/ui-types.json: {"version", "record_types": [templates]}, template id = RecordInnerType number.</summary>
         public JObject UiTypes { get; } = Load("ui-types.json");
@@ -130,6 +132,12 @@ namespace Passwarden.Stubs.Server
             var json = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name)));
             json.Remove("//");
             return json;
+        }
+
+        private static Release ShippedRelease()
+        {
+            var json = Load("release.json");
+            return new Release { Version = (string)json["version"], Url = (string)json["url"], WhatsNew = (string)json["whats_new"], FileHash = (string)json["file_hash"] };
         }
 
         /// <summary>Every change takes the next revision id, so revision ids only grow.</summary>

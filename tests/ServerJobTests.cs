@@ -26,11 +26,12 @@ namespace Passwarden.Tests
             host.Dispose();
         }
 
-        [Fact]
-        public async Task Vaults_loaded_with_no_key_pair_filter_are_those_of_the_key_pair_that_signed_the_session()
+        /// <summary>
+        /// As after an unlock with the duress password: of two vaults, the second is shared to a duress
+        /// key pair, and CryptoService signs the access token with it (X-PW-SIGN). Gives that vault.
+        /// </summary>
+        private async Task<(User Ann, RpcVault Shared)> DuressSession()
         {
-            // As after an unlock with the duress password: CryptoService signs the access token with the
-            // duress service key pair (X-PW-SIGN) and SyncService.LoadAllVaults(null) reads the list.
             var ann = await host.SignUp("ann@example.org");
             host.server.SetPlan(ann.Login, "personal", DateTime.UtcNow.AddDays(30));
             await NewVault(ann);
@@ -52,9 +53,32 @@ namespace Passwarden.Tests
             });
 
             ClientRpcModule.AddHeaderItem(ClientRpcModule.SignPWKey, module.signData(duress.uuid, new PlaintextData_t(ann.Rpc.CurrentAccessToken)).output.get());
+            return (ann, shared);
+        }
+
+        [Fact]
+        public async Task Vaults_loaded_with_no_key_pair_filter_are_those_of_the_key_pair_that_signed_the_session()
+        {
+            // SyncService.LoadAllVaults(null) reads the list.
+            var (ann, shared) = await DuressSession();
             var seen = Assert.Single((await As(ann).GetVaults(null, false)).Vaults);
 
             Assert.Equal((shared.VaultUUID, "vault key for duress"), (seen.VaultUUID, seen.AccountVault.EcryptedKey));
+        }
+
+        [Fact]
+        public async Task A_refresh_that_does_not_sign_again_leaves_the_duress_session_its_vault_and_key()
+        {
+            // SSEService (after a 401 on the stream) and the overflow page's Reload refresh and leave X-PW-SIGN as it was.
+            var (ann, shared) = await DuressSession();
+            Assert.Single((await As(ann).GetVaults(null, false)).Vaults);
+            await ann.Rpc.LoginWithRefreshToken(ann.Rpc.RefreshToken);
+
+            var seen = Assert.Single((await As(ann).GetVaults(null, false)).Vaults);
+            var single = await As(ann).GetSingleVault(shared.VaultUUID, false);
+
+            Assert.Equal((shared.VaultUUID, "vault key for duress"), (seen.VaultUUID, seen.AccountVault.EcryptedKey));
+            Assert.Equal("vault key for duress", single.AccountVault.EcryptedKey);
         }
 
         [Fact]

@@ -46,6 +46,8 @@ namespace Passwarden.Stubs.Server
         public Device Device { get; set; }
         public string AccessToken { get; set; }
         public string RefreshToken { get; set; }
+        /// <summary>The key pair X-PW-SIGN last named (ServicesApi.SignedBy); a refresh keeps it.</summary>
+        public string KeyPair { get; set; }
         public DateTime Expires { get; set; }
     }
 

@@ -30,7 +30,7 @@ namespace Passwarden.Stubs.Server
                     .Where(v => v.Access.Any(a => a.Account == c.Me && (keyPair == null || a.KeyPair == keyPair)))
                     .Select(v => data.VaultJson(v, c.Me, c.Query["with_records"] == "1", keyPair));
             });
-            routes.Add("GET", S + "vaults/*", c => data.VaultJson(Vault(c, c.Args[0], 0, true), c.Me, c.Query["with_records"] == "1"));
+            routes.Add("GET", S + "vaults/*", c => data.VaultJson(Vault(c, c.Args[0], 0, true), c.Me, c.Query["with_records"] == "1", SignedBy(c)));
             routes.Add("POST", S + "vaults", c => data.VaultOrNull(Need(c.Body, "vault_uuid")) == null
                 ? EditVault(c, (string)c.Body["vault_uuid"]) : throw Fail(409, "the vault exists"));
             routes.Add("PUT", S + "vaults/*", c => EditVault(c, c.Args[0]));
@@ -104,13 +104,15 @@ namespace Passwarden.Stubs.Server
 
         /// <summary>
         /// The caller's key pair whose sign key verifies X-PW-SIGN, the access token signed by the
-        /// service key pair the app opened; null when none does.
+        /// service key pair the app opened; else the one the session's signature last named, as the
+        /// app does not always sign again after a refresh; null when none ever did.
         /// </summary>
         private string SignedBy(Call c)
         {
             var signature = c.Headers["X-PW-SIGN"];
-            return signature == null ? null : data.KeyPairs
+            var signer = signature == null ? null : data.KeyPairs
                 .FirstOrDefault(k => k.Owner == c.Me && Verifies((string)k.Json["sign_key_pair"]?["public_key"], c.Session.AccessToken, signature))?.Uuid;
+            return c.Session.KeyPair = signer ?? c.Session.KeyPair;
         }
 
         /// <summary>The app's signature: base64 DER ECDSA over SHA-512, the key base64 DER SubjectPublicKeyInfo.</summary>

@@ -1,8 +1,11 @@
 using System;
+using System.Net;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
 using Passwarden.App.AppServices.DataServices;
+using Passwarden.App.ViewModels;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc;
 using RpcClient.Rpc.Extended;
@@ -61,6 +64,32 @@ namespace Passwarden.Tests
             server.Stop();
 
             Assert.False(await SimpleIoc.Default.GetInstance<IUpdateService>().CheckIsUpdateExist());
+        }
+
+        [Fact]
+        public async Task The_trial_page_offers_carry_their_buy_address_and_the_account_stays_unpaid()
+        {
+            await SignIn("ann@example.org");
+            SimpleIoc.Default.Register<PurchasesService>();
+            SimpleIoc.Default.Register<IDeviceInfo, DeviceInfoProvider>();
+            SimpleIoc.Default.Register<IApplicationInfo, ApplicationInfoProvider>();
+            SimpleIoc.Default.Register<IAesEncoder>(() => SimpleIoc.Default.GetInstance<AesEncoder>());
+            SimpleIoc.Default.Register<IMailingService, MailingService>();
+            // TrialService's constructor takes the WPF-typed navigation service; the load uses none of it.
+            SimpleIoc.Default.Register<ITrialService>(() => (TrialService)FormatterServices.GetUninitializedObject(typeof(TrialService)));
+            SimpleIoc.Default.Register<IRequestUIService, RequestUIService>();
+            SimpleIoc.Default.Register<IBlurRequestUIService, BlurRequestUIService>();
+
+            // The constructor starts the load; a button hands its offer's URL to the browser.
+            var trial = new TrialPageViewModel();
+            for (int i = 0; i < 200 && trial.PurchaseLoaderStatus == PurchaseLoaderStatus.Loading; i++)
+            {
+                await Task.Delay(50);
+            }
+
+            Assert.Equal((server.Url + "/buy/4", server.Url + "/buy/5"), (trial.ItemSource.URL, trial.FamilyItemSource.URL));
+            await new WebClient().DownloadStringTaskAsync(trial.ItemSource.URL);
+            Assert.False((await SimpleIoc.Default.GetInstance<IRpcServiceExtended>().GetAccountStatusAsync(false)).IsPaidUser);
         }
 
         [Fact]

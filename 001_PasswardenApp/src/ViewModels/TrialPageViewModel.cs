@@ -149,7 +149,8 @@ namespace Passwarden.App.ViewModels
                                 BilledMounthly = subs.Billedmounthly,
                                 BilledOnce = subs.Billedonce,
                                 BilledYearly = subs.Billedyearly,
-                                IsDurableOrSubscription = subs.IsDurableOrSubscription
+                                IsDurableOrSubscription = subs.IsDurableOrSubscription,
+                                URL = subs.Url
                             };
                             FamilyPrice = "CHOOSE_TRIAL_PRICE_DESCRIPTION".GetLocalizedStringWithArg(FamilyItemSource.Price);
                         }
@@ -177,7 +178,8 @@ namespace Passwarden.App.ViewModels
                             BilledMounthly = subs.Billedmounthly,
                             BilledOnce = subs.Billedonce,
                             BilledYearly = subs.Billedyearly,
-                            IsDurableOrSubscription = subs.IsDurableOrSubscription
+                            IsDurableOrSubscription = subs.IsDurableOrSubscription,
+                            URL = subs.Url
                         };
                         PersonalPrice = "CHOOSE_TRIAL_PRICE_DESCRIPTION".GetLocalizedStringWithArg(ItemSource.Price);
                     }

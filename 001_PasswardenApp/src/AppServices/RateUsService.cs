@@ -9,6 +9,7 @@ using NLog;
 using Passwarden.App.AppServices.DataServices;
 using Passwarden.App.Helpers;
 using Passwarden.App.Views;
+using Windows.Services.Store;
 
 namespace Passwarden.App.AppServices
 {
@@ -174,7 +175,8 @@ namespace Passwarden.App.AppServices
         {
             try
             {
-                return false;
+                var result = await StoreContext.GetDefault().RequestRateAndReviewAppAsync();
+                return result.Status == StoreRateAndReviewStatus.Succeeded;
             }
             catch (Exception e)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Microsoft.Win32;
@@ -61,7 +62,7 @@ namespace Passwarden.Tests
         }
 
         private readonly CryptoModule module = CryptoModuleTests.Module();
-        private KeyChain mainKeyChain;
+        private KeyChain mainKeyChain, duressKeyChain;
         private ServiceKeyChain serviceKeyChain;
         private VaultData vault;
         private string record;
@@ -77,7 +78,8 @@ namespace Passwarden.Tests
             await AccountRpcTests.Register(rpc, server, "ann@example.org");
             await rpc.LoginPlainAsync("ann@example.org", AccountRpcTests.Password);
             mainKeyChain = module.createKeyChain(CryptoModuleTests.Password("master pass"), true).output;
-            foreach (var kc in new[] { mainKeyChain, module.createKeyChain(CryptoModuleTests.Password("duress pass"), false).output })
+            duressKeyChain = module.createKeyChain(CryptoModuleTests.Password("duress pass"), false).output;
+            foreach (var kc in new[] { mainKeyChain, duressKeyChain })
             {
                 Assert.True((await rpc.CreateKeyChain(new CreteRpcKeyPairRequest
                 {
@@ -94,6 +96,7 @@ namespace Passwarden.Tests
             typeof(CryptoService).GetField("rpcService", Private).SetValue(crypto, rpc);
             typeof(CryptoService).GetField("storageService", Private).SetValue(crypto, SimpleIoc.Default.GetInstance<StorageService>());
             typeof(CryptoService).GetField("_cryptoModule", Private).SetValue(crypto, module);
+            typeof(CryptoService).GetField("lastKeyPairs", Private).SetValue(crypto, new KeyPairsResponse());
             return (CryptoService)crypto;
         }
 
@@ -126,6 +129,65 @@ namespace Passwarden.Tests
             });
 
             Assert.NotEqual(StatusCode.ok, module.decryptRecord(new VaultUUID_t(vault.uuid.get()), new EncryptedData_t(record)).status);
+        }
+
+        [Fact]
+        public async Task A_duress_unlock_after_a_password_change_lists_the_vault_shared_to_the_duress_key_pair_and_makes_no_key_pair()
+        {
+            var crypto = await OpenSession();
+            VaultJobTests.RegisterSyncService();
+            var rpc = SimpleIoc.Default.GetInstance<IRpcServiceExtended>();
+            // Each keychain's service key pair on the server, as StartCreateMaster leaves them, and a vault shared to the duress one.
+            var duress = module.createServiceKeyChain(duressKeyChain.uuid, false).output;
+            foreach (var (skc, kc, type) in new[] { (serviceKeyChain, mainKeyChain, 1), (duress, duressKeyChain, 2) })
+            {
+                Assert.True((await rpc.GenerateKeyPair(new RpcPasswardenKeyPair
+                {
+                    ClientMetadata = "{}", ClientSalt = skc.client_salt.get(), KeychainUUID = kc.uuid.get(), KeypairUUID = skc.uuid.get(),
+                    KeychainRevisionUUID = kc.revision_uuid.get(), EncryptedKey = skc.encrypted_key.get(), TypeId = type,
+                    EncKeyPair = new RpcKeyPair { PrivateKey = skc.keypair_encrypt.privkey.get(), PublicKey = skc.keypair_encrypt.pubkey.get() },
+                    SignKeyPair = new RpcKeyPair { PrivateKey = skc.keypair_sign.privkey.get(), PublicKey = skc.keypair_sign.pubkey.get() },
+                })).Success);
+            }
+            await rpc.EditVault(new RpcVault
+            {
+                VaultUUID = vault.uuid.get(), RpcName = "name", IsPersonal = true,
+                AccountVault = new AccountVault { EcryptedKey = vault.key.get(), KeyPairUUID = serviceKeyChain.uuid.get() },
+            });
+            await rpc.ShareVaultToKeypair(new[]
+            {
+                new ConnectVaultToOwnKeypairsRequest
+                {
+                    VaultUUID = vault.uuid.get(), AccountVault = new AccountVault(),
+                    NewAccountVault = new AccountVault { KeyPairUUID = duress.uuid.get(), EcryptedKey = "vault key for duress", PermissonMask = 2047 },
+                },
+            });
+
+            await Unlock(crypto, "master pass", mainKeyChain);
+            Assert.True(await crypto.ChangeMasterPassword(Chars("new master pass"), Chars("master pass")));
+            await Unlock(crypto, "duress pass", duressKeyChain);
+
+            var seen = Assert.Single((await rpc.GetVaults(null, false)).Vaults);
+            Assert.Equal((vault.uuid.get(), "vault key for duress"), (seen.VaultUUID, seen.AccountVault.EcryptedKey));
+            Assert.Equal(2, (await rpc.GetAccountStatusAsync(true)).AllKeyPairs.Length);
+        }
+
+        private static UnsignedCharVector_t Chars(string text)
+        {
+            return new UnsignedCharVector_t(Encoding.UTF8.GetBytes(text));
+        }
+
+        /// <summary>
+        /// The lock screen's unlock, as MasterPassEnterViewModel.InternalEnterMasterPassCommand runs it. The
+        /// keychain setter announces a new keychain with SendEx, which fails under Mono: it holds the one opened already.
+        /// </summary>
+        private static async Task Unlock(CryptoService crypto, string password, KeyChain opened)
+        {
+            var chars = Chars(password);
+            typeof(CryptoService).GetField("currentUUIDString", Private).SetValue(crypto, opened.uuid.get());
+            await crypto.UpdateKeyChainTask(true);
+            crypto.StartProcessingMaster(ref chars);
+            await crypto.UpdateServiceKeyChain();
         }
 
         [Fact]

@@ -987,9 +987,9 @@ namespace Passwarden.App.AppServices
             // Signed with the new keychain, which is now current.
             var rr = await rpcService.EditServiceKeyChain(rpcSkcRequest, res.output.old_keychain.uuid.@get(), _cryptoModule.signData(new KeyChainUUID_t(CurrentUUIDString), new PlaintextData_t(rpcService.CurrentAccessToken)).output.@get());
 
-            // Keeps only the keypairs of the previous keychain and then appends the edited
-            // keypair.
-            lastKeyPairs.Data = lastKeyPairs.Data.Where(j => j.KeychainUUID == kcUUIDForKeypair).ToArray();
+            // The edited keypair replaces the previous keychain's; the other keychains' keypairs
+            // (the duress one) stay.
+            lastKeyPairs.Data = lastKeyPairs.Data.Where(j => j.KeychainUUID != kcUUIDForKeypair).ToArray();
             lastKeyPairs.Data = lastKeyPairs.Data.Append(rr).ToArray();
             
             ResignHeaders();

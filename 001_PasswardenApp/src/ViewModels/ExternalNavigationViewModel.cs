@@ -929,6 +929,9 @@ namespace Passwarden.App.ViewModels
 
                 // Unsubscribed here. Initialize subscribes again on the next login.
                 externalNavigationService.Navigated -= ExternalNavigationService_Navigated;
+                // The part's pages are dropped, and every Navigated handler with them: the pages
+                // made anew and PurchasesViewModel subscribe again when the part is next entered.
+                externalNavigationService.ClearExternalNavigationPages();
             }
             catch (Exception e)
             {

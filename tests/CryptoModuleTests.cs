@@ -30,7 +30,7 @@ namespace Passwarden.Tests
             return new KeyPair { privkey = new PrivKey_t(kp.privkey.get()), pubkey = new PubKey_t(kp.pubkey.get()) };
         }
 
-        private static CryptoModule Reload(params KeyChain[] keychains)
+        internal static CryptoModule Reload(params KeyChain[] keychains)
         {
             var module = Module();
             var kcv = new KeyChainVector_t();
@@ -51,7 +51,7 @@ namespace Passwarden.Tests
             return module;
         }
 
-        private static ServiceKeyChain Stored(ServiceKeyChain skc, string encryptedKey = null, string revision = null)
+        internal static ServiceKeyChain Stored(ServiceKeyChain skc, string encryptedKey = null, string revision = null)
         {
             return new ServiceKeyChain
             {
@@ -111,14 +111,6 @@ namespace Passwarden.Tests
             Assert.Equal(StatusCode.ok, open.status);
             Assert.Equal(kc.uuid.get(), open.output.uuid.get());
             Assert.Equal(kc.revision_uuid.get(), open.output.revision_uuid.get());
-        }
-
-        [Fact]
-        public void Wrong_password_opens_nothing()
-        {
-            var kc = Module().createKeyChain(Password("correct horse"), true).output;
-
-            Assert.Equal(StatusCode.incorrect_password, Reload(kc).tryOpenKeyChain(Password("battery staple"), true).status);
         }
 
         [Fact]

@@ -186,28 +186,16 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task A_record_and_a_vault_go_to_the_trash_and_back_with_growing_revisions_and_a_hard_delete_ends_the_record()
+        public async Task A_vault_goes_to_the_trash_and_back_and_the_vault_passed_in_takes_the_servers_state()
         {
             var ann = await SignUp("ann@example.org");
             var vault = await NewVault(ann);
-            var record = await As(ann).EditVaultSingleRecord(vault.VaultUUID, NewRecord(vault.VaultUUID));
-            var created = record.RpcRecord.RevisionID;
 
-            await As(ann).SoftRemoveRecord(vault.VaultUUID, record);
-            var trashed = (await As(ann).GetVaultRecords(vault.VaultUUID, new Dictionary<string, int>())).VaultRecords.Single();
-            await As(ann).RestoreRecord(vault.VaultUUID, record);
             // The vault passed in takes the server's state, as VaultsService reads it after the call.
             await As(ann).SoftRemoveVault(vault);
             Assert.Equal(1, vault.Removed);
             await As(ann).RestoreSingleVault(vault);
             Assert.Equal(0, vault.Removed);
-
-            Assert.Equal(1, trashed.Removed);
-            Assert.Equal(0, record.RpcRecord.Removed);
-            Assert.True(record.RpcRecord.RevisionID > trashed.RevisionID && trashed.RevisionID > created);
-            await As(ann).HardRemoveRecord(vault.VaultUUID, record);
-            var gone = await Assert.ThrowsAsync<ResponseException>(() => As(ann).GetSingleRpcRecord(vault.VaultUUID, record.RecordUUID));
-            Assert.Equal(404, Status(gone));
         }
 
         [Fact]

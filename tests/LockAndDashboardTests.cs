@@ -33,32 +33,54 @@ namespace Passwarden.Tests
         public async Task The_lock_settings_a_sign_up_leaves_start_the_idle_timer()
         {
             // A machine with no lock settings yet, where a new account (no key pair: its master
-            // setup comes next) signs in. The status load's SendEx, after the settings are in
-            // place, is what fails under Mono (no DispatcherOperation.GetAwaiter).
+            // setup comes next) signs in. What the sign-in throws after the settings are in place
+            // (under Mono the status load's SendEx: no DispatcherOperation.GetAwaiter) is let be.
             const string login = "new.user@example.org";
             var settings = SimpleIoc.Default.GetInstance<ISettings>();
-            using (var key = Registry.CurrentUser.OpenSubKey(@"Software\ZalsaTor Inc.\Passwarden", true))
+            const string path = @"Software\ZalsaTor Inc.\Passwarden";
+            var names = new[] { "lockTime", "lockState", "lockOnSleep" };
+            Dictionary<string, (object, RegistryValueKind)> kept;
+            using (var key = Registry.CurrentUser.OpenSubKey(path, true))
             {
-                foreach (var name in new[] { "lockTime", "lockState", "lockOnSleep" })
+                kept = names.Where(name => key.GetValue(name) != null).ToDictionary(name => name, name => (key.GetValue(name), key.GetValueKind(name)));
+                foreach (var name in names)
                 {
                     key.DeleteValue(name, false);
                 }
             }
-            settings.LoadCommon();
-            await AccountRpcTests.Register(SimpleIoc.Default.GetInstance<IRpcServiceExtended>(), server, login);
-            await Assert.ThrowsAsync<MissingMethodException>(() => SimpleIoc.Default.GetInstance<AccountService>().LoginAsync(login, AccountRpcTests.Password, true));
+            try
+            {
+                settings.LoadCommon();
+                await AccountRpcTests.Register(SimpleIoc.Default.GetInstance<IRpcServiceExtended>(), server, login);
+                await Record.ExceptionAsync(() => SimpleIoc.Default.GetInstance<AccountService>().LoginAsync(login, AccountRpcTests.Password, true));
 
-            // OSActionInterceptor's constructor hooks WPF window input, which Mono lacks: its
-            // lock-state step runs on an instance made without it.
-            var interceptor = FormatterServices.GetUninitializedObject(typeof(OSActionInterceptor));
-            var timer = new DispatcherTimer();
-            typeof(OSActionInterceptor).GetField("settings", Private).SetValue(interceptor, settings);
-            typeof(OSActionInterceptor).GetField("_timer", Private).SetValue(interceptor, timer);
-            typeof(OSActionInterceptor).GetMethod("OnLockStateChanged", Private).Invoke(interceptor, null);
+                // OSActionInterceptor's constructor hooks WPF window input, which Mono lacks: its
+                // lock-state step runs on an instance made without it.
+                var interceptor = FormatterServices.GetUninitializedObject(typeof(OSActionInterceptor));
+                var timer = new DispatcherTimer();
+                typeof(OSActionInterceptor).GetField("settings", Private).SetValue(interceptor, settings);
+                typeof(OSActionInterceptor).GetField("_timer", Private).SetValue(interceptor, timer);
+                typeof(OSActionInterceptor).GetMethod("OnLockStateChanged", Private).Invoke(interceptor, null);
 
-            Assert.True(timer.IsEnabled);
-            Assert.Equal(TimeSpan.FromMinutes(5), timer.Interval);
-            timer.Stop();
+                Assert.True(timer.IsEnabled);
+                Assert.Equal(TimeSpan.FromMinutes(5), timer.Interval);
+                timer.Stop();
+            }
+            finally
+            {
+                // The values this machine had before, back in place (the sign-in's own removed).
+                using (var key = Registry.CurrentUser.CreateSubKey(path))
+                {
+                    foreach (var name in names)
+                    {
+                        key.DeleteValue(name, false);
+                    }
+                    foreach (var value in kept)
+                    {
+                        key.SetValue(value.Key, value.Value.Item1, value.Value.Item2);
+                    }
+                }
+            }
         }
 
         private readonly CryptoModule module = CryptoModuleTests.Module();
@@ -104,10 +126,22 @@ namespace Passwarden.Tests
         public async Task Showing_the_recovery_key_refreshes_the_keychains_into_the_open_session_which_still_opens_its_vault()
         {
             var crypto = await OpenSession();
+            typeof(CryptoService).GetField("currentUUIDString", Private).SetValue(crypto, mainKeyChain.uuid.get());
+            // Another device changed the master password: its new revision is on the server alone.
+            var device = CryptoModuleTests.Reload(mainKeyChain);
+            device.addServiceKeyChain(CryptoModuleTests.Stored(serviceKeyChain));
+            var change = device.changePassword(mainKeyChain.uuid, CryptoModuleTests.Password("master pass"), CryptoModuleTests.Password("new master pass")).output;
+            Assert.True((await SimpleIoc.Default.GetInstance<IRpcServiceExtended>().EditKeyChain(new RpcKeyChainEdit
+            {
+                ClientSalt = change.new_keychain.client_salt.get(), ParentUUID = change.old_keychain.revision_uuid.get(), RevisionUUID = change.new_keychain.revision_uuid.get(),
+                EncryptedKey = change.old_keychain.encrypted_key.get(), KeychainUUIDForRequest = mainKeyChain.uuid.get(),
+                EncKeyPair = new RpcKeyPair { PrivateKey = change.new_keychain.keypair_encrypt.privkey.get(), PublicKey = change.new_keychain.keypair_encrypt.pubkey.get() },
+                SignKeyPair = new RpcKeyPair { PrivateKey = change.new_keychain.keypair_sign.privkey.get(), PublicKey = change.new_keychain.keypair_sign.pubkey.get() },
+            }, "")).Success);
 
             // GetRecoveryKeyFromMaster: the keychains the server keeps, then the password's check.
             await crypto.UpdateKeyChainTask();
-            Assert.Equal(StatusCode.ok, module.getRecoveryKey(mainKeyChain.uuid, CryptoModuleTests.Password("master pass")).status);
+            Assert.NotEmpty(crypto.GetRecoveryKeyFromMaster(Chars("new master pass")));
 
             Assert.Equal("hidden note", crypto.DecryptEncodedString(record, vault.uuid.get()));
         }

@@ -47,7 +47,7 @@ namespace Passwarden.Tests
         /// what is written to it (the typed values, a decrypted payload) leaves the record as it was.
         /// </summary>
         [Fact]
-        public void EditCopyReadsTheRecordAndLeavesItAlone()
+        public void The_edit_copy_reads_the_record_and_leaves_it_alone()
         {
             var record = new RecordType { ID = RecordType.Login, RecordComponents = new[] { new RecordComponent { Field = "title", Value = "Mail" } },
                 RpcRecord = new VaultRecord { RecordUUID = "record-1", VaultUUID = "vault-1", PayLoad = "sealed" } };

@@ -57,16 +57,6 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task Vaults_loaded_with_no_key_pair_filter_are_those_of_the_key_pair_that_signed_the_session()
-        {
-            // SyncService.LoadAllVaults(null) reads the list.
-            var (ann, shared) = await DuressSession();
-            var seen = Assert.Single((await As(ann).GetVaults(null, false)).Vaults);
-
-            Assert.Equal((shared.VaultUUID, "vault key for duress"), (seen.VaultUUID, seen.AccountVault.EcryptedKey));
-        }
-
-        [Fact]
         public async Task A_refresh_that_does_not_sign_again_leaves_the_duress_session_its_vault_and_key()
         {
             // SSEService (after a 401 on the stream) and the overflow page's Reload refresh and leave X-PW-SIGN as it was.

@@ -3,8 +3,8 @@ using MahApps.Metro.Controls;
 namespace Passwarden.App.AppServices
 {
     /// <summary>
-    /// InitializeService takes the menu item collection that the counters are written into, so it
-    /// must run before the Update methods can reach any items.
+    /// InitializeService takes the menu item collections (the items and the options) that the
+    /// counters are written into, so it must run before the Update methods can reach any items.
     /// </summary>
     public interface ICountersService
     {

@@ -6,7 +6,7 @@
 //   other object reads as a success. JSON names are the [JsonProperty] names of the 004 data objects. Flags in a
 //   query are 0/1. true = {"data": true}. Lists come back one item per sent item, in the order sent.
 // Request bodies may carry the reply fields response/error/success/errors of the data objects: ignore them.
-// removed: 0 live, 1 in the trash, 2 deleted for good; vaults and records change it only by PATCH (single or mass).
+// removed: 0 live, 1 in the trash, 2 deleted for good; vaults and records change it only by PATCH (single, or mass for records).
 // last_revision_id is a hint only: list every vault or record the caller may see whose removed is 0 or 1. Null query values are left out.
 // method                                  | verb  host path                                  | body                                 | data
 // GetAccountStatusAsync(showKeys)         | GET   S account/status?show_keys=0/1             | -                                    | AccountStatusData
@@ -16,7 +16,7 @@
 // CheckForUpdate(appVersion)              | GET   S app/update?version=                      | -                                    | AppUpdateInfo
 // CompromizedAccount(email)               | GET   S breaches?email=                          | -                                    | [HaveIBeenPwnedInfo]
 // GetTrial(plan), StartTrialRequest       | POST  S trial                                    | {"plan"} ({} = default plan)         | {}
-// GetKeyPairs(filter)                     | GET   S keypairs?keychain_uuid=                  | -                                    | [RpcPasswardenKeyPair]
+// GetKeyPairs(filter)                     | GET   S keypairs?keychain_uuid=                  | -                                    | [RpcPasswardenKeyPair] (not served: the app calls it nowhere)
 // GenerateKeyPair(kp)                     | POST  S keypairs                                 | RpcPasswardenKeyPair                 | RpcPasswardenKeyPair
 // EditServiceKeyChain(edit, kc, sign)     | PUT   S keychains/{kc}/keypair  + X-KC-SIGN      | RpcPasswardenKeyPairEdit             | RpcPasswardenKeyPair
 // ShareVaultToKeypair(requests)           | POST  S vaults/own-keypairs                      | [ConnectVaultToOwnKeypairsRequest]   | true
@@ -30,7 +30,7 @@
 // CreateVault(vault)                      | POST  S vaults                                   | RpcVault                             | RpcVault
 // EditVault(vault) (creates when new)     | PUT   S vaults/{uuid}                            | RpcVault ("records" ignored)         | RpcVault
 // SoftRemove/HardRemove/RestoreSingleVault| PATCH S vaults/{uuid}                            | {"removed": 1/2/0}                   | RpcVault
-// HardRemoveMassVaults(vaults)            | PATCH S vaults                                   | [{"vault_uuid", "removed": 2}]       | [RpcVault]
+// HardRemoveMassVaults(vaults)            | PATCH S vaults                                   | [{"vault_uuid", "removed": 2}]       | [RpcVault] (not served: the app calls it nowhere)
 // LeaveVault(uuid)                        | POST  S vaults/{uuid}/leave                      | {}                                   | true
 // ConnectVault(data, uuid)                | POST  S vaults/{uuid}/partners                   | ConnectVaultData                     | RpcVault
 // ChangePermissionToUserFromVault(v,p,m)  | PATCH S vaults/{uuid}/partners/{p}               | {"permission_mask"}                  | RpcVault
@@ -44,7 +44,7 @@
 // MoveVaultRecord, MoveMassRecordToVault  | POST  S records/move                             | [RecordTyteMoveRequest]              | [VaultRecord] (the new records)
 // GetVaultInvites(v)                      | GET   S vaults/{v}/invites                       | -                                    | [VaultInviteData]
 // EditVaultInvites(invites, v)            | POST  S vaults/{v}/invites                       | [VaultInviteData]                    | [VaultInviteData]
-// GetVaultInvite(v, id)                   | GET   S vaults/{v}/invites/{id}                  | -                                    | VaultInviteData
+// GetVaultInvite(v, id)                   | GET   S vaults/{v}/invites/{id}                  | -                                    | VaultInviteData (not served: the app calls it nowhere)
 // ChangePermissionForInvite(id, mask, v)  | PATCH S vaults/{v}/invites/{id}                  | {"permission_mask"}                  | VaultInviteData
 // ResendInviteToUser(id, v)               | POST  S vaults/{v}/invites/{id}/resend           | {}                                   | VaultInviteData
 // RemoveVaultInviteFroUser(id, v)         | DELETE S vaults/{v}/invites/{id}                 | -                                    | true

@@ -73,11 +73,14 @@ namespace Passwarden.Tests
                 {
                     foreach (var name in names)
                     {
-                        key.DeleteValue(name, false);
-                    }
-                    foreach (var value in kept)
-                    {
-                        key.SetValue(value.Key, value.Value.Item1, value.Value.Item2);
+                        if (kept.TryGetValue(name, out var value))
+                        {
+                            key.SetValue(name, value.Item1, value.Item2);
+                        }
+                        else
+                        {
+                            key.DeleteValue(name, false);
+                        }
                     }
                 }
             }

@@ -26,12 +26,11 @@ namespace Passwarden.Tests
             host.Dispose();
         }
 
-        /// <summary>
-        /// As after an unlock with the duress password: of two vaults, the second is shared to a duress
-        /// key pair, and CryptoService signs the access token with it (X-PW-SIGN). Gives that vault.
-        /// </summary>
-        private async Task<(User Ann, RpcVault Shared)> DuressSession()
+        [Fact]
+        public async Task A_refresh_that_does_not_sign_again_leaves_the_duress_session_its_vault_and_key()
         {
+            // As after an unlock with the duress password: of two vaults, the second is shared to a
+            // duress key pair, and CryptoService signs the access token with it (X-PW-SIGN).
             var ann = await host.SignUp("ann@example.org");
             host.server.SetPlan(ann.Login, "personal", DateTime.UtcNow.AddDays(30));
             await NewVault(ann);
@@ -53,15 +52,8 @@ namespace Passwarden.Tests
             });
 
             ClientRpcModule.AddHeaderItem(ClientRpcModule.SignPWKey, module.signData(duress.uuid, new PlaintextData_t(ann.Rpc.CurrentAccessToken)).output.get());
-            return (ann, shared);
-        }
-
-        [Fact]
-        public async Task A_refresh_that_does_not_sign_again_leaves_the_duress_session_its_vault_and_key()
-        {
-            // SSEService (after a 401 on the stream) and the overflow page's Reload refresh and leave X-PW-SIGN as it was.
-            var (ann, shared) = await DuressSession();
             Assert.Single((await As(ann).GetVaults(null, false)).Vaults);
+            // SSEService (after a 401 on the stream) and the overflow page's Reload refresh and leave X-PW-SIGN as it was.
             await ann.Rpc.LoginWithRefreshToken(ann.Rpc.RefreshToken);
 
             var seen = Assert.Single((await As(ann).GetVaults(null, false)).Vaults);

@@ -32,13 +32,14 @@ namespace Passwarden.Tests
         [Fact]
         public async Task The_lock_settings_a_sign_up_leaves_start_the_idle_timer()
         {
-            // A machine with no lock settings yet, where a new account (no key pair: its master
-            // setup comes next) signs in. What the sign-in throws after the settings are in place
-            // (under Mono the status load's SendEx: no DispatcherOperation.GetAwaiter) is let be.
+            // A machine with no lock settings or remembered sign-in yet, where a new account (no
+            // key pair: its master setup comes next) signs in. What the sign-in throws after the
+            // settings are in place (under Mono the status load's SendEx: no
+            // DispatcherOperation.GetAwaiter) is let be.
             const string login = "new.user@example.org";
             var settings = SimpleIoc.Default.GetInstance<ISettings>();
             const string path = @"Software\ZalsaTor Inc.\Passwarden";
-            var names = new[] { "lockTime", "lockState", "lockOnSleep" };
+            var names = new[] { "lockTime", "lockState", "lockOnSleep", "LoginSettings", "token" };
             Dictionary<string, (object, RegistryValueKind)> kept;
             using (var key = Registry.CurrentUser.OpenSubKey(path, true))
             {
@@ -68,7 +69,8 @@ namespace Passwarden.Tests
             }
             finally
             {
-                // The values this machine had before, back in place (the sign-in's own removed).
+                // The values this machine had before, back in place (the sign-in's own, its
+                // remembered login and token among them, removed).
                 using (var key = Registry.CurrentUser.CreateSubKey(path))
                 {
                     foreach (var name in names)
@@ -169,7 +171,7 @@ namespace Passwarden.Tests
         }
 
         [Fact]
-        public async Task A_duress_unlock_after_a_password_change_lists_the_vault_shared_to_the_duress_key_pair_and_makes_no_key_pair()
+        public async Task A_duress_unlock_after_a_password_change_lists_the_vault_shared_to_the_duress_key_pair_through_a_refresh_and_makes_no_key_pair()
         {
             var crypto = await OpenSession();
             VaultJobTests.RegisterSyncService();
@@ -203,6 +205,10 @@ namespace Passwarden.Tests
             await Unlock(crypto, "master pass", mainKeyChain);
             Assert.True(await crypto.ChangeMasterPassword(Chars("new master pass"), Chars("master pass")));
             await Unlock(crypto, "duress pass", duressKeyChain);
+
+            await rpc.GetVaults(null, false);
+            // SSEService (after a 401 on the stream) and the overflow page's Reload refresh and leave X-PW-SIGN as it was.
+            await rpc.LoginWithRefreshToken(rpc.RefreshToken);
 
             var seen = Assert.Single((await rpc.GetVaults(null, false)).Vaults);
             Assert.Equal((vault.uuid.get(), "vault key for duress"), (seen.VaultUUID, seen.AccountVault.EcryptedKey));

@@ -1,21 +1,16 @@
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
 using Passwarden.Stubs.Server;
-using RpcClient.Rpc.Extended;
-using RpcClient.Rpc.RequestBuilding;
-using RpcClientExtended.DataObjects;
 using Xunit;
 using static Passwarden.Tests.ExtendedRpcTests;
 
 namespace Passwarden.Tests
 {
     /// <summary>
-    /// The server stand-in's answers that the app's jobs stop on (the duress list, a late family
-    /// invitee, the purchases page, the second factor), through the client as the ExtendedRpcTests
-    /// host it.
+    /// The server stand-in's answers that the app's jobs stop on (a late family invitee, the
+    /// purchases page, the second factor), through the client as the ExtendedRpcTests host it.
     /// </summary>
     public class ServerJobTests : IDisposable
     {
@@ -24,43 +19,6 @@ namespace Passwarden.Tests
         public void Dispose()
         {
             host.Dispose();
-        }
-
-        [Fact]
-        public async Task A_refresh_that_does_not_sign_again_leaves_the_duress_session_its_vault_and_key()
-        {
-            // As after an unlock with the duress password: of two vaults, the second is shared to a
-            // duress key pair, and CryptoService signs the access token with it (X-PW-SIGN).
-            var ann = await host.SignUp("ann@example.org");
-            host.server.SetPlan(ann.Login, "personal", DateTime.UtcNow.AddDays(30));
-            await NewVault(ann);
-            var shared = await NewVault(ann);
-            var module = CryptoModuleTests.Module();
-            var duress = module.createServiceKeyChain(module.createKeyChain(CryptoModuleTests.Password("duress"), true).output.uuid, true).output;
-            await As(ann).GenerateKeyPair(new RpcPasswardenKeyPair
-            {
-                KeychainUUID = ann.KeyChain, KeypairUUID = duress.uuid.get(), KeychainRevisionUUID = ann.Revision, EncryptedKey = "duress key", TypeId = 2,
-                SignKeyPair = new RpcKeyPair { PublicKey = duress.keypair_sign.pubkey.get() },
-            });
-            await As(ann).ShareVaultToKeypair(new[]
-            {
-                new ConnectVaultToOwnKeypairsRequest
-                {
-                    VaultUUID = shared.VaultUUID, AccountVault = new AccountVault(),
-                    NewAccountVault = new AccountVault { KeyPairUUID = duress.uuid.get(), EcryptedKey = "vault key for duress", PermissonMask = 2047 },
-                },
-            });
-
-            ClientRpcModule.AddHeaderItem(ClientRpcModule.SignPWKey, module.signData(duress.uuid, new PlaintextData_t(ann.Rpc.CurrentAccessToken)).output.get());
-            Assert.Single((await As(ann).GetVaults(null, false)).Vaults);
-            // SSEService (after a 401 on the stream) and the overflow page's Reload refresh and leave X-PW-SIGN as it was.
-            await ann.Rpc.LoginWithRefreshToken(ann.Rpc.RefreshToken);
-
-            var seen = Assert.Single((await As(ann).GetVaults(null, false)).Vaults);
-            var single = await As(ann).GetSingleVault(shared.VaultUUID, false);
-
-            Assert.Equal((shared.VaultUUID, "vault key for duress"), (seen.VaultUUID, seen.AccountVault.EcryptedKey));
-            Assert.Equal("vault key for duress", single.AccountVault.EcryptedKey);
         }
 
         [Fact]

@@ -1715,7 +1715,8 @@ namespace Passwarden.App.Controls
         }
 
         /// <summary>
-        /// In the trash, selected vaults are hard deleted one by one and records in one batch.
+        /// In the trash, selected vaults the user owns are hard deleted one by one and records in
+        /// one batch.
         /// Elsewhere only records are soft deleted, through the selected item's view model.
         /// </summary>
         private async void DeleteSelectedButton_Click(object sender, RoutedEventArgs e)
@@ -1739,7 +1740,7 @@ namespace Passwarden.App.Controls
                 }
                 foreach (var item in MultiselectedList)
                 {
-                    if (item is InternalNavigationVaultItem)
+                    if (item is InternalNavigationVaultItem && !(item as InternalNavigationVaultItem).ViewModel.IsLeaveEnabled)
                     {
                         vaults.Add((item as InternalNavigationVaultItem).Vault);
                     }
@@ -1828,7 +1829,7 @@ namespace Passwarden.App.Controls
 
         }
         /// <summary>
-        /// Only works in the trash. Vaults are restored one by one, each followed by a
+        /// Only works in the trash. Vaults the user owns are restored one by one, each followed by a
         /// VaultRestored message. All records are restored in one RestoreMass call through the
         /// first record's view model.
         /// </summary>
@@ -1857,7 +1858,7 @@ namespace Passwarden.App.Controls
                 }
                 foreach (var item in MultiselectedList)
                 {
-                    if (item is InternalNavigationVaultItem)
+                    if (item is InternalNavigationVaultItem && !(item as InternalNavigationVaultItem).ViewModel.IsLeaveEnabled)
                     {
                         currVaults.Add((item as InternalNavigationVaultItem).Vault);
                     }

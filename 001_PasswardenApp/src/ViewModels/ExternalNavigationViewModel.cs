@@ -502,6 +502,7 @@ namespace Passwarden.App.ViewModels
 
             simpleCategoryService.Initialize();
             countersService.InitializeService(ItemsSource, OptionsItemsSource);
+            SimpleIoc.Default.GetInstance<INotificationService>().ReinitList();
             
             // If vaults were initialized before the menu existed, that setup is run again now
             // without forcing the default vault to be selected.

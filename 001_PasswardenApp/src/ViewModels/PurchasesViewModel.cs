@@ -292,7 +292,7 @@ namespace Passwarden.App.ViewModels
 		/// <summary>
 		/// Each read of this property builds a new command instance.
 		/// </summary>
-		public RelayCommand ReloadPurchasesCommand => new RelayCommand(async () => await GetPurchases());
+		public RelayCommand ReloadPurchasesCommand => new RelayCommand(async () => { ClearSubs(); await GetPurchases(); });
 
 		/// <summary>
 		/// Every plan item receives this command when it is built, so clicks from either list go

@@ -51,8 +51,9 @@ namespace Passwarden.App.Views
 
         #region Navigation
         /// <summary>
-        /// Leaving the External part unhooks this page from both services and drops its items, so a
-        /// page no longer shown stops reacting to navigation and count changes.
+        /// Leaving the External part unhooks this page from both services, drops its items and
+        /// drops the page, so a page no longer shown stops reacting to navigation and count
+        /// changes and the next visit builds a new one.
         /// </summary>
         void SettingsBeforePartChanged(ShellNavigationPart prevPart, ShellNavigationPart curPart)
         {
@@ -60,6 +61,7 @@ namespace Passwarden.App.Views
             {
                 SimpleIoc.Default.GetInstance<IShellNavigationService>().BeforePartChanged -= SettingsBeforePartChanged;
                 SimpleIoc.Default.GetInstance<IExternalNavigationService>().Navigated -= ExternalNavigated;
+                SimpleIoc.Default.GetInstance<IExternalNavigationService>().ClearPageFromDictionary<SelectedProblemsViewModel>();
                 viewModel.ItemsSource = null;
             }
         }

@@ -38,12 +38,13 @@ namespace Passwarden.App.Views
 
         private void SettingsBeforePartChanged(ShellNavigationPart prevPart, ShellNavigationPart curPart)
         {
-            // Leaving the external part detaches both handlers and clears the items, so the next
-            // ExternalNavigated rebuilds the list.
+            // Leaving the external part detaches both handlers, clears the items and drops this
+            // page, so the next visit builds a new page whose ExternalNavigated rebuilds the list.
             if(prevPart == ShellNavigationPart.External)
             {
                 SimpleIoc.Default.GetInstance<IShellNavigationService>().BeforePartChanged -= SettingsBeforePartChanged;
                 SimpleIoc.Default.GetInstance<IExternalNavigationService>().Navigated -= ExternalNavigated;
+                SimpleIoc.Default.GetInstance<IExternalNavigationService>().ClearPageFromDictionary<SettingsViewModel>();
                 viewModel.ItemsSource = null;
             }
         }

@@ -313,11 +313,10 @@ namespace Passwarden.App.AppServices
                 }
                 catch (Exception ex)
                 {
-                    // Any other failure also yields offline mode, even when no cached account
-                    // status could be loaded.
+                    // Any other failure also yields offline mode when a cached account status
+                    // could be loaded.
                     Login = loginData.Login;
-                    InitAccountStatusOffline();
-                    status = AutologinStatus.OfflineMode;
+                    status = InitAccountStatusOffline() ? AutologinStatus.OfflineMode : AutologinStatus.RpcError;
                     System.Diagnostics.Debugger.Break();
                 }
             }

@@ -67,17 +67,22 @@ namespace Passwarden.App.AppServices
 
 		private void WindowStyle_BackButtonLoaded(object sender, RoutedEventArgs e)
 		{
-			backButton = sender as System.Windows.Controls.Button;
+			var button = sender as System.Windows.Controls.Button;
 
-			// Only the first button gets the click handler, so repeated Loaded events do not stack
+			// Each button gets the click handler once, so repeated Loaded events do not stack
 			// handlers that each reset the stored page.
-			if (UAMPageModel.BackButton == null)
+			if (button != null && button != backButton)
 			{
-				UAMPageModel.BackButton = backButton;
-				UAMPageModel.BackButton.Click += (s, a) =>
+				button.Click += (s, a) =>
 				{
 					settings.Set<string>("LastUAMOpenedPage", "UAM_WPF.LoginPage", true, false);
 				};
+			}
+			backButton = button;
+
+			if (UAMPageModel != null && UAMPageModel.BackButton != backButton)
+			{
+				UAMPageModel.BackButton = backButton;
 			}
 		}
 
@@ -363,9 +368,10 @@ namespace Passwarden.App.AppServices
 						shellNavService.Navigate<UAM_WPF.UAMPageContainer>(UAMPageModel);
 					}
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
-
+					Logger.Error("AutoLogin failed", ex);
+					shellNavService.Navigate<UAM_WPF.UAMPageContainer>(UAMPageModel);
 				}
 
 			}
@@ -1082,39 +1088,39 @@ namespace Passwarden.App.AppServices
 				TFAModel.TryTFATypeOptions.Clear();
 				TFAModel.NotActiveTFATypeOptions.Clear();
 
-				// These items are only built and then dropped; they are not added to either option
-				// list.
+				// Other enabled methods are offered; active ones go to the try list, blocked ones to
+				// the not-active list.
 				if ((responseLoginTFA.TFAStatus.Info2?.IsEnabled ?? false) && TFAModel.TFATypeItem.TFAType != TFAType.SMS)
 				{
-					new TFATypeItem
+					AddTFATypeOption(new TFATypeItem
 					{
 						TFAModel = TFAModel,
 						TFAType = TFAType.SMS,
 						SecondsInBlock = responseLoginTFA.TFAStatus.Info2.ActivatedIn,
 						IsActive = responseLoginTFA.TFAStatus.Info2.IsActive,
-					};
+					});
 				}
 
 				if ((responseLoginTFA.TFAStatus.Info3?.IsEnabled ?? false) && TFAModel.TFATypeItem.TFAType != TFAType.Email)
 				{
-					new TFATypeItem
+					AddTFATypeOption(new TFATypeItem
 					{
 						TFAModel = TFAModel,
 						TFAType = TFAType.Email,
 						SecondsInBlock = responseLoginTFA.TFAStatus.Info3.ActivatedIn,
 						IsActive = responseLoginTFA.TFAStatus.Info3.IsActive,
-					};
+					});
 				}
 
 				if ((responseLoginTFA.TFAStatus.Info10?.IsEnabled ?? false) && TFAModel.TFATypeItem.TFAType != TFAType.GoogleAuthenticator)
 				{
-					new TFATypeItem
+					AddTFATypeOption(new TFATypeItem
 					{
 						TFAModel = TFAModel,
 						TFAType = TFAType.GoogleAuthenticator,
 						SecondsInBlock = responseLoginTFA.TFAStatus.Info10.ActivatedIn,
 						IsActive = responseLoginTFA.TFAStatus.Info10.IsActive,
-					};
+					});
 				}
 			}
 
@@ -1146,6 +1152,18 @@ namespace Passwarden.App.AppServices
 			{
 				await SendResponseExceptionToUI(
 						new ResponseException("S_EMA_ACCOUNT_BLOCKED_TO_1_HOUR".GetUAMLocalizedString(), 611, (string)null), showInDialog: false);
+			}
+		}
+
+		private void AddTFATypeOption(TFATypeItem item)
+		{
+			if (item.IsActive)
+			{
+				TFAModel.TryTFATypeOptions.Add(item);
+			}
+			else
+			{
+				TFAModel.NotActiveTFATypeOptions.Add(item);
 			}
 		}
 

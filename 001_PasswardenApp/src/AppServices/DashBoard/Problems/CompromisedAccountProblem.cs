@@ -148,15 +148,13 @@ namespace Passwarden.App.AppServices.DashBoard.Problems
                 if (!iSExpanded)
                 {
                     buttonExpander.Content = "SHOW_LESS".GetLocalizedString();
-                    // Pins the panel to its current rendered height; at this point that is still
-                    // the capped 40, so the measured values come from the collapsed layout.
-                    descriptionStackPanel.MaxHeight = descriptionStackPanel.ActualHeight;
-                    descriptionStackPanel.Height = descriptionStackPanel.ActualHeight;
-                    // With the height still NaN (auto), adding to it stays NaN, so only a card
-                    // with a fixed height is actually resized here.
+                    // Lifts the cap and returns the panel to automatic height so the full
+                    // description is laid out.
+                    descriptionStackPanel.MaxHeight = double.PositiveInfinity;
+                    descriptionStackPanel.Height = double.NaN;
+                    // The description height is NaN (auto) here, so both sums come out NaN and the
+                    // card and its border grow with the content.
                     stackPanel.Height += descriptionStackPanel.Height;
-                    // Grows the border by the extra height over the collapsed 40; for example, 100
-                    // measured gives 60 more, though NaN plus anything stays NaN.
                     border.Height += descriptionStackPanel.Height - 40;
                     iSExpanded = true;
                 }

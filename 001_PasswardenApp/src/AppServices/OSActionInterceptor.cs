@@ -85,6 +85,7 @@ namespace Passwarden.App.AppServices
             else
             {
                 StopIntercept();
+                OnLockOnSleepChanged();
             }
         }
 

@@ -103,14 +103,13 @@ namespace Passwarden.App.AppServices
         /// <summary>
         /// Each caller raises the counter, waits a second and lowers it; only the last caller of a
         /// burst sees zero and proceeds, so overlapping starts collapse into one. The counter is
-        /// static and not synchronised.
+        /// static and updated atomically.
         /// </summary>
         public async Task StartSSELogic()
         {
-            c++;
+            Interlocked.Increment(ref c);
             await Task.Delay(1000);
-            c--;
-            if (c != 0)
+            if (Interlocked.Decrement(ref c) != 0)
                 return;
 
             if (String.IsNullOrEmpty(CurrentKeyChainUUID))
@@ -151,7 +150,12 @@ namespace Passwarden.App.AppServices
 
                     // GetResponse blocks until headers arrive; the loop repeats whenever the
                     // stream ends or fails until StopSSELogic clears haveToWork.
-                    await this.ParseResponseData(request.GetResponse(), this.SSECancellationToken);
+                    // Cancelling the token aborts the request, so a stop ends a read that is
+                    // waiting for the next event.
+                    using (this.SSECancellationToken.Register(request.Abort))
+                    {
+                        await this.ParseResponseData(request.GetResponse(), this.SSECancellationToken);
+                    }
                 }
                 catch (WebException e)//can be disconnected too
                 {
@@ -161,8 +165,8 @@ namespace Passwarden.App.AppServices
                     {//server unreachable
                         await Task.Delay(30000);
                     }
-                    // A 401 triggers a token refresh before the next attempt; a failed refresh is
-                    // ignored and the request is simply retried.
+                    // A 401 triggers a token refresh before the next attempt; a failed refresh or
+                    // any other error status waits 30 seconds before the request is retried.
                     if ((e.Response as HttpWebResponse) != null && (e.Response as HttpWebResponse).StatusCode == HttpStatusCode.Unauthorized)
                     {
                         //token expired
@@ -172,7 +176,12 @@ namespace Passwarden.App.AppServices
                         }
                         catch
                         {
+                            await Task.Delay(30000);
                         }
+                    }
+                    else if (e.Response != null)
+                    {
+                        await Task.Delay(30000);
                     }
                 }
                 catch (Exception e)
@@ -234,6 +243,7 @@ namespace Passwarden.App.AppServices
                 // stream quietly and the caller reconnects.
                 if (e is OperationCanceledException)
                     throw e;
+                cancellationToken.ThrowIfCancellationRequested();
 
                 networkErrorCounter++;
                 if (networkErrorCounter >= 10)

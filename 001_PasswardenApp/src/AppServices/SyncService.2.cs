@@ -51,7 +51,7 @@ namespace Passwarden.App.AppServices
                             changed = true;
                             should_stay_changed = true;
                         }
-                        else if (local_list[i].Partners.Count() != cloud_vault.Partners.Count() || local_list[i].Partners.All(i => cloud_vault.Partners.Contains(i)))
+                        else if (local_list[i].Partners.Count() != cloud_vault.Partners.Count() || !local_list[i].Partners.All(p => cloud_vault.Partners.Any(q => q.Id == p.Id && q.PermissionMask == p.PermissionMask)))
                         {
                             local_list[i] = cloud_vault;
                             should_stay_changed = true;
@@ -71,7 +71,7 @@ namespace Passwarden.App.AppServices
                         // vault object itself was kept, so callers still refresh.
                         if (local_list[i].VaultRecords != null || cloud_vault.VaultRecords != null)
                         {
-                            if ((local_list[i].VaultRecords == null && cloud_vault.VaultRecords != null) || local_list[i].VaultRecords.Length != cloud_vault.VaultRecords.Length)
+                            if (local_list[i].VaultRecords == null || cloud_vault.VaultRecords == null || local_list[i].VaultRecords.Length != cloud_vault.VaultRecords.Length)
                             {
                                 changed = true;
                             }
@@ -82,7 +82,7 @@ namespace Passwarden.App.AppServices
                         // dropped only as far as that equality allows.
                         if (!should_stay_changed)
                         {
-                            local_list[i].VaultRecords = cloud_vault.VaultRecords.Union(local_list[i].VaultRecords ?? new VaultRecord[0]).ToArray();
+                            local_list[i].VaultRecords = (cloud_vault.VaultRecords ?? new VaultRecord[0]).Union(local_list[i].VaultRecords ?? new VaultRecord[0]).ToArray();
                         }
                     }
                 }

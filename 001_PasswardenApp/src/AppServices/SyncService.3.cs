@@ -45,7 +45,7 @@ namespace Passwarden.App.AppServices
                     if (updatedRecord != null && updatedRecord.Count()>0) {
                                 // The whole refresh runs on the UI dispatcher because it replaces
                                 // RpcRecord and raises DataUpdated on bound items.
-                                await GalaSoft.MvvmLight.Threading.DispatcherHelper.RunAsync(async () =>
+                                Func<Task> refreshAll = async () =>
                                 {
                                     foreach (var item in updatedRecord)
                                     {
@@ -65,7 +65,10 @@ namespace Passwarden.App.AppServices
                                                 }));
                                         }
                                     }
-                                });
+                                };
+                                Task refresh = null;
+                                await GalaSoft.MvvmLight.Threading.DispatcherHelper.RunAsync(() => refresh = refreshAll());
+                                await refresh;
                     }
                 }
             }
@@ -100,16 +103,18 @@ namespace Passwarden.App.AppServices
                             {
                                 // Each record gets its own dispatcher call, so a failure on one
                                 // record leaves the records already refreshed in place.
-                                await GalaSoft.MvvmLight.Threading.DispatcherHelper.RunAsync(async () =>
+                                Func<Task> refreshOne = async () =>
                                 {
-                                    // ConfigureAwait(false) lets the code after this await,
-                                    // including FillValuesFromJObject, DataUpdated and
-                                    // RegenerateRecord, continue off the UI thread.
-                                    item.RpcRecord = await rpcService.GetSingleRpcRecord(obj.VaultUUID, item.RecordUUID).ConfigureAwait(false);
+                                    // The code after this await, including FillValuesFromJObject,
+                                    // DataUpdated and RegenerateRecord, continues on the UI thread.
+                                    item.RpcRecord = await rpcService.GetSingleRpcRecord(obj.VaultUUID, item.RecordUUID);
                                     RecordTypeHelper.FillValuesFromJObject(item, cryptoService.DecryptEncodedString(item.RpcRecord.PayLoad, item.RpcRecord.VaultUUID));
                                     item.DataUpdated?.Invoke();
                                     RegenerateRecord(item);
-                                });
+                                };
+                                Task refresh = null;
+                                await GalaSoft.MvvmLight.Threading.DispatcherHelper.RunAsync(() => refresh = refreshOne());
+                                await refresh;
                             }
                             catch (System.Exception)
                             {
@@ -225,8 +230,12 @@ namespace Passwarden.App.AppServices
                     // First() throws if either vault is missing from syncedTypes, so both vaults
                     // must already be loaded before a move.
                     syncedTypes[syncedTypes.Keys.First(i => i.VaultUUID == oldVaultUUID)].Remove(record);
+                    var oldVault = syncedTypes.Keys.First(i => i.VaultUUID == oldVaultUUID);
+                    oldVault.VaultRecords = oldVault.VaultRecords.Where(w => w.RecordUUID != recOldUUID && !ReferenceEquals(w, record.RpcRecord)).ToArray();
+                    this.storageService.SaveSingleVaultForUser(null, oldVault);
 
                     var newVault = syncedTypes.Keys.First(i => i.VaultUUID == newVaultUUID);
+                    newVault.VaultRecords = newVault.VaultRecords.Append(record.RpcRecord).ToArray();
                     var newRecordJson = JObject.Parse(cryptoService.DecryptEncodedString(request.Payload, newVaultUUID));
                     int id = newRecordJson.Value<int>("record_type");
                     // A fresh RecordType is built for the new vault from the updated RpcRecord;
@@ -273,8 +282,11 @@ namespace Passwarden.App.AppServices
                 recordUUID = record.RecordUUID;
             }
             // The dashboard gets both the old and the new UUID so that any entry keyed by the old
-            // id can be remapped.
-            dashBoard.MovedRecord(recOldUUID, recordUUID);
+            // id can be remapped; a move the server refused leaves it as it was.
+            if (!string.IsNullOrEmpty(recordUUID))
+            {
+                dashBoard.MovedRecord(recOldUUID, recordUUID);
+            }
             messanger.SendEx<AppMessages>(AppMessages.RefreshVaultsCounters);
             return record;
         }

@@ -77,9 +77,9 @@ namespace Passwarden.App.AppServices
                         unsyncedRecords.Add(record);
                     }
                 }
-                // When any record in the set was unsynced, the method returns those records and
-                // sends nothing to the server, so synced records in the same call are not moved.
-                if(unsyncedRecords.Count > 0)
+                // When every record in the set was unsynced, the method returns those records and
+                // sends nothing to the server.
+                if(unsyncedRecords.Count == records.Length)
                 {
                     return unsyncedRecords.ToArray();
                 }
@@ -89,6 +89,10 @@ namespace Passwarden.App.AppServices
                 List<RecordTyteMoveRequest> requestArray = new List<RecordTyteMoveRequest>();
                 foreach (RecordType record in records)
                 {
+                    if (unsyncedRecords.Contains(record))
+                    {
+                        continue;
+                    }
                     string oldVaultUUID = record.RpcRecord.VaultUUID;
                     string oldRecordUUID = record.RecordUUID;
 
@@ -126,19 +130,20 @@ namespace Passwarden.App.AppServices
                         // taken from the request because its own VaultUUID was overwritten just
                         // above.
                         syncedTypes[syncedTypes.Keys.First(j => j.VaultUUID == requestArray[i].VaultUUID)].Remove(recTuple.Value);
+                        RpcVault oldVault = syncedTypes.Keys.First(j => j.VaultUUID == requestArray[i].VaultUUID);
+                        oldVault.VaultRecords = oldVault.VaultRecords.Where(w => w.RecordUUID != requestArray[i].RecordUUID && !ReferenceEquals(w, recTuple.Value.RpcRecord)).ToArray();
+                        storageService.SaveSingleVaultForUser(null, oldVault);
 
                         RpcVault newVault = syncedTypes.Keys.First(z => z.VaultUUID == newVaultUUID);
+                        newVault.VaultRecords = newVault.VaultRecords.Append(recTuple.Value.RpcRecord).ToArray();
 
                         JObject savedObj = JObject.Parse(cryptoService.DecryptEncodedString(requestArray[i].Payload, newVaultUUID));
                         int recType = savedObj.Value<int>("record_type");
                         syncedTypes[newVault].Add(RecordTypeHelper.GetRecordCopyById(newVault.VaultUUID, recType, recTuple.Value.RpcRecord));
                         RecordTypeHelper.FillValuesFromJObject(syncedTypes[newVault].Last(), savedObj);
                         storageService.SaveSingleVaultForUser(null, newVault);
+                        dashBoard.MovedRecord(requestArray[i].RecordUUID, responce[i].RecordUUID);
                     }
-
-                    // Runs for failed replies too, so the dashboard is told of a move even when
-                    // Success is false.
-                    dashBoard.MovedRecord(recTuple.Value.RecordUUID, responce[i].RecordUUID);
                 }
             }
             else
@@ -193,16 +198,20 @@ namespace Passwarden.App.AppServices
                                 unsyncedRecords.Add(record);
                             }
                         }
-                        if (unsyncedRecords.Count > 0)
+                        if (unsyncedRecords.Count == chunk.Count)
                         {
-                            // Returns from inside the loop, so chunks after one holding an
-                            // unsynced record are not processed at all.
-                            return unsyncedRecords.ToArray();
+                            // Nothing in this chunk is left for the server, so the loop goes on
+                            // with the next chunk.
+                            continue;
                         }
                         Dictionary<string, RecordType> newUUID_OldRecord = new Dictionary<string, RecordType>();
                         List<RecordTyteMoveRequest> requestArray = new List<RecordTyteMoveRequest>();
                         foreach (RecordType record in chunk)
                         {
+                            if (unsyncedRecords.Contains(record))
+                            {
+                                continue;
+                            }
                             string oldVaultUUID = record.RpcRecord.VaultUUID;
                             string oldRecordUUID = record.RecordUUID;
 
@@ -233,17 +242,20 @@ namespace Passwarden.App.AppServices
                                 recTuple.Value.RpcRecord.RevisionID = responce[i].RevisionID;
 
                                 syncedTypes[syncedTypes.Keys.First(j => j.VaultUUID == requestArray[i].VaultUUID)].Remove(recTuple.Value);
+                                RpcVault oldVault = syncedTypes.Keys.First(j => j.VaultUUID == requestArray[i].VaultUUID);
+                                oldVault.VaultRecords = oldVault.VaultRecords.Where(w => w.RecordUUID != requestArray[i].RecordUUID && !ReferenceEquals(w, recTuple.Value.RpcRecord)).ToArray();
+                                storageService.SaveSingleVaultForUser(null, oldVault);
 
                                 RpcVault newVault = syncedTypes.Keys.First(cvv => cvv.VaultUUID == newVaultUUID);
+                                newVault.VaultRecords = newVault.VaultRecords.Append(recTuple.Value.RpcRecord).ToArray();
 
                                 JObject savedObj = JObject.Parse(cryptoService.DecryptEncodedString(requestArray[i].Payload, newVaultUUID));
                                 int recType = savedObj.Value<int>("record_type");
                                 syncedTypes[newVault].Add(RecordTypeHelper.GetRecordCopyById(newVault.VaultUUID, recType, recTuple.Value.RpcRecord));
                                 RecordTypeHelper.FillValuesFromJObject(syncedTypes[newVault].Last(), savedObj);
                                 storageService.SaveSingleVaultForUser(null, newVault);
+                                dashBoard.MovedRecord(requestArray[i].RecordUUID, responce[i].RecordUUID);
                             }
-
-                            dashBoard.MovedRecord(recTuple.Value.RecordUUID, responce[i].RecordUUID);
                         }
                     }
                     catch(Exception ex)
@@ -451,9 +463,14 @@ namespace Passwarden.App.AppServices
                 }
                 vault.IsSynced = false;
                 actionQ.Enqueue(new UnsyncedAction<RpcVault>(vault, async () => { return await rpcService.RestoreSingleVault(vault); }));
-                // Records are still merged from the server list, which itself can throw and escape
-                // this handler.
-                await SyncVaultAfterDelete(vault);
+                // Records are still merged from the server list when it can be fetched.
+                try
+                {
+                    await SyncVaultAfterDelete(vault);
+                }
+                catch (Exception)
+                {
+                }
                 storageService.SaveSingleVaultForUser(null, vault);
                 await Task.Run(() => { dashBoard.OnVaultRestored(vault); });
                 return vault;
@@ -498,8 +515,9 @@ namespace Passwarden.App.AppServices
                 if (cloud_vault.VaultUUID.CompareTo(vault.VaultUUID) == 0)
                 {
                     // Server records come first in the union; duplicates are dropped by Union's
-                    // default equality on VaultRecord, and a null local list counts as empty.
-                    vault.VaultRecords = cloud_vault.VaultRecords.Union(vault.VaultRecords ?? new VaultRecord[] { }).ToArray();
+                    // default equality on VaultRecord, and a null list on either side counts as
+                    // empty.
+                    vault.VaultRecords = (cloud_vault.VaultRecords ?? new VaultRecord[] { }).Union(vault.VaultRecords ?? new VaultRecord[] { }).ToArray();
                     break;
                 }
             }

@@ -215,11 +215,11 @@ public partial class SyncService : IDisposable
     public  void GenerateRecordTypes(in RpcVault[] vaults, bool clearNeeded = true, bool updateAllProblems = false)
     {
      
-        generateRecordTypesDebounce++;
+        System.Threading.Interlocked.Increment(ref generateRecordTypesDebounce);
         Task.Delay(200);
         // Each call increments then decrements the counter. A call that does not bring it back to
         // zero returns without rebuilding, so overlapping calls leave the work to one of them.
-        if (--generateRecordTypesDebounce != 0)
+        if (System.Threading.Interlocked.Decrement(ref generateRecordTypesDebounce) != 0)
         {
             return;
         }
@@ -417,7 +417,7 @@ public partial class SyncService : IDisposable
                                     if (tokenProp["password"] != null && !string.IsNullOrEmpty(tokenProp["password"].ToString()))
                                     {
                                         SettingsExpires expiredSettings = new SettingsExpires();
-                                        if (tokenProp["settings_expired"] != null && !string.IsNullOrEmpty(tokenProp["password"].ToString()))
+                                        if (tokenProp["settings_expired"] != null && !string.IsNullOrEmpty(tokenProp["settings_expired"].ToString()))
                                         {
                                             expiredSettings = ((JToken)JObject.Parse(tokenProp["settings_expired"]
                                                                     .ToString())).ToObject<SettingsExpires>();
@@ -475,7 +475,7 @@ public partial class SyncService : IDisposable
                                     {
                                         var expiredSettings = new SettingsExpires();
 
-                                        if (tokenProp["settings_expired"] != null && !string.IsNullOrEmpty(tokenProp["wireless_network_password"].ToString()))
+                                        if (tokenProp["settings_expired"] != null && !string.IsNullOrEmpty(tokenProp["settings_expired"].ToString()))
                                         {
                                             expiredSettings = ((JToken)JObject.Parse(tokenProp["settings_expired"]
                                                                      .ToString())).ToObject<SettingsExpires>();

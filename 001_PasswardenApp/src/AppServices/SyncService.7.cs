@@ -99,8 +99,11 @@ namespace Passwarden.App.AppServices
                 syncTimer.Start();
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Info(ex, "UI type serializer load error");
+                actionQ.Clear();
+                syncTimer.Start();
             }
             // Runs even when the block above throws, so the helper gets whatever serializer was
             // loaded, possibly null.

@@ -395,10 +395,9 @@ namespace Passwarden.App.AppServices
                 {
                     if (!j.IsSynced)
                     {
+                        // Records are sent in one call per vault and marked synced once that
+                        // call has gone through.
                         EditRecordsList.Add(j);
-                        // Records are marked synced while being collected, before the upload, and
-                        // are then sent in one call per vault.
-                        j.IsSynced = true;
                     }
                 }
             }
@@ -407,6 +406,10 @@ namespace Passwarden.App.AppServices
                 foreach (var recordGroup in EditRecordsList.GroupBy(i => i.VaultUUID))
                 {
                     await rpcService.EditMassRpcRecords(recordGroup.Select(i => i).ToArray());
+                    foreach (var record in recordGroup)
+                    {
+                        record.IsSynced = true;
+                    }
                 }
                 return true;
             }
@@ -466,11 +469,13 @@ namespace Passwarden.App.AppServices
                                     case 2:
                                         HardRemovedRecordsList.Add(local_list[i].VaultRecords[j]);
                                         break;
+                                    default:
+                                        local_list[i].VaultRecords[j].StoredWithError = false;
+                                        local_list[i].VaultRecords[j].IsSynced = true;
+                                        break;
                                 }
-                                // The record is marked as stored and synced as soon as it is
-                                // queued, before any of the calls below are made.
-                                local_list[i].VaultRecords[j].StoredWithError = false;
-                                local_list[i].VaultRecords[j].IsSynced = true;
+                                // A queued record is marked as stored and synced only after its
+                                // call below succeeds.
                                 res = true;
                             }
                             catch (Exception ex)
@@ -491,6 +496,7 @@ namespace Passwarden.App.AppServices
                         if (recordGroup.Count() < 100)
                         {
                             await rpcService.EditMassRpcRecord(recordGroup.ToArray(), recordGroup.Key);
+                            MarkStored(recordGroup);
                         }
                         else
                         {
@@ -504,6 +510,7 @@ namespace Passwarden.App.AppServices
                                 try
                                 {
                                     await rpcService.EditMassRpcRecord(recordGroupPartition.ToArray(), recordGroup.Key);
+                                    MarkStored(recordGroupPartition.ToArray());
                                 }
                                 catch (System.Exception ex)
                                 {
@@ -514,7 +521,7 @@ namespace Passwarden.App.AppServices
                         }
                     }
                     messanger.SendEx(AppMessages.RefreshVaultsCounters);
-                    return true;
+                    res = true;
                 }
 
                 if (SoftDeletedRecordsList.Count > 0)
@@ -524,6 +531,7 @@ namespace Passwarden.App.AppServices
                         if (recordGroup.Count() < 100)
                         {
                             await rpcService.MassSoftRemoveRecord(recordGroup.Key, recordGroup.ToArray());
+                            MarkStored(recordGroup);
 
                         }
                         else
@@ -535,6 +543,7 @@ namespace Passwarden.App.AppServices
                                 try
                                 {
                                     await rpcService.MassSoftRemoveRecord(recordGroup.Key, recordGroupPartition.ToArray());
+                                    MarkStored(recordGroupPartition.ToArray());
                                 }
                                 catch (System.Exception ex)
                                 {
@@ -552,6 +561,7 @@ namespace Passwarden.App.AppServices
                         if (recordGroup.Count() < 100)
                         {
                             await rpcService.MassHardRemoveRecord(recordGroup.Key, recordGroup.ToArray());
+                            MarkStored(recordGroup);
                         }
                         else
                         {
@@ -562,6 +572,7 @@ namespace Passwarden.App.AppServices
                                 try
                                 {
                                     await rpcService.MassHardRemoveRecord(recordGroup.Key, recordGroupPartition.ToArray());
+                                    MarkStored(recordGroupPartition.ToArray());
                                 }
                                 catch (System.Exception ex)
                                 {
@@ -574,6 +585,15 @@ namespace Passwarden.App.AppServices
 
             }
             return res;
+        }
+
+        private static void MarkStored(IEnumerable<VaultRecord> records)
+        {
+            foreach (var record in records)
+            {
+                record.StoredWithError = false;
+                record.IsSynced = true;
+            }
         }
 
     }

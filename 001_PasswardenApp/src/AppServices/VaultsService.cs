@@ -968,11 +968,15 @@ namespace Passwarden.App.AppServices
             try
             {
 
-                // The vault stays in Vaults when the server reports no success, yet the method
-                // still returns true.
+                // The vault stays in Vaults when the server reports no success, and the method
+                // returns false.
                 if ((await syncService.HardRemoveVault(vault.RpcVault)).Success)
                 {
                     Vaults.Remove(vault);
+                }
+                else
+                {
+                    return false;
                 }
                 
                 return true;
@@ -1140,7 +1144,11 @@ namespace Passwarden.App.AppServices
 
         public async Task<bool> ChangePermissionForVaultInvite(User user, Vault vault)
         {
-            await rpcServiceExtended.ChangePermissionForInvite(user.UserInviteID.ToString(), PermissionMaskHelper.GetPermissionMaskFromAccessType(user.AccessType), vault.VaultUUID);
+            var result = await rpcServiceExtended.ChangePermissionForInvite(user.UserInviteID.ToString(), PermissionMaskHelper.GetPermissionMaskFromAccessType(user.AccessType), vault.VaultUUID);
+            if (!result.Success)
+            {
+                return false;
+            }
             // The user object with the same invite id is replaced in both Users and
             // PendingActions. A collection that does not contain it is left unchanged.
             User desiredUser = vault.Users.FirstOrDefault(i => i.UserInviteID == user.UserInviteID);
@@ -1227,6 +1235,8 @@ namespace Passwarden.App.AppServices
             blurRequestUIService.BadRequestUIUpdate(RequestUIHelper.GeneralRpcError,
             async () => {
                 blurRequestUIService.UpdateRequestUIUpdate("", true);
+                Vaults.ForEach(cur => cur.Clear());
+                Vaults.Clear();
                 await InitVaultsAndRecords();
             });
         }

@@ -240,9 +240,12 @@ namespace Passwarden.App.Controls
                 OptionsListView.MouseLeftButtonUp -= ListView_MouseButtonUp;
                 OptionsListView.MouseRightButtonUp -= ListView_MouseButtonUp;
 
-                // Clearing the template on unload means that on the next load the default is
-                // picked up again, unless a binding is in place.
-                this.ItemTemplate = null;
+                // Clearing the default template on unload means that on the next load the default is
+                // picked up again; a caller's template or a binding is left in place.
+                if (BindingOperations.GetBindingExpression(this, ItemTemplateProperty) == null && ReferenceEquals(this.ItemTemplate, Application.Current.Resources["DefaultCustomComboBoxItemTemplate"]))
+                {
+                    this.ItemTemplate = null;
+                }
             }
         }
 
@@ -291,9 +294,8 @@ namespace Passwarden.App.Controls
         {
             // Set before clearing so OnSelectedItemChanged swallows this one change: no command,
             // no SelectionChanged event and no text update. If SelectedItem is already null, no
-            // change fires and the flag stays set, so the next real selection is swallowed
-            // instead.
-            isSelectedReseting = true;
+            // change fires, so the flag is not set.
+            isSelectedReseting = this.SelectedItem != null;
             this.SelectedItem = null;
         }
     }

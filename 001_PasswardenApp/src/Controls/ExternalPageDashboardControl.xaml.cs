@@ -305,10 +305,9 @@ namespace Passwarden.App.Controls
                 try
                 {
                     externalNavigationService.Navigate<SelectedProblemsViewModel>(ProblemType.WeakProblem);
-                    // Each getter returns a new RelayCommand, so this reference comparison against
-                    // a freshly created command instance is never true, and the lookup yields
-                    // null.
-                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.ViewCommand == ViewWeakPasswordsCommand);
+                    // Each getter returns a new RelayCommand, so the entry is matched by its
+                    // localized title rather than by command reference.
+                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.Title == "WEAK_PASSWORD_TITLE".GetLocalizedString());
                 }
                 catch (Exception)
                 {
@@ -325,7 +324,7 @@ namespace Passwarden.App.Controls
                 try
                 {
                     externalNavigationService.Navigate<SelectedProblemsViewModel>(ProblemType.ExpiringProblem);
-                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.ViewCommand == ViewExpiredCommand);
+                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.Title == "SECURITY_DASHBOARD_EXPIRING".GetLocalizedString());
                 }
                 catch (Exception)
                 {
@@ -342,7 +341,7 @@ namespace Passwarden.App.Controls
                 try
                 {
                     externalNavigationService.Navigate<SelectedProblemsViewModel>(ProblemType.ReusedProblem);
-                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.ViewCommand == ViewReusedPasswordsCommand);
+                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.Title == "REUSED_PASSWORD_TITLE".GetLocalizedString());
                 }
                 catch (Exception)
                 {
@@ -358,7 +357,7 @@ namespace Passwarden.App.Controls
                 try
                 {
                     externalNavigationService.Navigate<SelectedProblemsViewModel>(ProblemType.VulnerableProblem);
-                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.ViewCommand == ViewVulnerableCommand);
+                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.Title == "VULNERABLE_PASSWORD_TITLE".GetLocalizedString());
                 }
                 catch (Exception)
                 {
@@ -375,7 +374,7 @@ namespace Passwarden.App.Controls
                 try
                 {
                     externalNavigationService.Navigate<SelectedProblemsViewModel>(ProblemType.CompromisedProblem);
-                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.ViewCommand == ViewCompromisedCommand);
+                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.Title == "COMPROMISED_ACCOUNT_TITLE".GetLocalizedString());
                 }
                 catch (Exception)
                 {
@@ -394,7 +393,7 @@ namespace Passwarden.App.Controls
                 try
                 {
                     externalNavigationService.Navigate<SelectedProblemsViewModel>(ProblemType.DarkWebMonitor);
-                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.ViewCommand == ViewDarkWebMonitorCommand);
+                    SelectedDashboardItem = externalNavigationsCollections.FirstOrDefault(i => i.Title == "DARK_WEB_MONITOR".GetLocalizedString());
                 }
                 catch (Exception)
                 {
@@ -561,11 +560,10 @@ namespace Passwarden.App.Controls
         #endregion
         #region Events
         /// <summary>
-        /// Shared by every instance because it is static, so a burst of count-change events from
-        /// any panel within 200 ms collapses into a single badge refresh, done by whichever call
-        /// finishes last.
+        /// Kept per instance, so a burst of count-change events within 200 ms collapses into a
+        /// single badge refresh for this panel, done by whichever call finishes last.
         /// </summary>
-        static int windowStateDebounce = 0;
+        int windowStateDebounce = 0;
         private async void Refresh()
         {
             Interlocked.Increment(ref windowStateDebounce);
@@ -619,6 +617,8 @@ namespace Passwarden.App.Controls
             if (!isLoaded)
             {
                 isLoaded = true;
+                messenger.Unregister(this);
+                messenger.Subscribe<AppMessages, ProblemType>(AppMessages.ExternalDashboardCategoryChanged, this, SelectionChangedEvent);
                 messenger.Subscribe<AppMessages>(AppMessages.ExpandAnimation, this, Expand_Click);
                 messenger.Subscribe<AppMessages>(AppMessages.CollapseAnimation, this, Collapse);
                 dashBoard.AllProblemsCountChanged += Refresh;
@@ -630,8 +630,8 @@ namespace Passwarden.App.Controls
             {
                 isLoaded = false;
                 // This unregisters every message for this instance, including the category
-                // subscription made in the constructor; reloading adds back only the expand and
-                // collapse handlers.
+                // subscription made in the constructor; the next load adds it back together with
+                // the expand and collapse handlers.
                 messenger.Unregister(this);
                 dashBoard.AllProblemsCountChanged -= Refresh;
             }

@@ -23,12 +23,11 @@ namespace Passwarden.App.Controls
     {
         public static readonly DependencyProperty IsOpenTagExpanderProperty = DependencyProperty.Register(
             "IsOpenTagExpander",
-            typeof(ExternalNavigationTag),
+            typeof(bool),
             typeof(ExternalTagsControl),
             new FrameworkPropertyMetadata(
-                null,
-                FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                OnSelectedItemChanged));
+                false,
+                FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public static readonly DependencyProperty SelectedTagItemProperty = DependencyProperty.Register(
             "SelectedTagItem",
@@ -62,8 +61,8 @@ namespace Passwarden.App.Controls
         private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var uc = d as ExternalTagsControl; 
-            // Both dependency properties forward their new value to the ListBox's SelectedItem.
-            // Changing either one changes the visible selection.
+            // SelectedTagItem forwards its new value to the ListBox's SelectedItem.
+            // Changing it changes the visible selection.
             uc?.ItemsTagList.SetValue(ListBox.SelectedItemProperty, e.NewValue);
         }
 
@@ -88,8 +87,8 @@ namespace Passwarden.App.Controls
             InitializeComponent();
             InitializeStoryboards();
             isOpen = true;
-            // Both subscriptions are made only in the constructor. After an unload has
-            // unregistered this instance, a later reload does not subscribe again.
+            // Both subscriptions are made in the constructor. After an unload has
+            // unregistered this instance, the next load subscribes again.
             messenger.Subscribe<AppMessages>(AppMessages.MeasureTagsListHeight, this, OnMeasureVaultsListHeight, true);
             messenger.Subscribe<AppMessages>(AppMessages.TagsExpanderCall, this, Expand_Click, true);
             // isOpen was just set to true, so this call starts the close animation and the control
@@ -116,6 +115,12 @@ namespace Passwarden.App.Controls
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            if (!isLoaded)
+            {
+                messenger.Unregister(this);
+                messenger.Subscribe<AppMessages>(AppMessages.MeasureTagsListHeight, this, OnMeasureVaultsListHeight, true);
+                messenger.Subscribe<AppMessages>(AppMessages.TagsExpanderCall, this, Expand_Click, true);
+            }
             // The height is measured only once per load, and never while the interceptor reports
             // Locked.
             if(!isLoaded && !oSActionInterceptor.Locked)

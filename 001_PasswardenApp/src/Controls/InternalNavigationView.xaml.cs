@@ -48,7 +48,7 @@ namespace Passwarden.App.Controls
             set { SetValue(IsTrashPageEmptyProperty, value); }
         }
 
-        public static readonly DependencyProperty InternalNavigationTagsListProperty = DependencyProperty.Register("InternalNavigationTagsList", typeof(ObservableCollection<TagsModelRpc>), typeof(TagsDropOutControl), new FrameworkPropertyMetadata(default(ObservableCollection<TagsModelRpc>), new PropertyChangedCallback(OnInternalNavigationTagsListChanged)));
+        public static readonly DependencyProperty InternalNavigationTagsListProperty = DependencyProperty.Register("InternalNavigationTagsList", typeof(ObservableCollection<TagsModelRpc>), typeof(InternalNavigationView), new FrameworkPropertyMetadata(default(ObservableCollection<TagsModelRpc>), new PropertyChangedCallback(OnInternalNavigationTagsListChanged)));
         public ObservableCollection<TagsModelRpc> InternalNavigationTagsList
         {
             get { return (ObservableCollection<TagsModelRpc>)GetValue(InternalNavigationTagsListProperty); }
@@ -143,20 +143,22 @@ namespace Passwarden.App.Controls
                     var observable = e.OldValue as ObservableCollection<InternalNavigationVRItem>;
                     if (observable != null)
                     {
-                        observable.CollectionChanged -= OnCollectionChanged;
+                        observable.CollectionChanged -= current.collectionChangedHandler;
                         foreach (var item in observable)
                         {
-                            item.PropertyChanged -= OnItemPropertyChanged;
+                            item.PropertyChanged -= current.itemPropertyChangedHandler;
                         }
                     }
                 }
+                current.collectionChangedHandler = OnCollectionChanged;
+                current.itemPropertyChangedHandler = OnItemPropertyChanged;
                 var newObservable = current.ItemsSource as ObservableCollection<InternalNavigationVRItem>;
                 if (newObservable != null)
                 {
-                    newObservable.CollectionChanged += OnCollectionChanged;
+                    newObservable.CollectionChanged += current.collectionChangedHandler;
                     foreach (var item in newObservable)
                     {
-                        item.PropertyChanged += OnItemPropertyChanged;
+                        item.PropertyChanged += current.itemPropertyChangedHandler;
                     }
                 }
             }
@@ -333,6 +335,9 @@ namespace Passwarden.App.Controls
         public static object StaticSelectedItem = null;
         private ObservableCollection<RecordInnerType> RecordInnerTypes;
         private RecordInnerType chosenFilterType;
+        private NotifyCollectionChangedEventHandler collectionChangedHandler;
+        private PropertyChangedEventHandler itemPropertyChangedHandler;
+        private bool hardDeleteConfirmed;
         #endregion
         /// <summary>
         /// The storyboards are built right after InitializeComponent, before any Loaded or
@@ -905,9 +910,9 @@ namespace Passwarden.App.Controls
                             (SelectedItem as InternalNavigationItem).Background = (SolidColorBrush)Application.Current?.Resources["InternalNavigationListSelectedBrush"];
                             MultiselectedList.Add(SelectedItem as InternalNavigationItem);
                         }
-                        // Items are matched by RecordUUID. For vault items the UUID is null, so
-                        // any vault item in the list matches any other.
-                        if (!MultiselectedList.Contains(MultiselectedList?.FirstOrDefault(i => (i as InternalNavigationRecordItem)?.RecordType?.RecordUUID == newItemRecordUUID)))
+                        // Items are matched by RecordUUID. Vault items have no UUID, so they
+                        // are matched by reference.
+                        if (!MultiselectedList.Contains(MultiselectedList?.FirstOrDefault(i => i == newSelectedItem || (newItemRecordUUID != null && (i as InternalNavigationRecordItem)?.RecordType?.RecordUUID == newItemRecordUUID))))
                         {
                             newSelectedItem.Background = (SolidColorBrush)Application.Current?.Resources["InternalNavigationListSelectedBrush"];
                             MultiselectedList.Add(newSelectedItem);
@@ -920,7 +925,7 @@ namespace Passwarden.App.Controls
                                 //Removing from multiselected
                                 e.Handled = true;
                                 newSelectedItem.Background = Brushes.Transparent;
-                                MultiselectedList.Remove(MultiselectedList?.FirstOrDefault(i => (i as InternalNavigationRecordItem)?.RecordType?.RecordUUID == newItemRecordUUID));
+                                MultiselectedList.Remove(MultiselectedList?.FirstOrDefault(i => i == newSelectedItem || (newItemRecordUUID != null && (i as InternalNavigationRecordItem)?.RecordType?.RecordUUID == newItemRecordUUID)));
                             }
                             return;
                         }
@@ -955,7 +960,7 @@ namespace Passwarden.App.Controls
                             e.Handled = true;
                             // Sets IsAllItemsSelected when the selection covers every item in the
                             // current source.
-                            if (MultiselectedList.Count == (ItemsSource as ObservableCollection<InternalNavigationVRItem>).Count)
+                            if (MultiselectedList.Count == (ItemsSource as ICollection)?.Count)
                                 IsAllItemsSelected = true;
                             else
                                 IsAllItemsSelected = false;
@@ -1610,7 +1615,7 @@ namespace Passwarden.App.Controls
             if (type != RecordInnerType.ALL_TYPES)
             {
                 result = source.ToList<InternalNavigationVRItem>();
-                result.RemoveAll(x => Helpers.StringExtensions.GetLocalizedString((x as InternalNavigationRecordItem).RecordType.InnerType.ToString()) != Helpers.StringExtensions.GetLocalizedString(type.ToString()));
+                result.RemoveAll(x => !(x is InternalNavigationRecordItem recordItem) || Helpers.StringExtensions.GetLocalizedString(recordItem.RecordType.InnerType.ToString()) != Helpers.StringExtensions.GetLocalizedString(type.ToString()));
             }
             ObservableCollection<InternalNavigationVRItem> result2 = null;
             // Only records carrying a tag with this exact name, whose RecordUUId matches the
@@ -1768,9 +1773,9 @@ namespace Passwarden.App.Controls
                     }
                     if (recordTypes?.Count > 0)
                     {
-                        // The batch goes through the view model of the view's selected item. That
-                        // item must be a record item, or the call throws into the outer catch.
-                        await (((DataContext as TrashViewModel).SelectedItem as InternalNavigationRecordItem).ViewModel).HardDeleteMass(recordTypes.ToArray());
+                        // The batch goes through the view model of the first selected record
+                        // item.
+                        await (MultiselectedList.OfType<InternalNavigationRecordItem>().First().ViewModel).HardDeleteMass(recordTypes.ToArray());
                     }
 
                 }
@@ -1784,12 +1789,7 @@ namespace Passwarden.App.Controls
 
                         if (recordTypes?.Count > 0)
                         {
-                            if (this.DataContext is VaultViewModel)
-                                await (((DataContext as VaultViewModel).SelectedItem as InternalNavigationRecordItem).ViewModel).SoftDeleteMassRecords(recordTypes.ToArray());
-                            if (this.DataContext is AllTagsViewModel)
-                                await (((DataContext as AllTagsViewModel).SelectedItem as InternalNavigationRecordItem).ViewModel).SoftDeleteMassRecords(recordTypes.ToArray());
-                            if (this.DataContext is AllVaultsViewModel)
-                                await (((DataContext as AllVaultsViewModel).SelectedItem as InternalNavigationRecordItem).ViewModel).SoftDeleteMassRecords(recordTypes.ToArray());
+                            await (MultiselectedList.OfType<InternalNavigationRecordItem>().First().ViewModel).SoftDeleteMassRecords(recordTypes.ToArray());
                         }
                     }
                     catch (Exception ex)
@@ -1822,7 +1822,7 @@ namespace Passwarden.App.Controls
                     messenger.SendEx<AppMessages>(AppMessages.OnRefreshTagsFromPayload);
 
                     blurRequestUIService.EndRequestUIUpdate();
-                    DeleteAllButton = (ItemsSource as IEnumerable<object>).Count() == 0;
+                    DeleteAllButton = (ItemsSource as IEnumerable<object>).Count() != 0;
                 };
                 messenger.SendEx(AppMessages.Regenerate);
             }
@@ -1965,12 +1965,10 @@ namespace Passwarden.App.Controls
                 }
                 if (editedRecordTypes?.Count > 0)
                 {
-                    if (this.DataContext is VaultViewModel)
-                        await (((DataContext as VaultViewModel).SelectedItem as InternalNavigationRecordItem).ViewModel).MassMoveTo(editedRecordTypes.ToArray(), newItemVault);
-                    if (this.DataContext is AllTagsViewModel)
-                        await (((DataContext as AllTagsViewModel).SelectedItem as InternalNavigationRecordItem).ViewModel).MassMoveTo(editedRecordTypes.ToArray(), newItemVault);
-                    if (this.DataContext is AllVaultsViewModel)
-                        await (((DataContext as AllVaultsViewModel).SelectedItem as InternalNavigationRecordItem).ViewModel).MassMoveTo(editedRecordTypes.ToArray(), newItemVault);
+                    if (this.DataContext is VaultViewModel || this.DataContext is AllTagsViewModel || this.DataContext is AllVaultsViewModel)
+                    {
+                        await (MultiselectedList.OfType<InternalNavigationRecordItem>().First().ViewModel).MassMoveTo(editedRecordTypes.ToArray(), newItemVault);
+                    }
                 }
 
             }
@@ -1987,7 +1985,7 @@ namespace Passwarden.App.Controls
                     messenger.SendEx<AppMessages>(AppMessages.UpdateTrash);
                     messenger.SendEx<AppMessages>(AppMessages.RefreshVaultsCounters);
                     messenger.SendEx<AppMessages>(AppMessages.UpdateCounters);
-                    DeleteAllButton = (ItemsSource as IEnumerable<object>).Count() == 0;
+                    DeleteAllButton = (ItemsSource as IEnumerable<object>).Count() != 0;
                     MultiselectedList.Clear();
                     messenger.SendEx<AppMessages>(AppMessages.OnRefreshTagsFromPayload);
                     messenger.SendEx<AppMessages>(AppMessages.SSEFastInviteUpdate);
@@ -2054,6 +2052,10 @@ namespace Passwarden.App.Controls
                 return;
             }
             await HardDeleteMass(e);
+            if (!hardDeleteConfirmed)
+            {
+                return;
+            }
             messenger.SendEx<AppMessages>(AppMessages.UpdateCounters);
             messenger.SendEx<AppMessages>(AppMessages.UpdateTrash);
 
@@ -2072,8 +2074,10 @@ namespace Passwarden.App.Controls
             await dialog.ShowAsync();
             if (dialog.ResultObject == null || dialog.ResultObject.Result != true)
             {
+                hardDeleteConfirmed = false;
                 return;
             }
+            hardDeleteConfirmed = true;
             blurRequestUIService.StartRequestUIUpdate("");
             HashSet<RecordType> recordTypes = new HashSet<RecordType>();
             HashSet<Vault> recordVaults = new HashSet<Vault>();

@@ -29,10 +29,9 @@ namespace Passwarden.App.Controls
         public string uuid { get; set; }
         public RecordType recordType { get; set; }
         /// <summary>
-        /// Registered as string while the CLR wrapper casts to ObservableCollection, so the wrapper
-        /// and the registered type disagree.
+        /// Registered as ObservableCollection, matching the type the CLR wrapper casts to.
         /// </summary>
-        public static readonly DependencyProperty CurrentTagsListItemSourseProperty = DependencyProperty.Register("CurrentTagsListItemSourse", typeof(string), typeof(TagsDropOutControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public static readonly DependencyProperty CurrentTagsListItemSourseProperty = DependencyProperty.Register("CurrentTagsListItemSourse", typeof(ObservableCollection<TagsModelRpc>), typeof(TagsDropOutControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         public ObservableCollection<TagsModelRpc> CurrentTagsListItemSourse
         {
             get => (ObservableCollection<TagsModelRpc>)GetValue(CurrentTagsListItemSourseProperty);
@@ -94,9 +93,9 @@ namespace Passwarden.App.Controls
         }
 
         /// <summary>
-        /// Registered with CustomComboBox as the owner type, not TagsDropOutControl.
+        /// Registered with TagsDropOutControl as the owner type.
         /// </summary>
-        public static readonly DependencyProperty TagsItemTemplateProperty = DependencyProperty.Register("TagsItemTemplate", typeof(DataTemplate), typeof(CustomComboBox), new PropertyMetadata(default(DataTemplate)));
+        public static readonly DependencyProperty TagsItemTemplateProperty = DependencyProperty.Register("TagsItemTemplate", typeof(DataTemplate), typeof(TagsDropOutControl), new PropertyMetadata(default(DataTemplate)));
         public DataTemplate TagsItemTemplate
         {
             get => (DataTemplate)GetValue(TagsItemTemplateProperty);
@@ -299,9 +298,9 @@ namespace Passwarden.App.Controls
                     .Split(',')
                     .Where(cur => !string.IsNullOrEmpty(cur)))
                 {
-                    // The duplicate check compares the untrimmed piece, so " b" is not recognised
-                    // as an existing "b" and can be added twice.
-                    if (item.Trim().Length != 0 && !TagsItemSourse.Any(i => i.Tag == item))
+                    // The duplicate check compares the trimmed piece, so " b" is recognised
+                    // as an existing "b".
+                    if (item.Trim().Length != 0 && !TagsItemSourse.Any(i => i.Tag == item.Trim(' ')))
                     {
                         var tagNew = new TagsModelRpc
                         {

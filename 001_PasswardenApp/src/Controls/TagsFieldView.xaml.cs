@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.ComponentModel;
 using Passwarden.App.AppServices;
@@ -86,7 +87,7 @@ namespace Passwarden.App.Controls
         }
 
         public static readonly DependencyProperty TagsViewItemTemplateProperty =
-           DependencyProperty.Register(nameof(TagsViewItemTemplate), typeof(DataTemplate), typeof(CustomComboBox), new PropertyMetadata(null));
+           DependencyProperty.Register(nameof(TagsViewItemTemplate), typeof(DataTemplate), typeof(TagsFieldView), new PropertyMetadata(null));
         public DataTemplate TagsViewItemTemplate
         {
             get => (DataTemplate)GetValue(TagsViewItemTemplateProperty);
@@ -143,14 +144,17 @@ namespace Passwarden.App.Controls
         }
 
         /// <summary>
-        /// Only a control that finished loading releases its list; clearing the property drops the
+        /// Only a control that finished loading releases its list; clearing an unbound property drops the
         /// reference to the tags, and resetting the flag lets a later Loaded start over.
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             if (isLoaded)
             {
-                TagsViewItemSourse = null;
+                if (BindingOperations.GetBindingExpressionBase(this, TagsViewItemSourseProperty) == null)
+                {
+                    TagsViewItemSourse = null;
+                }
                 isLoaded = false;
             }
 

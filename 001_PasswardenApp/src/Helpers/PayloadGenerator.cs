@@ -65,7 +65,7 @@ namespace Passwarden.App.Helpers
             {
                 // A change is counted only when a stored password exists and its text differs. A
                 // first password, where none was stored before, does not set passwordChanged.
-                if (component.Field == "password" && payload2["password"] != null && !payload2["password"].ToString().Equals(component.Value))
+                if ((component.Field == "password" || component.Field == "wireless_network_password") && payload2[component.Field] != null && !payload2[component.Field].ToString().Equals(component.Value))
                 {
                     passwordChanged = true;
                 }
@@ -127,7 +127,10 @@ namespace Passwarden.App.Helpers
                     }
                     catch (Exception)
                     {
-                        System.Diagnostics.Debugger.Break();
+                        if (System.Diagnostics.Debugger.IsAttached)
+                        {
+                            System.Diagnostics.Debugger.Break();
+                        }
                         System.Windows.Application.Current.Dispatcher.Invoke(() =>
                         {
                             tagInput = new Controls.TagsDropOutControl();
@@ -297,7 +300,7 @@ namespace Passwarden.App.Helpers
                             }
                         }
                     }
-                    else if (payload2["wireless_network_password"] != null)
+                    else if (payload2["wireless_network_password"] != null && frequencyComboBox != null)
                     {
                         // The wireless password follows the same rules as "password". It is
                         // checked only when the record has no "password" field.
@@ -506,10 +509,10 @@ namespace Passwarden.App.Helpers
 
                 try
                 {
-                    // This block has no null check on the control. If it is missing, the catch
-                    // builds a new control that holds only the localized default tag. The filter
-                    // below then keeps that tag alone.
-                    if (tagInput.TagsItemSourse == null)
+                    // If the control is missing, the loop below fails and the outer catch keeps
+                    // the stored tags. If this block fails, the catch builds a new control that
+                    // holds only the localized default tag, and the filter below keeps that tag alone.
+                    if (tagInput != null && tagInput.TagsItemSourse == null)
                         tagInput.TagsItemSourse = new System.Collections.ObjectModel.ObservableCollection<TagsModelRpc>(tags);
                 }
                 catch (Exception)

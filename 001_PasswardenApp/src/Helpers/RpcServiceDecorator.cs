@@ -510,8 +510,9 @@ namespace Passwarden.App.Helpers
         }
 
         /// <summary>
-        /// Logout goes through the result-less wrapper. A 401 here still attempts a refresh, but
-        /// the logout request itself is not repeated.
+        /// Logout goes through the result-less wrapper. RpcServiceExtended.LogoutAsync drops both
+        /// tokens before a 401 reaches this wrapper, so no refresh is tried and logout is not
+        /// repeated.
         /// </summary>
         public Task LogoutAsync(CancellationToken token = default(CancellationToken))
         {
@@ -722,8 +723,8 @@ namespace Passwarden.App.Helpers
         }
         /// <summary>
         /// Wrapper for calls with no result. Only InvalidSessionException is caught here, so a
-        /// SessionException thrown by such a call still reaches the caller. The renewal outcome is
-        /// not used to re-run the request.
+        /// SessionException thrown by such a call still reaches the caller. After a successful
+        /// renewal the request is re-run once; otherwise the call ends without an error.
         /// </summary>
         private async Task DoRequest(Func<Task> requestAction)
         {
@@ -734,8 +735,11 @@ namespace Passwarden.App.Helpers
             catch (InvalidSessionException ex)
             {
                 // Renewal runs through the same path as for calls with a result. A 401 refreshes
-                // the tokens and re-signs the headers, but this request is not re-sent.
-                await DoErrorProcess(ex);
+                // the tokens and re-signs the headers, and this request is then re-sent.
+                if (await DoErrorProcess(ex))
+                {
+                    await requestAction();
+                }
             }
         }
         /// <summary>

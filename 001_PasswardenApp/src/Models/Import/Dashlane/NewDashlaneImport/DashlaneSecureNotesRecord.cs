@@ -26,11 +26,11 @@ namespace Passwarden.App.Models.Import.Dashlane.NewDashlaneImport
 
         public override RecordType Convert(RpcVault vault)
         {
-            // The note body goes through PutNotes under a "notes" label rather than straight into
+            // The note body goes through PutNotes under a "Note" label rather than straight into
             // the notes field.
             RecordType = syncService.CreateNewLocalRecord(vault, RecordType.secureNote);
             SetTitle(Title);
-            PutNotes(("notes", Note));
+            PutNotes(("Note", Note));
             return RecordType;
         }
     }

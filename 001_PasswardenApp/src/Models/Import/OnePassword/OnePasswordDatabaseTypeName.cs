@@ -34,7 +34,7 @@ namespace Passwarden.App.Models.Import.OnePassword
             RecordType = syncService.CreateNewLocalRecord(vault,RecordType.secureNote);
             // The pair order here is the line order of the notes; NotesPlain is kept last so free
             // text follows the labelled fields.
-            PutNotes(("Database Type", DatabaseType), ("Server", Server), ("Port", Port), ("Database", Database), ("Username", Username), ("Password", Password), ("SID", SID), ("Alias", Alias), ("Notes", NotesPlain));
+            PutNotes(("Database Type", DatabaseType), ("Server", Server), ("Port", Port), ("Database", Database), ("Username", Username), ("Password", Password), ("SID", SID), ("Alias", Alias), ("Options", Options), ("Notes", NotesPlain));
             return RecordType; 
            
 

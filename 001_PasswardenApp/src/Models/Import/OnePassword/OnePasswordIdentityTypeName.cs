@@ -7,8 +7,8 @@ using System.Text;
 namespace Passwarden.App.Models.Import.OnePassword
 {
     /// <summary>
-    /// Identity item; Street and Region carry no JSON mapping and are filled only from the first
-    /// address found in Sections.
+    /// Identity item; Street and Region carry no JSON mapping. Street comes from address1/address2,
+    /// or else from the first address found in Sections; Region comes only from Sections.
     /// </summary>
     public class OnePasswordIdentityTypeName : ImportBase
     {
@@ -108,6 +108,7 @@ namespace Passwarden.App.Models.Import.OnePassword
             PutValue("date_of_birth", TryParseStringToDate(ComposeDate(BirthdateDD,BirthdateMM,BirthdateYY)));
             PutValue("phone_number", Defphone);
             PutValue("email", Email);
+            Street = string.Join(", ", new[] { Address1, Address2 }.Where(s => !string.IsNullOrEmpty(s)));
             // Sections may be absent in the export, so the address lookup is skipped and only
             // top-level fields are used.
             if (Sections != null)
@@ -121,9 +122,12 @@ namespace Passwarden.App.Models.Import.OnePassword
                    .FirstOrDefault(i => i?.HasValues == true);
                     if (addressInfo != null)
                     {
-                        // Street has no top-level source, so it is always taken from the section
-                        // address when one exists.
-                        Street = addressInfo.Value<string>("street");
+                        // Street is taken from the section address only when the top-level address
+                        // lines are empty.
+                        if (string.IsNullOrEmpty(Street))
+                        {
+                            Street = addressInfo.Value<string>("street");
+                        }
                         if (string.IsNullOrEmpty(Country))
                         {
                             Country = addressInfo.Value<string>("country");

@@ -81,9 +81,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
             RecordType = syncService.CreateNewLocalRecord(vault, 5);
             this.SetTitle(VaultItem.Overview.Title);
             PutValue("cardholder_name", cardholder);
-            // Throws if the item has no "type" field, because type is still null when ToLower is
-            // called.
-            PutValue("type", type.ToLower());
+            // If the item has no "type" field, type is still null and null is passed on.
+            PutValue("type", type?.ToLower());
             PutValue("card_number", ccnum);
             PutValue("security_code", cvv);
             PutValue("expiration_date", expiry);

@@ -31,8 +31,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             try
             {
-                // This runs before the record is created, so missing sections make the call fail
-                // before any local record exists.
+                // This runs before the record is created, so a failure while reading sections stops
+                // the call before any local record exists.
                 GetFields();
                 RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.Database);
                 SetTitle(VaultItem?.Overview?.Title);
@@ -62,9 +62,9 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
 
         private void GetFields()
         {
-            // A null Sections list makes the foreach throw a NullReferenceException even though
-            // the path uses "?.", so items without sections end in Convert's catch.
-            foreach (var item in VaultItem?.Details?.Sections)
+            // A null Sections list skips the loop, so items without sections keep their title
+            // and notes.
+            foreach (var item in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (var item2 in item.Fields)
                 {

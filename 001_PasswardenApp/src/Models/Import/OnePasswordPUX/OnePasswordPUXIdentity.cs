@@ -46,8 +46,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         [JsonProperty("skype")] public string skype { get; set; }
 
         /// <summary>
-        /// Returns null on any exception, for example an unparsable birth date or a missing
-        /// address.
+        /// Returns null on any exception, for example an unparsable birth date.
         /// </summary>
         public override RecordType Convert(RpcVault vault)
         {
@@ -68,9 +67,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
                 PutValue("date_of_birth", birthdate);
                 PutValue("company", company);
                 // this.address holds the raw JSON of the address field. If the item has no address
-                // field, it is null, the deserialised object is null, and the next line throws, so
-                // such identities are not imported.
-                var address = JsonConvert.DeserializeObject<IdentityAddressClass>(this.address);
+                // field, it is null and an empty object is read, so the address stays empty.
+                var address = JsonConvert.DeserializeObject<IdentityAddressClass>(this.address ?? "{}");
                 // Only non-empty address parts become lines, in the order street, city, country,
                 // zip, state.
                 addressString = 
@@ -82,9 +80,10 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
                 PutValue("address",addressString);
                 PutValue("phone_number", defphone);
                 PutValue("email", email);
-                // notesPlain and email are not part of these notes. website holds the overview
+                // email is not part of these notes. website holds the overview
                 // URL, because GetFields sets it last.
                 PutValue("notes", 
+                    (string.IsNullOrEmpty(notesPlain) ? null : notesPlain + "\r\n") +
                     (string.IsNullOrEmpty(initial) ? null : "initial : " + initial + "\r\n") +
                     (string.IsNullOrEmpty(department) ? null : "department : " + department + "\r\n") +
                     (string.IsNullOrEmpty(jobtitle) ? null : "jobtitle : " + jobtitle + "\r\n") +
@@ -251,7 +250,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
                 }
             }
 
-            // notesPlain is set here, but Convert never writes it to the record.
+            // notesPlain is set here, and Convert writes it to the notes.
             if (string.IsNullOrEmpty(VaultItem?.Details?.NotesPlain))
             {
                 notesPlain = "";

@@ -79,8 +79,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
 
                     if (value.Value.ContainsKey("email"))
                     {
-                        // Deserializes the whole field, not its value, into the email shape.
-                        var email = JsonConvert.DeserializeObject<EmailClass>(fields.ToString());
+                        // Deserializes the field's email value into the email shape.
+                        var email = (value.Value["email"] as JObject)?.ToObject<EmailClass>() ?? new EmailClass { email_address = value.Value["email"]?.ToString() };
                         String = String + "Email address : " + email.email_address + "\r\n";
                         String = String + "Provider : " + email.provider + "\r\n";
                     }

@@ -131,8 +131,8 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
             List <List<KeyValuePair<string, string>>> recordsInitTokens = new List<List<KeyValuePair<string, string>>>();
 
             // Each call consumes one record from the front of the text and shortens the text
-            // through the ref argument. The loop ends once the text is empty.
-            while (!string.IsNullOrEmpty(plainTextAllRecords))
+            // through the ref argument. The loop ends once no notes line is left in the text.
+            while (!string.IsNullOrEmpty(plainTextAllRecords) && plainTextAllRecords.Contains("\nnotesPlain="))
             {
                 recordsInitTokens.Add(GetRecordTokensAndTitle(ref plainTextAllRecords));
             }
@@ -169,10 +169,10 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
             bool reachedEnd = false;
             if (plainTextNote.StartsWith("\""))
             {
-                // A quoted note runs up to the next quote. The +2 skips that closing quote and the
-                // newline after it.
+                // A quoted note runs up to the next quote. The +1 skips that closing quote, so the
+                // rest starts at the newline after it.
                 notesTitle = plainTextNote.Substring(0, plainTextNote.IndexOf("\"", 1)).Trim(new char[] { '"' });
-                var restPlainText = plainTextNote.Substring(plainTextNote.IndexOf("\"", 1) + 2);
+                var restPlainText = plainTextNote.Substring(plainTextNote.IndexOf("\"", 1) + 1);
                 // With no blank line left, this record is the last one in the text.
                 if (restPlainText.IndexOf("\n\n") == -1)
                 {
@@ -197,7 +197,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
                 // An unquoted note is only its first line, and that line must end in "\n". Without
                 // it, IndexOf returns -1 and Substring throws.
                 notesTitle = plainTextNote.Substring(0, plainTextNote.IndexOf("\n"));
-                var restPlainText = plainTextNote.Substring(plainTextNote.IndexOf("\n") + 1);
+                var restPlainText = plainTextNote.Substring(plainTextNote.IndexOf("\n"));
                 if (restPlainText.IndexOf("\n\n") == -1)
                 {
                     notesTokensString = restPlainText;
@@ -222,7 +222,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
             tokens.Add(new KeyValuePair<string, string>("notesPlain", notesTitle));
 
             // The +2 skips the "\n\n" separator, so the next call starts at the following record.
-            plainTextRecord = reachedEnd ? string.Empty : plainTextRecord.Substring(plainTextRecord.IndexOf(notesTokensString) + notesTokensString.Length + 2);
+            plainTextRecord = reachedEnd ? string.Empty : plainTextRecord.Substring(plainTextRecord.IndexOf(notesTokensString, plainTextRecord.IndexOf("\nnotesPlain=") + 12 + notesTitle.Length) + notesTokensString.Length + 2);
 
             return tokens;
         }

@@ -8,7 +8,7 @@ namespace Passwarden.App.Styles
     public partial class WindowStyle : ResourceDictionary
     {
         /// <summary>
-        /// Set only when the template's content loads; close and minimize depend on it.
+        /// Set when the template's content loads and on each state change of that window; border updates depend on it.
         /// </summary>
         private Window window;
 
@@ -24,7 +24,7 @@ namespace Passwarden.App.Styles
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            window.Close();
+            ((Window)((FrameworkElement)sender).TemplatedParent).Close();
         }
 
         private void btnRestore_Click(object sender, RoutedEventArgs e)
@@ -44,7 +44,7 @@ namespace Passwarden.App.Styles
 
         private void btnMinimize_Click(object sender, RoutedEventArgs e)
         {
-            window.WindowState = WindowState.Minimized;
+            ((Window)((FrameworkElement)sender).TemplatedParent).WindowState = WindowState.Minimized;
         }
 
         private void btnBack_Loaded(object sender, RoutedEventArgs e)
@@ -54,10 +54,12 @@ namespace Passwarden.App.Styles
 
         private void WindowContent_Loaded(object sender, RoutedEventArgs e)
         {
-            window = (Window)((FrameworkElement)sender).TemplatedParent;
+            Window loadedWindow = (Window)((FrameworkElement)sender).TemplatedParent;
+            window = loadedWindow;
             // Runs on every state change, so each return to Normal re-checks the height.
-            window.StateChanged += (s1, e1) => 
+            loadedWindow.StateChanged += (s1, e1) => 
             {
+                window = loadedWindow;
                 UpdateBorder();
             };
             UpdateBorder();

@@ -455,7 +455,7 @@ namespace Passwarden.App.ViewModels
                 {
                     // The brush is built on the UI dispatcher because WPF brushes are
                     // dispatcher-bound objects that the view must be able to use.
-                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         // Colour bands are inclusive upper bounds checked in ascending order: ≤40,
                         // ≤45, … ≤80, then everything above. Example: 59 falls in the ≤60 band.
@@ -554,7 +554,7 @@ namespace Passwarden.App.ViewModels
 
                 try
                 {
-                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (this.ProtectionRatePersentage <= 40)
                         {

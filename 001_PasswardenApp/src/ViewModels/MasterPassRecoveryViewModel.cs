@@ -178,10 +178,6 @@ namespace Passwarden.App.ViewModels
                     await ShowRecoveryCreateDialog();
                     accountService.MasterFinished();
                 }
-
-                // After a successful recovery MasterFinished has already run inside the using
-                // block, so it runs a second time here.
-                accountService.MasterFinished();
             }
             catch (CryptoException cryptoException)
             {
@@ -260,7 +256,7 @@ namespace Passwarden.App.ViewModels
                 // same key as before.
                 RecoveryKey = "";
                 RecoveryKey = fileText.Substring(prefixIndex, suffixIndex - prefixIndex)
-                    .Trim('\n');
+                    .Trim('\r', '\n');
             }
             catch (Exception ex)
             {

@@ -648,10 +648,26 @@ namespace Passwarden.App.ViewModels
 
             // Must run before EditRecord, which sends RecordType. EditBase copies the edited
             // components into it and updates the title, subtitle and icon.
+            var editedRecordType = EditingRecordType;
+            var savedRecordType = RecordType.Copy();
             EditBase();
 
-            if (!await vaultsService.EditRecord(InternalNavigationItem, RecordType, isVaultChanged ? newItemVault.VaultUUID : null))
+            bool isEdited;
+            try
             {
+                isEdited = await vaultsService.EditRecord(InternalNavigationItem, RecordType, isVaultChanged ? newItemVault.VaultUUID : null);
+            }
+            catch (Exception)
+            {
+                isEdited = false;
+            }
+
+            if (!isEdited)
+            {
+                // Puts the stored values back and keeps the edited copy for another save.
+                EditingRecordType = savedRecordType;
+                EditBase();
+                EditingRecordType = editedRecordType;
                 await requestUIService.EndRequestUIUpdate(RequestUIHelper.GeneralRpcError);
                 IsRequesting = false;
 
@@ -762,21 +778,24 @@ namespace Passwarden.App.ViewModels
             {
                 IsRequesting = true;
                 requestUIService.StartRequestUIUpdate();
-                // Cleared up front so that a later Cancel or Save treats this item as existing.
-                isRecordCreation = false;
-
                 // Set before EditBase and CreateRecord, because the create call reads the vault
                 // from the navigation item.
                 InternalNavigationItem.Vault = newItemVault;
 
+                var editedRecordType = EditingRecordType;
                 EditBase();
 
                     if (!await vaultsService.CreateRecord(InternalNavigationItem.Vault, RecordType))
                     {
+                        // Keeps the edited copy for another save.
+                        EditingRecordType = editedRecordType;
                         await requestUIService.EndRequestUIUpdate(RequestUIHelper.GeneralRpcError);
                         IsRequesting = false;
                         return;
                     }
+
+                    // Cleared once saved so that a later Cancel or Save treats this item as existing.
+                    isRecordCreation = false;
 
                     InternalNavigationItem.SyncStatus = (SyncStatus)(RecordType.IsSynced ? 0 : 1);
                     InternalNavigationItem.CreatedDate = RecordType.CreatedDateTime;
@@ -797,9 +816,10 @@ namespace Passwarden.App.ViewModels
             }
             catch (Exception exc)
             {
-                // This catch has no finally, so an exception leaves IsRequesting true and the
-                // request UI open.
+                // An exception ends the request with the RPC error and clears IsRequesting.
                 Debugger.Break();
+                await requestUIService.EndRequestUIUpdate(RequestUIHelper.GeneralRpcError);
+                IsRequesting = false;
             }
         }
 

@@ -342,7 +342,7 @@ namespace Passwarden.App.ViewModels
             }
             catch (Exception e)
             {
-                e.InnerException.Message.EndsWith("https://api.vault-service.example/api/v1/teams/status");
+                e.InnerException?.Message.EndsWith("https://api.vault-service.example/api/v1/teams/status");
             }
         }
 

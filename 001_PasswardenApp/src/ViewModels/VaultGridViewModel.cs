@@ -754,14 +754,15 @@ namespace Passwarden.App.ViewModels
                         // Selecting the same access type again sends nothing.
                         if (user.AccessType == user.PrevAccessType)
                         {
+                            isAccessTypeRetrieving = false;
                             return;
                         }
                         else
                         {
                             // A failed change below sets isAccessTypeRetrieving and writes
-                            // PrevAccessType back into AccessType; that write-back re-triggers
-                            // this command, and this branch swallows exactly that one call so the
-                            // rollback is not sent to the server.
+                            // PrevAccessType back into AccessType; the call that write-back
+                            // re-triggers returns at the equality check above, which clears the
+                            // flag, and this branch keeps any other rollback from being sent.
                             if (isAccessTypeRetrieving)
                             {
                                 isAccessTypeRetrieving = false;
@@ -777,7 +778,10 @@ namespace Passwarden.App.ViewModels
                         }
                         else
                         {
-                            await vaultsService.ChangePermissionForVaultInvite(user, Vault);
+                            if (!await vaultsService.ChangePermissionForVaultInvite(user, Vault))
+                            {
+                                throw new Exception("Cannot change permission for invite");
+                            }
                         }
 
                         ReinitVaultMembers();
@@ -1067,6 +1071,8 @@ namespace Passwarden.App.ViewModels
             catch (Exception e)
             {
                 Logger.Trace($"ChangeVaultName newName\n" + LoggingSettings.GetLogFor(e.Message));
+                IsRequesting = false;
+                await requestUIService.EndRequestUIUpdate(RequestUIHelper.GeneralRpcError);
                 return responc;
             }
         }
@@ -1172,9 +1178,14 @@ namespace Passwarden.App.ViewModels
         {
             if (updatedVault.VaultUUID == Vault.VaultUUID)
             {
-                // First throws if the update no longer lists the current user among the partners.
-                this.CurrentUser.AccessType = PermissionMaskHelper.GetAccessTypeFromMask((ulong)updatedVault.Partners.First(i => i.Username == CurrentUser.Email).PermissionMask);
-                Vault.AccessType = this.CurrentUser.AccessType;
+                // The access type is only refreshed while the update still lists the current user
+                // among the partners.
+                var currentPartner = updatedVault.Partners.FirstOrDefault(i => i.Username == CurrentUser.Email);
+                if (currentPartner != null)
+                {
+                    this.CurrentUser.AccessType = PermissionMaskHelper.GetAccessTypeFromMask((ulong)currentPartner.PermissionMask);
+                    Vault.AccessType = this.CurrentUser.AccessType;
+                }
 
                 var lst = new List<User>();
                 foreach (var cur in updatedVault.Partners)

@@ -856,8 +856,8 @@ namespace RpcClient.Rpc
 
 
         /// <summary>
-        /// Turns a guest account into a named account. The consent fields are sent as ints exactly
-        /// as given, with no inversion. No tokens are kept.
+        /// Turns a guest account into a named account. The consent fields are sent as ints, and the
+        /// opt-in flag is inverted for the negatively phrased request field. No tokens are kept.
         /// </summary>
         public async Task<IResponseLogin> RegisterAccountFromGuest(string login, string guestLogin, int isAgreeTermsAndCpnditions, int doReceiveEmails, CancellationToken token = default)
         {
@@ -866,7 +866,7 @@ namespace RpcClient.Rpc
             request.Login = login;
             request.LoginOld = guestLogin;
             request.AgreeTermsAndConditions = isAgreeTermsAndCpnditions;
-            request.DoNotReciveMarketingMails = doReceiveEmails;
+            request.DoNotReciveMarketingMails = doReceiveEmails == 0 ? 1 : 0;
 
             var result = await PutRequest<ResponseLoginTFA>(BaseUrlKey.Auth, request, token);
             return ProcessResult(result, messagesLogin);

@@ -83,9 +83,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             JObject[] loginFields = VaultItem?.Details?.LoginFields;
 
-            // A null Sections array makes foreach throw, and Convert's catch turns that into a
-            // null result.
-            foreach (SectionsClass item in VaultItem?.Details?.Sections)
+            // A missing sections list leaves all section fields empty.
+            foreach (SectionsClass item in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (JObject field in item.Fields)
                 {

@@ -88,7 +88,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             JObject[] loginFields = VaultItem?.Details?.LoginFields;
 
-            foreach (SectionsClass item in VaultItem?.Details?.Sections)
+            foreach (SectionsClass item in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (JObject field in item.Fields)
                 {

@@ -72,8 +72,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         public string URL { get; set; }
 
         /// <summary>
-        /// A null Overview, Details or Sections throws here because member access is not
-        /// null-guarded.
+        /// A null Overview or Details throws here because member access is not null-guarded; a
+        /// null Sections leaves the section fields empty.
         /// </summary>
         public override RecordType Convert(RpcVault vault)
         {
@@ -108,7 +108,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             JObject[] loginFields = VaultItem.Details.LoginFields;
 
-            foreach (SectionsClass item in VaultItem.Details.Sections)
+            foreach (SectionsClass item in VaultItem.Details.Sections ?? new SectionsClass[0])
             {
                 foreach (JObject field in item.Fields) 
                 {

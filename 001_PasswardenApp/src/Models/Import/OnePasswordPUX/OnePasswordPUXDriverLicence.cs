@@ -66,8 +66,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
 
         private void GetFields()
         {
-            // Sections must be non-null, otherwise the foreach throws and Convert returns null.
-            foreach (var item in VaultItem?.Details?.Sections)
+            // A missing sections list leaves all section fields empty.
+            foreach (var item in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (var item2 in item.Fields)
                 {

@@ -112,8 +112,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
 
         private void GetFields()
         {
-            // A null Sections list throws here and the whole identity returns null.
-            foreach (var item in VaultItem?.Details?.Sections)
+            // A missing sections list leaves all section fields empty.
+            foreach (var item in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (var item2 in item.Fields)
                 {

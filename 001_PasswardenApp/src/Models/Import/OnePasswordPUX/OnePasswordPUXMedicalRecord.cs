@@ -120,9 +120,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             var loginFields = VaultItem?.Details?.LoginFields;
 
-            // Throws when the item has no details or sections, because foreach over a null
-            // collection fails; Convert then returns null.
-            foreach (var sections in VaultItem?.Details?.Sections)
+            // A missing details or sections object leaves all section fields empty.
+            foreach (var sections in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (var field in sections.Fields)
                 {

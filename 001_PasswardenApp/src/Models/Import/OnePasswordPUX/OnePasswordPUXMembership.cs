@@ -112,8 +112,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             var loginFields = VaultItem?.Details?.LoginFields;
 
-            // A missing details or sections object throws and makes Convert return null.
-            foreach (var sections in VaultItem?.Details?.Sections)
+            // A missing details or sections object leaves all section fields empty.
+            foreach (var sections in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (var field in sections.Fields)
                 {

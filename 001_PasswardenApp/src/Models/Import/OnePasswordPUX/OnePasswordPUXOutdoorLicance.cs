@@ -111,8 +111,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             var loginFields = VaultItem?.Details?.LoginFields;
 
-            // Sections must be present, otherwise the foreach throws.
-            foreach (var sections in VaultItem?.Details?.Sections)
+            // A missing sections list leaves all section fields empty.
+            foreach (var sections in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (var field in sections.Fields)
                 {

@@ -142,8 +142,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             var loginFields = VaultItem?.Details?.LoginFields;
 
-            // Throws when sections are missing, which makes Convert return null.
-            foreach (var sections in VaultItem?.Details?.Sections)
+            // A missing sections list leaves all section fields empty.
+            foreach (var sections in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (var field in sections.Fields)
                 {

@@ -54,7 +54,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         /// </summary>
         private void GetFields()
         {
-            foreach (var section in VaultItem?.Details?.Sections)
+            foreach (var section in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 // A null section title still adds the indent and a line break.
                 String = String + "  " + section.Title + "\r\n";

@@ -116,8 +116,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             var loginFields = VaultItem?.Details?.LoginFields;
 
-            // Missing sections throw here and the item returns null.
-            foreach (var sections in VaultItem?.Details?.Sections)
+            // A missing sections list leaves all section fields empty.
+            foreach (var sections in VaultItem?.Details?.Sections ?? new SectionsClass[0])
             {
                 foreach (var field in sections.Fields)
                 {

@@ -217,6 +217,32 @@ namespace Passwarden.Tests
         }
 
         [Fact]
+        public async Task A_1pux_item_without_sections_or_card_type_is_imported_with_its_title()
+        {
+            await LoadTemplates();
+            var card = new { categoryUuid = "002", overview = new { title = "Visa" }, details = new { notesPlain = "",
+                sections = new[] { new { title = "", fields = new[] { new { id = "ccnum", value = new { creditCardNumber = "4111111111111111" } } } } } } };
+            var database = new { categoryUuid = "102", overview = new { title = "Orders" }, details = new { notesPlain = "n" } };
+            var server = new { categoryUuid = "110", overview = new { title = "Build box" }, details = new { notesPlain = "n" } };
+            var file = JsonConvert.DeserializeObject<OnePasswordFilePUX>(JsonConvert.SerializeObject(new { accounts = new[] { new { attrs = new { name = "Ann" },
+                vaults = new[] { new { attrs = new { name = "Personal" }, items = new object[] { card, database, server } } } } } }));
+
+            var records = Convert(file.Accounts.SelectMany(cur => cur.Vaults.SelectMany(a => a.Items)).ToArray());
+
+            Assert.Equal(new[] { "Visa", "Orders", "Build box" }, records.Select(r => Value(r, "title")).ToArray());
+            Assert.Equal("4111111111111111", Value(records[0], "card_number"));
+        }
+
+        [Fact]
+        public async Task A_dashlane_secure_note_keeps_its_text_as_the_note()
+        {
+            await LoadTemplates();
+            var note = Assert.Single(Convert(ReadCsv("Dashlane", "title,note\nShopping,milk and eggs\n")));
+
+            Assert.Equal("milk and eggs", Value(note, "notes"));
+        }
+
+        [Fact]
         public async Task A_1pif_file_gives_the_items_between_its_separator_lines()
         {
             await LoadTemplates();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
@@ -114,6 +115,40 @@ namespace Passwarden.Tests
 
             Assert.Equal(1, local.Removed);
             Assert.Equal(1, Get<StorageService>().LoadVaultsForUser(Login).Single(v => v.VaultUUID == local.VaultUUID).Removed);
+        }
+
+        private static RpcVault StoredVault(string uuid, string record, params Partner[] partners)
+        {
+            return new RpcVault { VaultUUID = uuid, RevisionID = 5, UpdatedAtUnix = 1, AccountVault = new AccountVault { EcryptedKey = "k" }, Partners = partners,
+                VaultRecords = new[] { new VaultRecord { RecordUUID = record, VaultUUID = uuid } } };
+        }
+
+        [Fact]
+        public void The_sync_merge_keeps_local_records_of_a_vault_whose_partners_are_unchanged_and_takes_a_changed_partner_list()
+        {
+            var ann = new Partner { Id = 1, Username = Login, PermissionMask = 2047 };
+            var local = new[] { StoredVault("same", "local-only", ann), StoredVault("shared", "r", ann, new Partner { Id = 2, Username = "bob@example.org", PermissionMask = 1 }) };
+            var cloud = new VaultsResponse { Vaults = new[] { StoredVault("same", "on-server", new Partner { Id = 1, Username = Login, PermissionMask = 2047 }),
+                StoredVault("shared", "r", new Partner { Id = 1, Username = Login, PermissionMask = 2047 }, new Partner { Id = 2, Username = "bob@example.org", PermissionMask = 3 }) } };
+            var args = new object[] { local, cloud };
+
+            typeof(SyncService).GetMethod("processLocalDifference", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<SyncService>(), args);
+
+            var merged = (RpcVault[])args[0];
+            Assert.Equal(new[] { "on-server", "local-only" }, merged.Single(v => v.VaultUUID == "same").VaultRecords.Select(r => r.RecordUUID).ToArray());
+            Assert.Equal(3ul, merged.Single(v => v.VaultUUID == "shared").Partners.Single(p => p.Id == 2).PermissionMask);
+        }
+
+        [Fact]
+        public async Task A_trashed_record_whose_resend_fails_stays_stored_with_error()
+        {
+            await SignIn();
+            var record = new VaultRecord { RecordUUID = ExtendedRpcTests.NewUuid(), VaultUUID = "no-such-vault", Removed = 1, StoredWithError = true };
+            var resend = (Task<bool>)typeof(SyncService).GetMethod("processLocalChanges", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Get<SyncService>(), new object[] { new[] { new RpcVault { VaultUUID = "no-such-vault", VaultRecords = new[] { record } } } });
+
+            await Assert.ThrowsAnyAsync<Exception>(() => resend);
+            Assert.True(record.StoredWithError);
         }
     }
 }

@@ -72,8 +72,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         public string URL { get; set; }
 
         /// <summary>
-        /// A null Overview, Details or Sections throws here because member access is not
-        /// null-guarded.
+        /// A null Overview or Details throws here because member access is not null-guarded; a
+        /// null Sections leaves the section fields empty.
         /// </summary>
         public override RecordType Convert(RpcVault vault)
         {
@@ -81,9 +81,8 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
             RecordType = syncService.CreateNewLocalRecord(vault, 5);
             this.SetTitle(VaultItem.Overview.Title);
             PutValue("cardholder_name", cardholder);
-            // Throws if the item has no "type" field, because type is still null when ToLower is
-            // called.
-            PutValue("type", type.ToLower());
+            // If the item has no "type" field, type is still null and null is passed on.
+            PutValue("type", type?.ToLower());
             PutValue("card_number", ccnum);
             PutValue("security_code", cvv);
             PutValue("expiration_date", expiry);
@@ -109,7 +108,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         {
             JObject[] loginFields = VaultItem.Details.LoginFields;
 
-            foreach (SectionsClass item in VaultItem.Details.Sections)
+            foreach (SectionsClass item in VaultItem.Details.Sections ?? new SectionsClass[0])
             {
                 foreach (JObject field in item.Fields) 
                 {

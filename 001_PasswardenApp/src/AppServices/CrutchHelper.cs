@@ -7,7 +7,7 @@ namespace Passwarden.App.AppServices
     /// <summary>
     /// Holds the shell window size as an observable property so bindings update when it changes.
     /// </summary>
-    public class СrutchHelper: ViewModelBase
+    public class CrutchHelper: ViewModelBase
     {
         private Size shellSize;
         public Size ShellSize

@@ -57,7 +57,7 @@ namespace Passwarden.App.AppServices
             {
                 // The value 12 selects the note's record type; components 0 to 2 are filled in
                 // order as title, vault name and text.
-                var welcomeSecureNote = CreateNewLocalRecord(def, 12);
+                var welcomeSecureNote = CreateNewLocalRecord(def, (int)RecordInnerType.SecureNote);
 
                 welcomeSecureNote.RecordComponents[0].Value = "DEFAULT_RECORD_TITLE".GetLocalizedString();
                 welcomeSecureNote.RecordComponents[1].Value = "PERSONAL_VAULT".GetLocalizedString();

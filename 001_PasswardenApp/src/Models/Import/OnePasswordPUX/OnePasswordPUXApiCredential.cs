@@ -48,7 +48,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
             try
             {
                 GetFields();
-                RecordType = syncService.CreateNewLocalRecord(vault, 12);
+                RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.SecureNote);
                 SetTitle(VaultItem?.Overview?.Title);
                 // The date field holds Unix seconds in text form. For example, "0" becomes
                 // "01.01.1970" if the helper treats the timestamp as UTC. An empty value leaves

@@ -56,7 +56,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
             try
             {
                 GetFields();
-                RecordType = syncService.CreateNewLocalRecord(vault, 6);
+                RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.BankAccount);
                 SetTitle(VaultItem?.Overview?.Title);
                 PutValue("bank_name", bankName);
                 PutValue("name_on_account", owner);

@@ -78,7 +78,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
         public override RecordType Convert(RpcVault vault)
         {
             GetFields();
-            RecordType = syncService.CreateNewLocalRecord(vault, 5);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.Card);
             this.SetTitle(VaultItem.Overview.Title);
             PutValue("cardholder_name", cardholder);
             // If the item has no "type" field, type is still null and null is passed on.

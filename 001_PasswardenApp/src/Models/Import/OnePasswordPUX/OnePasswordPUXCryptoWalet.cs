@@ -35,7 +35,7 @@ namespace Passwarden.App.Models.Import.OnePasswordPUX
             try
             {
                 GetFields();
-                RecordType = syncService.CreateNewLocalRecord(vault, 12);
+                RecordType = syncService.CreateNewLocalRecord(vault, (int)RecordInnerType.SecureNote);
                 SetTitle(VaultItem?.Overview?.Title);
                 // The recovery phrase and password are written into the notes as plain text lines.
                 // Empty ones are skipped.

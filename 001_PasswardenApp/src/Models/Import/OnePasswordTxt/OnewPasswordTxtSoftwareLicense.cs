@@ -20,7 +20,7 @@ namespace Passwarden.App.Models.Import.OnePasswordTxt
         /// </summary>
         public override RpcClientExtended.DataObjects.RecordType Convert(RpcClientExtended.DataObjects.RpcVault vault)
         {
-            RecordType = syncService.CreateNewLocalRecord(vault, 8);
+            RecordType = syncService.CreateNewLocalRecord(vault, (int)RpcClientExtended.DataObjects.RecordInnerType.SoftwareLicence);
             SetTitle("title");
             PutValue("licensed_to", "licensed to");
             PutValue("company", "company");

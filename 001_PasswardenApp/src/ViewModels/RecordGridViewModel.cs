@@ -228,7 +228,7 @@ namespace Passwarden.App.ViewModels
                     InternalNavigationItem.SyncStatus = SyncStatus.Updating;
                     await syncService.SyncRecord(InternalNavigationItem.RecordType, InternalNavigationItem.Vault.VaultUUID);
                     // true maps to 0 and false to 1. The same cast is used after edit and create.
-                    InternalNavigationItem.SyncStatus = (SyncStatus)(RecordType.IsSynced ? 0 : 1);
+                    InternalNavigationItem.SyncStatus = RecordType.IsSynced ? SyncStatus.Good : SyncStatus.Bad;
                     InternalNavigationItem.UpdateForceFrameContent();
                 }
                 catch (Exception)
@@ -677,7 +677,7 @@ namespace Passwarden.App.ViewModels
             // With no navigation item, the record is still saved, but no list entry is updated.
             if(InternalNavigationItem != null)
             {
-                InternalNavigationItem.SyncStatus = (SyncStatus)(RecordType.IsSynced ? 0 : 1);
+                InternalNavigationItem.SyncStatus = RecordType.IsSynced ? SyncStatus.Good : SyncStatus.Bad;
                 InternalNavigationItem.Vault = newItemVault;
                 InternalNavigationItem.UpdatedDate = RecordType.UpdatedDateTime;
                 InternalNavigationItem.SetLazyFrameContent(GridType.View);
@@ -797,7 +797,7 @@ namespace Passwarden.App.ViewModels
                     // Cleared once saved so that a later Cancel or Save treats this item as existing.
                     isRecordCreation = false;
 
-                    InternalNavigationItem.SyncStatus = (SyncStatus)(RecordType.IsSynced ? 0 : 1);
+                    InternalNavigationItem.SyncStatus = RecordType.IsSynced ? SyncStatus.Good : SyncStatus.Bad;
                     InternalNavigationItem.CreatedDate = RecordType.CreatedDateTime;
                     InternalNavigationItem.UpdatedDate = RecordType.UpdatedDateTime;
                     InternalNavigationItem.SetLazyFrameContent(GridType.View);

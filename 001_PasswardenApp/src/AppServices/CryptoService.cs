@@ -418,7 +418,7 @@ namespace Passwarden.App.AppServices
                             ClientSalt = TempKp.ClientSalt,
                             ClientMetadata = TempKp.ClientMetadata,
                         };
-                        await awr(request, stat.output.service_keychain_uuid.@get());
+                        await SendKeyPairFix(request, stat.output.service_keychain_uuid.@get());
                     }
                 }
             }
@@ -498,7 +498,7 @@ namespace Passwarden.App.AppServices
                         {
                             // Blocks on the async call, so a synchronisation context that awaits
                             // on this thread can deadlock here.
-                            var ress = awv(request, stat.output.service_keychain_uuid.@get()).Result;
+                            var ress = SendKeyPairFixWithResult(request, stat.output.service_keychain_uuid.@get()).Result;
                         }
                     }
                 }
@@ -1394,13 +1394,13 @@ namespace Passwarden.App.AppServices
         /// Sends a keypair repair and writes the server's reply into slot 0 of the keypair array
         /// captured at call time.
         /// </summary>
-        private async Task awr(RpcPasswardenKeyPairEdit rpcSkcRequest, string kcUUID)
+        private async Task SendKeyPairFix(RpcPasswardenKeyPairEdit rpcSkcRequest, string kcUUID)
         {
             var KeyPairsLoc = lastKeyPairs.Data;
             var rr = await rpcService.EditServiceKeyChain(rpcSkcRequest, kcUUID, _cryptoModule.signData(new KeyChainUUID_t(CurrentUUIDString), new PlaintextData_t(rpcService.CurrentAccessToken)).output.@get());
             KeyPairsLoc[0] = rr;
         }
-        private async Task<bool> awv(RpcPasswardenKeyPairEdit rpcSkcRequest, string kcUUID)
+        private async Task<bool> SendKeyPairFixWithResult(RpcPasswardenKeyPairEdit rpcSkcRequest, string kcUUID)
         {
             var KeyPairsLoc = lastKeyPairs.Data;
             var rr = await rpcService.EditServiceKeyChain(rpcSkcRequest, kcUUID, _cryptoModule.signData(new KeyChainUUID_t(CurrentUUIDString), new PlaintextData_t(rpcService.CurrentAccessToken)).output.@get());

@@ -98,7 +98,7 @@ namespace Passwarden.App.AppServices
             });
         }
 
-        static int c = 0;
+        static int pendingStarts = 0;
 
         /// <summary>
         /// Each caller raises the counter, waits a second and lowers it; only the last caller of a
@@ -107,9 +107,9 @@ namespace Passwarden.App.AppServices
         /// </summary>
         public async Task StartSSELogic()
         {
-            Interlocked.Increment(ref c);
+            Interlocked.Increment(ref pendingStarts);
             await Task.Delay(1000);
-            if (Interlocked.Decrement(ref c) != 0)
+            if (Interlocked.Decrement(ref pendingStarts) != 0)
                 return;
 
             if (String.IsNullOrEmpty(CurrentKeyChainUUID))

@@ -129,8 +129,8 @@ namespace Passwarden.App.AppServices
                         // The record is removed from the list of the vault it was moved from,
                         // taken from the request because its own VaultUUID was overwritten just
                         // above.
-                        syncedTypes[syncedTypes.Keys.First(j => j.VaultUUID == requestArray[i].VaultUUID)].Remove(recTuple.Value);
                         RpcVault oldVault = syncedTypes.Keys.First(j => j.VaultUUID == requestArray[i].VaultUUID);
+                        syncedTypes[oldVault].Remove(recTuple.Value);
                         oldVault.VaultRecords = oldVault.VaultRecords.Where(w => w.RecordUUID != requestArray[i].RecordUUID && !ReferenceEquals(w, recTuple.Value.RpcRecord)).ToArray();
                         storageService.SaveSingleVaultForUser(null, oldVault);
 
@@ -241,8 +241,8 @@ namespace Passwarden.App.AppServices
                                 recTuple.Value.RpcRecord.CreatedAtUnix = responce[i].CreatedAtUnix;
                                 recTuple.Value.RpcRecord.RevisionID = responce[i].RevisionID;
 
-                                syncedTypes[syncedTypes.Keys.First(j => j.VaultUUID == requestArray[i].VaultUUID)].Remove(recTuple.Value);
                                 RpcVault oldVault = syncedTypes.Keys.First(j => j.VaultUUID == requestArray[i].VaultUUID);
+                                syncedTypes[oldVault].Remove(recTuple.Value);
                                 oldVault.VaultRecords = oldVault.VaultRecords.Where(w => w.RecordUUID != requestArray[i].RecordUUID && !ReferenceEquals(w, recTuple.Value.RpcRecord)).ToArray();
                                 storageService.SaveSingleVaultForUser(null, oldVault);
 

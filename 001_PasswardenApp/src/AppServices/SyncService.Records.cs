@@ -229,8 +229,8 @@ namespace Passwarden.App.AppServices
 
                     // First() throws if either vault is missing from syncedTypes, so both vaults
                     // must already be loaded before a move.
-                    syncedTypes[syncedTypes.Keys.First(i => i.VaultUUID == oldVaultUUID)].Remove(record);
                     var oldVault = syncedTypes.Keys.First(i => i.VaultUUID == oldVaultUUID);
+                    syncedTypes[oldVault].Remove(record);
                     oldVault.VaultRecords = oldVault.VaultRecords.Where(w => w.RecordUUID != recOldUUID && !ReferenceEquals(w, record.RpcRecord)).ToArray();
                     this.storageService.SaveSingleVaultForUser(null, oldVault);
 

@@ -337,7 +337,6 @@ namespace Passwarden.App.Controls
         private RecordInnerType chosenFilterType;
         private NotifyCollectionChangedEventHandler collectionChangedHandler;
         private PropertyChangedEventHandler itemPropertyChangedHandler;
-        private bool hardDeleteConfirmed;
         #endregion
         /// <summary>
         /// The storyboards are built right after InitializeComponent, before any Loaded or
@@ -2051,8 +2050,7 @@ namespace Passwarden.App.Controls
                 e.Handled = true;
                 return;
             }
-            await HardDeleteMass(e);
-            if (!hardDeleteConfirmed)
+            if (!await HardDeleteMass(e))
             {
                 return;
             }
@@ -2066,18 +2064,16 @@ namespace Passwarden.App.Controls
         /// <summary>
         /// Cancelling the dialog returns before any blur or deletion starts. HashSets drop
         /// duplicate entries. Records are deleted in one batch, vaults one at a time so one failure
-        /// does not stop the rest.
+        /// does not stop the rest. Returns false when the dialog was cancelled.
         /// </summary>
-        private async Task HardDeleteMass(RoutedEventArgs e)
+        private async Task<bool> HardDeleteMass(RoutedEventArgs e)
         {
             var dialog = new Passwarden.App.Views.ModalDialog(Helpers.StringExtensions.GetLocalizedString("DELETE_ALL_DIALOG_TITLE"), Helpers.StringExtensions.GetLocalizedString("DELETE_ALL_DIALOG_TEXT"), Helpers.StringExtensions.GetLocalizedString("DELETE"));
             await dialog.ShowAsync();
             if (dialog.ResultObject == null || dialog.ResultObject.Result != true)
             {
-                hardDeleteConfirmed = false;
-                return;
+                return false;
             }
-            hardDeleteConfirmed = true;
             blurRequestUIService.StartRequestUIUpdate("");
             HashSet<RecordType> recordTypes = new HashSet<RecordType>();
             HashSet<Vault> recordVaults = new HashSet<Vault>();
@@ -2133,6 +2129,7 @@ namespace Passwarden.App.Controls
             {
                 messenger.SendEx<AppMessages>(AppMessages.UpdateCounters);
             }
+            return true;
         }
         #endregion
     }

@@ -86,31 +86,35 @@ namespace Passwarden.App.Favicon
             // "github" share one entry.
             key = key.ToLower();
 
-            if (cachedIcons != null && cachedIcons.ContainsKey(key))
+            // Worker-thread loads fill the cache and take the waiters under the same lock.
+            lock (cachedIcons)
             {
-                return cachedIcons[key];
-            }
-            else
-            {
-                if (waiters != null)
+                if (cachedIcons != null && cachedIcons.ContainsKey(key))
                 {
-                    if (waiters.TryGetValue(key, out List<IFaviconWaiter> list))
+                    return cachedIcons[key];
+                }
+                else
+                {
+                    if (waiters != null)
                     {
-                        // The same waiter can be added more than once and will then be notified
-                        // more than once.
-                        list.Add(waiter);
-                    }
-                    else
-                    {
-                        var valueList = new List<IFaviconWaiter>();
-                        valueList?.Add(waiter);
-                        if (valueList != null)
+                        if (waiters.TryGetValue(key, out List<IFaviconWaiter> list))
                         {
-                            waiters.Add(key, valueList);
+                            // The same waiter can be added more than once and will then be notified
+                            // more than once.
+                            list.Add(waiter);
+                        }
+                        else
+                        {
+                            var valueList = new List<IFaviconWaiter>();
+                            valueList?.Add(waiter);
+                            if (valueList != null)
+                            {
+                                waiters.Add(key, valueList);
+                            }
                         }
                     }
+                    return null;
                 }
-                return null;
             }
         }
         
@@ -231,7 +235,10 @@ namespace Passwarden.App.Favicon
             serviceKey = serviceKey.ToLower();
 
             // An icon already cached, for example from the batch load, skips all lookups.
-            if (cachedIcons == null || cachedIcons.ContainsKey(serviceKey)) return;
+            lock (cachedIcons)
+            {
+                if (cachedIcons == null || cachedIcons.ContainsKey(serviceKey)) return;
+            }
             
             var serviceKeyForDictionary = serviceKey.ToLower() + "_BitmapImage";
             
@@ -313,21 +320,24 @@ namespace Passwarden.App.Favicon
         /// <summary>
         /// Only the first non-null image for a key is kept. Waiters are notified once and then
         /// removed, so late registrations need a fresh lookup. This is called from Task.Run threads
-        /// as well, without locking.
+        /// as well, so the cache and the waiters are changed under a lock.
         /// </summary>
         private void CacheIcon(string serviceKey, BitmapImage bitmapImage)
         {
-            if (cachedIcons != null && !cachedIcons.ContainsKey(serviceKey) && bitmapImage != null)
+            lock (cachedIcons)
             {
-                cachedIcons.Add(serviceKey, bitmapImage);
-                
-                if (waiters != null && waiters.TryGetValue(serviceKey, out List<IFaviconWaiter> waitersForKey))
+                if (cachedIcons != null && !cachedIcons.ContainsKey(serviceKey) && bitmapImage != null)
                 {
-                    foreach (var waiter in waitersForKey)
+                    cachedIcons.Add(serviceKey, bitmapImage);
+                
+                    if (waiters != null && waiters.TryGetValue(serviceKey, out List<IFaviconWaiter> waitersForKey))
                     {
-                        waiter.FaviconIsReady(bitmapImage);
+                        foreach (var waiter in waitersForKey)
+                        {
+                            waiter.FaviconIsReady(bitmapImage);
+                        }
+                        waiters.Remove(serviceKey);
                     }
-                    waiters.Remove(serviceKey);
                 }
             }
         }

@@ -57,6 +57,12 @@ namespace Passwarden.App.Views {
             return;
             case 2:
             this.InternalCollection = ((Passwarden.App.Controls.InternalNavigationNotificationsView)(target));
+            
+            #line 37 "..\..\..\..\Passwarden.App\Views\NotificationsPage.xaml"
+            this.InternalCollection.InternalLoaded += new System.Action(this.InternalNavigationNotificationsView_InternalLoaded);
+            
+            #line default
+            #line hidden
             return;
             }
             this._contentLoaded = true;

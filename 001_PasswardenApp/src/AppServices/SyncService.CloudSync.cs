@@ -316,7 +316,12 @@ namespace Passwarden.App.AppServices
             }
             catch(Exception e)
             {
-                messanger.SendEx(AppMessages.VaultLeaved, vault.VaultUUID);
+                // Only a server answer (no access) means the vault was left; a failed connection
+                // keeps it, as PerformSync keeps a queued action.
+                if (e is RpcClient.Rpc.ResponseException re && (re.ResponseCode != 0 || (re.InnerException as Flurl.Http.FlurlHttpException)?.Call?.Response != null))
+                {
+                    messanger.SendEx(AppMessages.VaultLeaved, vault.VaultUUID);
+                }
 
                 return null;
             }
@@ -546,9 +551,17 @@ namespace Passwarden.App.AppServices
                             await PerformRecordsList(chunk.ToArray(), this.rpcService.EditVaultRecords(vaultUUID, chunk.ToArray(), import));
                         }catch
                         {
-                            // A failed part is skipped and is not queued for retry, yet its
-                            // records were already flagged as synced, and the other parts still go
-                            // out.
+                            // A failed part is flagged unsynced and queued for retry, as a failed
+                            // single request is below, and the other parts still go out.
+                            foreach (var record in chunk)
+                            {
+                                record.RpcRecord.IsSynced = false;
+                                storageService.PerformDataUpdate(record);
+
+                                this.actionQ.Enqueue(new UnsyncedAction<RecordType>(record, async () => { return await rpcService.EditVaultSingleRecord(vaultUUID, record); }));
+
+                                record.DataUpdated?.Invoke();
+                            }
                             continue;
                         }
                     }

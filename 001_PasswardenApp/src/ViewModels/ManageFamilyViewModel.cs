@@ -227,6 +227,7 @@ namespace Passwarden.App.ViewModels
                         {
                             await requestUIService.EndRequestUIUpdate(RequestUIHelper.InviteError);
                             notAvailableUser = true;
+                            break;
                         }
                         else
                         {
@@ -453,51 +454,65 @@ namespace Passwarden.App.ViewModels
         /// </summary>
         public async void ReinitRecomendedUsers()
         {
-            ReinitRecomendedDebounce++;
-            await Task.Delay(150);
-            if (--ReinitRecomendedDebounce != 0) { return; }
-            // Only owners see recommendations and pending invites.
-            if (!manageFamilyService.IsTeamOwner) { return; }
-            var result = await manageFamilyService.GetTeamsSummary();
-            if (result.RecomendedUsers != null)
+            try
             {
-                foreach (ListrecomendedUsers recomendedUser in result.RecomendedUsers)
+                ReinitRecomendedDebounce++;
+                await Task.Delay(150);
+                if (--ReinitRecomendedDebounce != 0) { return; }
+                // Only owners see recommendations and pending invites.
+                if (!manageFamilyService.IsTeamOwner) { return; }
+                var result = await manageFamilyService.GetTeamsSummary();
+                if (result.RecomendedUsers != null)
                 {
-                    if (!RecomendedUsers.Any(i => i.Email == recomendedUser.Username) 
-                        && !Users.Any(i => i.Email == recomendedUser.Username)
-                        && !PendingActions.Any(i => i.Email == recomendedUser.Username))
+                    foreach (ListrecomendedUsers recomendedUser in result.RecomendedUsers)
                     {
-                        RecomendedUsers.Add(new FamilyUser
+                        if (!RecomendedUsers.Any(i => i.Email == recomendedUser.Username) 
+                            && !Users.Any(i => i.Email == recomendedUser.Username)
+                            && !PendingActions.Any(i => i.Email == recomendedUser.Username))
                         {
-                            Email = recomendedUser.Username
-                        });
+                            RecomendedUsers.Add(new FamilyUser
+                            {
+                                Email = recomendedUser.Username
+                            });
+                        }
                     }
                 }
+            }
+            catch (Exception e)
+            {
+                Family.SyncStatus = SyncStatus.Bad;
             }
         }
         public async void ReinitPendingUsers()
         {
-            ReinitPendingActionsDebounce++;
-            await Task.Delay(150);
-            if (--ReinitPendingActionsDebounce != 0) { return; }
-            if (!manageFamilyService.IsTeamOwner) { return; }
-            var result = await manageFamilyService.GetTeamsSummary();
-            if (result.Invites != null)
+            try
             {
-                PendingActions.Clear();
-                foreach (ListAllInvites pendingUser in result.Invites)
+                ReinitPendingActionsDebounce++;
+                await Task.Delay(150);
+                if (--ReinitPendingActionsDebounce != 0) { return; }
+                if (!manageFamilyService.IsTeamOwner) { return; }
+                var result = await manageFamilyService.GetTeamsSummary();
+                if (result.Invites != null)
                 {
-                    // An address that is still listed as recommended is left out of the pending
-                    // list.
-                    if (!RecomendedUsers.Any(i => i.Email == pendingUser.SlaveUsername))
+                    PendingActions.Clear();
+                    foreach (ListAllInvites pendingUser in result.Invites)
                     {
-                        PendingActions.Add(new FamilyUser
+                        // An address that is still listed as recommended is left out of the pending
+                        // list.
+                        if (!RecomendedUsers.Any(i => i.Email == pendingUser.SlaveUsername))
                         {
-                            Email = pendingUser.SlaveUsername,
-                            InviteUUID = pendingUser.InviteUUID
-                        });
+                            PendingActions.Add(new FamilyUser
+                            {
+                                Email = pendingUser.SlaveUsername,
+                                InviteUUID = pendingUser.InviteUUID
+                            });
+                        }
                     }
                 }
+            }
+            catch (Exception e)
+            {
+                Family.SyncStatus = SyncStatus.Bad;
             }
         }
         /// <summary>
@@ -506,38 +521,45 @@ namespace Passwarden.App.ViewModels
         /// </summary>
         public async void ReinitUsers()
         {
-            ReinitUsersDebounce++;
-            await Task.Delay(150);
-            if (--ReinitUsersDebounce != 0) { return; }
-            var result = await manageFamilyService.GetTeamsSummary();
-            if (result.Members != null)
+            try
             {
-                Users.Clear();
-                foreach (ListAllMembers member in result.Members)
+                ReinitUsersDebounce++;
+                await Task.Delay(150);
+                if (--ReinitUsersDebounce != 0) { return; }
+                var result = await manageFamilyService.GetTeamsSummary();
+                if (result.Members != null)
                 {
-                    if (member.Username == FamilyOwner)
+                    Users.Clear();
+                    foreach (ListAllMembers member in result.Members)
                     {
-                        Users.Add(new FamilyUser
+                        if (member.Username == FamilyOwner)
                         {
-                            Email = member.Username,
-                            UserInviteID = member.UserId,
-                            InviteStatusId = InviteStatus.Confirmed,
-                            AccessType = AccessType.ADMIN,
-                            IsMaster = true
-                        });
-                    }
-                    else
-                    {
-                        Users.Add(new FamilyUser
+                            Users.Add(new FamilyUser
+                            {
+                                Email = member.Username,
+                                UserInviteID = member.UserId,
+                                InviteStatusId = InviteStatus.Confirmed,
+                                AccessType = AccessType.ADMIN,
+                                IsMaster = true
+                            });
+                        }
+                        else
                         {
-                            Email = member.Username,
-                            UserInviteID = member.UserId,
-                            InviteStatusId = InviteStatus.Confirmed,
-                            AccessType = AccessType.VIEWER,
-                            IsMaster = false
-                        });
+                            Users.Add(new FamilyUser
+                            {
+                                Email = member.Username,
+                                UserInviteID = member.UserId,
+                                InviteStatusId = InviteStatus.Confirmed,
+                                AccessType = AccessType.VIEWER,
+                                IsMaster = false
+                            });
+                        }
                     }
                 }
+            }
+            catch (Exception e)
+            {
+                Family.SyncStatus = SyncStatus.Bad;
             }
         }
         #endregion
@@ -732,18 +754,25 @@ namespace Passwarden.App.ViewModels
             // check user confirmation
             if (dialog.ResultObject?.Result == true)
             {
-                // Waits 340 ms after the dialog closes before the request.
-                await Task.Delay(340);
-                if (await manageFamilyService.LeaveFamily())
+                try
                 {
-                    RpcIdentityStore familyStore = SimpleIoc.Default.GetInstance<RpcIdentityStore>();
-                    // The local identity is set up before the lists are cleared and FamilyLeaved
-                    // is broadcast. This instance also gets that message and runs Clear() a second
-                    // time.
-                    await familyStore.CreateUserIfNotExist();
-                    Clear();
-                    dialog.Hide();
-                    messenger.SendEx(AppMessages.FamilyLeaved);
+                    // Waits 340 ms after the dialog closes before the request.
+                    await Task.Delay(340);
+                    if (await manageFamilyService.LeaveFamily())
+                    {
+                        RpcIdentityStore familyStore = SimpleIoc.Default.GetInstance<RpcIdentityStore>();
+                        // The local identity is set up before the lists are cleared and FamilyLeaved
+                        // is broadcast. This instance also gets that message and runs Clear() a second
+                        // time.
+                        await familyStore.CreateUserIfNotExist();
+                        Clear();
+                        dialog.Hide();
+                        messenger.SendEx(AppMessages.FamilyLeaved);
+                    }
+                }
+                catch (Exception e)
+                {
+                    await requestUIService.EndRequestUIUpdate(RequestUIHelper.GeneralRpcError);
                 }
             }
         });

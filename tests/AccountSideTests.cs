@@ -1,10 +1,13 @@
 using System;
+using System.Globalization;
 using System.Net;
 using System.Runtime.Serialization;
+using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using Passwarden.App.AppServices;
 using Passwarden.App.AppServices.DataServices;
+using Passwarden.App.Helpers;
 using Passwarden.App.ViewModels;
 using Passwarden.Stubs.Server;
 using RpcClient.Rpc;
@@ -90,6 +93,21 @@ namespace Passwarden.Tests
             Assert.Equal((server.Url + "/buy/4", server.Url + "/buy/5"), (trial.ItemSource.URL, trial.FamilyItemSource.URL));
             await new WebClient().DownloadStringTaskAsync(trial.ItemSource.URL);
             Assert.False((await SimpleIoc.Default.GetInstance<IRpcServiceExtended>().GetAccountStatusAsync(false)).IsPaidUser);
+        }
+
+        [Fact]
+        public void A_store_price_changed_by_an_amount_keeps_its_currency_sign_in_a_region_whose_code_names_no_language()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                Assert.Equal("$10.00", "$9.99".ModifyFormattedPrice(1, StringExtensions.Operations.Plus));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -269,7 +269,9 @@ namespace Passwarden.App.Helpers
                             value /= modif;
                             break;
                     }
-                    number = value.ToString("n", new CultureInfo(countryCode));
+                    // A region code is not a culture name ("US", "JP"), so the number takes the
+                    // format of a culture of that region, or the current one when none is found.
+                    number = value.ToString("n", CultureInfo.GetCultures(CultureTypes.SpecificCultures).FirstOrDefault(c => c.Name.EndsWith("-" + countryCode)));
                     for (int i = 0; i < first; ++i)
                     {
                         result += str[i];

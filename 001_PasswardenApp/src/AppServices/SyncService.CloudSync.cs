@@ -318,7 +318,7 @@ namespace Passwarden.App.AppServices
             {
                 // Only a server answer (no access) means the vault was left; a failed connection
                 // keeps it, as PerformSync keeps a queued action.
-                if (e is RpcClient.Rpc.ResponseException re && (re.ResponseCode != 0 || (re.InnerException as Flurl.Http.FlurlHttpException)?.Call?.Response != null))
+                if (IsServerAnswer(e))
                 {
                     messanger.SendEx(AppMessages.VaultLeaved, vault.VaultUUID);
                 }
@@ -553,15 +553,7 @@ namespace Passwarden.App.AppServices
                         {
                             // A failed part is flagged unsynced and queued for retry, as a failed
                             // single request is below, and the other parts still go out.
-                            foreach (var record in chunk)
-                            {
-                                record.RpcRecord.IsSynced = false;
-                                storageService.PerformDataUpdate(record);
-
-                                this.actionQ.Enqueue(new UnsyncedAction<RecordType>(record, async () => { return await rpcService.EditVaultSingleRecord(vaultUUID, record); }));
-
-                                record.DataUpdated?.Invoke();
-                            }
+                            QueueUnsyncedRecords(chunk, vaultUUID);
                             continue;
                         }
                     }
@@ -573,16 +565,25 @@ namespace Passwarden.App.AppServices
             }
             catch (Exception e)
             {
-                foreach (var record in recordType)
-                {
-                    record.RpcRecord.IsSynced = false;
-                    storageService.PerformDataUpdate(record);
-
-                    this.actionQ.Enqueue(new UnsyncedAction<RecordType>(record, async () => { return await rpcService.EditVaultSingleRecord(vaultUUID, record); }));
-
-                    record.DataUpdated?.Invoke();
-                }
+                QueueUnsyncedRecords(recordType, vaultUUID);
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Flags records whose mass sync failed as unsynced, saves them and queues an edit of each
+        /// for retry.
+        /// </summary>
+        private void QueueUnsyncedRecords(IEnumerable<RecordType> records, string vaultUUID)
+        {
+            foreach (var record in records)
+            {
+                record.RpcRecord.IsSynced = false;
+                storageService.PerformDataUpdate(record);
+
+                this.actionQ.Enqueue(new UnsyncedAction<RecordType>(record, async () => { return await rpcService.EditVaultSingleRecord(vaultUUID, record); }));
+
+                record.DataUpdated?.Invoke();
             }
         }
 
@@ -612,6 +613,15 @@ namespace Passwarden.App.AppServices
         private string FindVaultForRecord(RecordType record)
         {
             return record.RpcRecord?.VaultUUID;
+        }
+
+        /// <summary>
+        /// True when the server answered the failed call (an HTTP error such as 403 or 404, which a
+        /// retry would meet again), false when it was not reached.
+        /// </summary>
+        private static bool IsServerAnswer(Exception e)
+        {
+            return e is RpcClient.Rpc.ResponseException re && (re.ResponseCode != 0 || (re.InnerException as Flurl.Http.FlurlHttpException)?.Call?.Response != null);
         }
 
         /// <summary>
@@ -669,7 +679,7 @@ namespace Passwarden.App.AppServices
                                 storageService.PerformDataUpdate(action.ActionItem);
                             }
                         }
-                        catch (RpcClient.Rpc.ResponseException e) when (e.ResponseCode != 0 || (e.InnerException as Flurl.Http.FlurlHttpException)?.Call?.Response != null)
+                        catch (RpcClient.Rpc.ResponseException e) when (IsServerAnswer(e))
                         {
                         }
                         actionQ.Dequeue();
